@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// Asset holding a plain list of prefabs.
+/// </summary>
+public class GameObjectDatabase : ScriptableObject {
+    public GameObject[] objects;
+}
