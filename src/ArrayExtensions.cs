@@ -21,7 +21,7 @@ public static class ArrayExtensions {
     /// <typeparam name="T">The generic type.</typeparam>
     /// <param name="source">The array to shuffle.</param>
     /// <returns>A shuffle array.</returns>
-    public static T[] shuffleArray<T>(T[] source) {
+    public static T[] shuffleArray<T>(this T[] source) {
         // Sorting by a random key gives a new shuffled array and leaves the source unchanged.
         System.Random rnd = new System.Random();
         return source.OrderBy(n => rnd.Next()).ToArray();

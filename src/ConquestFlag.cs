@@ -54,8 +54,8 @@ public class ConquestFlag : MonoBehaviour {
 				// Units carrying Empty_AI are left out of the count.
 				if (units [i].GetComponent<Empty_AI> () != null)
 					continue;
-				// Any unit that is not NPC_Blue counts for red.
-				if (units [i].GetComponent<Unit> ().unitType == Unit.UnitType.NPC_Blue)
+				// Any unit that is not Blue counts for red.
+				if (units [i].GetComponent<Unit> ().unitType == Unit.UnitType.Blue)
 					blueUnits++;
 				else
 					redUnits++;

@@ -1,7 +1,7 @@
 using UnityEngine;
 using System.Collections;
 using UnityEngine.UI;
-using CustomBattleData;
+using static CustomBattleData;
 using System.Linq;
 using System.Xml.Schema;
 

@@ -1,5 +1,5 @@
 using UnityEngine;
-using CustomBattleData;
+using static CustomBattleData;
 
 /// <summary>
 /// Scene data for a conquest map: its flags, base spawn markers, and the terrain type and size used

@@ -70,7 +70,7 @@ public class Conquest_UnitManager : UnitManager
                 {
                     if (units[c].GetComponent<Empty_AI>() == null)
                     {
-                        if(units[c].unitType == Unit.UnitType.blue)
+                        if(units[c].unitType == Unit.UnitType.Blue)
                         {
                             blue++;
                         }
@@ -241,7 +241,7 @@ public class Conquest_UnitManager : UnitManager
     {
         // Any type other than blue is mapped to the Red owner.
         ConquestFlag.Owner targetOwner = ConquestFlag.Owner.Red;
-        if(type == Unit.UnitType.blue)
+        if(type == Unit.UnitType.Blue)
         {
             targetOwner = ConquestFlag.Owner.Blue;
         }

@@ -125,7 +125,7 @@ public class KingOfTheHillGamePanel : MonoBehaviour
                 }
 
                 //Count points
-                if (colliders[i].GetComponent<Unit>().unitType == UnitType.ally)
+                if (colliders[i].GetComponent<Unit>().unitType == Unit.UnitType.Blue)
                 {
                     countBlue++;
                 }
@@ -389,7 +389,7 @@ public class KingOfTheHillGamePanel : MonoBehaviour
         else
         {
             //Unit
-            if (player.GetComponent<Unit>().unitType == UnitType.ally)
+            if (player.GetComponent<Unit>().unitType == Unit.UnitType.Blue)
             {
                 //Place player
                 player.transform.position = spawnPoints_blue[blueSpawnPointAmount];

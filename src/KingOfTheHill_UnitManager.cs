@@ -70,7 +70,7 @@ public class KingOfTheHill_UnitManager : UnitManager
 				try {
 					// Units carrying Empty_AI are left out of the team counts.
 					if (units[index].GetComponent<Empty_AI>() == null) {
-						if (units[index].unitType == Unit.UnitType.Player) {
+						if (units[index].unitType == Unit.UnitType.Blue) {
 							blue++;
 						} else {
 							red++;

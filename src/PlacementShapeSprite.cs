@@ -1,7 +1,7 @@
 using UnityEngine;
 using System.Collections;
 using UnityEngine.EventSystems;
-using CustomBattleEditor;
+using static CustomBattleEditor;
 using UnityEngine.UI;
 using UnityEngine.Events;
 

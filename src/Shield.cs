@@ -23,7 +23,7 @@ public class Shield : MonoBehaviour
 
             // Player shields take a blue material. The shield renderer needs at least two material
             // slots, and the resource must exist under Resources/Materials.
-            if (gameObject.transform.root.GetComponent<Unit>() != null && gameObject.transform.root.GetComponent<Unit>().unitType == UnitType.Player)
+            if (gameObject.transform.root.GetComponent<Unit>() != null && gameObject.transform.root.GetComponent<Unit>().unitType == Unit.UnitType.Blue)
             {
                 Material[] temp = gameObject.GetComponent<Renderer>().sharedMaterials;
                 temp[1] = Resources.Load<Material>("Materials/BlueShield_Material");

@@ -94,7 +94,7 @@ public class SoundEffectController
     /// Volume is scaled by the global effect volume, so 1 plays at exactly
     /// Settings.soundEffectVolume.
     /// </summary>
-    public static void playSoundEffect(EffectType type, Vector3 position, float volume)
+    public static void playSoundEffect(EffectType type, Vector3 position, float volume = 1f)
     {
         // When effects are switched off no GameObject is created at all.
         if(!Settings.soundEffects) return;

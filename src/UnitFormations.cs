@@ -9,7 +9,7 @@ public static class UnitFormations {
         // Every slot starts at Vector2.zero and is returned as is for any shape.
         Vector2[] formation = new Vector2[amount];
 
-        if(shape == CustomBattleEditor.PlacementShape.Square) {
+        if(shape == CustomBattleEditor.PlacementShape.Rectangle) {
             int xSquare = 2;
             if(amount > 4) {
                 xSquare = 3;

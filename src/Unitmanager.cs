@@ -80,7 +80,7 @@ public class UnitManager : MonoBehaviour {
                 {
                     if (units[i].GetComponent<Empty_AI>() == null)
                     {
-                        if (units[i].unitType == Unit.UnitType.blue)
+                        if (units[i].unitType == Unit.UnitType.Blue)
                         {
                             blue += 1;
                         }

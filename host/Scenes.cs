@@ -1,0 +1,164 @@
+// Part of the host, which plays the Unity engine's part: one builder per scene name, in build order.
+// Each builder makes only the objects the scripts find by name or tag and the serialized fields they read.
+using System;
+using UnityEngine;
+using UnityEngine.Events;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+
+public static class Scenes
+{
+	public static void register()
+	{
+		Engine.registerScene("LoadingScene", loadingScene);
+		Engine.registerScene("MainMenu", mainMenu);
+		Engine.registerScene("CustomBattleEditor", customBattleEditor);
+		Engine.registerScene("CustomBattleRuntime", customBattleRuntime);
+		Engine.registerScene("CampaignLevelSelection", campaignLevelSelection);
+		for (int i = 1; i <= 3; i++)
+		{
+			int level = i;
+			Engine.registerScene("CampaignLevel_" + level, () => campaignLevel(level));
+		}
+		Engine.registerScene("EndlessArena_Light", endlessArena);
+		Engine.registerScene("EndlessArena_Medium", endlessArena);
+		Engine.registerScene("EndlessArena_Hard", endlessArena);
+		Engine.registerScene("Conquest", conquest);
+		Engine.registerScene("KingOfTheHill", kingOfTheHill);
+		Engine.registerScene("IconGenerator", iconGenerator);
+	}
+
+	// ---- building blocks ----
+
+	public static GameObject obj(string name, Transform parent, params Type[] components)
+	{
+		GameObject go = new GameObject(name, components);
+		if (parent != null)
+		{
+			go.transform.SetParent(parent, false);
+		}
+		return go;
+	}
+
+	public static GameObject ui(string name, Transform parent, params Type[] components)
+	{
+		Type[] all = new Type[components.Length + 1];
+		all[0] = typeof(RectTransform);
+		components.CopyTo(all, 1);
+		return obj(name, parent, all);
+	}
+
+	public static Transform canvas(string name = "Canvas")
+	{
+		GameObject go = ui(name, null);
+		if (GameObject.FindObjectOfType<EventSystem>() == null)
+		{
+			obj("EventSystem", null, typeof(EventSystem));
+		}
+		return go.transform;
+	}
+
+	public static Text text(string name, Transform parent, string value)
+	{
+		Text t = ui(name, parent, typeof(Text)).GetComponent<Text>();
+		t.text = value;
+		return t;
+	}
+
+	public static Button button(string name, Transform parent, string label, UnityAction onClick)
+	{
+		GameObject go = ui(name, parent, typeof(Image), typeof(Button));
+		text("Text", go.transform, label);
+		if (onClick != null)
+		{
+			go.GetComponent<Button>().onClick.AddListener(onClick);
+		}
+		return go.GetComponent<Button>();
+	}
+
+	public static GameObject panel(string name, Transform parent)
+	{
+		return ui(name, parent, typeof(Image));
+	}
+
+	public static Camera camera(string name, Vector3 position, Vector3 euler)
+	{
+		GameObject go = obj(name, null, typeof(Camera));
+		go.tag = "MainCamera";
+		go.transform.position = position;
+		go.transform.eulerAngles = euler;
+		return go.GetComponent<Camera>();
+	}
+
+	// ---- scenes ----
+
+	static void loadingScene()
+	{
+		obj("LoadingScene", null, typeof(LoadingScene));
+		GameObject music = obj("AmbientMusic", null, typeof(AudioSource), typeof(AmbientMusic));
+		music.GetComponent<AmbientMusic>().audioClips = new[] { Assets.clip("Music_1", 120f), Assets.clip("Music_2", 90f), Assets.clip("Music_3", 150f) };
+		obj("SceneTimeFix", null, typeof(SceneTimeFix));
+		obj("ScreenshotController", null, typeof(ScreenshotController));
+		camera("Main Camera", Vector3.zero, Vector3.zero);
+	}
+
+	static void mainMenu()
+	{
+		camera("Main Camera", new Vector3(0f, 5f, -10f), new Vector3(10f, 0f, 0f));
+		Transform c = canvas();
+		MainMenu menu = obj("MainMenu", null, typeof(MainMenu)).GetComponent<MainMenu>();
+		menu.versionText = text("VersionText", c, "");
+		menu.releaseText = text("ReleaseText", c, "Release notes");
+		button("GameModeButton", c, "Play", menu.showGameModeSelectionPanel);
+		GameObject modes = panel("GameModeSelectionPanel", c);
+		menu.GameModeSelectionPanel = modes;
+		button("EndlessArena1Button", modes.transform, "Endless Arena Light", () => menu.loadEndlessGame(1));
+		button("EndlessArena2Button", modes.transform, "Endless Arena Medium", () => menu.loadEndlessGame(2));
+		button("EndlessArena3Button", modes.transform, "Endless Arena Hard", () => menu.loadEndlessGame(3));
+		button("CustomBattleButton", modes.transform, "Custom Battle", menu.customBattle);
+		button("QuitButton", c, "Quit", menu.closeGame);
+		menu.equipmentPanel = panel("EquipmentPanel", c);
+	}
+
+	// ---- custom battle ----
+
+	static void customBattleEditor()
+	{
+	}
+
+	static void customBattleRuntime()
+	{
+	}
+
+	// ---- campaign ----
+
+	static void campaignLevelSelection()
+	{
+	}
+
+	static void campaignLevel(int level)
+	{
+	}
+
+	// ---- endless arena ----
+
+	static void endlessArena()
+	{
+	}
+
+	// ---- conquest and king of the hill ----
+
+	static void conquest()
+	{
+	}
+
+	static void kingOfTheHill()
+	{
+	}
+
+	// ---- icon generator ----
+
+	static void iconGenerator()
+	{
+	}
+}
