@@ -282,7 +282,13 @@ namespace UnityEngine
 		}
 
 		/// <summary>Recomputes the world-space shape from the transform.</summary>
-		internal virtual void updateShape()
+		internal void updateShape()
+		{
+			build(Frame.of(transform), Physics.findBody(this));
+		}
+
+		/// <summary>The world-space shape through the transform's frame; body is the attached rigidbody.</summary>
+		internal virtual void build(Frame m, Rigidbody body)
 		{
 			shape.kind = Shape.None;
 		}
@@ -308,9 +314,8 @@ namespace UnityEngine
 		public Vector3 center;
 		public Vector3 size = Vector3.one;
 
-		internal override void updateShape()
+		internal override void build(Frame m, Rigidbody body)
 		{
-			Frame m = Frame.of(transform);
 			Vector3 c0 = new Vector3(m.m00, m.m10, m.m20), c1 = new Vector3(m.m01, m.m11, m.m21), c2 = new Vector3(m.m02, m.m12, m.m22);
 			float s0 = c0.magnitude, s1 = c1.magnitude, s2 = c2.magnitude;
 			Vector3 ax = s0 > 1e-9f ? c0 / s0 : Vector3.right;
@@ -326,9 +331,8 @@ namespace UnityEngine
 		public Vector3 center;
 		public float radius = 0.5f;
 
-		internal override void updateShape()
+		internal override void build(Frame m, Rigidbody body)
 		{
-			Frame m = Frame.of(transform);
 			float s = Mathf.Max(length(m.m00, m.m10, m.m20), Mathf.Max(length(m.m01, m.m11, m.m21), length(m.m02, m.m12, m.m22)));
 			Vector3 c = m.MultiplyPoint3x4(center);
 			shape.setCapsule(c, c, Mathf.Abs(radius) * s);
@@ -343,9 +347,8 @@ namespace UnityEngine
 		/// <summary>The axis the capsule runs along: 0 = X, 1 = Y, 2 = Z.</summary>
 		public int direction = 1;
 
-		internal override void updateShape()
+		internal override void build(Frame m, Rigidbody body)
 		{
-			Frame m = Frame.of(transform);
 			int axis = direction < 0 || direction > 2 ? 1 : direction;
 			Vector3 col = column(m, axis);
 			float along = col.magnitude;
@@ -385,7 +388,7 @@ namespace UnityEngine
 			get { return gridTriangles == null ? 0 : gridTriangles.Length / 3; }
 		}
 
-		internal override void updateShape()
+		internal override void build(Frame matrix, Rigidbody body)
 		{
 			Mesh m = sharedMesh;
 			if (ReferenceEquals(m, null) || m.destroyed || m.vertexData.Length == 0)
@@ -399,7 +402,6 @@ namespace UnityEngine
 			{
 				buildGrid(m, v, t);
 			}
-			Frame matrix = Frame.of(transform);
 			if (!worldValid || !same(matrix, worldMatrix))
 			{
 				if (world == null || world.Length != v.Length)
@@ -424,7 +426,6 @@ namespace UnityEngine
 			shape.radius = 0f;
 			shape.min = worldMin;
 			shape.max = worldMax;
-			Rigidbody body = Physics.findBody(this);
 			if (convex || (body != null && !body.isKinematic))
 			{
 				shape.setConvex(world);
@@ -605,9 +606,8 @@ namespace UnityEngine
 			return Physics.moveController(this, motion);
 		}
 
-		internal override void updateShape()
+		internal override void build(Frame m, Rigidbody body)
 		{
-			Frame m = Frame.of(transform);
 			float sy = length(m.m01, m.m11, m.m21);
 			float sxz = Mathf.Max(length(m.m00, m.m10, m.m20), length(m.m02, m.m12, m.m22));
 			float r = Mathf.Abs(radius) * sxz;
@@ -758,6 +758,7 @@ namespace UnityEngine
 		internal const float skin = 0.01f;
 		/// <summary>Shapes this close count as touching (Unity's default contact offset).</summary>
 		const float contactOffset = 0.01f;
+		const float friction = 0.6f;
 		/// <summary>Candidates for queries between physics steps are taken this much wider (things moved since).</summary>
 		const float queryMargin = 1f;
 
@@ -1068,7 +1069,7 @@ namespace UnityEngine
 				}
 				if (c is Collider col)
 				{
-					if (col.enabled && c.gameObject.activeInHierarchy)
+					if (col.enabled && c.gameObject.activeSelf)
 					{
 						colliders.Add(col);
 					}
@@ -1091,20 +1092,54 @@ namespace UnityEngine
 					}
 				}
 			}
+			int kept = 0;
 			for (int i = 0; i < colliders.Count; i++)
 			{
+				// One walk up the parents: active, attached rigidbody, root and world frame.
 				Collider c = colliders[i];
-				c.slot = i;
-				c.body = c is CharacterController ? null : findBody(c);
-				c.cls = c is CharacterController ? 1 : c.body == null ? 0 : c.body.isKinematic ? 2 : 3;
+				Transform t = c.transform;
+				Frame f = Frame.local(t);
+				Rigidbody body = null;
+				bool active = true;
+				Transform root = t;
+				for (Transform p = t; p != null; p = p.parentTransform)
+				{
+					GameObject go = p.gameObjectRef;
+					active &= go.activeSelfFlag;
+					if (body == null)
+					{
+						foreach (Component k in go.components)
+						{
+							if (k is Rigidbody r && !r.destroyed)
+							{
+								body = r;
+								break;
+							}
+						}
+					}
+					if (!ReferenceEquals(p, t))
+					{
+						f = Frame.local(p).then(f);
+					}
+					root = p;
+				}
+				if (!active)
+				{
+					continue;
+				}
+				colliders[kept] = c;
+				c.slot = kept++;
+				c.body = c is CharacterController ? null : body;
+				c.cls = c is CharacterController ? 1 : body == null ? 0 : body.isKinematic ? 2 : 3;
 				if (c.body != null)
 				{
 					c.body.colliders.Add(c);
 				}
-				c.rootTransform = c.transform.root;
+				c.rootTransform = root;
 				c.layer = c.gameObject.layer & 31;
-				c.updateShape();
+				c.build(f, body);
 			}
+			colliders.RemoveRange(kept, colliders.Count - kept);
 			cacheFrame = Time.frameCount;
 			cacheCount = all.Count;
 		}
@@ -1336,20 +1371,24 @@ namespace UnityEngine
 					break;
 				}
 				blocked = true;
-				// Stops against the surface and slides along it, losing some speed to friction.
+				// Stops against the surface and slides along it; friction takes friction x the stopped speed off the
+				// sliding speed (so a body at rest on a slope under about 30 degrees stays).
 				float vn = Vector3.Dot(v, n);
+				float keep = 1f;
 				if (vn < 0f)
 				{
 					v -= n * vn;
+					float vt = v.magnitude;
+					keep = vt > 1e-6f ? Mathf.Max(0f, vt + friction * vn) / vt : 0f;
+					v *= keep;
 				}
-				v *= 0.8f;
 				Vector3 rest = d * (1f - toi);
 				float rn = Vector3.Dot(rest, n);
 				if (rn < 0f)
 				{
 					rest -= n * rn;
 				}
-				d = freeze(rest * 0.8f, fc, RigidbodyConstraints.FreezePositionX, RigidbodyConstraints.FreezePositionY, RigidbodyConstraints.FreezePositionZ);
+				d = freeze(rest * keep, fc, RigidbodyConstraints.FreezePositionX, RigidbodyConstraints.FreezePositionY, RigidbodyConstraints.FreezePositionZ);
 			}
 			slack = Mathf.Max(slack, Mathf.Abs(total.x));
 
@@ -1853,7 +1892,7 @@ namespace UnityEngine
 			return f;
 		}
 
-		static Frame local(Transform t)
+		internal static Frame local(Transform t)
 		{
 			Quaternion q = t.localRotation;
 			Vector3 s = t.localScale, p = t.localPosition;
@@ -1878,7 +1917,7 @@ namespace UnityEngine
 		}
 
 		/// <summary>This map applied after b.</summary>
-		Frame then(Frame b)
+		internal Frame then(Frame b)
 		{
 			Frame r;
 			r.m00 = m00 * b.m00 + m01 * b.m10 + m02 * b.m20;
