@@ -97,6 +97,7 @@ public static class Scenes
 		obj("LoadingScene", null, typeof(LoadingScene));
 		GameObject music = obj("AmbientMusic", null, typeof(AudioSource), typeof(AmbientMusic));
 		music.GetComponent<AmbientMusic>().audioClips = new[] { Assets.clip("Music_1", 120f), Assets.clip("Music_2", 90f), Assets.clip("Music_3", 150f) };
+		music.GetComponent<AmbientMusic>().fixedSceneMusic = new[] { new AmbientMusic.FixedSceneMusic { sceneName = "EndlessArena_Light", clip = Assets.clip("Arena_Music", 60f) } };
 		obj("SceneTimeFix", null, typeof(SceneTimeFix));
 		obj("ScreenshotController", null, typeof(ScreenshotController));
 		camera("Main Camera", Vector3.zero, Vector3.zero);
@@ -104,7 +105,9 @@ public static class Scenes
 
 	static void mainMenu()
 	{
-		camera("Main Camera", new Vector3(0f, 5f, -10f), new Vector3(10f, 0f, 0f));
+		GameObject rig = obj("CameraRig", null);
+		Camera cam = camera("Main Camera", Vector3.zero, Vector3.zero);
+		cam.transform.SetParent(rig.transform, false);
 		Transform c = canvas();
 		MainMenu menu = obj("MainMenu", null, typeof(MainMenu)).GetComponent<MainMenu>();
 		menu.versionText = text("VersionText", c, "");
@@ -116,8 +119,130 @@ public static class Scenes
 		button("EndlessArena2Button", modes.transform, "Endless Arena Medium", () => menu.loadEndlessGame(2));
 		button("EndlessArena3Button", modes.transform, "Endless Arena Hard", () => menu.loadEndlessGame(3));
 		button("CustomBattleButton", modes.transform, "Custom Battle", menu.customBattle);
+		button("SiegeModeButton", modes.transform, "Siege Mode", null).gameObject.AddComponent<SiegeModeButton>();
+		button("CampaignButton", modes.transform, "Campaign", null).gameObject.AddComponent<SceneLoadButton>().sceneName = "CampaignLevelSelection";
+		panelButton("ConquestModeButton", modes.transform, "Conquest", "ConquestPanel", c);
+		panelButton("KingOfTheHillModeButton", modes.transform, "King of the Hill", "KingOfTheHillPanel", c);
+		GameObject multiplayer = panel("MultiplayerPanel", c);
+		text("MultiplayerText", multiplayer.transform, "Multiplayer");
+		multiplayer.SetActive(false);
+		button("MultiplayerButton", c, "Multiplayer", null).gameObject.AddComponent<MultiplayerPanelButton>().panel = multiplayer;
+		GameObject credits = panel("CreditsPanel", c);
+		text("CreditsText", credits.transform, "Credits");
+		credits.SetActive(false);
+		button("CreditsButton", c, "Credits", null).gameObject.AddComponent<SetActiveButton>().panel = credits;
+		button("CreditsCloseButton", credits.transform, "Close", () => credits.SetActive(false));
+		button("WebsiteButton", c, "Website", null).gameObject.AddComponent<URLButton>().url = "https://www.example.com";
 		button("QuitButton", c, "Quit", menu.closeGame);
-		menu.equipmentPanel = panel("EquipmentPanel", c);
+		settingsPanel(c);
+		cameraSettings(c, cam.gameObject);
+		menu.equipmentPanel = equipmentPanel(c).gameObject;
+		button("EquipmentButton", c, "Equipment", null).gameObject.AddComponent<SetActiveButton>().panel = menu.equipmentPanel;
+	}
+
+	/// <summary>A GamemodePanelButton and the panel it toggles.</summary>
+	static GameObject panelButton(string name, Transform parent, string label, string panelName, Transform panelParent)
+	{
+		GameObject p = panel(panelName, panelParent);
+		button(name, parent, label, null).gameObject.AddComponent<GamemodePanelButton>().panel = p;
+		return p;
+	}
+
+	public static Toggle toggle(string name, Transform parent, bool isOn)
+	{
+		GameObject go = ui(name, parent, typeof(Image), typeof(Toggle));
+		go.GetComponent<Toggle>().isOn = isOn;
+		return go.GetComponent<Toggle>();
+	}
+
+	public static Slider slider(string name, Transform parent, float min, float max, float value)
+	{
+		GameObject go = ui(name, parent, typeof(Slider));
+		Slider s = go.GetComponent<Slider>();
+		s.minValue = min;
+		s.maxValue = max;
+		s.value = value;
+		return s;
+	}
+
+	/// <summary>Settings fly in and out, so their Start runs at load and saved settings apply.</summary>
+	static void settingsPanel(Transform c)
+	{
+		GameObject settings = panel("SettingsPanel", c);
+		UI_Flyout flyout = settings.AddComponent<UI_Flyout>();
+		flyout.defaultPosition = new Vector2(0f, 0f);
+		flyout.hiddenPosition = new Vector2(-2000f, 0f);
+		settings.GetComponent<RectTransform>().anchoredPosition = flyout.hiddenPosition;
+		flyout.flyOutButton = button("SettingsButton", c, "Settings", null);
+		flyout.flyInButton = button("SettingsCloseButton", c, "Close settings", null);
+		foreach (string name in new[] { "music", "soundEffects", "blood", "dismemberment" })
+		{
+			BooleanPlayerPrefsToggle t = toggle(char.ToUpper(name[0]) + name.Substring(1) + "Toggle", settings.transform, true).gameObject.AddComponent<BooleanPlayerPrefsToggle>();
+			t.playerPrefsValue = name;
+			t.settingsVariableName = name;
+		}
+		foreach (string name in new[] { "musicVolume", "soundEffectVolume", "mouseSensitivity" })
+		{
+			bool sensitivity = name == "mouseSensitivity";
+			Slider s = slider(char.ToUpper(name[0]) + name.Substring(1) + "Slider", settings.transform, sensitivity ? 1f : 0f, sensitivity ? 10f : 1f, (float)typeof(Settings).GetField(name).GetValue(null));
+			FloatPlayerPrefsSlider f = s.gameObject.AddComponent<FloatPlayerPrefsSlider>();
+			f.playerPrefsValue = name;
+			f.settingsVariableName = name;
+			SliderValueToText label = s.gameObject.AddComponent<SliderValueToText>();
+			label.displayText = text(char.ToUpper(name[0]) + name.Substring(1) + "Text", settings.transform, "");
+			label.modifyToPercent = !sensitivity;
+		}
+	}
+
+	static void cameraSettings(Transform c, GameObject cameraObject)
+	{
+		GameObject p = panel("CameraSettingsPanel", c);
+		CameraSettings settings = p.AddComponent<CameraSettings>();
+		settings.cameraObject = cameraObject;
+		settings.restoreButton = button("CameraRestoreButton", p.transform, "Restore", null);
+		settings.posUp = cameraButton("CameraUpButton", p.transform, "Up");
+		settings.posDown = cameraButton("CameraDownButton", p.transform, "Down");
+		settings.posFront = cameraButton("CameraFrontButton", p.transform, "Front");
+		settings.posBack = cameraButton("CameraBackButton", p.transform, "Back");
+		settings.rotUp = cameraButton("CameraRotateUpButton", p.transform, "Rotate up");
+		settings.rotDown = cameraButton("CameraRotateDownButton", p.transform, "Rotate down");
+	}
+
+	static Button cameraButton(string name, Transform parent, string label)
+	{
+		Button b = button(name, parent, label, null);
+		b.gameObject.AddComponent<CameraSettingsButton>();
+		return b;
+	}
+
+	/// <summary>The equipment panel (active at load, so its Awake builds the weapon list) with its style switch.</summary>
+	public static EquipmentPanel equipmentPanel(Transform parent)
+	{
+		GameObject p = panel("EquipmentPanel", parent);
+		GameObject sw = ui("StyleSwitch", p.transform);
+		foreach (string[] option in new[] { new[] { "LeftSideOption", "Melee" }, new[] { "MiddleSideOption", "Distance" }, new[] { "RightSideOption", "Siege" } })
+		{
+			GameObject item = ui(option[0], sw.transform, typeof(Image), typeof(UI_SwitchThreeItem));
+			text("Text", item.transform, option[1]);
+		}
+		UI_SwitchThree uiSwitch = sw.AddComponent<UI_SwitchThree>();
+		EquipmentPanel e = p.AddComponent<EquipmentPanel>();
+		e.uiSwitch = uiSwitch;
+		e.weaponImage = ui("WeaponImage", p.transform, typeof(Image)).GetComponent<Image>();
+		e.shieldImage = ui("ShieldImage", p.transform, typeof(Image)).GetComponent<Image>();
+		e.weaponText = text("WeaponText", p.transform, "");
+		e.shieldText = text("ShieldText", p.transform, "");
+		e.wUpButton = button("WeaponUpButton", p.transform, "<", null);
+		e.wDownButton = button("WeaponDownButton", p.transform, ">", null);
+		e.sUpButton = button("ShieldUpButton", p.transform, "<", null);
+		e.sDownButton = button("ShieldDownButton", p.transform, ">", null);
+		e.helmetToggle = toggle("HelmetToggle", p.transform, false);
+		e.chestPlateToggle = toggle("ChestPlateToggle", p.transform, false);
+		e.heavyChestPlateToggle = toggle("HeavyChestPlateToggle", p.transform, false);
+		e.armPlateToggle = toggle("ArmPlateToggle", p.transform, false);
+		e.legPlateToggle = toggle("LegPlateToggle", p.transform, false);
+		button("EquipmentCloseButton", p.transform, "Close", () => p.SetActive(false));
+		return e;
 	}
 
 	// ---- custom battle ----

@@ -16,7 +16,7 @@ public class MultiplayerPanelButton : MonoBehaviour
 			foreach (MultiplayerPanelButton button in FindObjectsOfType<MultiplayerPanelButton>()) 
 			{
 				// Every such button must have its panel set, or the loop throws.
-				button.panel.SetActive (false);
+				if (button != this) button.panel.SetActive (false);
 			}
 
 			panel.SetActive (!panel.activeInHierarchy);

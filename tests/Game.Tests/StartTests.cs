@@ -30,7 +30,7 @@ public class StartTests
 	{
 		string data = TestHost.newDataFolder();
 		File.WriteAllText(Path.Combine(data, "PlayerPrefs.txt"), "cameraPosX\tf1.5\n");
-		TestHost.run(data, "LoadingScene");
+		TestHost.runIn(data, "LoadingScene");
 		Assert.Equal(1.5f, PlayerPrefs.GetFloat("cameraPosX"), 3);
 		Assert.Equal(3.91f, PlayerPrefs.GetFloat("cameraPosY"), 3);
 	}

@@ -16,13 +16,15 @@ public static class TestHost
 		return dir;
 	}
 
-	public static List<string> run(string dataPath, string scene, params string[] commands)
+	/// <summary>Starts in a scene with a data folder (kept between runs for saved settings).</summary>
+	public static List<string> runIn(string dataPath, string scene, params string[] commands)
 	{
 		return GameHost.run(dataPath, scene, commands);
 	}
 
+	/// <summary>Starts the game as a player does, in a fresh data folder.</summary>
 	public static List<string> run(params string[] commands)
 	{
-		return run(newDataFolder(), "LoadingScene", commands);
+		return runIn(newDataFolder(), "LoadingScene", commands);
 	}
 }
