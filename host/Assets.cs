@@ -1,12 +1,61 @@
 // Part of the host, which plays the Unity engine's part: prefabs, databases and every Resources path the
-// scripts load, built in code with blank art.
+// scripts load, built in code with blank art. Units come from one builder (unit) fed by a table (troops).
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
+using UnityEngine.UI;
 
 public static class Assets
 {
+	static Dictionary<string, object> cache = new Dictionary<string, object>();
+
+	/// <summary>One unit kind: its name, the AI class, its health and what it holds.</summary>
+	public class Troop
+	{
+		public string name;
+		public Type ai;
+		public float health = 100f;
+		public string hold = "sword"; // sword, mace, bow, crossbow, spear, none
+		public string description;
+	}
+
+	/// <summary>Every unit kind in the EnemyDatabase; blue id = 100 + index, red id = 200 + index.</summary>
+	public static readonly Troop[] troops =
+	{
+		new Troop { name = "Swordsman", ai = typeof(MeleeAI), description = "A light swordsman." },
+		new Troop { name = "Archer", ai = typeof(Distance_AI), hold = "bow", description = "Shoots arrows from afar." },
+		new Troop { name = "Crossbowman", ai = typeof(Distance_AI), hold = "crossbow", description = "Slow bolts that hit hard." },
+		new Troop { name = "SpearThrower", ai = typeof(SpearThrower_AI), hold = "spear", description = "Throws a spear, then fights." },
+		new Troop { name = "Peasant", ai = typeof(Unarmed_AI), hold = "none", description = "Fights with bare hands." },
+		new Troop { name = "Dummy", ai = typeof(Empty_AI), hold = "none", description = "Stands still; not counted." },
+		new Troop { name = "MaceHeavyArmored", ai = typeof(MeleeAI), hold = "mace", health = 150f, description = "Armoured, with a mace." },
+	};
+
 	public static void register()
 	{
+		cache.Clear();
+		Resources.register("CustomAssets/EnemyDatabase", enemyDatabase);
+		Resources.register("CustomAssets/ObjectDatabase", objectDatabase);
+		Resources.register("CustomAssets/WeaponDatabase", weaponDatabase);
+		Resources.register("CustomAssets/ArmorDatabase", armorDatabase);
+		Resources.register("Prefabs/TargetPoint", () => prop("TargetPoint", Vector3.one * 0.3f, false));
+		Resources.register("Materials/BlueShield_Material", () => material("BlueShield_Material"));
+		foreach (string name in new[] { "Equipment_None", "Equipment_Shield_None" })
+		{
+			Resources.register("UI/Equipment/" + name, () => sprite(name));
+		}
+		foreach (string[] paths in new[] { SoundEffectController.sword_sword_Effects, SoundEffectController.shield_arrow_Effects, SoundEffectController.arrow_Effects,
+			SoundEffectController.kill_Effects, SoundEffectController.slashWound_Effects, SoundEffectController.arrowImpact_Effects, SoundEffectController.crossbow_Effects,
+			SoundEffectController.stab_Effects, SoundEffectController.catapultpojectile_Metal_Effects, SoundEffectController.catapultpojectile_Impact_Effects,
+			SoundEffectController.catapult_Shot_Effects, SoundEffectController.hwacha_Shot_Effects, SoundEffectController.handCannon_Shot_Effects,
+			SoundEffectController.sword_wood_Effects, SoundEffectController.castle_Effects, SoundEffectController.tower_Effects })
+		{
+			foreach (string p in paths)
+			{
+				Resources.register(p, () => clip(p.Substring(p.LastIndexOf('/') + 1), 1f));
+			}
+		}
 	}
 
 	/// <summary>A blank audio clip of the given length.</summary>
@@ -14,5 +63,287 @@ public static class Assets
 	{
 		AudioClip c = AudioClip.Create(name, (int)(seconds * 44100), 1, 44100, false);
 		return c;
+	}
+
+	/// <summary>Built once per host start, outside the scene.</summary>
+	static T once<T>(string key, Func<T> make)
+	{
+		if (!cache.TryGetValue(key, out object o))
+		{
+			o = Engine.asset(make);
+			cache[key] = o;
+		}
+		return (T)o;
+	}
+
+	// ---- blank art ----
+
+	public static Mesh box(Vector3 size)
+	{
+		Vector3 h = size * 0.5f;
+		Vector3[] v = new Vector3[8];
+		for (int i = 0; i < 8; i++)
+		{
+			v[i] = new Vector3((i & 1) != 0 ? h.x : -h.x, (i & 2) != 0 ? h.y : -h.y, (i & 4) != 0 ? h.z : -h.z);
+		}
+		return new Mesh { vertices = v, triangles = new[] { 0, 2, 1, 1, 2, 3, 4, 5, 6, 5, 7, 6, 0, 1, 4, 1, 5, 4, 2, 6, 3, 3, 6, 7, 0, 4, 2, 2, 4, 6, 1, 3, 5, 3, 7, 5 } };
+	}
+
+	public static Material material(string name)
+	{
+		return new Material(Shader.Find("Standard")) { name = name };
+	}
+
+	public static Sprite sprite(string name)
+	{
+		Sprite s = Sprite.Create(new Texture2D(8, 8), new Rect(0, 0, 8, 8), new Vector2(0.5f, 0.5f));
+		s.name = name;
+		return s;
+	}
+
+	/// <summary>A blank box object with a mesh (and a box collider when solid).</summary>
+	public static GameObject prop(string name, Vector3 size, bool solid, Transform parent = null)
+	{
+		GameObject go = new GameObject(name, typeof(MeshFilter), typeof(MeshRenderer));
+		go.GetComponent<MeshFilter>().sharedMesh = box(size);
+		go.GetComponent<MeshRenderer>().sharedMaterials = new[] { material(name), material(name + "_2") };
+		if (solid)
+		{
+			go.AddComponent<BoxCollider>().size = size;
+		}
+		if (parent != null)
+		{
+			go.transform.SetParent(parent, false);
+		}
+		return go;
+	}
+
+	static GameObject child(string name, Transform parent, Vector3 localPosition)
+	{
+		GameObject go = new GameObject(name);
+		go.transform.SetParent(parent, false);
+		go.transform.localPosition = localPosition;
+		return go;
+	}
+
+	/// <summary>A held item: collider, and a rigidbody that follows its hand (FreezeAll, no gravity).</summary>
+	static void held(GameObject go)
+	{
+		Rigidbody rb = go.AddComponent<Rigidbody>();
+		rb.isKinematic = false;
+		rb.useGravity = false;
+		rb.constraints = RigidbodyConstraints.FreezeAll;
+	}
+
+	// ---- animation ----
+
+	static AnimationClip anim(string name, float length, string path, string property, float peak, params string[] events)
+	{
+		AnimationClip c = new AnimationClip { name = name, length = length };
+		if (path != null)
+		{
+			c.SetCurve(path, typeof(Transform), property, new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(length * 0.5f, peak), new Keyframe(length, 0f)));
+		}
+		foreach (string e in events)
+		{
+			c.AddEvent(new AnimationEvent { time = length * 0.8f, functionName = e });
+		}
+		return c;
+	}
+
+	const string armPath = "Hips/Spine/RightArm";
+
+	/// <summary>The swing carries the right arm (and what it holds) forward (-X, the models' front) by reach and back.</summary>
+	static RuntimeAnimatorController controller(string name, float reach, string shootEvent)
+	{
+		RuntimeAnimatorController c = new RuntimeAnimatorController { name = name };
+		AnimatorControllerLayer layer = c.AddLayer("Base", 1f);
+		layer.AddState("Reload", anim("Reload", 1f, null, null, 0f, "OnReloadingFinished")).AddCondition(AnimatorConditionMode.If, 0f, "IsReloading");
+		layer.AddState("Shoot", anim("Shoot", 0.6f, null, null, 0f, shootEvent)).AddCondition(AnimatorConditionMode.If, 0f, "IsShooting");
+		AnimatorState attack = layer.AddState("Attack1", anim("Attack1", 0.6f, armPath, "localPosition.x", -reach));
+		attack.AddCondition(AnimatorConditionMode.Equals, 1f, "IsAttacking");
+		attack.hasExitTime = true;
+		return c;
+	}
+
+	// ---- units ----
+
+	public static Unit.UnitType side(bool red)
+	{
+		return red ? Unit.UnitType.Red : Unit.UnitType.Blue;
+	}
+
+	/// <summary>
+	/// The one unit builder: a root on Character_MovementCollider with CharacterController, Animator, Unit,
+	/// HealthComponent, CharacterBodyParts (Hips, Spine, Head bones with colliders and kinematic rigidbodies),
+	/// EnemyAnimationHelper and the AI; the right hand holds what the troop holds. Faces -X (AI turns +90°).
+	/// </summary>
+	public static GameObject unit(Troop t, bool red)
+	{
+		GameObject root = new GameObject(t.name + (red ? "_Enemy" : "_Ally"));
+		root.layer = LayerMask.NameToLayer("Character_MovementCollider");
+		CharacterController cc = root.AddComponent<CharacterController>();
+		cc.center = new Vector3(0f, 1f, 0f);
+		cc.height = 2f;
+		cc.radius = 0.4f;
+		root.AddComponent<Animator>();
+		root.AddComponent<Unit>().unitType = side(red);
+		root.AddComponent<HealthComponent>().maxHealth = t.health;
+		CharacterBodyParts parts = root.AddComponent<CharacterBodyParts>();
+		GameObject hips = bone("Hips", root.transform, new Vector3(0f, 1f, 0f), new Vector3(0.4f, 0.4f, 0.4f));
+		GameObject spine = bone("Spine", hips.transform, new Vector3(0f, 0.45f, 0f), new Vector3(0.4f, 0.5f, 0.5f));
+		GameObject head = bone("Head", spine.transform, new Vector3(0f, 0.45f, 0f), new Vector3(0.3f, 0.3f, 0.3f));
+		child("Head_end", head.transform, new Vector3(0f, 0.15f, 0f));
+		GameObject arm = child("RightArm", spine.transform, new Vector3(0f, 0.2f, 0.35f));
+		GameObject hand = child("RightHand_end", arm.transform, new Vector3(0f, -0.2f, 0f));
+		GameObject leftArm = child("LeftArm", spine.transform, new Vector3(0f, 0.2f, -0.35f));
+		GameObject leftHand = child("LeftHand_end", leftArm.transform, new Vector3(0f, -0.2f, 0f));
+		parts.bodyParts = new[] { hips, spine, head }.Select(b => new CharacterBodyParts.BodyPart(b, child(b.name + "_Mesh", root.transform, Vector3.zero), b == head)).ToArray();
+		parts.rightHand = hand;
+		parts.leftHand = leftHand;
+		parts.middleBone = spine;
+		parts.bloodParticleSystemPrefab = once("Blood", () => new GameObject("BloodSplash", typeof(ParticleSystem), typeof(ParticleSystemRenderer)).GetComponent<ParticleSystem>());
+		parts.bloodParticleSystemMaterial = once("BloodMaterial", () => material("Blood"));
+		parts.onCreateCompleteRagdoll = new UnityEngine.Events.UnityEvent();
+		if (t.name.Contains("Armored"))
+		{
+			GameObject plate = prop("ChestPlate", new Vector3(0.45f, 0.55f, 0.55f), true, spine.transform);
+			plate.AddComponent<Armor>();
+			plate.layer = LayerMask.NameToLayer("Character_ArmatureCollider");
+		}
+
+		bool ranged = t.hold == "bow" || t.hold == "crossbow";
+		EnemyAnimationHelper helper = root.AddComponent<EnemyAnimationHelper>();
+		helper.layers = new[] { new CharacterAnimationHelper.AnimLayer("Base", new[] { WeaponType.ShortMeleeWeapon }, 2) };
+		helper.distanceEnemy = ranged;
+		helper.attacks = new CharacterAnimationHelper.ProceduralAttackData[0];
+		root.GetComponent<Animator>().runtimeAnimatorController = once("Controller", () => controller("Unit", 2f, "OnShoot"));
+
+		AI ai = (AI)root.AddComponent(t.ai);
+		ai.movementSpeed = 4f;
+		ai.followDistance = 15f;
+		ai.attackDistance = 2f;
+		weapon(t, ai, hand);
+		return root;
+	}
+
+	static GameObject bone(string name, Transform parent, Vector3 localPosition, Vector3 size)
+	{
+		GameObject b = child(name, parent, localPosition);
+		b.layer = LayerMask.NameToLayer("Character_ArmatureCollider");
+		b.AddComponent<BoxCollider>().size = size;
+		Rigidbody rb = b.AddComponent<Rigidbody>();
+		rb.isKinematic = true;
+		rb.useGravity = false;
+		return b;
+	}
+
+	/// <summary>Puts the troop's weapon in the hand and sets the AI's attack fields.</summary>
+	static void weapon(Troop t, AI ai, GameObject hand)
+	{
+		if (t.hold == "none")
+		{
+			return;
+		}
+		bool ranged = t.hold == "bow" || t.hold == "crossbow";
+		GameObject w = prop(t.hold, ranged ? new Vector3(0.1f, 0.8f, 0.1f) : new Vector3(0.1f, 1f, 0.1f), true, hand.transform);
+		held(w);
+		Weapon weapon = ranged ? w.AddComponent<DistanceWeapon>() : w.AddComponent<Weapon>();
+		weapon.defaultHoldPosition = new Vector3(0f, ranged ? 0f : 0.5f, 0f);
+		weapon.damage = t.hold == "mace" ? 60f : 50f;
+		weapon.cutEnemy = t.hold != "mace";
+		weapon.type = ranged ? (t.hold == "bow" ? WeaponType.Bow : WeaponType.Crossbow) : t.hold == "spear" ? WeaponType.Spear : WeaponType.ShortMeleeWeapon;
+		if (ai is MeleeAI melee)
+		{
+			melee.attackInterval = 1f;
+			melee.randomIntervalVariation = 0.1f;
+		}
+		if (ai is Distance_AI d)
+		{
+			DistanceWeapon dw = (DistanceWeapon)weapon;
+			dw.bulletSpawnPosition = child("BulletSpawn", w.transform, new Vector3(-0.3f, 0.3f, 0f));
+			dw.bulletPrefab = once("Projectile" + t.hold, () => projectile(t.hold == "bow" ? "Arrow" : "Bolt", t.hold == "bow" ? 40f : 60f));
+			d.crossbow = t.hold == "crossbow";
+			d.attackInterval = t.hold == "bow" ? 2f : 3f;
+			d.randomAttackInterval = 0.3f;
+			d.precision = 0.1f;
+			d.followDistance = 30f;
+		}
+	}
+
+	/// <summary>An arrow or bolt: a thin box that flies (gravity on) and hurts on its first hit.</summary>
+	public static GameObject projectile(string name, float damage)
+	{
+		GameObject p = prop(name, new Vector3(0.05f, 0.6f, 0.05f), true);
+		p.AddComponent<Rigidbody>();
+		Projectile pr = p.AddComponent<Projectile>();
+		pr.damage = damage;
+		pr.type = name == "Arrow" ? Projectile.ProjectileType.Bow : Projectile.ProjectileType.Crossbow;
+		return p;
+	}
+
+	// ---- databases ----
+
+	static EnemyDatabase enemyDatabase()
+	{
+		EnemyDatabase db = ScriptableObject.CreateInstance<EnemyDatabase>();
+		List<EnemyDatabase.EnemyDatabaseEnemy> list = new List<EnemyDatabase.EnemyDatabaseEnemy>();
+		for (int i = 0; i < troops.Length; i++)
+		{
+			foreach (bool red in new[] { false, true })
+			{
+				list.Add(new EnemyDatabase.EnemyDatabaseEnemy { prefab = unit(troops[i], red), icon = sprite(troops[i].name), id = (red ? 200 : 100) + i, description = troops[i].description, type = side(red) });
+			}
+		}
+		db.enemies = list.ToArray();
+		return db;
+	}
+
+	static ObjectDatabase objectDatabase()
+	{
+		ObjectDatabase db = ScriptableObject.CreateInstance<ObjectDatabase>();
+		db.objects = new ObjectDatabase.CustomObject[0];
+		return db;
+	}
+
+	static WeaponDatabase weaponDatabase()
+	{
+		WeaponDatabase db = ScriptableObject.CreateInstance<WeaponDatabase>();
+		db.weapons = new WeaponDatabase.Weapon[0];
+		db.shields = new WeaponDatabase.Shield[0];
+		return db;
+	}
+
+	static GameObjectDatabase armorDatabase()
+	{
+		GameObjectDatabase db = ScriptableObject.CreateInstance<GameObjectDatabase>();
+		db.objects = new[] { "Helmet", "ChestPlate", "HeavyChestPlate", "RightArmPlate", "LeftArmPlate", "RightLegPlate", "LeftLegPlate" }.Select(n =>
+		{
+			GameObject a = prop(n, new Vector3(0.3f, 0.3f, 0.3f), true);
+			a.AddComponent<Armor>();
+			return a;
+		}).ToArray();
+		return db;
+	}
+
+	// ---- environment ----
+
+	/// <summary>Fills RandomEnvironmentGenerator's prefab lists and materials.</summary>
+	public static void environment(RandomEnvironmentGenerator g)
+	{
+		EnvironmentObject[] objects = once("Environment", () => new[]
+		{
+			new EnvironmentObject(prop("Grass", new Vector3(0.1f, 0.3f, 0.1f), false), false, true, false, false, Vector3.one, Vector3.one, EnvironmentObject.EnvironmentObjectType.Grass),
+			new EnvironmentObject(prop("SmallStone", new Vector3(0.4f, 0.3f, 0.4f), false), false, true, false, false, Vector3.one, Vector3.one, EnvironmentObject.EnvironmentObjectType.SmallStone),
+			new EnvironmentObject(prop("Tree", new Vector3(0.01f, 0.06f, 0.01f), false), false, true, false, true, Vector3.one * 0.8f, Vector3.one * 1.2f, EnvironmentObject.EnvironmentObjectType.Tree),
+		});
+		g.environmentObjects = objects;
+		g.desertObjectReplacement = objects;
+		g.redKingdomObjectReplacement = objects;
+		g.grasslandTerrainMaterial = g.desertTerrainMaterial = g.snowTerrainMaterial = g.redKingdomTerrainMaterial = material("Terrain");
+		g.grasslandGrassMaterial = g.desertGrassMaterial = g.snowGrassMaterial = g.redKingdomGrassMaterial = g.snowTreeMaterial = material("Grass");
+		g.rainPrefab = once("Rain", () => new GameObject("Rain", typeof(ParticleSystem)));
+		g.snowPrefab = once("Snow", () => new GameObject("Snow", typeof(ParticleSystem)));
+		g.sandStormPrefab = g.dustPrefab = g.rainPrefab;
 	}
 }

@@ -4,6 +4,7 @@ using System;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
+using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 
 public static class Scenes
@@ -118,6 +119,43 @@ public static class Scenes
 		button("CustomBattleButton", modes.transform, "Custom Battle", menu.customBattle);
 		button("QuitButton", c, "Quit", menu.closeGame);
 		menu.equipmentPanel = panel("EquipmentPanel", c);
+
+		// J6: a background battle around the look point; J14: level bundles.
+		MainMenuEnvironment env = obj("MainMenuEnvironment", null, typeof(MainMenuEnvironment)).GetComponent<MainMenuEnvironment>();
+		env.environmentGenerator = generator();
+		env.unitManager = obj("UnitManager", null, typeof(UnitManager)).GetComponent<UnitManager>();
+		env.environmentLookPoint = obj("EnvironmentLookPoint", null);
+		env.environmentLookPoint.transform.position = new Vector3(150f, 0f, 150f);
+		LevelBundlesPanel bundles = panel("LevelBundlesPanel", c).AddComponent<LevelBundlesPanel>();
+		bundles.scrollView = ui("BundleScrollView", bundles.transform, typeof(ScrollRect)).GetComponent<ScrollRect>();
+		bundles.scrollViewContent = ui("Content", bundles.scrollView.transform).GetComponent<RectTransform>();
+		bundles.notExpandedSprite = Assets.sprite("NotExpanded");
+		bundles.expandedSprite = Assets.sprite("Expanded");
+		bundles.targetPrefab = Resources.Load<GameObject>("Prefabs/TargetPoint");
+		bundles.bundlePrefab = Engine.asset(() =>
+		{
+			LevelBundlePrefab row = ui("BundleRow", null, typeof(LevelBundlePrefab)).GetComponent<LevelBundlePrefab>();
+			row.GetComponent<RectTransform>().sizeDelta = new Vector2(400f, 40f);
+			row.nameText = text("BundleName", row.transform, "");
+			row.authorText = text("BundleAuthor", row.transform, "");
+			row.expandButton = button("ExpandButton", row.transform, "+", null);
+			return row.gameObject;
+		});
+		bundles.bundleLevelPrefab = Engine.asset(() =>
+		{
+			GameObject row = ui("LevelRow", null);
+			row.GetComponent<RectTransform>().sizeDelta = new Vector2(400f, 30f);
+			button("LevelButton", row.transform, "", null);
+			return row;
+		});
+	}
+
+	/// <summary>A RandomEnvironmentGenerator named as the scenes' field names it.</summary>
+	static RandomEnvironmentGenerator generator()
+	{
+		RandomEnvironmentGenerator g = obj("RandomEnvironmentGenerator", null, typeof(RandomEnvironmentGenerator)).GetComponent<RandomEnvironmentGenerator>();
+		Assets.environment(g);
+		return g;
 	}
 
 	// ---- custom battle ----
@@ -128,6 +166,53 @@ public static class Scenes
 
 	static void customBattleRuntime()
 	{
+		Camera cam = camera("Main Camera", new Vector3(150f, 20f, 130f), new Vector3(30f, 0f, 0f));
+		TimeController time = obj("TimeController", null, typeof(TimeController)).GetComponent<TimeController>();
+		UnitManager units = obj("UnitManager", null, typeof(UnitManager)).GetComponent<UnitManager>();
+		Transform c = canvas();
+		GameStatePanel state = panel("GameStatePanel", c).AddComponent<GameStatePanel>();
+		state.blueAmountText = text("BlueAmountText", state.transform, "");
+		state.redAmountText = text("RedAmountText", state.transform, "");
+
+		PauseMenu pause = obj("PauseMenu", c, typeof(PauseMenu)).GetComponent<PauseMenu>();
+		pause.backGroundPanel = panel("PauseMenuPanel", pause.transform).GetComponent<Image>();
+		pause.continueButton = button("ContinueButton", pause.backGroundPanel.transform, "Continue", null);
+		pause.spectateButton = button("SpectateButton", pause.backGroundPanel.transform, "Spectate", null);
+		pause.retryButton = button("RetryButton", pause.backGroundPanel.transform, "Retry", null);
+		pause.backToMenuButton = button("BackToMenuButton", pause.backGroundPanel.transform, "Back to menu", null);
+		pause.SpectateHUDPrefab = Engine.asset(() =>
+		{
+			SpectateHUD hud = ui("SpectateHUD", null, typeof(SpectateHUD)).GetComponent<SpectateHUD>();
+			hud.toolbar = panel("Toolbar", hud.transform);
+			hud.pauseContinueButton = button("PauseContinueButton", hud.toolbar.transform, "Pause", null);
+			hud.timeScaleSlider = ui("TimeScaleSlider", hud.toolbar.transform, typeof(Slider)).GetComponent<Slider>();
+			hud.timeScaleSlider.value = 1f;
+			hud.timeScaleText = text("TimeScaleText", hud.toolbar.transform, "");
+			hud.screenshotButton = button("ScreenshotButton", hud.toolbar.transform, "Screenshot", null);
+			return hud.gameObject;
+		});
+
+		EndGamePanel end = ui("EndGamePanel", null, typeof(EndGamePanel)).GetComponent<EndGamePanel>();
+		end.unitManager = units;
+		end.timeController = time;
+		end.pauseMenu = pause;
+		end.background = panel("EndGameBackground", end.transform).GetComponent<Image>();
+		end.resultText = text("ResultText", end.background.transform, "");
+		end.backgroundPauseMenu = panel("EndGameMenu", end.transform).GetComponent<Image>();
+		button("BackToMenuButton", end.backgroundPauseMenu.transform, "Back to menu", () => SceneManager.LoadScene("MainMenu"));
+		button("ReturnToEditorButton", end.backgroundPauseMenu.transform, "Return to editor", end.loadCustomBattleEditor);
+		end.redWinColor = Color.red;
+		end.blueWinColor = Color.blue;
+		end.goodColor = Color.green;
+
+		CustomBattleStartCanvas start = ui("CustomBattleStartCanvas", c, typeof(CustomBattleStartCanvas)).GetComponent<CustomBattleStartCanvas>();
+		start.environmentGenerator = generator();
+		start.timeController = time;
+		start.pauseMenu = pause;
+		start.endGamePanel = end;
+		start.sceneCamera = cam;
+		start.unitManager = units;
+		button("StartButton", start.transform, "Start", start.startGame);
 	}
 
 	// ---- campaign ----

@@ -45,7 +45,7 @@ public class LevelBundlesPanel : MonoBehaviour
 		expanded = new List<bool> ();
 
 		// The folder is created on first run so the listing below always has a directory to read.
-		string path = Application.dataPath + "\\LevelBundles";
+		string path = Application.dataPath + "/LevelBundles";
 
 		if (!Directory.Exists (path)) 
 		{

@@ -632,6 +632,10 @@ namespace UnityEngine
 
 		public void SetParent(Transform p, bool worldPositionStays)
 		{
+			if (p != null && p.IsChildOf(this))
+			{
+				return; // a hierarchy cannot hold a cycle: the parent stays
+			}
 			Vector3 pos = position;
 			Quaternion rot = rotation;
 			Vector3 scale = lossyScale;

@@ -1,0 +1,79 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Xml.Serialization;
+using UnityEngine;
+using Xunit;
+
+/// <summary>Battles through the player's way in: a level bundle in the MainMenu, then CustomBattleRuntime.</summary>
+public class BattleTests
+{
+	/// <summary>Troop ids as Assets.troops lists them: blue 100 + index, red 200 + index.</summary>
+	public static int id(string troop, bool red)
+	{
+		return (red ? 200 : 100) + Array.FindIndex(Assets.troops, t => t.name == troop);
+	}
+
+	public static CustomBattleData.CustomBattleObject at(int id, float x, float z)
+	{
+		return new CustomBattleData.CustomBattleObject(id, new SerializableVector3(x, 0, z), new SerializableVector3(0, 0, 0));
+	}
+
+	/// <summary>A flat, bare level in mode 0 with the given objects, camera above the middle.</summary>
+	public static CustomBattleData level(params CustomBattleData.CustomBattleObject[] objects)
+	{
+		CustomBattleData data = new CustomBattleData("Test", "", DateTime.Now, true, false, 0, objects, new CustomBattleData.CustomTerrainData(true, false, false, false, 1, CustomBattleData.CustomTerrainData.TerrainType.Grassland, false));
+		data.cameraPosition = new Vector3(150, 20, 130);
+		data.cameraRotation = Quaternion.identity;
+		return data;
+	}
+
+	/// <summary>Writes a bundle file into dataPath/LevelBundles and returns the data folder.</summary>
+	public static string bundle(string name, params CustomBattleData[] levels)
+	{
+		string data = TestHost.newDataFolder();
+		Directory.CreateDirectory(Path.Combine(data, "LevelBundles"));
+		LevelBundle b = new LevelBundle(name, "Tester", "1.0", "", levels.Select((l, i) => new LevelBundle.Level("Level " + (i + 1), l)).ToArray());
+		using (StreamWriter w = new StreamWriter(Path.Combine(data, "LevelBundles", name + ".xml")))
+		{
+			new XmlSerializer(typeof(LevelBundle)).Serialize(w, b);
+		}
+		return data;
+	}
+
+	/// <summary>Opens the first bundle's first level and presses start, then runs the given commands.</summary>
+	public static List<string> play(string data, params string[] commands)
+	{
+		return TestHost.run(data, "LoadingScene", new[] { "frames 3", "click ExpandButton", "show", "click LevelButton", "frames 3", "click StartButton" }.Concat(commands).ToArray());
+	}
+
+	[Fact]
+	public void bundleIsListedAndItsLevelStartsABattle()
+	{
+		string data = bundle("Skirmish", level(at(id("Swordsman", false), 150, 150), at(id("Swordsman", true), 153, 150)));
+		File.WriteAllText(Path.Combine(data, "LevelBundles", "broken.xml"), "<LevelBundle><levels>");
+		var lines = play(data, "world", "frames 600", "show");
+		Assert.Contains(lines, l => l.EndsWith("BundleName [Text] \"Skirmish\""));
+		Assert.Contains(lines, l => l.EndsWith("BundleAuthor [Text] \"Tester\""));
+		Assert.Contains("scene: CustomBattleRuntime", lines);
+		Assert.Contains(lines, l => l.Contains("ReturnToEditorButton [Button, disabled]"));
+		Assert.Contains(lines, l => l.StartsWith("  Swordsman_Ally(Clone)"));
+	}
+
+	[Fact]
+	public void meleeAgainstRangedBattleEndsWithAWinner()
+	{
+		var objects = new List<CustomBattleData.CustomBattleObject>();
+		for (int i = 0; i < 3; i++)
+		{
+			objects.Add(at(id("Swordsman", false), 145 + 2 * i, 140));
+			objects.Add(at(id("Archer", true), 145 + 2 * i, 160));
+		}
+		var lines = play(bundle("Field", level(objects.ToArray())), "frames 60", "show", "frames 2400", "show", "world");
+		int firstShow = lines.IndexOf("scene: CustomBattleRuntime");
+		Assert.Contains(lines.Skip(firstShow), l => l.EndsWith("BlueAmountText [Text] \"3\""));
+		Assert.Contains(lines, l => l.Contains("ResultText [Text] \"Red guys won!\"") || l.Contains("ResultText [Text] \"Blue guys won!\""));
+		Assert.Contains(lines, l => l.EndsWith("AmountText [Text] \"0\""));
+	}
+}
