@@ -77,3 +77,18 @@ public class BattleTests
 		Assert.Contains(lines, l => l.EndsWith("AmountText [Text] \"0\""));
 	}
 }
+
+public class MenuBattleTests
+{
+	[Fact]
+	public void menuSpawnsUnitsThatFightAndDie()
+	{
+		var lines = TestHost.run(TestHost.newDataFolder(), "LoadingScene", "frames 10", "world", "wait 40", "world");
+		int second = lines.LastIndexOf("  EnvironmentLookPoint (150.0, 0.0, 150.0)");
+		var first = lines.Take(second).Where(l => l.Contains("Swordsman_")).ToList();
+		var later = lines.Skip(second).Where(l => l.Contains("Swordsman_")).ToList();
+		Assert.Equal(2, first.Count(l => l.Contains(" health 100")));
+		Assert.True(later.Count >= 8);
+		Assert.Contains(later, l => !l.Contains(" health "));
+	}
+}
