@@ -18,7 +18,12 @@ public static class Assets
 		public float health = 100f;
 		public string hold = "sword"; // sword, mace, bow, crossbow, spear, none
 		public string description;
+		public Type extra; // a rider's script (it has no AI and no CharacterController)
+		public Troop rider; // a mount's rider
 	}
+
+	static readonly Troop horseRider = new Troop { name = "HorseRider", extra = typeof(Rider_AI) };
+	static readonly Troop elephantArcher = new Troop { name = "ElephantArcher", extra = typeof(Distance_ElephantRider_AI), hold = "bow" };
 
 	/// <summary>Every unit kind in the EnemyDatabase; blue id = 100 + index, red id = 200 + index.</summary>
 	public static readonly Troop[] troops =
@@ -30,6 +35,8 @@ public static class Assets
 		new Troop { name = "Peasant", ai = typeof(Unarmed_AI), hold = "none", description = "Fights with bare hands." },
 		new Troop { name = "Dummy", ai = typeof(Empty_AI), hold = "none", description = "Stands still; not counted." },
 		new Troop { name = "MaceHeavyArmored", ai = typeof(MeleeAI), hold = "mace", health = 150f, description = "Armoured, with a mace." },
+		new Troop { name = "Horseman", ai = typeof(Horse_AI), hold = "none", health = 200f, rider = horseRider, description = "A rider who strikes from the side." },
+		new Troop { name = "Elephant", ai = typeof(Elephant_AI), hold = "none", health = 600f, rider = elephantArcher, description = "Tramples; its rider shoots." },
 	};
 
 	public static void register()
@@ -182,10 +189,13 @@ public static class Assets
 	{
 		GameObject root = new GameObject(t.name + (red ? "_Enemy" : "_Ally"));
 		root.layer = LayerMask.NameToLayer("Character_MovementCollider");
-		CharacterController cc = root.AddComponent<CharacterController>();
-		cc.center = new Vector3(0f, 1f, 0f);
-		cc.height = 2f;
-		cc.radius = 0.4f;
+		if (t.extra == null)
+		{
+			CharacterController cc = root.AddComponent<CharacterController>();
+			cc.center = new Vector3(0f, 1f, 0f);
+			cc.height = 2f;
+			cc.radius = t.rider != null ? 0.8f : 0.4f;
+		}
 		root.AddComponent<Animator>();
 		root.AddComponent<Unit>().unitType = side(red);
 		root.AddComponent<HealthComponent>().maxHealth = t.health;
@@ -212,6 +222,11 @@ public static class Assets
 			plate.layer = LayerMask.NameToLayer("Character_ArmatureCollider");
 		}
 
+		if (t.ai == typeof(Elephant_AI))
+		{
+			hips.GetComponent<BoxCollider>().size = new Vector3(4.4f, 1.6f, 4.4f);
+			hips.AddComponent<ElephantBodyPart>();
+		}
 		bool ranged = t.hold == "bow" || t.hold == "crossbow";
 		EnemyAnimationHelper helper = root.AddComponent<EnemyAnimationHelper>();
 		helper.layers = new[] { new CharacterAnimationHelper.AnimLayer("Base", new[] { WeaponType.ShortMeleeWeapon }, 2) };
@@ -219,11 +234,29 @@ public static class Assets
 		helper.attacks = new CharacterAnimationHelper.ProceduralAttackData[0];
 		root.GetComponent<Animator>().runtimeAnimatorController = once("Controller", () => controller("Unit", 2f, "OnShoot"));
 
+		weapon(t, t.extra != null ? root.AddComponent(t.extra) : null, hand);
+		if (t.ai == null)
+		{
+			return root;
+		}
 		AI ai = (AI)root.AddComponent(t.ai);
 		ai.movementSpeed = 4f;
 		ai.followDistance = 15f;
 		ai.attackDistance = 2f;
 		weapon(t, ai, hand);
+		if (ai is Horse_AI horse)
+		{
+			horse.riderPrefab = unit(t.rider, red);
+			horse.riderSpawnPos = child("RiderSpawnPos", root.transform, new Vector3(0f, 1f, 0f));
+			horse.riderRotation = new Vector3(0f, -45f, 0f);
+		}
+		if (ai is Elephant_AI elephant)
+		{
+			elephant.riderPrefab = unit(t.rider, red);
+			elephant.riderSpawnPos = child("RiderSpawnPos", root.transform, new Vector3(0f, 1.8f, 0f));
+			elephant.spearPositions = new GameObject[0];
+			elephant.attackDistance = 1.5f;
+		}
 		return root;
 	}
 
@@ -239,9 +272,9 @@ public static class Assets
 	}
 
 	/// <summary>Puts the troop's weapon in the hand and sets the AI's attack fields.</summary>
-	static void weapon(Troop t, AI ai, GameObject hand)
+	static void weapon(Troop t, Component ai, GameObject hand)
 	{
-		if (t.hold == "none")
+		if (t.hold == "none" || ai == null)
 		{
 			return;
 		}
@@ -249,7 +282,7 @@ public static class Assets
 		GameObject w = prop(t.hold, ranged ? new Vector3(0.1f, 0.8f, 0.1f) : new Vector3(0.1f, 1f, 0.1f), true, hand.transform);
 		held(w);
 		Weapon weapon = ranged ? w.AddComponent<DistanceWeapon>() : w.AddComponent<Weapon>();
-		weapon.defaultHoldPosition = new Vector3(0f, ranged ? 0f : 0.5f, 0f);
+		weapon.defaultHoldPosition = new Vector3(0f, ranged ? 0f : t.extra != null ? -0.5f : 0.5f, 0f);
 		weapon.damage = t.hold == "mace" ? 60f : 50f;
 		weapon.cutEnemy = t.hold != "mace";
 		weapon.type = ranged ? (t.hold == "bow" ? WeaponType.Bow : WeaponType.Crossbow) : t.hold == "spear" ? WeaponType.Spear : WeaponType.ShortMeleeWeapon;
@@ -268,6 +301,14 @@ public static class Assets
 			d.randomAttackInterval = 0.3f;
 			d.precision = 0.1f;
 			d.followDistance = 30f;
+		}
+		if (ai is Distance_ElephantRider_AI r)
+		{
+			DistanceWeapon dw = (DistanceWeapon)weapon;
+			dw.bulletSpawnPosition = child("BulletSpawn", w.transform, new Vector3(-0.3f, 0.3f, 0f));
+			dw.bulletPrefab = once("ProjectileArrow", () => projectile("Arrow", 40f));
+			r.attackInterval = 2f;
+			r.precision = 0.1f;
 		}
 	}
 

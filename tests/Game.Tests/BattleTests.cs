@@ -92,3 +92,17 @@ public class MenuBattleTests
 		Assert.Contains(later, l => !l.Contains(" health "));
 	}
 }
+
+public class MountedTests
+{
+	[Fact]
+	public void horseRiderAndElephantDealDamage()
+	{
+		var horse = BattleTests.play(BattleTests.bundle("Horse", BattleTests.level(BattleTests.at(BattleTests.id("Horseman", false), 150, 140), BattleTests.at(BattleTests.id("Dummy", true), 150, 147))), "frames 600", "world");
+		Assert.Contains(horse, l => l.StartsWith("  HorseRider_Ally(Clone)"));
+		Assert.Contains(horse, l => l.StartsWith("  Dummy_Enemy(Clone)") && !l.Contains(" health 100"));
+		var elephant = BattleTests.play(BattleTests.bundle("Elephant", BattleTests.level(BattleTests.at(BattleTests.id("Elephant", false), 150, 140), BattleTests.at(BattleTests.id("Dummy", true), 150, 150))), "frames 600", "world");
+		Assert.Contains(elephant, l => l.StartsWith("  ElephantArcher_Ally(Clone)"));
+		Assert.Contains(elephant, l => l.StartsWith("  Dummy_Enemy(Clone)") && !l.Contains(" health 100"));
+	}
+}
