@@ -236,7 +236,7 @@ public class GameHost
 		while (!ended && (Time.timeScale > 0f ? Time.time - start : Time.realtimeSinceStartup - startReal) < seconds - 1e-4f)
 		{
 			frames(1);
-			if (Time.realtimeSinceStartup - startReal > seconds * 100f + 10f)
+			if (Time.realtimeSinceStartup - startReal > seconds * 20f + 1f)
 			{
 				break;
 			}
