@@ -1,6 +1,7 @@
 // Part of the host, which plays the Unity engine's part: one builder per scene name, in build order.
 // Each builder makes only the objects the scripts find by name or tag and the serialized fields they read.
 using System;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
@@ -257,8 +258,64 @@ public static class Scenes
 
 	// ---- campaign ----
 
+	/// <summary>The campaign levels: name, description, and the weapon and shield (by prefab name) the player takes in.</summary>
+	static readonly string[][] campaignLevels =
+	{
+		new[] { "The Gate", "Take the key from the guards and pass the wall.", "Long Sword", "Shield" },
+		new[] { "The Archers", "Archers hold the field before the wall. Find the key carrier.", "Spear", "Shield" },
+		new[] { "The Last Stand", "No more walls: reach the marker alive.", "Axe", null },
+	};
+
+	static GameObject campaignGear(string name, bool shield)
+	{
+		WeaponDatabase db = Resources.Load<WeaponDatabase>("CustomAssets/WeaponDatabase");
+		if (db == null || name == null)
+		{
+			return null;
+		}
+		return shield ? db.shields.Select(s => s.prefab).FirstOrDefault(p => p != null && p.name == name) : db.weapons.Select(w => w.prefab).FirstOrDefault(p => p != null && p.name == name);
+	}
+
+	/// <summary>The map: a flag node per level in a row along x (4 m apart), seen by the panning camera.</summary>
 	static void campaignLevelSelection()
 	{
+		Camera cam = camera("Main Camera", new Vector3(0f, 4f, -12f), new Vector3(10f, 0f, 0f));
+		CampaignLevelSelectionCamera pan = cam.gameObject.AddComponent<CampaignLevelSelectionCamera>();
+		pan.minPos = new Vector3(-4f, 0f, 0f);
+		pan.maxPos = new Vector3(4f * campaignLevels.Length, 0f, 0f);
+		CampaignLevelSelection selection = obj("CampaignLevelSelection", null, typeof(CampaignLevelSelection)).GetComponent<CampaignLevelSelection>();
+		selection.lockedMaterial = new Material(Shader.Find("Standard")) { name = "Locked" };
+		selection.unlockedMaterial = new Material(Shader.Find("Standard")) { name = "Unlocked" };
+		selection.currentMaterial = new Material(Shader.Find("Standard")) { name = "Current" };
+		for (int i = 0; i < campaignLevels.Length; i++)
+		{
+			CampaignLevelNode node = obj("LevelNode_" + (i + 1), null, typeof(BoxCollider), typeof(CampaignLevelNode)).GetComponent<CampaignLevelNode>();
+			node.transform.position = new Vector3(4f * i - 4f, 0f, 0f);
+			node.GetComponent<BoxCollider>().size = new Vector3(1.5f, 3f, 0.5f);
+			node.GetComponent<BoxCollider>().center = new Vector3(0f, 1.5f, 0f);
+			obj("Flag", node.transform, typeof(SkinnedMeshRenderer), typeof(Cloth)).transform.localPosition = new Vector3(0.5f, 2.5f, 0f);
+			node.levelIndex = i;
+			node.levelName = campaignLevels[i][0];
+			node.levelDescription = campaignLevels[i][1];
+			node.levelIcon = Sprite.Create(new Texture2D(64, 64), new Rect(0f, 0f, 64f, 64f), Vector2.zero);
+			node.weaponPrefab = campaignGear(campaignLevels[i][2], false);
+			node.shieldPrefab = campaignGear(campaignLevels[i][3], true);
+		}
+		Transform c = canvas();
+		CampaignLevelPreviewScreen preview = ui("CampaignLevelPreviewScreen", c, typeof(CampaignLevelPreviewScreen)).GetComponent<CampaignLevelPreviewScreen>();
+		selection.previewScreen = preview;
+		preview.backgroundImage = ui("LevelIcon", preview.transform, typeof(Image)).GetComponent<Image>();
+		preview.chapterText = text("ChapterText", preview.transform, "");
+		preview.levelNameText = text("LevelNameText", preview.transform, "");
+		preview.levelDescriptionText = text("LevelDescriptionText", preview.transform, "");
+		preview.playButton = button("PlayButton", preview.transform, "Play", null);
+		button("PreviewCloseButton", preview.transform, "Close", preview.Hide);
+		preview.backToMenuButton = button("BackToMenuButton", preview.transform, "Back to menu", null);
+		preview.backToMenuButton.gameObject.AddComponent<SceneLoadButton>().sceneName = "MainMenu";
+		for (int i = 0; i < preview.transform.childCount - 1; i++)
+		{
+			preview.transform.GetChild(i).gameObject.SetActive(false);
+		}
 	}
 
 	static void campaignLevel(int level)
