@@ -318,8 +318,57 @@ public static class Scenes
 		}
 	}
 
+	/// <summary>A door leaf on its hinge at x (on the wall), swung open by its own legacy Animation clip.</summary>
+	static Animation campaignDoor(string name, Transform wall, float x, float openAngle)
+	{
+		GameObject hinge = obj(name, wall, typeof(Animation));
+		hinge.transform.localPosition = new Vector3(x, 0f, 0f);
+		Assets.block("Leaf", hinge.transform, new Vector3(x < 0f ? 1f : -1f, 2f, 0f), new Vector3(2f, 4f, 0.3f));
+		AnimationClip clip = new AnimationClip { name = name + "Open", length = 2f };
+		clip.SetCurve("Leaf", typeof(Transform), "localEulerAngles.y", new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(2f, openAngle)));
+		Animation a = hinge.GetComponent<Animation>();
+		a.playAutomatically = false;
+		a.clip = clip;
+		a.AddClip(clip, clip.name);
+		return a;
+	}
+
+	/// <summary>A level: the player starts at z = -30, red units hold the field before the wall (z = 10), the
+	/// target is behind it at z = 25. The last level has no doors and no key.</summary>
 	static void campaignLevel(int level)
 	{
+		bool last = level == campaignLevels.Length;
+		GameObject terrain = obj("TerrainPlane", null, typeof(MeshFilter), typeof(MeshRenderer), typeof(BoxCollider));
+		terrain.layer = LayerMask.NameToLayer("TerrainPlane");
+		terrain.GetComponent<BoxCollider>().center = new Vector3(0f, -0.5f, 0f);
+		terrain.GetComponent<BoxCollider>().size = new Vector3(300f, 1f, 300f);
+		obj("TargetMarker", null, typeof(MeshRenderer)).transform.position = new Vector3(0f, 0f, 25f);
+		CampaignController controller = obj("CampaignController", null, typeof(CampaignController)).GetComponent<CampaignController>();
+		controller.lastLevel = last;
+		controller.terrainType = (CustomBattleData.CustomTerrainData.TerrainType)(level - 1);
+		if (!last)
+		{
+			controller.campaignWall = obj("CampaignWall", null);
+			controller.campaignWall.transform.position = new Vector3(0f, 0f, Assets.campaignWallZ);
+			controller.door1Animation = campaignDoor("Door1", controller.campaignWall.transform, -2f, -85f);
+			controller.door2Animation = campaignDoor("Door2", controller.campaignWall.transform, 2f, 85f);
+		}
+	}
+
+	/// <summary>The campaign's end panel: result, and retry (child 0), next level and menu buttons.</summary>
+	static CampaignEndGamePanel campaignEndGamePanel(Transform c)
+	{
+		CampaignEndGamePanel end = ui("EndGamePanel", c, typeof(CampaignEndGamePanel)).GetComponent<CampaignEndGamePanel>();
+		end.background = panel("ResultBackground", end.transform).GetComponent<Image>();
+		end.resultText = text("ResultText", end.background.transform, "");
+		end.backgroundPauseMenu = panel("EndGameMenu", end.transform).GetComponent<Image>();
+		button("RetryButton", end.backgroundPauseMenu.transform, "Retry", null);
+		end.nextLevelButton = button("NextLevelButton", end.backgroundPauseMenu.transform, "Next level", null);
+		button("MenuButton", end.backgroundPauseMenu.transform, "Back to menu", null).gameObject.AddComponent<SceneLoadButton>().sceneName = "MainMenu";
+		end.redWinColor = Color.red;
+		end.blueWinColor = Color.blue;
+		end.goodColor = Color.green;
+		return end;
 	}
 
 	// ---- endless arena ----
