@@ -354,7 +354,26 @@ public static class Scenes
 			controller.door1Animation = campaignDoor("Door1", controller.campaignWall.transform, -2f, -85f);
 			controller.door2Animation = campaignDoor("Door2", controller.campaignWall.transform, 2f, 85f);
 		}
+		controller.environmentGenerator = obj("RandomEnvironmentGenerator", null, typeof(RandomEnvironmentGenerator)).GetComponent<RandomEnvironmentGenerator>();
+		UnitManager units = obj("UnitManager", null, typeof(UnitManager)).GetComponent<UnitManager>();
+		EnemyDatabase.EnemyDatabaseEnemy[] red = Resources.Load<EnemyDatabase>("CustomAssets/EnemyDatabase").getRedUnits();
+		for (int i = 0; i < campaignTroops[level - 1].Length; i++)
+		{
+			GameObject prefab = (red.FirstOrDefault(e => e.prefab.name.StartsWith(campaignTroops[level - 1][i])) ?? red[0]).prefab;
+			UnityEngine.Object.Instantiate(prefab, new Vector3(4f * i - 2f * (campaignTroops[level - 1].Length - 1), 0f, -8f + 6f * (i % 2)), Quaternion.identity).name = prefab.name;
+		}
+		GameObject player = (GameObject)UnityEngine.Object.Instantiate(Resources.Load("Prefabs/Character"), new Vector3(0f, 0f, -30f), Quaternion.Euler(0f, 90f, 0f));
+		player.name = "Character";
+		Transform c = battleUI();
+		CampaignEndGamePanel end = campaignEndGamePanel(c);
+		controller.endGamePanel = end;
+		end.unitManager = units;
+		end.timeController = GameObject.Find("TimeController").GetComponent<TimeController>();
+		end.pauseMenu = c.GetComponentInChildren<PauseMenu>();
 	}
+
+	/// <summary>The red troops of each level, by the prefab names of the enemy database.</summary>
+	static readonly string[][] campaignTroops = { new[] { "Swordsman", "Swordsman" }, new[] { "Swordsman", "Archer", "Archer" }, new[] { "Swordsman", "Swordsman", "Swordsman" } };
 
 	/// <summary>The campaign's end panel: result, and retry (child 0), next level and menu buttons.</summary>
 	static CampaignEndGamePanel campaignEndGamePanel(Transform c)
