@@ -357,10 +357,11 @@ public static class Scenes
 		controller.environmentGenerator = obj("RandomEnvironmentGenerator", null, typeof(RandomEnvironmentGenerator)).GetComponent<RandomEnvironmentGenerator>();
 		UnitManager units = obj("UnitManager", null, typeof(UnitManager)).GetComponent<UnitManager>();
 		EnemyDatabase.EnemyDatabaseEnemy[] red = Resources.Load<EnemyDatabase>("CustomAssets/EnemyDatabase").getRedUnits();
-		for (int i = 0; i < campaignTroops[level - 1].Length; i++)
+		foreach (string troop in campaignTroops[level - 1])
 		{
-			GameObject prefab = (red.FirstOrDefault(e => e.prefab.name.StartsWith(campaignTroops[level - 1][i])) ?? red[0]).prefab;
-			UnityEngine.Object.Instantiate(prefab, new Vector3(4f * i - 2f * (campaignTroops[level - 1].Length - 1), 0f, -8f + 6f * (i % 2)), Quaternion.identity).name = prefab.name;
+			string[] t = troop.Split(' ');
+			GameObject prefab = (red.FirstOrDefault(e => e.prefab.name.StartsWith(t[0])) ?? red[0]).prefab;
+			UnityEngine.Object.Instantiate(prefab, new Vector3(float.Parse(t[1]), 0f, float.Parse(t[2])), Quaternion.identity).name = prefab.name;
 		}
 		GameObject player = (GameObject)UnityEngine.Object.Instantiate(Resources.Load("Prefabs/Character"), new Vector3(0f, 0f, -30f), Quaternion.Euler(0f, 90f, 0f));
 		player.name = "Character";
@@ -372,8 +373,14 @@ public static class Scenes
 		end.pauseMenu = c.GetComponentInChildren<PauseMenu>();
 	}
 
-	/// <summary>The red troops of each level, by the prefab names of the enemy database.</summary>
-	static readonly string[][] campaignTroops = { new[] { "Swordsman", "Swordsman" }, new[] { "Swordsman", "Archer", "Archer" }, new[] { "Swordsman", "Swordsman", "Swordsman" } };
+	/// <summary>The red troops of each level: prefab name (of the enemy database) and place x z. Guards stand 12 m
+	/// apart on the way to the gate, so the player meets them one at a time.</summary>
+	static readonly string[][] campaignTroops =
+	{
+		new[] { "Swordsman 0 -8", "Swordsman 0 4" },
+		new[] { "Swordsman 0 -8", "Archer -3 4", "Archer 3 4" },
+		new[] { "Swordsman 0 -8", "Swordsman 0 4", "Swordsman 0 16" },
+	};
 
 	/// <summary>The campaign's end panel: result, and retry (child 0), next level and menu buttons.</summary>
 	static CampaignEndGamePanel campaignEndGamePanel(Transform c)
