@@ -346,19 +346,15 @@ public static class Scenes
 	/// <summary>The campaign levels: name, description, and the weapon and shield (by prefab name) the player takes in.</summary>
 	static readonly string[][] campaignLevels =
 	{
-		new[] { "The Gate", "Take the key from the guards and pass the wall.", "Long Sword", "Shield" },
-		new[] { "The Archers", "Archers hold the field before the wall. Find the key carrier.", "Spear", "Shield" },
-		new[] { "The Last Stand", "No more walls: reach the marker alive.", "Axe", null },
+		new[] { "The Gate", "Take the key from the guards and pass the wall.", "Long Sword", null },
+		new[] { "The Archers", "Archers hold the field before the wall. Find the key carrier.", "Long Sword", null },
+		new[] { "The Last Stand", "No more keys: the gate stands open, reach the marker alive.", "Long Sword", null },
 	};
 
 	static GameObject campaignGear(string name, bool shield)
 	{
 		WeaponDatabase db = Resources.Load<WeaponDatabase>("CustomAssets/WeaponDatabase");
-		if (db == null || name == null)
-		{
-			return null;
-		}
-		return shield ? db.shields.Select(s => s.prefab).FirstOrDefault(p => p != null && p.name == name) : db.weapons.Select(w => w.prefab).FirstOrDefault(p => p != null && p.name == name);
+		return (shield ? db.shields.Select(s => s.prefab) : db.weapons.Select(w => w.prefab).Append(Assets.sword())).FirstOrDefault(p => p != null && p.name == name);
 	}
 
 	/// <summary>The map: a flag node per level in a row along x (4 m apart), seen by the panning camera.</summary>
@@ -438,7 +434,7 @@ public static class Scenes
 			controller.door1Animation = campaignDoor("Door1", controller.campaignWall.transform, -2f, -85f);
 			controller.door2Animation = campaignDoor("Door2", controller.campaignWall.transform, 2f, 85f);
 		}
-		controller.environmentGenerator = obj("RandomEnvironmentGenerator", null, typeof(RandomEnvironmentGenerator)).GetComponent<RandomEnvironmentGenerator>();
+		controller.environmentGenerator = generator();
 		UnitManager units = obj("UnitManager", null, typeof(UnitManager)).GetComponent<UnitManager>();
 		EnemyDatabase.EnemyDatabaseEnemy[] red = Resources.Load<EnemyDatabase>("CustomAssets/EnemyDatabase").getRedUnits();
 		foreach (string troop in campaignTroops[level - 1])
