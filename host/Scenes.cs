@@ -1,6 +1,7 @@
 // Part of the host, which plays the Unity engine's part: one builder per scene name, in build order.
 // Each builder makes only the objects the scripts find by name or tag and the serialized fields they read.
 using System;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
@@ -342,18 +343,275 @@ public static class Scenes
 
 	// ---- campaign ----
 
-	static void campaignLevelSelection()
+	/// <summary>The campaign levels: name, description, and the weapon and shield (by prefab name) the player takes in.</summary>
+	static readonly string[][] campaignLevels =
 	{
+		new[] { "The Gate", "Take the key from the guards and pass the wall.", "Long Sword", null },
+		new[] { "The Archers", "Archers hold the field before the wall. Find the key carrier.", "Long Sword", null },
+		new[] { "The Last Stand", "No more keys: the gate stands open, reach the marker alive.", "Long Sword", null },
+	};
+
+	static GameObject campaignGear(string name, bool shield)
+	{
+		WeaponDatabase db = Resources.Load<WeaponDatabase>("CustomAssets/WeaponDatabase");
+		return (shield ? db.shields.Select(s => s.prefab) : db.weapons.Select(w => w.prefab).Append(Assets.sword())).FirstOrDefault(p => p != null && p.name == name);
 	}
 
+	/// <summary>The map: a flag node per level in a row along x (4 m apart), seen by the panning camera.</summary>
+	static void campaignLevelSelection()
+	{
+		Camera cam = camera("Main Camera", new Vector3(0f, 4f, -12f), new Vector3(10f, 0f, 0f));
+		CampaignLevelSelectionCamera pan = cam.gameObject.AddComponent<CampaignLevelSelectionCamera>();
+		pan.minPos = new Vector3(-4f, 0f, 0f);
+		pan.maxPos = new Vector3(4f * campaignLevels.Length, 0f, 0f);
+		CampaignLevelSelection selection = obj("CampaignLevelSelection", null, typeof(CampaignLevelSelection)).GetComponent<CampaignLevelSelection>();
+		selection.lockedMaterial = new Material(Shader.Find("Standard")) { name = "Locked" };
+		selection.unlockedMaterial = new Material(Shader.Find("Standard")) { name = "Unlocked" };
+		selection.currentMaterial = new Material(Shader.Find("Standard")) { name = "Current" };
+		for (int i = 0; i < campaignLevels.Length; i++)
+		{
+			CampaignLevelNode node = obj("LevelNode_" + (i + 1), null, typeof(BoxCollider), typeof(CampaignLevelNode)).GetComponent<CampaignLevelNode>();
+			node.transform.position = new Vector3(4f * i - 4f, 0f, 0f);
+			node.GetComponent<BoxCollider>().size = new Vector3(1.5f, 3f, 0.5f);
+			node.GetComponent<BoxCollider>().center = new Vector3(0f, 1.5f, 0f);
+			obj("Flag", node.transform, typeof(SkinnedMeshRenderer), typeof(Cloth)).transform.localPosition = new Vector3(0.5f, 2.5f, 0f);
+			node.levelIndex = i;
+			node.levelName = campaignLevels[i][0];
+			node.levelDescription = campaignLevels[i][1];
+			node.levelIcon = Sprite.Create(new Texture2D(64, 64), new Rect(0f, 0f, 64f, 64f), Vector2.zero);
+			node.weaponPrefab = campaignGear(campaignLevels[i][2], false);
+			node.shieldPrefab = campaignGear(campaignLevels[i][3], true);
+		}
+		Transform c = canvas();
+		CampaignLevelPreviewScreen preview = ui("CampaignLevelPreviewScreen", c, typeof(CampaignLevelPreviewScreen)).GetComponent<CampaignLevelPreviewScreen>();
+		selection.previewScreen = preview;
+		preview.backgroundImage = ui("LevelIcon", preview.transform, typeof(Image)).GetComponent<Image>();
+		preview.chapterText = text("ChapterText", preview.transform, "");
+		preview.levelNameText = text("LevelNameText", preview.transform, "");
+		preview.levelDescriptionText = text("LevelDescriptionText", preview.transform, "");
+		preview.playButton = button("PlayButton", preview.transform, "Play", null);
+		button("PreviewCloseButton", preview.transform, "Close", preview.Hide);
+		preview.backToMenuButton = button("BackToMenuButton", preview.transform, "Back to menu", null);
+		preview.backToMenuButton.gameObject.AddComponent<SceneLoadButton>().sceneName = "MainMenu";
+		for (int i = 0; i < preview.transform.childCount - 1; i++)
+		{
+			preview.transform.GetChild(i).gameObject.SetActive(false);
+		}
+	}
+
+	/// <summary>A door leaf on its hinge at x (on the wall), swung open by its own legacy Animation clip.</summary>
+	static Animation campaignDoor(string name, Transform wall, float x, float openAngle)
+	{
+		GameObject hinge = obj(name, wall, typeof(Animation));
+		hinge.transform.localPosition = new Vector3(x, 0f, 0f);
+		Assets.block("Leaf", hinge.transform, new Vector3(x < 0f ? 1f : -1f, 2f, 0f), new Vector3(2f, 4f, 0.3f));
+		AnimationClip clip = new AnimationClip { name = name + "Open", length = 2f };
+		clip.SetCurve("Leaf", typeof(Transform), "localEulerAngles.y", new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(2f, openAngle)));
+		Animation a = hinge.GetComponent<Animation>();
+		a.playAutomatically = false;
+		a.clip = clip;
+		a.AddClip(clip, clip.name);
+		return a;
+	}
+
+	/// <summary>A level: the player starts at z = -30, red units hold the field before the wall (z = 10), the
+	/// target is behind it at z = 25. The last level has no doors and no key.</summary>
 	static void campaignLevel(int level)
 	{
+		bool last = level == campaignLevels.Length;
+		GameObject terrain = obj("TerrainPlane", null, typeof(MeshFilter), typeof(MeshRenderer), typeof(BoxCollider));
+		terrain.layer = LayerMask.NameToLayer("TerrainPlane");
+		terrain.GetComponent<BoxCollider>().center = new Vector3(0f, -0.5f, 0f);
+		terrain.GetComponent<BoxCollider>().size = new Vector3(300f, 1f, 300f);
+		obj("TargetMarker", null, typeof(MeshRenderer)).transform.position = new Vector3(0f, 0f, 25f);
+		CampaignController controller = obj("CampaignController", null, typeof(CampaignController)).GetComponent<CampaignController>();
+		controller.lastLevel = last;
+		controller.terrainType = (CustomBattleData.CustomTerrainData.TerrainType)(level - 1);
+		if (!last)
+		{
+			controller.campaignWall = obj("CampaignWall", null);
+			controller.campaignWall.transform.position = new Vector3(0f, 0f, Assets.campaignWallZ);
+			controller.door1Animation = campaignDoor("Door1", controller.campaignWall.transform, -2f, -85f);
+			controller.door2Animation = campaignDoor("Door2", controller.campaignWall.transform, 2f, 85f);
+		}
+		controller.environmentGenerator = generator();
+		UnitManager units = obj("UnitManager", null, typeof(UnitManager)).GetComponent<UnitManager>();
+		EnemyDatabase.EnemyDatabaseEnemy[] red = Resources.Load<EnemyDatabase>("CustomAssets/EnemyDatabase").getRedUnits();
+		foreach (string troop in campaignTroops[level - 1])
+		{
+			string[] t = troop.Split(' ');
+			GameObject prefab = (red.FirstOrDefault(e => e.prefab.name.StartsWith(t[0])) ?? red[0]).prefab;
+			UnityEngine.Object.Instantiate(prefab, new Vector3(float.Parse(t[1]), 0f, float.Parse(t[2])), Quaternion.identity).name = prefab.name;
+		}
+		GameObject player = (GameObject)UnityEngine.Object.Instantiate(Resources.Load("Prefabs/Character"), new Vector3(0f, 0f, -30f), Quaternion.Euler(0f, 90f, 0f));
+		player.name = "Character";
+		Transform c = battleUI();
+		CampaignEndGamePanel end = campaignEndGamePanel(c);
+		controller.endGamePanel = end;
+		end.unitManager = units;
+		end.timeController = GameObject.Find("TimeController").GetComponent<TimeController>();
+		end.pauseMenu = c.GetComponentInChildren<PauseMenu>();
+	}
+
+	/// <summary>The red troops of each level: prefab name (of the enemy database) and place x z. Guards stand 12 m
+	/// apart on the way to the gate, so the player meets them one at a time.</summary>
+	static readonly string[][] campaignTroops =
+	{
+		new[] { "Swordsman 0 -8", "Swordsman 0 4" },
+		new[] { "Swordsman 0 -8", "Archer -3 4", "Archer 3 4" },
+		new[] { "Swordsman 0 -8", "Swordsman 0 4", "Swordsman 0 16" },
+	};
+
+	/// <summary>The campaign's end panel: result, and retry (child 0), next level and menu buttons.</summary>
+	static CampaignEndGamePanel campaignEndGamePanel(Transform c)
+	{
+		CampaignEndGamePanel end = ui("EndGamePanel", c, typeof(CampaignEndGamePanel)).GetComponent<CampaignEndGamePanel>();
+		end.background = panel("ResultBackground", end.transform).GetComponent<Image>();
+		end.resultText = text("ResultText", end.background.transform, "");
+		end.backgroundPauseMenu = panel("EndGameMenu", end.transform).GetComponent<Image>();
+		button("RetryButton", end.backgroundPauseMenu.transform, "Retry", null);
+		end.nextLevelButton = button("NextLevelButton", end.backgroundPauseMenu.transform, "Next level", null);
+		button("MenuButton", end.backgroundPauseMenu.transform, "Back to menu", null).gameObject.AddComponent<SceneLoadButton>().sceneName = "MainMenu";
+		end.redWinColor = Color.red;
+		end.blueWinColor = Color.blue;
+		end.goodColor = Color.green;
+		return end;
 	}
 
 	// ---- endless arena ----
 
+	/// <summary>The parts every battle scene needs: TimeController, CursorController, and on the canvas the HUD
+	/// (crosshair, pickup notices, bow crosshair, key notice, reload bar, siege notice) and the PauseMenu with its
+	/// panel and SpectateHUD prefab. Returns the canvas.</summary>
+	public static Transform battleUI()
+	{
+		obj("TimeController", null, typeof(TimeController));
+		obj("CursorController", null, typeof(CursorController));
+		Transform c = canvas();
+		HUD hud = ui("HUD", c, typeof(HUD)).GetComponent<HUD>();
+		hud.crosshair = panel("Crosshair", hud.transform).GetComponent<Image>();
+		hud.crosshairDefaultColor = Color.white;
+		hud.crosshairAimColor = Color.red;
+		hud.pickUpNotice = panel("PickupNotice", hud.transform).GetComponent<Image>();
+		hud.pickUpText = text("PickupText", hud.pickUpNotice.transform, "");
+		hud.pickUpShieldNotice = panel("PickupShieldNotice", hud.transform).GetComponent<Image>();
+		hud.pickUpShieldText = text("PickupShieldText", hud.pickUpShieldNotice.transform, "");
+		hud.bowCrosshair = panel("BowCrosshair", hud.transform).GetComponent<Image>();
+		hud.keyNotice = panel("KeyNotice", hud.transform);
+		text("KeyNoticeText", hud.keyNotice.transform, "You picked up the key!");
+		hud.reloadBackground = panel("ReloadBackground", hud.transform);
+		hud.reloadProgress = panel("ReloadProgress", hud.reloadBackground.transform).GetComponent<Image>();
+		hud.siegeNoticeBackground = panel("SiegeNotice", hud.transform);
+		hud.siegeNoticeText = text("SiegeNoticeText", hud.siegeNoticeBackground.transform, "");
+		PauseMenu pause = ui("PauseMenu", c, typeof(PauseMenu)).GetComponent<PauseMenu>();
+		pause.backGroundPanel = panel("PausePanel", pause.transform).GetComponent<Image>();
+		pause.continueButton = button("ContinueButton", pause.backGroundPanel.transform, "Continue", null);
+		pause.spectateButton = button("SpectateButton", pause.backGroundPanel.transform, "Spectate", null);
+		pause.retryButton = button("RetryButton", pause.backGroundPanel.transform, "Retry", null);
+		pause.backToMenuButton = button("BackToMenuButton", pause.backGroundPanel.transform, "Back to menu", null);
+		pause.SpectateHUDPrefab = Engine.asset(spectateHUD);
+		return c;
+	}
+
+	/// <summary>The SpectateHUD prefab: its own canvas with the toolbar (pause/continue, speed slider and label,
+	/// screenshot button).</summary>
+	static GameObject spectateHUD()
+	{
+		SpectateHUD hud = ui("SpectateHUD", null, typeof(SpectateHUD)).GetComponent<SpectateHUD>();
+		hud.toolbar = panel("Toolbar", hud.transform);
+		hud.pauseContinueButton = button("PauseContinueButton", hud.toolbar.transform, "Pause", null);
+		hud.pauseSprite = Sprite.Create(null, new Rect(0, 0, 1, 1), Vector2.zero);
+		hud.continueSprite = Sprite.Create(null, new Rect(0, 0, 1, 1), Vector2.zero);
+		hud.timeScaleSlider = ui("TimeScaleSlider", hud.toolbar.transform, typeof(Slider)).GetComponent<Slider>();
+		hud.timeScaleSlider.minValue = 0.1f;
+		hud.timeScaleSlider.maxValue = 2f;
+		hud.timeScaleSlider.value = 1f;
+		hud.timeScaleText = text("TimeScaleText", hud.toolbar.transform, "100%");
+		hud.screenshotButton = button("ScreenshotButton", hud.toolbar.transform, "Screenshot", null);
+		return hud.gameObject;
+	}
+
+	/// <summary>A mesh of the given points only (vertices, no triangles): the arena's seat and flag points.</summary>
+	static MeshFilter points(string name, Transform parent, int count, float radius, float low, float high)
+	{
+		Vector3[] v = new Vector3[count];
+		for (int i = 0; i < count; i++)
+		{
+			float a = i * 2f * Mathf.PI / count;
+			v[i] = new Vector3(Mathf.Cos(a) * radius, low + (high - low) * (i % 4) / 3f, Mathf.Sin(a) * radius);
+		}
+		MeshFilter f = obj(name, parent, typeof(MeshFilter)).GetComponent<MeshFilter>();
+		f.sharedMesh = new Mesh { vertices = v };
+		return f;
+	}
+
 	static void endlessArena()
 	{
+		Arena arena = obj("Arena", null, typeof(Arena)).GetComponent<Arena>();
+		GameObject floor = obj("ArenaFloor", arena.transform, typeof(MeshFilter), typeof(MeshRenderer), typeof(MeshCollider));
+		Mesh ground = new Mesh { vertices = new[] { new Vector3(-40, 0, -40), new Vector3(-40, 0, 40), new Vector3(40, 0, 40), new Vector3(40, 0, -40) }, triangles = new[] { 0, 1, 2, 0, 2, 3 } };
+		floor.GetComponent<MeshFilter>().sharedMesh = ground;
+		floor.GetComponent<MeshCollider>().sharedMesh = ground;
+		arena.arenaObject = floor;
+		arena.possibleUnitPointsMeshFilter = points("FanPoints", arena.transform, 120, 32f, 4f, 16f);
+		arena.possibleFlagPointsMeshFilter = points("FlagPoints", arena.transform, 40, 36f, 20f, 45f);
+		arena.characterFanAmount = 60;
+		arena.flagAmount = 12;
+		arena.confettiAmount = 20;
+		arena.characterFanMaterials = new[] { new Material(Shader.Find("Standard")), new Material(Shader.Find("Standard")) };
+		arena.flagMaterials = arena.characterFanMaterials;
+		arena.characterFanPrefabs = Engine.asset(() => new[] { obj("Fan", null, typeof(MeshFilter), typeof(MeshRenderer)), fanWaving() });
+		arena.flagPrefabs = Engine.asset(() => new[] { flag() });
+		arena.confetti_red = Engine.asset(() => obj("Confetti_Red", null, typeof(ParticleSystem)));
+		arena.confetti_blue = Engine.asset(() => obj("Confetti_Blue", null, typeof(ParticleSystem)));
+		arena.spawnPoints = new GameObject[4];
+		for (int i = 0; i < 4; i++)
+		{
+			arena.spawnPoints[i] = obj("SpawnPoint" + (i + 1), arena.transform);
+			arena.spawnPoints[i].transform.position = Quaternion.Euler(0f, 90f * i, 0f) * new Vector3(0f, 0.1f, 20f);
+		}
+		obj("GladiatorArenaAmbience", null, typeof(AudioSource), typeof(AudioChorusFilter), typeof(GladiatorArenaAmbience)).GetComponent<AudioSource>().clip = Assets.clip("Crowd", 60f);
+		obj("UnitManager", null, typeof(UnitManager));
+		GameObject player = (GameObject)UnityEngine.Object.Instantiate(Resources.Load("Prefabs/Character"), new Vector3(0f, 0.1f, 0f), Quaternion.identity);
+		player.name = "Character";
+		// The variants differ in how much the player can take: Light 200, Medium 100, Hard 50 health.
+		string variant = SceneManager.GetActiveScene().name;
+		player.GetComponent<HealthComponent>().maxHealth = variant.EndsWith("Light") ? 200f : variant.EndsWith("Medium") ? 100f : 50f;
+		Assets.arm(player, Assets.sword());
+		Transform c = battleUI();
+		GladiatorArenaScreen screen = ui("GladiatorArenaScreen", c, typeof(GladiatorArenaScreen)).GetComponent<GladiatorArenaScreen>();
+		screen.backgroundImage = panel("ScorePanel", screen.transform).GetComponent<Image>();
+		screen.scoreText = text("ScoreText", screen.backgroundImage.transform, "");
+		screen.newHighscoreImage = panel("NewHighscore", screen.backgroundImage.transform).GetComponent<Image>();
+		text("NewHighscoreText", screen.newHighscoreImage.transform, "New highscore!");
+		screen.dedicatedPauseMenu = panel("ArenaMenu", screen.transform).GetComponent<Image>();
+		button("ArenaRetryButton", screen.dedicatedPauseMenu.transform, "Retry", null).gameObject.AddComponent<SceneLoadButton>().sceneName = SceneManager.GetActiveScene().name;
+		button("ArenaMenuButton", screen.dedicatedPauseMenu.transform, "Back to menu", null).gameObject.AddComponent<SceneLoadButton>().sceneName = "MainMenu";
+		screen.player = player;
+		screen.timeController = GameObject.Find("TimeController").GetComponent<TimeController>();
+		screen.cursorController = GameObject.Find("CursorController").GetComponent<CursorController>();
+		screen.goodColor = Color.green;
+		screen.badColor = Color.red;
+	}
+
+	/// <summary>A fan that cheers with its own legacy Animation (the arena turns it on).</summary>
+	static GameObject fanWaving()
+	{
+		GameObject fan = obj("FanWaving", null, typeof(MeshFilter), typeof(MeshRenderer), typeof(Animation));
+		AnimationClip cheer = new AnimationClip { name = "Cheer", length = 1f, wrapMode = WrapMode.Loop };
+		cheer.SetCurve("", typeof(Transform), "localPosition.y", new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(0.5f, 0.3f), new Keyframe(1f, 0f)));
+		Animation a = fan.GetComponent<Animation>();
+		a.clip = cheer;
+		a.AddClip(cheer, "Cheer");
+		a.enabled = false;
+		return fan;
+	}
+
+	static GameObject flag()
+	{
+		GameObject pole = obj("Flag", null, typeof(MeshRenderer));
+		obj("Cloth", pole.transform, typeof(MeshFilter), typeof(MeshRenderer));
+		return pole;
 	}
 
 	// ---- conquest and king of the hill ----
