@@ -1,6 +1,7 @@
 // Part of the host, which plays the Unity engine's part: one builder per scene name, in build order.
 // Each builder makes only the objects the scripts find by name or tag and the serialized fields they read.
 using System;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
@@ -283,7 +284,39 @@ public static class Scenes
 
 	// ---- icon generator ----
 
+	/// <summary>
+	/// The icon generator first, so its Start lists only the units placed here (not the riders their
+	/// Start spawns); then the camera, the environment generator and a foot unit, a horse and an
+	/// elephant (its rider comes from the prefab), placed as scene objects keep the prefab's name.
+	/// </summary>
 	static void iconGenerator()
 	{
+		IconGenerator generator = obj("IconGenerator", null, typeof(IconGenerator)).GetComponent<IconGenerator>();
+		generator.iconRenderTexture = new RenderTexture(512, 512, 24);
+		generator.unitPos = new Vector3(0f, 0f, 0f);
+		generator.unitCameraPosition = new Vector3(0f, 2f, -6f);
+		generator.unitCameraRotation = new Vector3(10f, 0f, 0f);
+		camera("Icon Camera", generator.unitCameraPosition, generator.unitCameraRotation);
+		obj("RandomEnvironmentGenerator", null, typeof(RandomEnvironmentGenerator));
+		EnemyDatabase database = Resources.Load<EnemyDatabase>("CustomAssets/EnemyDatabase");
+		if (database == null)
+		{
+			return;
+		}
+		GameObject[] prefabs = database.enemies.Select(e => e.prefab).Where(p => p != null).ToArray();
+		GameObject[] picked =
+		{
+			prefabs.FirstOrDefault(p => p.GetComponent<Horse_AI>() == null && p.GetComponent<Elephant_AI>() == null),
+			prefabs.FirstOrDefault(p => p.GetComponent<Horse_AI>() != null),
+			prefabs.FirstOrDefault(p => p.GetComponent<Elephant_AI>() != null)
+		};
+		for (int i = 0; i < picked.Length; i++)
+		{
+			if (picked[i] != null)
+			{
+				GameObject unit = (GameObject)UnityEngine.Object.Instantiate(picked[i], new Vector3(20f * (i + 1), 0f, 20f), Quaternion.identity);
+				unit.name = picked[i].name;
+			}
+		}
 	}
 }
