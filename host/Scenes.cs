@@ -626,7 +626,39 @@ public static class Scenes
 
 	// ---- icon generator ----
 
+	/// <summary>
+	/// The icon generator first, so its Start lists only the units placed here (not the riders their
+	/// Start spawns); then the camera, the environment generator and a foot unit, a horse and an
+	/// elephant (its rider comes from the prefab), placed as scene objects keep the prefab's name.
+	/// </summary>
 	static void iconGenerator()
 	{
+		IconGenerator icons = obj("IconGenerator", null, typeof(IconGenerator)).GetComponent<IconGenerator>();
+		icons.iconRenderTexture = new RenderTexture(512, 512, 24);
+		icons.unitPos = new Vector3(0f, 0f, 0f);
+		icons.unitCameraPosition = new Vector3(0f, 2f, -6f);
+		icons.unitCameraRotation = new Vector3(10f, 0f, 0f);
+		camera("Icon Camera", icons.unitCameraPosition, icons.unitCameraRotation);
+		generator();
+		EnemyDatabase database = Resources.Load<EnemyDatabase>("CustomAssets/EnemyDatabase");
+		if (database == null)
+		{
+			return;
+		}
+		GameObject[] prefabs = database.enemies.Select(e => e.prefab).Where(p => p != null).ToArray();
+		GameObject[] picked =
+		{
+			prefabs.FirstOrDefault(p => p.GetComponent<Horse_AI>() == null && p.GetComponent<Elephant_AI>() == null),
+			prefabs.FirstOrDefault(p => p.GetComponent<Horse_AI>() != null),
+			prefabs.FirstOrDefault(p => p.GetComponent<Elephant_AI>() != null)
+		};
+		for (int i = 0; i < picked.Length; i++)
+		{
+			if (picked[i] != null)
+			{
+				GameObject unit = (GameObject)UnityEngine.Object.Instantiate(picked[i], new Vector3(20f * (i + 1), 0f, 20f), Quaternion.identity);
+				unit.name = picked[i].name;
+			}
+		}
 	}
 }
