@@ -152,6 +152,11 @@ public class GameHost
 		GameObject go = GameObject.Find(name);
 		if (go == null)
 		{
+			// A row the scripts build from a template (e.g. a file browser entry) is reached by its label.
+			go = GameObject.FindObjectsOfType<Text>().Where(t => t.text == name).Select(t => t.gameObject).FirstOrDefault();
+		}
+		if (go == null)
+		{
 			print("Error: no active object named '" + name + "'");
 		}
 		return go;

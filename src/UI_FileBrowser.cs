@@ -377,6 +377,7 @@ public class UI_FileBrowser : MonoBehaviour {
         {
             currentEntries.Add(entries[i]);
             GameObject newItem = Instantiate(itemTemplate) as GameObject;
+            newItem.SetActive(true);
             switch (entries[i].type)
             {
                 case FileSystemEntry.FileSystemType.Drive:
