@@ -116,6 +116,7 @@ public static class Scenes
 		button("EndlessArena2Button", modes.transform, "Endless Arena Medium", () => menu.loadEndlessGame(2));
 		button("EndlessArena3Button", modes.transform, "Endless Arena Hard", () => menu.loadEndlessGame(3));
 		button("CustomBattleButton", modes.transform, "Custom Battle", menu.customBattle);
+		button("SiegeModeButton", modes.transform, "Siege Battle", null).gameObject.AddComponent<SiegeModeButton>();
 		button("QuitButton", c, "Quit", menu.closeGame);
 		menu.equipmentPanel = panel("EquipmentPanel", c);
 	}

@@ -9,24 +9,18 @@ public class SiegeModeButton : MonoBehaviour
     {
         gameObject.GetComponent<UnityEngine.UI.Button>().onClick.AddListener(() => {
             // The handler is subscribed before the load starts so it sees the editor scene arrive.
-            SceneManager.sceneLoaded += (arg0, arg1) => {
+            UnityEngine.Events.UnityAction<Scene, LoadSceneMode> setSiegeMode = null;
+            setSiegeMode = (arg0, arg1) => {
                 if (arg0.name == "CustomBattleEditor" && FindObjectOfType<CustomBattleEditor>() != null) {
-                    // The wait is capped at 1000 checks; if the editor is still not initialized,
-                    // the mode is left unchanged.
-                    int timeLeft = 1000;
-                    while(!FindObjectOfType<CustomBattleEditor>().initialized) {
-                        timeLeft--;
-                        if (timeLeft == 0) {
-                            break;
-                        }
-                    }
-                    if (FindObjectOfType<CustomBattleEditor>().initialized) {
-                        // Dropdown index 2 picks the siege game mode in the editor.
-                        FindObjectOfType<CustomBattleEditor>().gamemodeDropdown.value = 2;
-                        SceneManager.UnloadScene("MainMenu");
-                    }
+                    // sceneLoaded comes before the editor's Start, which would set initialized, so the
+                    // mode is set at once, and only for this load.
+                    SceneManager.sceneLoaded -= setSiegeMode;
+                    // Dropdown index 2 picks the siege game mode in the editor.
+                    FindObjectOfType<CustomBattleEditor>().gamemodeDropdown.value = 2;
+                    SceneManager.UnloadScene("MainMenu");
                 }
             };
+            SceneManager.sceneLoaded += setSiegeMode;
             AsyncOperation async = SceneManager.LoadSceneAsync("CustomBattleEditor", LoadSceneMode.Single);
             async.allowSceneActivation = true;
         });

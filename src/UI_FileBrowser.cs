@@ -285,13 +285,13 @@ public class UI_FileBrowser : MonoBehaviour {
         // lastParentPath is null then.
         if (currentEntries == null || currentEntries.Count == 0)
         {
-            string parent = Path.GetFullPath(Path.Combine(lastParentPath, "..\\"));
+            string parent = Path.GetFullPath(Path.Combine(lastParentPath, ".."));
             browseDown(parent);
             return;
         }
         // If the first entry's parent is a drive root, the listing is a drive's top level and
         // going up returns to the drive list.
-        if (currentDrives.Contains(Path.GetFullPath(Path.Combine(currentEntries[0].path, "..\\"))) == true)
+        if (currentDrives.Contains(Path.GetFullPath(Path.Combine(currentEntries[0].path, ".."))) == true)
         {
             updateList();
             return;
@@ -301,7 +301,7 @@ public class UI_FileBrowser : MonoBehaviour {
             string firstDirectory = currentEntries.FirstOrDefault(n => n.type == FileSystemEntry.FileSystemType.Directory || n.type == FileSystemEntry.FileSystemType.File).path;
             // Going up twice from a child, e.g. "C:\Games\Maps\a.xml" gives "C:\"; going up once
             // would only give the folder already shown.
-            string parent = Path.GetFullPath(Path.Combine(firstDirectory, "..\\..\\"));
+            string parent = Path.GetFullPath(Path.Combine(firstDirectory, "../.."));
             browseDown(parent);
         }
     }
