@@ -97,6 +97,7 @@ public static class Scenes
 		obj("LoadingScene", null, typeof(LoadingScene));
 		GameObject music = obj("AmbientMusic", null, typeof(AudioSource), typeof(AmbientMusic));
 		music.GetComponent<AmbientMusic>().audioClips = new[] { Assets.clip("Music_1", 120f), Assets.clip("Music_2", 90f), Assets.clip("Music_3", 150f) };
+		music.GetComponent<AmbientMusic>().fixedSceneMusic = new[] { new AmbientMusic.FixedSceneMusic { sceneName = "EndlessArena_Light", clip = Assets.clip("Arena_Music", 60f) } };
 		obj("SceneTimeFix", null, typeof(SceneTimeFix));
 		obj("ScreenshotController", null, typeof(ScreenshotController));
 		camera("Main Camera", Vector3.zero, Vector3.zero);
@@ -104,7 +105,9 @@ public static class Scenes
 
 	static void mainMenu()
 	{
-		camera("Main Camera", new Vector3(0f, 5f, -10f), new Vector3(10f, 0f, 0f));
+		GameObject rig = obj("CameraRig", null);
+		Camera cam = camera("Main Camera", Vector3.zero, Vector3.zero);
+		cam.transform.SetParent(rig.transform, false);
 		Transform c = canvas();
 		MainMenu menu = obj("MainMenu", null, typeof(MainMenu)).GetComponent<MainMenu>();
 		menu.versionText = text("VersionText", c, "");
@@ -116,9 +119,130 @@ public static class Scenes
 		button("EndlessArena2Button", modes.transform, "Endless Arena Medium", () => menu.loadEndlessGame(2));
 		button("EndlessArena3Button", modes.transform, "Endless Arena Hard", () => menu.loadEndlessGame(3));
 		button("CustomBattleButton", modes.transform, "Custom Battle", menu.customBattle);
-		button("SiegeModeButton", modes.transform, "Siege Battle", null).gameObject.AddComponent<SiegeModeButton>();
+		button("SiegeModeButton", modes.transform, "Siege Mode", null).gameObject.AddComponent<SiegeModeButton>();
+		button("CampaignButton", modes.transform, "Campaign", null).gameObject.AddComponent<SceneLoadButton>().sceneName = "CampaignLevelSelection";
+		panelButton("ConquestModeButton", modes.transform, "Conquest", "ConquestPanel", c);
+		panelButton("KingOfTheHillModeButton", modes.transform, "King of the Hill", "KingOfTheHillPanel", c);
+		GameObject multiplayer = panel("MultiplayerPanel", c);
+		text("MultiplayerText", multiplayer.transform, "Multiplayer");
+		multiplayer.SetActive(false);
+		button("MultiplayerButton", c, "Multiplayer", null).gameObject.AddComponent<MultiplayerPanelButton>().panel = multiplayer;
+		GameObject credits = panel("CreditsPanel", c);
+		text("CreditsText", credits.transform, "Credits");
+		credits.SetActive(false);
+		button("CreditsButton", c, "Credits", null).gameObject.AddComponent<SetActiveButton>().panel = credits;
+		button("CreditsCloseButton", credits.transform, "Close", () => credits.SetActive(false));
+		button("WebsiteButton", c, "Website", null).gameObject.AddComponent<URLButton>().url = "https://www.example.com";
 		button("QuitButton", c, "Quit", menu.closeGame);
-		menu.equipmentPanel = panel("EquipmentPanel", c);
+		settingsPanel(c);
+		cameraSettings(c, cam.gameObject);
+		menu.equipmentPanel = equipmentPanel(c).gameObject;
+		button("EquipmentButton", c, "Equipment", null).gameObject.AddComponent<SetActiveButton>().panel = menu.equipmentPanel;
+	}
+
+	/// <summary>A GamemodePanelButton and the panel it toggles.</summary>
+	static GameObject panelButton(string name, Transform parent, string label, string panelName, Transform panelParent)
+	{
+		GameObject p = panel(panelName, panelParent);
+		button(name, parent, label, null).gameObject.AddComponent<GamemodePanelButton>().panel = p;
+		return p;
+	}
+
+	public static Toggle toggle(string name, Transform parent, bool isOn)
+	{
+		GameObject go = ui(name, parent, typeof(Image), typeof(Toggle));
+		go.GetComponent<Toggle>().isOn = isOn;
+		return go.GetComponent<Toggle>();
+	}
+
+	public static Slider slider(string name, Transform parent, float min, float max, float value)
+	{
+		GameObject go = ui(name, parent, typeof(Slider));
+		Slider s = go.GetComponent<Slider>();
+		s.minValue = min;
+		s.maxValue = max;
+		s.value = value;
+		return s;
+	}
+
+	/// <summary>Settings fly in and out, so their Start runs at load and saved settings apply.</summary>
+	static void settingsPanel(Transform c)
+	{
+		GameObject settings = panel("SettingsPanel", c);
+		UI_Flyout flyout = settings.AddComponent<UI_Flyout>();
+		flyout.defaultPosition = new Vector2(0f, 0f);
+		flyout.hiddenPosition = new Vector2(-2000f, 0f);
+		settings.GetComponent<RectTransform>().anchoredPosition = flyout.hiddenPosition;
+		flyout.flyOutButton = button("SettingsButton", c, "Settings", null);
+		flyout.flyInButton = button("SettingsCloseButton", c, "Close settings", null);
+		foreach (string name in new[] { "music", "soundEffects", "blood", "dismemberment" })
+		{
+			BooleanPlayerPrefsToggle t = toggle(char.ToUpper(name[0]) + name.Substring(1) + "Toggle", settings.transform, true).gameObject.AddComponent<BooleanPlayerPrefsToggle>();
+			t.playerPrefsValue = name;
+			t.settingsVariableName = name;
+		}
+		foreach (string name in new[] { "musicVolume", "soundEffectVolume", "mouseSensitivity" })
+		{
+			bool sensitivity = name == "mouseSensitivity";
+			Slider s = slider(char.ToUpper(name[0]) + name.Substring(1) + "Slider", settings.transform, sensitivity ? 1f : 0f, sensitivity ? 10f : 1f, (float)typeof(Settings).GetField(name).GetValue(null));
+			FloatPlayerPrefsSlider f = s.gameObject.AddComponent<FloatPlayerPrefsSlider>();
+			f.playerPrefsValue = name;
+			f.settingsVariableName = name;
+			SliderValueToText label = s.gameObject.AddComponent<SliderValueToText>();
+			label.displayText = text(char.ToUpper(name[0]) + name.Substring(1) + "Text", settings.transform, "");
+			label.modifyToPercent = !sensitivity;
+		}
+	}
+
+	static void cameraSettings(Transform c, GameObject cameraObject)
+	{
+		GameObject p = panel("CameraSettingsPanel", c);
+		CameraSettings settings = p.AddComponent<CameraSettings>();
+		settings.cameraObject = cameraObject;
+		settings.restoreButton = button("CameraRestoreButton", p.transform, "Restore", null);
+		settings.posUp = cameraButton("CameraUpButton", p.transform, "Up");
+		settings.posDown = cameraButton("CameraDownButton", p.transform, "Down");
+		settings.posFront = cameraButton("CameraFrontButton", p.transform, "Front");
+		settings.posBack = cameraButton("CameraBackButton", p.transform, "Back");
+		settings.rotUp = cameraButton("CameraRotateUpButton", p.transform, "Rotate up");
+		settings.rotDown = cameraButton("CameraRotateDownButton", p.transform, "Rotate down");
+	}
+
+	static Button cameraButton(string name, Transform parent, string label)
+	{
+		Button b = button(name, parent, label, null);
+		b.gameObject.AddComponent<CameraSettingsButton>();
+		return b;
+	}
+
+	/// <summary>The equipment panel (active at load, so its Awake builds the weapon list) with its style switch.</summary>
+	public static EquipmentPanel equipmentPanel(Transform parent)
+	{
+		GameObject p = panel("EquipmentPanel", parent);
+		GameObject sw = ui("StyleSwitch", p.transform);
+		foreach (string[] option in new[] { new[] { "LeftSideOption", "Melee" }, new[] { "MiddleSideOption", "Distance" }, new[] { "RightSideOption", "Siege" } })
+		{
+			GameObject item = ui(option[0], sw.transform, typeof(Image), typeof(UI_SwitchThreeItem));
+			text("Text", item.transform, option[1]);
+		}
+		UI_SwitchThree uiSwitch = sw.AddComponent<UI_SwitchThree>();
+		EquipmentPanel e = p.AddComponent<EquipmentPanel>();
+		e.uiSwitch = uiSwitch;
+		e.weaponImage = ui("WeaponImage", p.transform, typeof(Image)).GetComponent<Image>();
+		e.shieldImage = ui("ShieldImage", p.transform, typeof(Image)).GetComponent<Image>();
+		e.weaponText = text("WeaponText", p.transform, "");
+		e.shieldText = text("ShieldText", p.transform, "");
+		e.wUpButton = button("WeaponUpButton", p.transform, "<", null);
+		e.wDownButton = button("WeaponDownButton", p.transform, ">", null);
+		e.sUpButton = button("ShieldUpButton", p.transform, "<", null);
+		e.sDownButton = button("ShieldDownButton", p.transform, ">", null);
+		e.helmetToggle = toggle("HelmetToggle", p.transform, false);
+		e.chestPlateToggle = toggle("ChestPlateToggle", p.transform, false);
+		e.heavyChestPlateToggle = toggle("HeavyChestPlateToggle", p.transform, false);
+		e.armPlateToggle = toggle("ArmPlateToggle", p.transform, false);
+		e.legPlateToggle = toggle("LegPlateToggle", p.transform, false);
+		button("EquipmentCloseButton", p.transform, "Close", () => p.SetActive(false));
+		return e;
 	}
 
 	// ---- custom battle ----
@@ -134,12 +258,12 @@ public static class Scenes
 		MessageSystem messages = ui("MessageSystem", c, typeof(Image), typeof(MessageSystem)).GetComponent<MessageSystem>();
 		messages.text = text("MessageText", messages.transform, "");
 		UnitBehaviourPanel behaviour = panel("UnitBehaviourPanel", c).AddComponent<UnitBehaviourPanel>();
-		behaviour.defaultBehaviourToggle = edToggle("DefaultBehaviourToggle", behaviour.transform, true);
-		behaviour.guardModeToggle = edToggle("GuardModeToggle", behaviour.transform, false);
-		behaviour.defaultRangeToggle = edToggle("DefaultRangeToggle", behaviour.transform, true);
-		behaviour.doubleRangeToggle = edToggle("DoubleRangeToggle", behaviour.transform, false);
-		behaviour.halfRangeToggle = edToggle("HalfRangeToggle", behaviour.transform, false);
-		behaviour.quarterRangeToggle = edToggle("QuarterRangeToggle", behaviour.transform, false);
+		behaviour.defaultBehaviourToggle = toggle("DefaultBehaviourToggle", behaviour.transform, true);
+		behaviour.guardModeToggle = toggle("GuardModeToggle", behaviour.transform, false);
+		behaviour.defaultRangeToggle = toggle("DefaultRangeToggle", behaviour.transform, true);
+		behaviour.doubleRangeToggle = toggle("DoubleRangeToggle", behaviour.transform, false);
+		behaviour.halfRangeToggle = toggle("HalfRangeToggle", behaviour.transform, false);
+		behaviour.quarterRangeToggle = toggle("QuarterRangeToggle", behaviour.transform, false);
 		behaviour.errorText = text("BehaviourErrorText", behaviour.transform, "The selected units have different behaviours");
 
 		GameObject go = new GameObject("CustomBattleEditor");
@@ -162,14 +286,14 @@ public static class Scenes
 
 		Transform settings = panel("SettingsPanel", c).transform;
 		e.terrainTypeDropdown = edDropdown("TerrainTypeDropdown", settings, "Grassland", "Desert", "Snow", "RedKingdom");
-		e.flatTerrainToggle = edToggle("FlatTerrainToggle", settings, false);
-		e.grassToggle = edToggle("GrassToggle", settings, false);
-		e.rocksToggle = edToggle("RocksToggle", settings, false);
-		e.treesToggle = edToggle("TreesToggle", settings, false);
-		e.weatherToggle = edToggle("WeatherToggle", settings, false);
+		e.flatTerrainToggle = toggle("FlatTerrainToggle", settings, false);
+		e.grassToggle = toggle("GrassToggle", settings, false);
+		e.rocksToggle = toggle("RocksToggle", settings, false);
+		e.treesToggle = toggle("TreesToggle", settings, false);
+		e.weatherToggle = toggle("WeatherToggle", settings, false);
 		e.newTerrainSeedButton = button("NewSeedButton", settings, "New seed", null);
-		e.spectateOnlyToggle = edToggle("SpectateOnlyToggle", settings, false);
-		e.teamkillEnabledToggle = edToggle("TeamkillToggle", settings, false);
+		e.spectateOnlyToggle = toggle("SpectateOnlyToggle", settings, false);
+		e.teamkillEnabledToggle = toggle("TeamkillToggle", settings, false);
 		e.gamemodeDropdown = edDropdown("GamemodeDropdown", settings, "Battle", "Reach the target", "Siege");
 		e.placePlayerButton = button("PlacePlayerButton", settings, "Place player", null);
 		e.placeTargetObjectButton = button("PlaceTargetButton", settings, "Place target", null);
@@ -181,8 +305,8 @@ public static class Scenes
 		e.unitTypeSwitch = panel("UnitTypeSwitch", c).AddComponent<UI_Switch>();
 		text("Text", panel("LeftSideOption", e.unitTypeSwitch.transform).transform, "Red");
 		text("Text", panel("RightSideOption", e.unitTypeSwitch.transform).transform, "Blue");
-		e.troopAmountSlider = edSlider("TroopAmountSlider", c, 1f, 100f, 10f);
-		e.troopDistanceSlider = edSlider("TroopDistanceSlider", c, 0f, 10f, 1f);
+		e.troopAmountSlider = slider("TroopAmountSlider", c, 1f, 100f, 10f);
+		e.troopDistanceSlider = slider("TroopDistanceSlider", c, 0f, 10f, 1f);
 		foreach (CustomBattleEditor.PlacementShape shape in Enum.GetValues(typeof(CustomBattleEditor.PlacementShape)))
 		{
 			ui(shape.ToString(), c, typeof(Image), typeof(PlacementShapeSprite)).GetComponent<PlacementShapeSprite>().placementShape = shape;
@@ -239,56 +363,6 @@ public static class Scenes
 	static RandomEnvironmentGenerator environmentGenerator()
 	{
 		return obj("RandomEnvironmentGenerator", null, typeof(RandomEnvironmentGenerator)).GetComponent<RandomEnvironmentGenerator>();
-	}
-
-	/// <summary>The equipment panel (J5): weapon/shield images, texts and arrows, armour toggles and the Melee/Distance/Siege switch. Awake builds the weapon list, so it is built active.</summary>
-	public static EquipmentPanel equipmentPanel(Transform parent)
-	{
-		GameObject go = panel("EquipmentPanel", parent);
-		go.SetActive(false);
-		EquipmentPanel p = go.AddComponent<EquipmentPanel>();
-		Transform t = go.transform;
-		p.weaponImage = ui("WeaponImage", t, typeof(Image)).GetComponent<Image>();
-		p.shieldImage = ui("ShieldImage", t, typeof(Image)).GetComponent<Image>();
-		p.weaponText = text("WeaponText", t, "");
-		p.shieldText = text("ShieldText", t, "");
-		p.wUpButton = button("WeaponUpButton", t, "<", null);
-		p.wDownButton = button("WeaponDownButton", t, ">", null);
-		p.sUpButton = button("ShieldUpButton", t, ">", null);
-		p.sDownButton = button("ShieldDownButton", t, "<", null);
-		p.helmetToggle = edToggle("HelmetToggle", t, false);
-		p.chestPlateToggle = edToggle("ChestPlateToggle", t, false);
-		p.heavyChestPlateToggle = edToggle("HeavyChestPlateToggle", t, false);
-		p.armPlateToggle = edToggle("ArmPlateToggle", t, false);
-		p.legPlateToggle = edToggle("LegPlateToggle", t, false);
-		p.uiSwitch = panel("StyleSwitch", t).AddComponent<UI_SwitchThree>();
-		string[] labels = { "Melee", "Distance", "Siege" };
-		string[] sides = { "LeftSideOption", "MiddleSideOption", "RightSideOption" };
-		for (int i = 0; i < 3; i++)
-		{
-			GameObject option = ui(sides[i], p.uiSwitch.transform, typeof(Image), typeof(UI_SwitchThreeItem));
-			text("Text", option.transform, labels[i]);
-		}
-		button("CloseEquipmentButton", t, "Close", p.close);
-		go.SetActive(true);
-		return p;
-	}
-
-	static Toggle edToggle(string name, Transform parent, bool on)
-	{
-		Toggle t = ui(name, parent, typeof(Image), typeof(Toggle)).GetComponent<Toggle>();
-		t.isOn = on;
-		return t;
-	}
-
-	static Slider edSlider(string name, Transform parent, float min, float max, float value)
-	{
-		Slider s = ui(name, parent, typeof(Slider)).GetComponent<Slider>();
-		s.wholeNumbers = true;
-		s.minValue = min;
-		s.maxValue = max;
-		s.value = value;
-		return s;
 	}
 
 	static Dropdown edDropdown(string name, Transform parent, params string[] options)
