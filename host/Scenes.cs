@@ -351,7 +351,7 @@ public static class Scenes
 		}
 
 		e.playerPrefab = Resources.Load<GameObject>("Prefabs/Character");
-		e.targetMarkerPrefab = Resources.Load<GameObject>("Prefabs/TargetMarker");
+		e.targetMarkerPrefab = Resources.Load<GameObject>("Prefabs/TargetPoint");
 		e.kingPrefab = Resources.Load<GameObject>("Prefabs/King");
 		e.unitRangeCircle = Engine.asset(() => new GameObject("RangeCircle", typeof(MeshRenderer)));
 		e.highlightedObjectMaterial = edMaterial("HighlightedObject");

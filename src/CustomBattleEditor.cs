@@ -396,7 +396,7 @@ public class CustomBattleEditor : MonoBehaviour {
             i2++;
         }
         i2 = 0;
-        foreach(var img in allyScrollView.GetComponent<ScrollRect>().content.GetComponentsInChildren<Image>()) {
+        foreach(var img in allyScrollView.GetComponent<ScrollRect>().content.GetComponentsInChildren<Image>(true)) {
             if(i2 < blueUnits.Length) {
                 img.gameObject.SetActive(true);
                 img.sprite = blueUnits[i2].icon;
