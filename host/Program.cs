@@ -171,10 +171,13 @@ public class GameHost
 		}
 		EventSystem.hover(target);
 		Input.press(KeyCode.Mouse0);
-		if (!EventSystem.click(target))
+		Engine.uiEvents = () =>
 		{
-			print("Nothing to click on '" + name + "'");
-		}
+			if (!EventSystem.click(target))
+			{
+				print("Nothing to click on '" + name + "'");
+			}
+		};
 		frames(1);
 		Input.release(KeyCode.Mouse0);
 		frames(1);

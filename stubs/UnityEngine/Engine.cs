@@ -72,6 +72,8 @@ namespace UnityEngine
 
 		/// <summary>Where Debug.Log lines go; the host prints them.</summary>
 		public static Action<string> log = Console.WriteLine;
+		/// <summary>The host's pointer events for the next frame (run in its Update phase, as Unity's EventSystem does).</summary>
+		public static Action uiEvents;
 		public static bool quitRequested;
 		public static string dataPath = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".game-data");
 		internal static bool assetMode;
@@ -123,6 +125,7 @@ namespace UnityEngine
 			pendingDestroy.Clear();
 			timedDestroy.Clear();
 			batch = null;
+			uiEvents = null;
 			pendingScene = -1;
 			pendingOperation = null;
 			activeScene = -1;
@@ -203,6 +206,10 @@ namespace UnityEngine
 					}
 				}
 			}
+			// The EventSystem dispatches input to the UI within the frame, as one of the Updates.
+			Action events = uiEvents;
+			uiEvents = null;
+			events?.Invoke();
 			forEachStarted("Update");
 			runCoroutines(false);
 			runInvokes();
