@@ -36,4 +36,14 @@ public class EditorTests
 		Assert.Contains(lines, l => l.EndsWith("MessageText [Text] \"The selected file is not valid!\""));
 		Assert.EndsWith("\"An error occured!\\nPlease check the selected file\"", line(lines, "MessageText"));
 	}
+
+	[Fact]
+	public void redAndBlueFormationsArePlacedButNotThroughTheUI()
+	{
+		var lines = GameHost.run(TestHost.newDataFolder(), "CustomBattleEditor", "set TroopAmountSlider 5", "click RedTroop1", "click Circle",
+			"mouse 900 500", "button 0", "key Escape", "click UnitTypeSwitch", "click BlueTroop1", "click Line", "mouse 1000 600", "button 0",
+			"hover BlueUnitsText", "button 0", "mouse 1000 600", "key Escape", "show");
+		Assert.EndsWith("\"5\"", line(lines, "RedUnitsText"));
+		Assert.EndsWith("\"5\"", line(lines, "BlueUnitsText"));
+	}
 }
