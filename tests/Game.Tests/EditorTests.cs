@@ -42,7 +42,7 @@ public class EditorTests
 	{
 		var lines = GameHost.run(TestHost.newDataFolder(), "CustomBattleEditor", "set TroopAmountSlider 5", "click RedTroop1", "click Circle",
 			"mouse 900 500", "button 0", "key Escape", "click UnitTypeSwitch", "click BlueTroop1", "click Line", "mouse 1000 600", "button 0",
-			"hover BlueUnitsText", "button 0", "mouse 1000 600", "key Escape", "show");
+			"hover BlueUnitsText", "button 0", "mouse 1000 600", "key Escape", "frames 2", "show");
 		Assert.EndsWith("\"5\"", line(lines, "RedUnitsText"));
 		Assert.EndsWith("\"5\"", line(lines, "BlueUnitsText"));
 	}
