@@ -41,8 +41,8 @@ public static class Assets
 
 	public static void register()
 	{
-		registerPlayer();
 		cache.Clear();
+		registerPlayer();
 		Resources.register("CustomAssets/EnemyDatabase", enemyDatabase);
 		Resources.register("CustomAssets/ObjectDatabase", objectDatabase);
 		Resources.register("CustomAssets/WeaponDatabase", weaponDatabase);
