@@ -99,4 +99,25 @@ public class MenuTests
 		}
 		Assert.True(music.isPlaying);
 	}
+
+	[Fact]
+	public void soundEffectsMakeAPositionalSourceOnlyWhileSwitchedOn()
+	{
+		string data = TestHost.newDataFolder();
+		TestHost.runIn(data, "LoadingScene", "click SettingsButton", "set SoundEffectsToggle off");
+		SoundEffectController.playSoundEffect(SoundEffectController.EffectType.Kill, new Vector3(1f, 2f, 3f));
+		Assert.DoesNotContain(Engine.liveObjects(), o => o.name == "AudioSource");
+		TestHost.runIn(data, "LoadingScene", "click SettingsButton", "set SoundEffectsToggle on", "set SoundEffectVolumeSlider 0.5");
+		SoundEffectController.playSoundEffect(SoundEffectController.EffectType.Kill, new Vector3(1f, 2f, 3f));
+		AudioSource effect = GameObject.Find("AudioSource").GetComponent<AudioSource>();
+		Assert.True(effect.isPlaying);
+		Assert.Equal(0.5f, effect.volume, 3);
+		Assert.Equal(new Vector3(1f, 2f, 3f), effect.transform.position);
+		for (int i = 0; i < 70; i++)
+		{
+			Engine.frame();
+		}
+		Assert.Null(GameObject.Find("AudioSource"));
+		Settings.soundEffectVolume = 1f;
+	}
 }
