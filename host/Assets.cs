@@ -216,7 +216,7 @@ public static class Assets
 		ai.movementSpeed = 3f;
 		ai.attackAmount = 2;
 		ai.attackInterval = 1.5f;
-		meleeWeapon("Sword", WeaponType.LongMeleeWeapon, 20f, 1.1f, true).transform.SetParent(root.GetComponent<CharacterBodyParts>().rightHand.transform, false);
+		meleeWeapon("Sword", WeaponType.LongMeleeWeapon, 20f, 1.4f, true).transform.SetParent(root.GetComponent<CharacterBodyParts>().rightHand.transform, false);
 		return root;
 	}
 

@@ -218,7 +218,7 @@ public static class Scenes
 		arena.arenaObject = floor;
 		arena.possibleUnitPointsMeshFilter = points("FanPoints", arena.transform, 120, 32f, 4f, 16f);
 		arena.possibleFlagPointsMeshFilter = points("FlagPoints", arena.transform, 40, 36f, 20f, 45f);
-		arena.characterFanAmount = 60;
+		arena.characterFanAmount = 30;
 		arena.flagAmount = 12;
 		arena.confettiAmount = 20;
 		arena.characterFanMaterials = new[] { new Material(Shader.Find("Standard")), new Material(Shader.Find("Standard")) };

@@ -1,0 +1,175 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+/// <summary>The player's jobs (J18, J25–J28), driven through the host as a player types them.</summary>
+public class PlayerTests
+{
+	/// <summary>A host in a fresh (or given) data folder, fed one command at a time.</summary>
+	class Session
+	{
+		public readonly List<string> lines = new List<string>();
+		readonly GameHost host;
+
+		public Session(string scene, string data = null)
+		{
+			host = new GameHost(lines.Add);
+			host.start(scene, data ?? TestHost.newDataFolder());
+		}
+
+		public List<string> run(params string[] commands)
+		{
+			int from = lines.Count;
+			foreach (string c in commands)
+			{
+				host.execute(c);
+			}
+			return lines.Skip(from).ToList();
+		}
+
+		/// <summary>Positions (x, z) of the living enemies that `world` lists.</summary>
+		public List<Vector3> enemies()
+		{
+			return run("world").Where(l => l.Contains(" Red ")).Select(position).ToList();
+		}
+
+		/// <summary>Turns the player (not yet turned: facing -x) to the first enemy, walks up to it and strikes.</summary>
+		public void killFirstEnemy()
+		{
+			Vector3 e = enemies()[0] - player();
+			double yaw = Math.Atan2(e.z, -e.x) * 180 / Math.PI;
+			run("mouse " + (960 + 24 * yaw).ToString(CultureInfo.InvariantCulture) + " 540", "key W down");
+			for (int i = 0; i < 40 && Vector3.Distance(player(), enemies()[0]) > 1.5f; i++)
+			{
+				run("wait 0.2");
+			}
+			run("key W up", "button 0", "wait 0.7");
+		}
+
+		public Vector3 player()
+		{
+			return position(run("world").First(s => s.StartsWith("  Character ")));
+		}
+
+		static Vector3 position(string worldLine)
+		{
+			int start = worldLine.IndexOf(" (") + 2;
+			string[] xyz = worldLine.Substring(start, worldLine.IndexOf(')', start) - start).Split(',');
+			return new Vector3(float.Parse(xyz[0], CultureInfo.InvariantCulture), 0f, float.Parse(xyz[2], CultureInfo.InvariantCulture));
+		}
+
+		/// <summary>Waits in steps until a printed `show` line contains the text.</summary>
+		public bool showsWithin(string text, int steps, string step = "wait 1")
+		{
+			for (int i = 0; i < steps; i++)
+			{
+				if (run("show").Any(l => l.Contains(text)))
+				{
+					return true;
+				}
+				run(step);
+			}
+			return false;
+		}
+	}
+
+	[Fact]
+	public void j18_arenaSpawnsEnemiesAndDeathShowsScoreKeepingTheHigherHighscore()
+	{
+		string data = TestHost.newDataFolder();
+		File.WriteAllText(Path.Combine(data, "PlayerPrefs.txt"), "gladiatorArenaHighscore\ti3\n");
+		Session s = new Session("EndlessArena_Hard", data);
+		Assert.Single(s.enemies());
+		s.run("wait 3.2");
+		Assert.Equal(2, s.enemies().Count);
+		Assert.True(s.showsWithin("[Text] \"Score:\t\t\t0\\nHighscore:\t3\"", 30));
+		Assert.Equal(3, PlayerPrefs.GetInt("gladiatorArenaHighscore"));
+		Assert.True(Time.timeScale < 1f);
+	}
+
+	[Fact]
+	public void j25_playerWalksStrikesAnEnemyDeadAndPicksUpItsSword()
+	{
+		Session s = new Session("EndlessArena_Light");
+		int before = s.enemies().Count;
+		s.run("key S down", "wait 1", "key S up");
+		Assert.True(s.player().x > 4f);
+		s.killFirstEnemy();
+		Assert.Contains(s.run("world"), l => l.StartsWith("  Swordsman(Clone) ") && !l.Contains(" Red "));
+		// Throw the own sword away (RMB + LMB), then the dead enemy's sword lies within reach.
+		s.run("button 1 down", "button 0", "wait 1");
+		Assert.Contains(s.run("show"), l => l.EndsWith("PickupText [Text] \"Press E to pick up Sword\""));
+		s.run("key E", "button 1 up");
+		GameObject held = GameObject.Find("Character").GetComponent<CharacterMovementController>().currentWeapon;
+		Assert.Equal("Sword", held.name);
+		Assert.Equal(GameObject.Find("Character").GetComponent<CharacterBodyParts>().rightHand.transform, held.transform.parent);
+	}
+
+	[Fact]
+	public void highscoreIsSavedOnlyWhenHigher()
+	{
+		// One kill against no saved record: saved.
+		Session s = new Session("EndlessArena_Hard");
+		s.killFirstEnemy();
+		Assert.True(s.showsWithin("Highscore:\t1\"", 30));
+		Assert.Contains(s.run("show"), l => l.Contains("NewHighscore"));
+		Assert.Equal(1, PlayerPrefs.GetInt("gladiatorArenaHighscore"));
+		// No kill against no record: a tie, nothing saved.
+		s = new Session("EndlessArena_Hard");
+		Assert.True(s.showsWithin("Highscore:\t0\"", 30));
+		Assert.False(PlayerPrefs.HasKey("gladiatorArenaHighscore"));
+	}
+
+	[Fact]
+	public void j27_escapePausesAndResumesSpectateFliesAndBackToMenuResetsTime()
+	{
+		Session s = new Session("LoadingScene");
+		s.run("click GameModeButton", "click EndlessArena1Button", "mouse 960 540", "key Escape");
+		Assert.Equal("EndlessArena_Light", SceneManager.GetActiveScene().name);
+		Assert.Equal(0f, Time.timeScale);
+		Assert.Equal(CursorLockMode.None, Cursor.lockState);
+		Assert.Contains(s.run("show"), l => l.Contains("PausePanel/RetryButton"));
+		s.run("key Escape");
+		Assert.Equal(1f, Time.timeScale);
+		Assert.Equal(CursorLockMode.Locked, Cursor.lockState);
+		s.run("key Escape", "click SpectateButton");
+		Transform camera = Camera.main.transform;
+		Assert.Null(camera.parent);
+		Assert.Null(GameObject.Find("HUD"));
+		Vector3 start = camera.position;
+		s.run("key Q down", "frames 30", "key Q up");
+		Assert.InRange(camera.position.y - start.y, 1.9f, 2.2f);
+		s.run("set TimeScaleSlider 0.5");
+		Assert.Contains(s.run("show"), l => l.EndsWith("TimeScaleText [Text] \"50%\""));
+		s.run("key Escape", "click BackToMenuButton");
+		Assert.Equal("MainMenu", SceneManager.GetActiveScene().name);
+		Assert.Equal(1f, Time.timeScale);
+	}
+
+	[Fact]
+	public void j28_f12AndTheSpectateButtonWriteScreenSizedPngs()
+	{
+		string dir = Directory.GetCurrentDirectory();
+		Func<string[]> pngs = () => Directory.GetFiles(dir, "*.png");
+		foreach (string f in pngs())
+		{
+			File.Delete(f);
+		}
+		Session s = new Session("LoadingScene");
+		s.run("key F12", "frames 3");
+		string shot = Assert.Single(pngs());
+		Assert.StartsWith("Screenshot_", Path.GetFileName(shot));
+		byte[] png = File.ReadAllBytes(shot);
+		Assert.Equal(1920, (png[16] << 24) | (png[17] << 16) | (png[18] << 8) | png[19]);
+		Assert.Equal(1080, (png[20] << 24) | (png[21] << 16) | (png[22] << 8) | png[23]);
+		File.Delete(shot);
+		s.run("click GameModeButton", "click EndlessArena1Button", "key Escape", "click SpectateButton", "click ScreenshotButton", "frames 3");
+		Assert.DoesNotContain("Screenshot_", Path.GetFileName(Assert.Single(pngs())));
+		File.Delete(pngs()[0]);
+	}
+}
