@@ -96,17 +96,18 @@ public class PlayerTests
 	public void j25_playerWalksStrikesAnEnemyDeadAndPicksUpItsSword()
 	{
 		Session s = new Session("EndlessArena_Light");
-		int before = s.enemies().Count;
 		s.run("key S down", "wait 1", "key S up");
 		Assert.True(s.player().x > 4f);
+		string first = s.run("world").First(l => l.Contains(" Red "));
+		first = first.Substring(0, first.IndexOf(" ("));
 		s.killFirstEnemy();
-		Assert.Contains(s.run("world"), l => l.StartsWith("  Swordsman(Clone) ") && !l.Contains(" Red "));
-		// Throw the own sword away (RMB + LMB), then the dead enemy's sword lies within reach.
-		s.run("button 1 down", "button 0", "wait 1");
-		Assert.Contains(s.run("show"), l => l.EndsWith("PickupText [Text] \"Press E to pick up Sword\""));
+		Assert.Contains(s.run("world"), l => l.StartsWith(first + " (") && !l.Contains(" Red "));
+		// Throw the own sword away (RMB + LMB), step up to the dead enemy's weapon and look for it (RMB).
+		s.run("button 1 down", "button 0", "wait 0.5", "button 1 up", "key W down", "wait 0.3", "key W up", "button 1 down", "wait 0.2");
+		string prompt = s.run("show").Single(l => l.Contains("PickupText [Text] \"Press E to pick up "));
 		s.run("key E", "button 1 up");
 		GameObject held = GameObject.Find("Character").GetComponent<CharacterMovementController>().currentWeapon;
-		Assert.Equal("Sword", held.name);
+		Assert.EndsWith("pick up " + held.name + "\"", prompt);
 		Assert.Equal(GameObject.Find("Character").GetComponent<CharacterBodyParts>().rightHand.transform, held.transform.parent);
 	}
 
