@@ -167,30 +167,13 @@ public static class Scenes
 	static void customBattleRuntime()
 	{
 		Camera cam = camera("Main Camera", new Vector3(150f, 20f, 130f), new Vector3(30f, 0f, 0f));
-		TimeController time = obj("TimeController", null, typeof(TimeController)).GetComponent<TimeController>();
+		Transform c = battleUI();
+		TimeController time = GameObject.Find("TimeController").GetComponent<TimeController>();
+		PauseMenu pause = c.Find("PauseMenu").GetComponent<PauseMenu>();
 		UnitManager units = obj("UnitManager", null, typeof(UnitManager)).GetComponent<UnitManager>();
-		Transform c = canvas();
 		GameStatePanel state = panel("GameStatePanel", c).AddComponent<GameStatePanel>();
 		state.blueAmountText = text("BlueAmountText", state.transform, "");
 		state.redAmountText = text("RedAmountText", state.transform, "");
-
-		PauseMenu pause = obj("PauseMenu", c, typeof(PauseMenu)).GetComponent<PauseMenu>();
-		pause.backGroundPanel = panel("PauseMenuPanel", pause.transform).GetComponent<Image>();
-		pause.continueButton = button("ContinueButton", pause.backGroundPanel.transform, "Continue", null);
-		pause.spectateButton = button("SpectateButton", pause.backGroundPanel.transform, "Spectate", null);
-		pause.retryButton = button("RetryButton", pause.backGroundPanel.transform, "Retry", null);
-		pause.backToMenuButton = button("BackToMenuButton", pause.backGroundPanel.transform, "Back to menu", null);
-		pause.SpectateHUDPrefab = Engine.asset(() =>
-		{
-			SpectateHUD hud = ui("SpectateHUD", null, typeof(SpectateHUD)).GetComponent<SpectateHUD>();
-			hud.toolbar = panel("Toolbar", hud.transform);
-			hud.pauseContinueButton = button("PauseContinueButton", hud.toolbar.transform, "Pause", null);
-			hud.timeScaleSlider = ui("TimeScaleSlider", hud.toolbar.transform, typeof(Slider)).GetComponent<Slider>();
-			hud.timeScaleSlider.value = 1f;
-			hud.timeScaleText = text("TimeScaleText", hud.toolbar.transform, "");
-			hud.screenshotButton = button("ScreenshotButton", hud.toolbar.transform, "Screenshot", null);
-			return hud.gameObject;
-		});
 
 		EndGamePanel end = ui("EndGamePanel", null, typeof(EndGamePanel)).GetComponent<EndGamePanel>();
 		end.unitManager = units;
