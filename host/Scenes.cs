@@ -1,6 +1,7 @@
 // Part of the host, which plays the Unity engine's part: one builder per scene name, in build order.
 // Each builder makes only the objects the scripts find by name or tag and the serialized fields they read.
 using System;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
@@ -98,6 +99,7 @@ public static class Scenes
 		obj("LoadingScene", null, typeof(LoadingScene));
 		GameObject music = obj("AmbientMusic", null, typeof(AudioSource), typeof(AmbientMusic));
 		music.GetComponent<AmbientMusic>().audioClips = new[] { Assets.clip("Music_1", 120f), Assets.clip("Music_2", 90f), Assets.clip("Music_3", 150f) };
+		music.GetComponent<AmbientMusic>().fixedSceneMusic = new[] { new AmbientMusic.FixedSceneMusic { sceneName = "EndlessArena_Light", clip = Assets.clip("Arena_Music", 60f) } };
 		obj("SceneTimeFix", null, typeof(SceneTimeFix));
 		obj("ScreenshotController", null, typeof(ScreenshotController));
 		camera("Main Camera", Vector3.zero, Vector3.zero);
@@ -105,7 +107,9 @@ public static class Scenes
 
 	static void mainMenu()
 	{
-		camera("Main Camera", new Vector3(0f, 5f, -10f), new Vector3(10f, 0f, 0f));
+		GameObject rig = obj("CameraRig", null);
+		Camera cam = camera("Main Camera", Vector3.zero, Vector3.zero);
+		cam.transform.SetParent(rig.transform, false);
 		Transform c = canvas();
 		MainMenu menu = obj("MainMenu", null, typeof(MainMenu)).GetComponent<MainMenu>();
 		menu.versionText = text("VersionText", c, "");
@@ -117,8 +121,25 @@ public static class Scenes
 		button("EndlessArena2Button", modes.transform, "Endless Arena Medium", () => menu.loadEndlessGame(2));
 		button("EndlessArena3Button", modes.transform, "Endless Arena Hard", () => menu.loadEndlessGame(3));
 		button("CustomBattleButton", modes.transform, "Custom Battle", menu.customBattle);
+		button("SiegeModeButton", modes.transform, "Siege Mode", null).gameObject.AddComponent<SiegeModeButton>();
+		button("CampaignButton", modes.transform, "Campaign", null).gameObject.AddComponent<SceneLoadButton>().sceneName = "CampaignLevelSelection";
+		panelButton("ConquestModeButton", modes.transform, "Conquest", "ConquestPanel", c);
+		panelButton("KingOfTheHillModeButton", modes.transform, "King of the Hill", "KingOfTheHillPanel", c);
+		GameObject multiplayer = panel("MultiplayerPanel", c);
+		text("MultiplayerText", multiplayer.transform, "Multiplayer");
+		multiplayer.SetActive(false);
+		button("MultiplayerButton", c, "Multiplayer", null).gameObject.AddComponent<MultiplayerPanelButton>().panel = multiplayer;
+		GameObject credits = panel("CreditsPanel", c);
+		text("CreditsText", credits.transform, "Credits");
+		credits.SetActive(false);
+		button("CreditsButton", c, "Credits", null).gameObject.AddComponent<SetActiveButton>().panel = credits;
+		button("CreditsCloseButton", credits.transform, "Close", () => credits.SetActive(false));
+		button("WebsiteButton", c, "Website", null).gameObject.AddComponent<URLButton>().url = "https://www.example.com";
 		button("QuitButton", c, "Quit", menu.closeGame);
-		menu.equipmentPanel = panel("EquipmentPanel", c);
+		settingsPanel(c);
+		cameraSettings(c, cam.gameObject);
+		menu.equipmentPanel = equipmentPanel(c).gameObject;
+		button("EquipmentButton", c, "Equipment", null).gameObject.AddComponent<SetActiveButton>().panel = menu.equipmentPanel;
 
 		// J6: a background battle around the look point; J14: level bundles.
 		MainMenuEnvironment env = obj("MainMenuEnvironment", null, typeof(MainMenuEnvironment)).GetComponent<MainMenuEnvironment>();
@@ -148,6 +169,111 @@ public static class Scenes
 			button("LevelButton", row.transform, "", null);
 			return row;
 		});
+	}
+
+	/// <summary>A GamemodePanelButton and the panel it toggles.</summary>
+	static GameObject panelButton(string name, Transform parent, string label, string panelName, Transform panelParent)
+	{
+		GameObject p = panel(panelName, panelParent);
+		button(name, parent, label, null).gameObject.AddComponent<GamemodePanelButton>().panel = p;
+		return p;
+	}
+
+	public static Toggle toggle(string name, Transform parent, bool isOn)
+	{
+		GameObject go = ui(name, parent, typeof(Image), typeof(Toggle));
+		go.GetComponent<Toggle>().isOn = isOn;
+		return go.GetComponent<Toggle>();
+	}
+
+	public static Slider slider(string name, Transform parent, float min, float max, float value)
+	{
+		GameObject go = ui(name, parent, typeof(Slider));
+		Slider s = go.GetComponent<Slider>();
+		s.minValue = min;
+		s.maxValue = max;
+		s.value = value;
+		return s;
+	}
+
+	/// <summary>Settings fly in and out, so their Start runs at load and saved settings apply.</summary>
+	static void settingsPanel(Transform c)
+	{
+		GameObject settings = panel("SettingsPanel", c);
+		UI_Flyout flyout = settings.AddComponent<UI_Flyout>();
+		flyout.defaultPosition = new Vector2(0f, 0f);
+		flyout.hiddenPosition = new Vector2(-2000f, 0f);
+		settings.GetComponent<RectTransform>().anchoredPosition = flyout.hiddenPosition;
+		flyout.flyOutButton = button("SettingsButton", c, "Settings", null);
+		flyout.flyInButton = button("SettingsCloseButton", c, "Close settings", null);
+		foreach (string name in new[] { "music", "soundEffects", "blood", "dismemberment" })
+		{
+			BooleanPlayerPrefsToggle t = toggle(char.ToUpper(name[0]) + name.Substring(1) + "Toggle", settings.transform, true).gameObject.AddComponent<BooleanPlayerPrefsToggle>();
+			t.playerPrefsValue = name;
+			t.settingsVariableName = name;
+		}
+		foreach (string name in new[] { "musicVolume", "soundEffectVolume", "mouseSensitivity" })
+		{
+			bool sensitivity = name == "mouseSensitivity";
+			Slider s = slider(char.ToUpper(name[0]) + name.Substring(1) + "Slider", settings.transform, sensitivity ? 1f : 0f, sensitivity ? 10f : 1f, (float)typeof(Settings).GetField(name).GetValue(null));
+			FloatPlayerPrefsSlider f = s.gameObject.AddComponent<FloatPlayerPrefsSlider>();
+			f.playerPrefsValue = name;
+			f.settingsVariableName = name;
+			SliderValueToText label = s.gameObject.AddComponent<SliderValueToText>();
+			label.displayText = text(char.ToUpper(name[0]) + name.Substring(1) + "Text", settings.transform, "");
+			label.modifyToPercent = !sensitivity;
+		}
+	}
+
+	static void cameraSettings(Transform c, GameObject cameraObject)
+	{
+		GameObject p = panel("CameraSettingsPanel", c);
+		CameraSettings settings = p.AddComponent<CameraSettings>();
+		settings.cameraObject = cameraObject;
+		settings.restoreButton = button("CameraRestoreButton", p.transform, "Restore", null);
+		settings.posUp = cameraButton("CameraUpButton", p.transform, "Up");
+		settings.posDown = cameraButton("CameraDownButton", p.transform, "Down");
+		settings.posFront = cameraButton("CameraFrontButton", p.transform, "Front");
+		settings.posBack = cameraButton("CameraBackButton", p.transform, "Back");
+		settings.rotUp = cameraButton("CameraRotateUpButton", p.transform, "Rotate up");
+		settings.rotDown = cameraButton("CameraRotateDownButton", p.transform, "Rotate down");
+	}
+
+	static Button cameraButton(string name, Transform parent, string label)
+	{
+		Button b = button(name, parent, label, null);
+		b.gameObject.AddComponent<CameraSettingsButton>();
+		return b;
+	}
+
+	/// <summary>The equipment panel (active at load, so its Awake builds the weapon list) with its style switch.</summary>
+	public static EquipmentPanel equipmentPanel(Transform parent)
+	{
+		GameObject p = panel("EquipmentPanel", parent);
+		GameObject sw = ui("StyleSwitch", p.transform);
+		foreach (string[] option in new[] { new[] { "LeftSideOption", "Melee" }, new[] { "MiddleSideOption", "Distance" }, new[] { "RightSideOption", "Siege" } })
+		{
+			GameObject item = ui(option[0], sw.transform, typeof(Image), typeof(UI_SwitchThreeItem));
+			text("Text", item.transform, option[1]);
+		}
+		UI_SwitchThree uiSwitch = sw.AddComponent<UI_SwitchThree>();
+		EquipmentPanel e = p.AddComponent<EquipmentPanel>();
+		e.uiSwitch = uiSwitch;
+		e.weaponImage = ui("WeaponImage", p.transform, typeof(Image)).GetComponent<Image>();
+		e.shieldImage = ui("ShieldImage", p.transform, typeof(Image)).GetComponent<Image>();
+		e.weaponText = text("WeaponText", p.transform, "");
+		e.shieldText = text("ShieldText", p.transform, "");
+		e.wUpButton = button("WeaponUpButton", p.transform, "<", null);
+		e.wDownButton = button("WeaponDownButton", p.transform, ">", null);
+		e.sUpButton = button("ShieldUpButton", p.transform, "<", null);
+		e.sDownButton = button("ShieldDownButton", p.transform, ">", null);
+		e.helmetToggle = toggle("HelmetToggle", p.transform, false);
+		e.chestPlateToggle = toggle("ChestPlateToggle", p.transform, false);
+		e.heavyChestPlateToggle = toggle("HeavyChestPlateToggle", p.transform, false);
+		e.armPlateToggle = toggle("ArmPlateToggle", p.transform, false);
+		e.legPlateToggle = toggle("LegPlateToggle", p.transform, false);
+		button("EquipmentCloseButton", p.transform, "Close", () => p.SetActive(false));
+		return e;
 	}
 
 	/// <summary>A RandomEnvironmentGenerator named as the scenes' field names it.</summary>
@@ -200,12 +326,139 @@ public static class Scenes
 
 	// ---- campaign ----
 
-	static void campaignLevelSelection()
+	/// <summary>The campaign levels: name, description, and the weapon and shield (by prefab name) the player takes in.</summary>
+	static readonly string[][] campaignLevels =
 	{
+		new[] { "The Gate", "Take the key from the guards and pass the wall.", "Long Sword", null },
+		new[] { "The Archers", "Archers hold the field before the wall. Find the key carrier.", "Long Sword", null },
+		new[] { "The Last Stand", "No more keys: the gate stands open, reach the marker alive.", "Long Sword", null },
+	};
+
+	static GameObject campaignGear(string name, bool shield)
+	{
+		WeaponDatabase db = Resources.Load<WeaponDatabase>("CustomAssets/WeaponDatabase");
+		return (shield ? db.shields.Select(s => s.prefab) : db.weapons.Select(w => w.prefab).Append(Assets.sword())).FirstOrDefault(p => p != null && p.name == name);
 	}
 
+	/// <summary>The map: a flag node per level in a row along x (4 m apart), seen by the panning camera.</summary>
+	static void campaignLevelSelection()
+	{
+		Camera cam = camera("Main Camera", new Vector3(0f, 4f, -12f), new Vector3(10f, 0f, 0f));
+		CampaignLevelSelectionCamera pan = cam.gameObject.AddComponent<CampaignLevelSelectionCamera>();
+		pan.minPos = new Vector3(-4f, 0f, 0f);
+		pan.maxPos = new Vector3(4f * campaignLevels.Length, 0f, 0f);
+		CampaignLevelSelection selection = obj("CampaignLevelSelection", null, typeof(CampaignLevelSelection)).GetComponent<CampaignLevelSelection>();
+		selection.lockedMaterial = new Material(Shader.Find("Standard")) { name = "Locked" };
+		selection.unlockedMaterial = new Material(Shader.Find("Standard")) { name = "Unlocked" };
+		selection.currentMaterial = new Material(Shader.Find("Standard")) { name = "Current" };
+		for (int i = 0; i < campaignLevels.Length; i++)
+		{
+			CampaignLevelNode node = obj("LevelNode_" + (i + 1), null, typeof(BoxCollider), typeof(CampaignLevelNode)).GetComponent<CampaignLevelNode>();
+			node.transform.position = new Vector3(4f * i - 4f, 0f, 0f);
+			node.GetComponent<BoxCollider>().size = new Vector3(1.5f, 3f, 0.5f);
+			node.GetComponent<BoxCollider>().center = new Vector3(0f, 1.5f, 0f);
+			obj("Flag", node.transform, typeof(SkinnedMeshRenderer), typeof(Cloth)).transform.localPosition = new Vector3(0.5f, 2.5f, 0f);
+			node.levelIndex = i;
+			node.levelName = campaignLevels[i][0];
+			node.levelDescription = campaignLevels[i][1];
+			node.levelIcon = Sprite.Create(new Texture2D(64, 64), new Rect(0f, 0f, 64f, 64f), Vector2.zero);
+			node.weaponPrefab = campaignGear(campaignLevels[i][2], false);
+			node.shieldPrefab = campaignGear(campaignLevels[i][3], true);
+		}
+		Transform c = canvas();
+		CampaignLevelPreviewScreen preview = ui("CampaignLevelPreviewScreen", c, typeof(CampaignLevelPreviewScreen)).GetComponent<CampaignLevelPreviewScreen>();
+		selection.previewScreen = preview;
+		preview.backgroundImage = ui("LevelIcon", preview.transform, typeof(Image)).GetComponent<Image>();
+		preview.chapterText = text("ChapterText", preview.transform, "");
+		preview.levelNameText = text("LevelNameText", preview.transform, "");
+		preview.levelDescriptionText = text("LevelDescriptionText", preview.transform, "");
+		preview.playButton = button("PlayButton", preview.transform, "Play", null);
+		button("PreviewCloseButton", preview.transform, "Close", preview.Hide);
+		preview.backToMenuButton = button("BackToMenuButton", preview.transform, "Back to menu", null);
+		preview.backToMenuButton.gameObject.AddComponent<SceneLoadButton>().sceneName = "MainMenu";
+		for (int i = 0; i < preview.transform.childCount - 1; i++)
+		{
+			preview.transform.GetChild(i).gameObject.SetActive(false);
+		}
+	}
+
+	/// <summary>A door leaf on its hinge at x (on the wall), swung open by its own legacy Animation clip.</summary>
+	static Animation campaignDoor(string name, Transform wall, float x, float openAngle)
+	{
+		GameObject hinge = obj(name, wall, typeof(Animation));
+		hinge.transform.localPosition = new Vector3(x, 0f, 0f);
+		Assets.block("Leaf", hinge.transform, new Vector3(x < 0f ? 1f : -1f, 2f, 0f), new Vector3(2f, 4f, 0.3f));
+		AnimationClip clip = new AnimationClip { name = name + "Open", length = 2f };
+		clip.SetCurve("Leaf", typeof(Transform), "localEulerAngles.y", new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(2f, openAngle)));
+		Animation a = hinge.GetComponent<Animation>();
+		a.playAutomatically = false;
+		a.clip = clip;
+		a.AddClip(clip, clip.name);
+		return a;
+	}
+
+	/// <summary>A level: the player starts at z = -30, red units hold the field before the wall (z = 10), the
+	/// target is behind it at z = 25. The last level has no doors and no key.</summary>
 	static void campaignLevel(int level)
 	{
+		bool last = level == campaignLevels.Length;
+		GameObject terrain = obj("TerrainPlane", null, typeof(MeshFilter), typeof(MeshRenderer), typeof(BoxCollider));
+		terrain.layer = LayerMask.NameToLayer("TerrainPlane");
+		terrain.GetComponent<BoxCollider>().center = new Vector3(0f, -0.5f, 0f);
+		terrain.GetComponent<BoxCollider>().size = new Vector3(300f, 1f, 300f);
+		obj("TargetMarker", null, typeof(MeshRenderer)).transform.position = new Vector3(0f, 0f, 25f);
+		CampaignController controller = obj("CampaignController", null, typeof(CampaignController)).GetComponent<CampaignController>();
+		controller.lastLevel = last;
+		controller.terrainType = (CustomBattleData.CustomTerrainData.TerrainType)(level - 1);
+		if (!last)
+		{
+			controller.campaignWall = obj("CampaignWall", null);
+			controller.campaignWall.transform.position = new Vector3(0f, 0f, Assets.campaignWallZ);
+			controller.door1Animation = campaignDoor("Door1", controller.campaignWall.transform, -2f, -85f);
+			controller.door2Animation = campaignDoor("Door2", controller.campaignWall.transform, 2f, 85f);
+		}
+		controller.environmentGenerator = generator();
+		UnitManager units = obj("UnitManager", null, typeof(UnitManager)).GetComponent<UnitManager>();
+		EnemyDatabase.EnemyDatabaseEnemy[] red = Resources.Load<EnemyDatabase>("CustomAssets/EnemyDatabase").getRedUnits();
+		foreach (string troop in campaignTroops[level - 1])
+		{
+			string[] t = troop.Split(' ');
+			GameObject prefab = (red.FirstOrDefault(e => e.prefab.name.StartsWith(t[0])) ?? red[0]).prefab;
+			UnityEngine.Object.Instantiate(prefab, new Vector3(float.Parse(t[1]), 0f, float.Parse(t[2])), Quaternion.identity).name = prefab.name;
+		}
+		GameObject player = (GameObject)UnityEngine.Object.Instantiate(Resources.Load("Prefabs/Character"), new Vector3(0f, 0f, -30f), Quaternion.Euler(0f, 90f, 0f));
+		player.name = "Character";
+		Transform c = battleUI();
+		CampaignEndGamePanel end = campaignEndGamePanel(c);
+		controller.endGamePanel = end;
+		end.unitManager = units;
+		end.timeController = GameObject.Find("TimeController").GetComponent<TimeController>();
+		end.pauseMenu = c.GetComponentInChildren<PauseMenu>();
+	}
+
+	/// <summary>The red troops of each level: prefab name (of the enemy database) and place x z. Guards stand 12 m
+	/// apart on the way to the gate, so the player meets them one at a time.</summary>
+	static readonly string[][] campaignTroops =
+	{
+		new[] { "Swordsman 0 -8", "Swordsman 0 4" },
+		new[] { "Swordsman 0 -8", "Archer -3 4", "Archer 3 4" },
+		new[] { "Swordsman 0 -8", "Swordsman 0 4", "Swordsman 0 16" },
+	};
+
+	/// <summary>The campaign's end panel: result, and retry (child 0), next level and menu buttons.</summary>
+	static CampaignEndGamePanel campaignEndGamePanel(Transform c)
+	{
+		CampaignEndGamePanel end = ui("EndGamePanel", c, typeof(CampaignEndGamePanel)).GetComponent<CampaignEndGamePanel>();
+		end.background = panel("ResultBackground", end.transform).GetComponent<Image>();
+		end.resultText = text("ResultText", end.background.transform, "");
+		end.backgroundPauseMenu = panel("EndGameMenu", end.transform).GetComponent<Image>();
+		button("RetryButton", end.backgroundPauseMenu.transform, "Retry", null);
+		end.nextLevelButton = button("NextLevelButton", end.backgroundPauseMenu.transform, "Next level", null);
+		button("MenuButton", end.backgroundPauseMenu.transform, "Back to menu", null).gameObject.AddComponent<SceneLoadButton>().sceneName = "MainMenu";
+		end.redWinColor = Color.red;
+		end.blueWinColor = Color.blue;
+		end.goodColor = Color.green;
+		return end;
 	}
 
 	// ---- endless arena ----

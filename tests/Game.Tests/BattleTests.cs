@@ -45,7 +45,7 @@ public class BattleTests
 	/// <summary>Opens the first bundle's first level and presses start, then runs the given commands.</summary>
 	public static List<string> play(string data, params string[] commands)
 	{
-		return TestHost.run(data, "LoadingScene", new[] { "frames 3", "click ExpandButton", "show", "click LevelButton", "frames 3", "click StartButton" }.Concat(commands).ToArray());
+		return TestHost.runIn(data, "LoadingScene", new[] { "frames 3", "click ExpandButton", "show", "click LevelButton", "frames 3", "click StartButton" }.Concat(commands).ToArray());
 	}
 
 	[Fact]
@@ -83,7 +83,7 @@ public class MenuBattleTests
 	[Fact]
 	public void menuSpawnsUnitsThatFightAndDie()
 	{
-		var lines = TestHost.run(TestHost.newDataFolder(), "LoadingScene", "frames 10", "world", "wait 40", "world");
+		var lines = TestHost.runIn(TestHost.newDataFolder(), "LoadingScene", "frames 10", "world", "wait 40", "world");
 		int second = lines.LastIndexOf("  EnvironmentLookPoint (150.0, 0.0, 150.0)");
 		var first = lines.Take(second).Where(l => l.Contains("Swordsman_")).ToList();
 		var later = lines.Skip(second).Where(l => l.Contains("Swordsman_")).ToList();
