@@ -80,6 +80,42 @@ public static class Assets
 	{
 		Resources.register("Prefabs/Character", () => character());
 		Resources.register("Prefabs/Sword", () => meleeWeapon("Long Sword", WeaponType.LongMeleeWeapon, 50f, 1.1f, true));
+		Resources.register("Prefabs/Catapult", catapult);
+	}
+
+	/// <summary>A catapult facing +z (Catapult_AI): a throwing arm (Mechanics) with the stone seat, the crew's seat
+	/// behind, two wheel axes, a stone prefab (CatapultProjectile) and a crew unit; driven on a CharacterController.</summary>
+	static GameObject catapult()
+	{
+		GameObject root = new GameObject("Catapult", typeof(CharacterController), typeof(Unit));
+		root.GetComponent<CharacterController>().center = new Vector3(0f, 1f, 0f);
+		root.GetComponent<CharacterController>().radius = 1.2f;
+		root.GetComponent<Unit>().unitType = Unit.UnitType.Red;
+		Catapult_AI ai = root.AddComponent<Catapult_AI>();
+		ai.ignoreAnimations = true;
+		ai.attackInterval = 3f;
+		ai.reloadSpeed = 3f;
+		ai.shootMechanicRotation = -80f;
+		ai.attackDistance = 60f;
+		ai.minAttackDistance = 10f;
+		ai.movementSpeed = 2f;
+		ai.catapultMechanics = prop("Mechanics", new Vector3(0.3f, 0.3f, 3f), true, root.transform);
+		ai.catapultMechanics.GetComponent<BoxCollider>().isTrigger = true;
+		ai.catapultMechanics.transform.localPosition = new Vector3(0f, 1.2f, 0f);
+		ai.stonePosition = child("StonePosition", ai.catapultMechanics.transform, new Vector3(0f, 0.4f, -1.4f));
+		ai.unitTargetPos = child("UnitTargetPos", root.transform, new Vector3(0f, 0f, -3f));
+		ai.axis1 = child("Axis1", root.transform, new Vector3(0f, 0.4f, 1f));
+		ai.axis2 = child("Axis2", root.transform, new Vector3(0f, 0.4f, -1f));
+		GameObject stone = prop("Stone", Vector3.one * 0.5f, false);
+		stone.AddComponent<SphereCollider>().radius = 0.3f;
+		stone.AddComponent<Rigidbody>();
+		CatapultProjectile p = stone.AddComponent<CatapultProjectile>();
+		p.hitDamage = 100f;
+		p.impactDamage = 50f;
+		p.impactDamageRange = 3f;
+		ai.stonePrefabs = new[] { stone };
+		ai.controlUnitPrefab = unit(troops[4], true);
+		return root;
 	}
 
 	/// <summary>The player's controller: layer 0 (unarmed) walks, strikes and throws; a layer per weapon kind
@@ -492,7 +528,7 @@ public static class Assets
 	static WeaponDatabase weaponDatabase()
 	{
 		WeaponDatabase db = ScriptableObject.CreateInstance<WeaponDatabase>();
-		db.weapons = new WeaponDatabase.Weapon[0];
+		db.weapons = new[] { new WeaponDatabase.Weapon { prefab = (GameObject)Resources.Load("Prefabs/Sword"), id = 1, type = WeaponDatabase.Weapon.WType.Melee }, new WeaponDatabase.Weapon { prefab = (GameObject)Resources.Load("Prefabs/Catapult"), id = 2, type = WeaponDatabase.Weapon.WType.Siege } };
 		db.shields = new WeaponDatabase.Shield[0];
 		return db;
 	}

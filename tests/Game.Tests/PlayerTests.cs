@@ -174,3 +174,27 @@ public class PlayerTests
 		File.Delete(pngs()[0]);
 	}
 }
+
+public class SiegeEngineTests
+{
+	[Fact]
+	public void j26_playerFiresTheCatapultLeavesWithGAndTakesItAgain()
+	{
+		CustomBattleData level = BattleTests.level(BattleTests.at(-2, 150, 150), BattleTests.at(BattleTests.id("Swordsman", true), 150, 250));
+		level.spectateOnly = false;
+		level.weaponPrefabIndex = 1; // the equipment list sorted as EquipmentPanel sorts it: None, Catapult, Long Sword
+		var lines = BattleTests.play(BattleTests.bundle("Siege", level), "wait 3.2", "show", "key W down", "wait 1", "key W up", "key D down", "wait 1", "key D up",
+			"button 0", "frames 30", "show", "world", "key G", "frames 2", "show", "key G", "frames 2", "show");
+		int shot = lines.IndexOf("scene: CustomBattleRuntime", lines.IndexOf("scene: CustomBattleRuntime") + 1);
+		Assert.Contains(lines.Take(shot), l => l.EndsWith("SiegeNoticeText [Text] \"Press G to leave Catapult(Clone)\""));
+		Assert.DoesNotContain(lines.Take(shot), l => l.Contains("ReloadProgress"));
+		Assert.Contains(lines.Skip(shot), l => l.Contains("ReloadProgress [Bar]"));
+		Assert.Contains(lines.Skip(shot), l => l.StartsWith("  Stone(Clone) "));
+		Assert.Contains(lines, l => l.EndsWith("SiegeNoticeText [Text] \"Press G to use Catapult\""));
+		Assert.EndsWith("SiegeNoticeText [Text] \"Press G to leave Catapult(Clone)\"", lines.Last(l => l.Contains("SiegeNoticeText")));
+		Transform engine = GameObject.Find("Catapult(Clone)").transform;
+		// Placed at the player's spot turned to -105.64 (CustomBattleStartCanvas); W drove it 2 m/s for 1 s, D turned it 20°/s.
+		Assert.InRange(Vector3.Distance(new Vector3(engine.position.x, 0f, engine.position.z), new Vector3(150f, 0f, 150f)), 1.8f, 2.5f);
+		Assert.InRange(engine.eulerAngles.y, 360f - 105.64f + 19f, 360f - 105.64f + 22f);
+	}
+}
