@@ -132,6 +132,7 @@ namespace UnityEngine
 			fixedAccumulator = 0f;
 			quitRequested = false;
 			Time.reset();
+			Random.InitState(0);
 			Input.reset();
 			PlayerPrefs.reload();
 			SceneManager.clearEvents();
