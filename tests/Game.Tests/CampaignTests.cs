@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using UnityEngine;
@@ -42,41 +44,65 @@ public class CampaignTests
 
 public class CampaignLevelTests
 {
+	/// <summary>Position (x, z) of a `world` line.</summary>
+	static Vector3 position(string worldLine)
+	{
+		int start = worldLine.IndexOf(" (") + 2;
+		string[] xyz = worldLine.Substring(start, worldLine.IndexOf(')', start) - start).Split(',');
+		return new Vector3(float.Parse(xyz[0], CultureInfo.InvariantCulture), 0f, float.Parse(xyz[2], CultureInfo.InvariantCulture));
+	}
+
 	[Fact]
 	public void levelKeyOpensTheGateTargetWinsAndNextLevelReturnsToTheMap()
 	{
-		var lines = new System.Collections.Generic.List<string>();
+		var lines = new List<string>();
 		GameHost host = new GameHost(lines.Add);
-		string data = TestHost.newDataFolder();
 		CampaignEndGamePanel.lastPlayedLevelIndex = -1;
-		host.start("LoadingScene", data);
-		foreach (string c in new[] { "click GameModeButton", "click CampaignButton", "mouse 655 511", "button 0", "mouse 960 1000", "click PlayButton", "frames 3" })
+		host.start("LoadingScene", TestHost.newDataFolder());
+		foreach (string c in new[] { "click GameModeButton", "click CampaignButton", "mouse 655 511", "button 0", "mouse 960 1000", "click PlayButton", "frames 3", "mouse 960 540" })
 		{
 			host.execute(c);
 		}
 		GameObject player = GameObject.Find("Character");
 		Assert.Equal("Long Sword(Clone)", player.GetComponent<CharacterMovementController>().currentWeapon.name);
-		// The player's sword does not yet land on the battle branch's units, so the guards fall here as by his hits.
-		foreach (Unit u in Object.FindObjectsOfType<Unit>().Where(u => u.unitType == Unit.UnitType.Red))
+		// Fought as at the keyboard: walk on (W) while no guard is within 4 m, stand while one is, and swing (LMB)
+		// when it is within 2.6 m, once per 0.6 s swing; until the result shows or the player falls.
+		bool walking = false, over = false;
+		int sinceSwing = 6;
+		for (int i = 0; i < 300 && !over; i++)
 		{
-			u.GetComponent<HealthComponent>().addDamage(1000f);
-		}
-		host.execute("key W down");
-		for (int i = 0; i < 14; i++)
-		{
-			host.execute("wait 1");
+			int from = lines.Count;
+			host.execute("world");
+			List<string> world = lines.Skip(from).ToList();
+			string me = world.First(l => l.StartsWith("  Character ("));
+			float nearest = world.Where(l => l.Contains(" Red ")).Select(l => Vector3.Distance(position(l), position(me))).DefaultIfEmpty(99f).Min();
+			if (walking != nearest > 4f)
+			{
+				walking = !walking;
+				host.execute(walking ? "key W down" : "key W up");
+			}
+			if (nearest <= 2.6f && sinceSwing >= 6)
+			{
+				host.execute("button 0");
+				sinceSwing = 0;
+			}
+			host.execute("frames 6");
+			sinceSwing++;
+			from = lines.Count;
 			host.execute("show");
+			over = me.Contains("health 0") || lines.Skip(from).Any(l => l.Contains("ResultText [Text] \"Y"));
 		}
-		Assert.Contains(lines, l => l.Contains("KeyNotice/KeyNoticeText"));
+		host.execute("key W up");
+		Assert.Contains(lines, l => l.EndsWith("KeyNotice/KeyNoticeText [Text] \"You picked up the key!\""));
 		Assert.NotNull(player.GetComponent<KeyOwner>());
+		Assert.DoesNotContain(Object.FindObjectsOfType<Unit>(), u => u.unitType == Unit.UnitType.Red);
 		Assert.Equal(275f, GameObject.Find("CampaignWall/Door1/Leaf").transform.eulerAngles.y, 0);
 		Assert.True(player.transform.position.z > 20f);
 		Assert.Contains(lines, l => l.EndsWith("ResultText [Text] \"You won\""));
 		Assert.Equal(1, PlayerPrefs.GetInt("CLI"));
-		host.execute("key W up");
 		host.execute("click NextLevelButton");
 		host.execute("show");
-		Assert.Equal("CampaignLevelSelection", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+		Assert.Equal("CampaignLevelSelection", SceneManager.GetActiveScene().name);
 		Assert.Contains(lines, l => l.EndsWith("LevelNameText [Text] \"THE ARCHERS\""));
 		Assert.Equal("Current", GameObject.Find("LevelNode_2/Flag").GetComponent<SkinnedMeshRenderer>().sharedMaterial.name);
 		CampaignEndGamePanel.lastPlayedLevelIndex = -1;
