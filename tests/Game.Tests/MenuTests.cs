@@ -68,11 +68,16 @@ public class MenuTests
 	[Fact]
 	public void cameraButtonsRepeatWhileHeldAndSaveThePose()
 	{
-		TestHost.run("hover CameraUpButton", "button 0 down", "wait 0.5", "button 0 up", "hover CameraRotateDownButton", "button 0 down", "frames 9", "button 0 up");
+		string data = TestHost.newDataFolder();
+		TestHost.runIn(data, "LoadingScene", "hover CameraUpButton", "button 0 down", "wait 0.5", "button 0 up", "hover CameraRotateDownButton", "button 0 down", "frames 9", "button 0 up");
 		Assert.InRange(PlayerPrefs.GetFloat("cameraPosY"), 4.15f, 4.3f);
 		Assert.InRange(PlayerPrefs.GetFloat("cameraRotX"), 25.9f, 26.1f);
 		Transform cam = GameObject.Find("CameraRig/Main Camera").transform;
 		Assert.Equal(PlayerPrefs.GetFloat("cameraPosY"), cam.localPosition.y, 3);
+		float savedY = PlayerPrefs.GetFloat("cameraPosY");
+		TestHost.runIn(data, "EndlessArena_Light", "frames 2");
+		Assert.Equal(savedY, Camera.main.transform.localPosition.y, 3);
+		Assert.Same(GameObject.Find("Character").transform, Camera.main.transform.parent);
 		TestHost.run("click CameraRestoreButton");
 		Assert.Equal(3.91f, PlayerPrefs.GetFloat("cameraPosY"), 3);
 		Assert.Equal(25f, PlayerPrefs.GetFloat("cameraRotX"), 3);
