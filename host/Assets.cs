@@ -41,8 +41,8 @@ public static class Assets
 
 	public static void register()
 	{
-		cache.Clear();
 		registerPlayer();
+		cache.Clear();
 		Resources.register("CustomAssets/EnemyDatabase", enemyDatabase);
 		Resources.register("CustomAssets/ObjectDatabase", objectDatabase);
 		Resources.register("CustomAssets/WeaponDatabase", weaponDatabase);
@@ -82,113 +82,29 @@ public static class Assets
 		Resources.register("Prefabs/Sword", () => meleeWeapon("Long Sword", WeaponType.LongMeleeWeapon, 50f, 1.1f, true));
 	}
 
-	static Type[] boneParts = { typeof(BoxCollider), typeof(Rigidbody) };
-
-	/// <summary>A bone: a box collider of the given size on a kinematic rigidbody (the ragdoll frees it).</summary>
-	static GameObject bodyBone(string name, Transform parent, Vector3 position, Vector3 size)
-	{
-		GameObject go = Scenes.obj(name, parent, typeof(BoxCollider), typeof(Rigidbody), typeof(MeshRenderer));
-		go.transform.localPosition = position;
-		go.layer = LayerMask.NameToLayer("Character_ArmatureCollider");
-		go.GetComponent<BoxCollider>().size = size;
-		go.GetComponent<BoxCollider>().center = new Vector3(0f, size.y < 0.5f ? 0f : -size.y / 2f + 0.1f, 0f);
-		go.GetComponent<Rigidbody>().isKinematic = true;
-		go.GetComponent<Rigidbody>().useGravity = false;
-		return go;
-	}
-
-	/// <summary>A humanoid facing -x (as the scripts' models do): root CharacterController, bones with colliders,
-	/// Unit, HealthComponent, CharacterBodyParts, CharacterArmorBones and an Animator.</summary>
-	public static GameObject humanBody(string name, Unit.UnitType side, float health)
-	{
-		GameObject root = Scenes.obj(name, null, typeof(Animator), typeof(CharacterController), typeof(Unit), typeof(HealthComponent), typeof(CharacterBodyParts), typeof(CharacterArmorBones));
-		root.layer = LayerMask.NameToLayer("Character_MovementCollider");
-		CharacterController cc = root.GetComponent<CharacterController>();
-		cc.center = new Vector3(0f, 1f, 0f);
-		cc.radius = 0.4f;
-		cc.height = 2f;
-		root.GetComponent<Unit>().unitType = side;
-		root.GetComponent<HealthComponent>().maxHealth = health;
-		Transform armature = Scenes.obj("Armature", root.transform).transform;
-		GameObject hips = bodyBone("Hips", armature, new Vector3(0f, 1f, 0f), new Vector3(0.3f, 0.3f, 0.4f));
-		GameObject spine = bodyBone("Spine", hips.transform, new Vector3(0f, 0.3f, 0f), new Vector3(0.3f, 0.2f, 0.45f));
-		GameObject head = bodyBone("Head", spine.transform, new Vector3(0f, 0.45f, 0f), new Vector3(0.25f, 0.3f, 0.25f));
-		GameObject headEnd = Scenes.obj("Head_end", head.transform);
-		headEnd.transform.localPosition = new Vector3(0f, 0.2f, 0f);
-		GameObject rightArm = bodyBone("RightArm", spine.transform, new Vector3(0f, 0.3f, 0.3f), new Vector3(0.12f, 0.7f, 0.12f));
-		GameObject rightHand = Scenes.obj("RightHand", rightArm.transform);
-		rightHand.transform.localPosition = new Vector3(0f, -0.65f, 0f);
-		GameObject leftArm = bodyBone("LeftArm", spine.transform, new Vector3(0f, 0.3f, -0.3f), new Vector3(0.12f, 0.7f, 0.12f));
-		GameObject leftHand = Scenes.obj("LeftHand", leftArm.transform);
-		leftHand.transform.localPosition = new Vector3(0f, -0.65f, 0f);
-		Scenes.obj("LeftHand_end", leftHand.transform);
-		GameObject rightLeg = bodyBone("RightLeg", hips.transform, new Vector3(0f, -0.1f, 0.12f), new Vector3(0.15f, 0.9f, 0.15f));
-		GameObject leftLeg = bodyBone("LeftLeg", hips.transform, new Vector3(0f, -0.1f, -0.12f), new Vector3(0.15f, 0.9f, 0.15f));
-		CharacterBodyParts parts = root.GetComponent<CharacterBodyParts>();
-		GameObject[] all = { hips, spine, head, rightArm, leftArm, rightLeg, leftLeg };
-		parts.bodyParts = Array.ConvertAll(all, b => new CharacterBodyParts.BodyPart(b, b, b != hips && b != spine));
-		parts.rightHand = rightHand;
-		parts.leftHand = leftHand;
-		parts.middleBone = hips;
-		parts.bloodParticleSystemPrefab = Scenes.obj("Blood", null, typeof(ParticleSystem), typeof(ParticleSystemRenderer)).GetComponent<ParticleSystem>();
-		CharacterArmorBones bones = root.GetComponent<CharacterArmorBones>();
-		bones.middle = spine;
-		bones.head_end = headEnd;
-		bones.rightArm = rightArm;
-		bones.leftArm = leftArm;
-		bones.rightLeg = rightLeg;
-		bones.leftLeg = leftLeg;
-		return root;
-	}
-
-	/// <summary>A clip of the given length turning a bone's local euler angles through keys (time, angle) per axis.</summary>
-	public static AnimationClip swing(string name, float length, string path, string property, float[] times, float[] angles, params string[] events)
-	{
-		AnimationClip c = new AnimationClip { name = name, length = length };
-		Keyframe[] keys = new Keyframe[times.Length];
-		for (int i = 0; i < keys.Length; i++)
-		{
-			keys[i] = new Keyframe(times[i], angles[i]);
-		}
-		c.SetCurve(path, typeof(Transform), property, new AnimationCurve(keys));
-		for (int i = 0; i < events.Length; i++)
-		{
-			c.AddEvent(new AnimationEvent { time = length * (i + 1) / (events.Length + 1), functionName = events[i] });
-		}
-		return c;
-	}
-
-	const string rightArmPath = "Armature/Hips/Spine/RightArm";
-
-	/// <summary>The arm swings forward (down-hanging hand to -x) and back, over 0.6 s.</summary>
-	public static AnimationClip strike(params string[] events)
-	{
-		return swing("Attack", 0.6f, rightArmPath, "localEulerAngles.z", new[] { 0f, 0.2f, 0.35f, 0.6f }, new[] { 0f, -70f, -110f, 0f }, events);
-	}
-
 	/// <summary>The player's controller: layer 0 (unarmed) walks, strikes and throws; a layer per weapon kind
-	/// strikes, shoots (OnShoot / CrossbowShoot) and reloads (OnReloadingFinished).</summary>
+	/// strikes, shoots (OnShoot / CrossbowShoot) and reloads (OnReloadingFinished). Strikes push the right arm
+	/// forward as the units' do.</summary>
 	static RuntimeAnimatorController playerAnimator()
 	{
-		RuntimeAnimatorController c = new RuntimeAnimatorController();
-		AnimationClip walk = swing("Walk", 0.8f, "Armature/Hips/RightLeg", "localEulerAngles.z", new[] { 0f, 0.4f, 0.8f }, new[] { -20f, 20f, -20f });
+		RuntimeAnimatorController c = new RuntimeAnimatorController { name = "Character" };
+		AnimationClip walk = anim("Walk", 0.8f, "Hips", "localPosition.y", 0.05f);
 		walk.wrapMode = WrapMode.Loop;
 		foreach (string layerName in new[] { "Base", "Melee", "Bow", "Crossbow", "HandCannon" })
 		{
 			AnimatorControllerLayer layer = c.AddLayer(layerName, layerName == "Base" ? 1f : 0f);
 			if (layerName == "Base")
 			{
-				layer.AddState("Throw", swing("Throw", 0.5f, rightArmPath, "localEulerAngles.z", new[] { 0f, 0.25f, 0.5f }, new[] { 0f, -150f, 0f }, "ThrowCurrentWeapon")).AddCondition(AnimatorConditionMode.Greater, 0f, "IsThrowingWeapon").hasExitTime = true;
+				layer.AddState("Throw", anim("Throw", 0.5f, armPath, "localPosition.y", 0.5f, "ThrowCurrentWeapon")).AddCondition(AnimatorConditionMode.Greater, 0f, "IsThrowingWeapon").hasExitTime = true;
 			}
 			if (layerName == "Base" || layerName == "Melee")
 			{
-				layer.AddState("Attack", strike("AttackFinished")).AddCondition(AnimatorConditionMode.Greater, 0f, "IsAttacking").hasExitTime = true;
+				layer.AddState("Attack", anim("Attack", 0.6f, armPath, "localPosition.x", -2.2f, "AttackFinished")).AddCondition(AnimatorConditionMode.Greater, 0f, "IsAttacking").hasExitTime = true;
 			}
 			else
 			{
-				string shot = layerName == "Crossbow" ? "CrossbowShoot" : "OnShoot";
-				layer.AddState("Shoot", swing("Shoot", 0.4f, rightArmPath, "localEulerAngles.z", new[] { 0f, 0.4f }, new[] { -90f, -90f }, shot)).AddCondition(AnimatorConditionMode.If, 0f, "IsShooting").AddCondition(AnimatorConditionMode.IfNot, 0f, "IsReloading");
-				layer.AddState("Reload", swing("Reload", 1f, rightArmPath, "localEulerAngles.z", new[] { 0f, 1f }, new[] { 0f, 0f }, "OnReloadingFinished")).AddCondition(AnimatorConditionMode.If, 0f, "IsReloading").hasExitTime = true;
+				layer.AddState("Reload", anim("Reload", 1f, null, null, 0f, "OnReloadingFinished")).AddCondition(AnimatorConditionMode.If, 0f, "IsReloading").hasExitTime = true;
+				layer.AddState("Shoot", anim("Shoot", 0.4f, null, null, 0f, layerName == "Crossbow" ? "CrossbowShoot" : "OnShoot")).AddCondition(AnimatorConditionMode.If, 0f, "IsShooting");
 			}
 			layer.AddState("Walk", walk).AddCondition(AnimatorConditionMode.If, 0f, "IsWalking");
 		}
@@ -198,13 +114,10 @@ public static class Assets
 	/// <summary>A held weapon: a box blade reaching along the hand's -y, on a frozen non-kinematic rigidbody.</summary>
 	public static GameObject meleeWeapon(string name, WeaponType type, float damage, float length, bool cut)
 	{
-		GameObject go = Scenes.obj(name, null, typeof(BoxCollider), typeof(Rigidbody), typeof(MeshRenderer), typeof(Weapon));
+		GameObject go = new GameObject(name, typeof(BoxCollider), typeof(MeshRenderer), typeof(Weapon));
 		go.GetComponent<BoxCollider>().size = new Vector3(0.1f, length, 0.1f);
 		go.GetComponent<BoxCollider>().center = new Vector3(0f, -length / 2f, 0f);
-		Rigidbody rb = go.GetComponent<Rigidbody>();
-		rb.isKinematic = false;
-		rb.useGravity = false;
-		rb.constraints = RigidbodyConstraints.FreezeAll;
+		held(go);
 		Weapon w = go.GetComponent<Weapon>();
 		w.type = type;
 		w.damage = damage;
@@ -212,10 +125,13 @@ public static class Assets
 		return go;
 	}
 
-	/// <summary>Prefabs/Character: the player on the blue side, with fists.</summary>
+	/// <summary>Prefabs/Character: the unit body (unit()) as the blue player: CharacterMovementController with its
+	/// fist weapon, CharacterAnimationHelper with layers and bones, CharacterArmorBones, a child MainCamera.</summary>
 	public static GameObject character()
 	{
-		GameObject root = humanBody("Character", Unit.UnitType.Blue, 100f);
+		GameObject root = unit(new Troop { name = "Character", hold = "none" }, false);
+		root.name = "Character";
+		UnityEngine.Object.DestroyImmediate(root.GetComponent<EnemyAnimationHelper>());
 		root.GetComponent<Unit>().isPlayer = true;
 		root.GetComponent<Animator>().runtimeAnimatorController = playerAnimator();
 		CharacterAnimationHelper helper = root.AddComponent<CharacterAnimationHelper>();
@@ -230,13 +146,21 @@ public static class Assets
 			new CharacterAnimationHelper.AnimLayer("HandCannon", new[] { WeaponType.HandCannon }, 1),
 		};
 		helper.attacks = new CharacterAnimationHelper.ProceduralAttackData[0];
-		helper.headBone = root.GetComponent<CharacterArmorBones>().middle.transform.Find("Head");
-		helper.leftArmBone = root.GetComponent<CharacterArmorBones>().leftArm.transform;
+		Transform spine = root.transform.Find("Hips/Spine");
+		helper.headBone = spine.Find("Head");
+		helper.leftArmBone = spine.Find("LeftArm");
 		helper.leftHandBone = parts.leftHand.transform;
+		child("ShieldHold", parts.leftHand.transform, Vector3.zero);
+		CharacterArmorBones bones = root.AddComponent<CharacterArmorBones>();
+		bones.middle = spine.gameObject;
+		bones.head_end = spine.Find("Head/Head_end").gameObject;
+		bones.rightArm = spine.Find("RightArm").gameObject;
+		bones.leftArm = helper.leftArmBone.gameObject;
 		GameObject fist = meleeWeapon("FistWeapon", WeaponType.None, 10f, 0.2f, false);
 		fist.transform.SetParent(parts.rightHand.transform, false);
 		move.fistWeapon = fist;
-		Camera cam = Scenes.obj("Main Camera", root.transform, typeof(Camera)).GetComponent<Camera>();
+		Camera cam = new GameObject("Main Camera", typeof(Camera)).GetComponent<Camera>();
+		cam.transform.SetParent(root.transform, false);
 		cam.gameObject.tag = "MainCamera";
 		return root;
 	}
@@ -551,7 +475,7 @@ public static class Assets
 		{
 			foreach (bool red in new[] { false, true })
 			{
-				list.Add(new EnemyDatabase.EnemyDatabaseEnemy { prefab = unit(troops[i], red), icon = sprite(troops[i].name), id = (red ? 200 : 100) + i, description = troops[i].description, type = side(red) });
+				list.Add(new EnemyDatabase.EnemyDatabaseEnemy { prefab = unit(troops[i], red), icon = sprite(troops[i].name), id = (red ? 200 : 100) + i, description = troops[i].description, type = side(red), allowInArena = troops[i].rider == null && troops[i].ai != typeof(Empty_AI) });
 			}
 		}
 		db.enemies = list.ToArray();
