@@ -1963,12 +1963,6 @@ Quaternion.Euler(p.GetComponent<Elephant_AI>().riderRotation));
                 (SerializableVector3)unit.transform.localScale));
         }
 
-        if(targetMarker != null) {
-            objects.Add(new CustomBattleData.CustomBattleObject(-1,
-                new SerializableVector3(targetMarker.transform.position),
-                new SerializableVector3(targetMarker.transform.rotation.eulerAngles)));
-        }
-
         bool flatTerrain = flatTerrainToggle.isOn;
         bool placeGrass = grassToggle.isOn;
         bool placeRocks = rocksToggle.isOn;
