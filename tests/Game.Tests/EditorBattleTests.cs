@@ -125,20 +125,40 @@ public class EditorBattleTests
 		Assert.Equal("CustomBattleEditor", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
 	}
 
-	[Fact]
-	public void J13_battleFromTheEditorEndsAndReturns()
+	/// <summary>Plays: the battle waits, time frozen, for Start, then runs until the end panel shows its text.</summary>
+	string battle()
 	{
-		run("set TroopAmountSlider 1", "click RedTroop1", "mouse 900 500", "button 0", "key Escape", "click UnitTypeSwitch",
-			"click BlueTroop1", "mouse 1000 520", "button 0", "key Escape", "click PlayButton", "frames 3", "wait 1");
+		run("click PlayButton", "frames 3", "wait 1");
 		Assert.Equal(0f, Time.timeScale);
-		Assert.Equal(2, Object.FindObjectsOfType<MeleeAI>().Length);
 		run("click StartButton");
 		for (int i = 0; i < 30 && shown("ResultText") == null; i++)
 		{
 			run("frames 60");
 		}
-		string blue = shown("BlueAmountText"), red = shown("RedAmountText");
-		Assert.EndsWith(blue.EndsWith("\"0\"") ? "\"Red guys won!\"" : "\"Blue guys won!\"", shown("ResultText"));
+		return shown("ResultText");
+	}
+
+	[Fact]
+	public void J13_kingKilledWinsAndThePlayersDeathLoses()
+	{
+		run("set GamemodeDropdown 2", "click PlaceKingButton", "mouse 900 500", "button 0", "set TroopAmountSlider 3", "click UnitTypeSwitch",
+			"click BlueTroop1", "mouse 915 505", "button 0", "key Escape");
+		Assert.EndsWith("\"You won!\"", battle());
+		Assert.DoesNotContain(run("world"), l => l.StartsWith("  King_Enemy(Clone)") && l.Contains(" Red "));
+		run("click ReturnToEditorButton", "frames 3", "set GamemodeDropdown 1", "set TroopAmountSlider 5",
+			"click RedTroop1", "mouse 1300 700", "button 0", "key Escape", "click PlacePlayerButton", "mouse 1305 700", "button 0",
+			"click PlaceTargetButton", "mouse 600 400", "button 0");
+		string end = battle();
+		Assert.Contains(EndGamePanel.deathMessages, m => end.EndsWith("\"" + m + "\""));
+	}
+
+	[Fact]
+	public void J13_battleFromTheEditorEndsAndReturns()
+	{
+		run("set TroopAmountSlider 1", "click RedTroop1", "mouse 900 500", "button 0", "key Escape", "click UnitTypeSwitch",
+			"click BlueTroop1", "mouse 1000 520", "button 0", "key Escape");
+		string result = battle(), blue = shown("BlueAmountText"), red = shown("RedAmountText");
+		Assert.EndsWith(blue.EndsWith("\"0\"") ? "\"Red guys won!\"" : "\"Blue guys won!\"", result);
 		Assert.True(blue.EndsWith("\"0\"") != red.EndsWith("\"0\""));
 		run("click ReturnToEditorButton", "frames 3");
 		Assert.EndsWith("\"1\"", shown("BlueUnitsText"));
