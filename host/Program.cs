@@ -297,6 +297,10 @@ public class GameHost
 		{
 			return "[Text] " + quote(go.GetComponent<Text>().text);
 		}
+		if (go.GetComponent<Image>() != null && go.GetComponent<Image>().sprite != null && go.GetComponent<Image>().sprite.name != "")
+		{
+			return "[Image] " + quote(go.GetComponent<Image>().sprite.name);
+		}
 		if (go.GetComponent<Image>() != null && go.GetComponent<Image>().fillAmount < 1f)
 		{
 			return "[Bar] " + go.GetComponent<Image>().fillAmount.ToString("0.00", CultureInfo.InvariantCulture);

@@ -138,6 +138,7 @@ public static class Scenes
 		cameraSettings(c, cam.gameObject);
 		menu.equipmentPanel = equipmentPanel(c).gameObject;
 		button("EquipmentButton", c, "Equipment", null).gameObject.AddComponent<SetActiveButton>().panel = menu.equipmentPanel;
+		modePanels(c, menu.equipmentPanel.GetComponent<EquipmentPanel>());
 	}
 
 	/// <summary>A GamemodePanelButton and the panel it toggles.</summary>
@@ -272,6 +273,47 @@ public static class Scenes
 	}
 
 	// ---- conquest and king of the hill ----
+
+	/// <summary>MainMenu's ConquestPanel and KingOfTheHillPanel: map selector, sliders, toggles and the Play buttons.</summary>
+	static void modePanels(Transform c, EquipmentPanel equipment)
+	{
+		Transform p = c.Find("ConquestPanel");
+		ConquestPlayButton cq = button("ConquestPlayButton", p, "Play", null).gameObject.AddComponent<ConquestPlayButton>();
+		cq.mapSelector = mapSelector("Conquest", p, Assets.conquestMaps());
+		cq.playerAmountSlider = setting("ConquestPlayerAmount", p, 1, 30, 10);
+		cq.ticketsSlider = setting("ConquestTickets", p, 10, 500, 200);
+		cq.respawnTimeSlider = setting("ConquestRespawnTime", p, 1, 30, 5);
+		cq.flagCaptureSlider = setting("ConquestFlagCaptureTime", p, 1, 30, 10);
+		cq.fairTeamsToggle = toggle("ConquestFairTeamsToggle", p, true);
+		cq.infantryOnlyToggle = toggle("ConquestInfantryOnlyToggle", p, false);
+		cq.equipmentPanel = equipment;
+		p = c.Find("KingOfTheHillPanel");
+		KingOfTheHillPlayButton k = button("KingOfTheHillPlayButton", p, "Play", null).gameObject.AddComponent<KingOfTheHillPlayButton>();
+		k.mapSelector = mapSelector("KingOfTheHill", p, Assets.kingOfTheHillMaps());
+		k.playerAmount = setting("KingOfTheHillPlayerAmount", p, 1, 30, 10);
+		k.captureTime = setting("KingOfTheHillCaptureTime", p, 1, 10, 3);
+		k.respawnTime = setting("KingOfTheHillRespawnTime", p, 1, 30, 5);
+		k.fairTeams = toggle("KingOfTheHillFairTeamsToggle", p, true);
+		k.equipmentPanel = equipment;
+	}
+
+	static MapSelector mapSelector(string mode, Transform parent, Map[] maps)
+	{
+		MapSelector m = ui(mode + "MapSelector", parent, typeof(Image), typeof(MapSelector)).GetComponent<MapSelector>();
+		m.maps = maps;
+		m.leftButton = button(mode + "MapLeftButton", m.transform, "<", null);
+		m.rightButton = button(mode + "MapRightButton", m.transform, ">", null);
+		return m;
+	}
+
+	/// <summary>A whole-number slider with its value label.</summary>
+	static Slider setting(string name, Transform parent, float min, float max, float value)
+	{
+		Slider s = slider(name + "Slider", parent, min, max, value);
+		s.wholeNumbers = true;
+		s.gameObject.AddComponent<SliderValueToText>().displayText = text(name + "Text", parent, "");
+		return s;
+	}
 
 	static void conquest()
 	{
