@@ -232,6 +232,13 @@ public static class Assets
 	static Map[] conquest, kingOfTheHill;
 	static GameObject hillFlagPrefab;
 
+	/// <summary>Until the battle branch fills the prefab lists: one blank grass and one stone.</summary>
+	public static void environment(RandomEnvironmentGenerator g)
+	{
+		GameObject grass = Engine.asset(() => new GameObject("Grass", typeof(MeshFilter), typeof(MeshRenderer)));
+		g.environmentObjects = new[] { new EnvironmentObject(grass, false, true, false, false, Vector3.one, Vector3.one, EnvironmentObject.EnvironmentObjectType.Grass), new EnvironmentObject(grass, false, true, false, false, Vector3.one, Vector3.one, EnvironmentObject.EnvironmentObjectType.SmallStone) };
+	}
+
 	/// <summary>Conquest maps: flags in a row between the bases, as many as given.</summary>
 	public static Map[] conquestMaps()
 	{
@@ -314,6 +321,11 @@ public static class Assets
 		cloth.transform.SetParent(pole.transform, false);
 		cloth.transform.localPosition = new Vector3(0f, 4f, 0f);
 		return pole;
+	}
+
+	public static Material flagMaterial(string name)
+	{
+		return new Material(Shader.Find("Standard")) { name = name + "Flag" };
 	}
 
 	static Sprite icon(string name)

@@ -446,12 +446,91 @@ public static class Scenes
 		return s;
 	}
 
+	/// <summary>Conquest: the game panel with a progress bundle per flag of the chosen map, tickets, respawn panel, end panel.</summary>
 	static void conquest()
 	{
+		Transform c = battleUI();
+		TimeController time = GameObject.Find("TimeController").GetComponent<TimeController>();
+		ConquestGamePanel g = ui("ConquestGamePanel", c, typeof(ConquestGamePanel)).GetComponent<ConquestGamePanel>();
+		g.tc = time;
+		g.environmentGenerator = generator();
+		g.unitManager = obj("UnitManager", null, typeof(Conquest_UnitManager)).GetComponent<UnitManager>();
+		g.flags = new ConquestGamePanel.ConquestFlagProgressBundle[ConquestData.mapPrefab != null ? ConquestData.mapPrefab.GetComponent<ConquestMap>().flags.Length : 0];
+		for (int i = 0; i < g.flags.Length; i++)
+		{
+			Slider bar = slider("FlagProgressbar_" + (char)('A' + i), g.transform, 0f, 1f, 0f);
+			bar.fillRect = ui("Fill", bar.transform, typeof(Image)).GetComponent<RectTransform>();
+			g.flags[i] = new ConquestGamePanel.ConquestFlagProgressBundle { progressbar = bar };
+		}
+		g.neutralColor = Color.white;
+		g.blueColor = Color.blue;
+		g.redColor = Color.red;
+		g.blueTicketsText = text("BlueTicketsText", g.transform, "");
+		g.blueTicketsProgressbar = panel("BlueTicketsProgressbar", g.transform).GetComponent<Image>();
+		g.redTicketsText = text("RedTicketsText", g.transform, "");
+		g.redTicketsProgressbar = panel("RedTicketsProgressbar", g.transform).GetComponent<Image>();
+		g.currentFlagProgressbar = panel("CurrentFlagProgressbar", panel("CurrentFlag", g.transform).transform).GetComponent<Image>();
+		g.neutralFlagMaterial = Assets.flagMaterial("Neutral");
+		g.blueFlagMaterial = Assets.flagMaterial("Blue");
+		g.redFlagMaterial = Assets.flagMaterial("Red");
+		g.respawnPanel = respawnPanel(c, out g.respawnProgressbar);
+		endPanel<ConquestEndGamePanel>(c, g.unitManager, time).conquestGamePanel = g;
 	}
 
+	/// <summary>King of the Hill: timer sliders and texts, respawn panel and camera, the hill flag, end panel.</summary>
 	static void kingOfTheHill()
 	{
+		Transform c = battleUI();
+		TimeController time = GameObject.Find("TimeController").GetComponent<TimeController>();
+		KingOfTheHillGamePanel g = ui("KingOfTheHillGamePanel", c, typeof(KingOfTheHillGamePanel)).GetComponent<KingOfTheHillGamePanel>();
+		g.tc = time;
+		g.environmentGenerator = generator();
+		g.unitManager = obj("UnitManager", null, typeof(KingOfTheHill_UnitManager)).GetComponent<UnitManager>();
+		g.blueTeamProgressbar = slider("BlueTeamProgressbar", g.transform, 0f, 1f, 1f);
+		g.blueTeamText = text("BlueTeamText", g.transform, "");
+		g.redTeamProgressbar = slider("RedTeamProgressbar", g.transform, 0f, 1f, 1f);
+		g.redTeamText = text("RedTeamText", g.transform, "");
+		g.respawnPanel = respawnPanel(c, out g.respawnProgressbar);
+		g.respawnCamera = obj("RespawnCamera", null, typeof(Camera)).GetComponent<Camera>();
+		g.ownerFlagPrefab = Assets.hillFlag();
+		g.neutralFlagMaterial = Assets.flagMaterial("Neutral");
+		g.blueFlagMaterial = Assets.flagMaterial("Blue");
+		g.redFlagMaterial = Assets.flagMaterial("Red");
+		endPanel<KingOfTheHillEndGamePanel>(c, g.unitManager, time).kingOfTheHillGamePanel = g;
+	}
+
+	static RandomEnvironmentGenerator generator()
+	{
+		RandomEnvironmentGenerator g = obj("RandomEnvironmentGenerator", null, typeof(RandomEnvironmentGenerator)).GetComponent<RandomEnvironmentGenerator>();
+		Assets.environment(g);
+		return g;
+	}
+
+	static GameObject respawnPanel(Transform c, out Slider progressbar)
+	{
+		GameObject p = panel("RespawnPanel", c);
+		text("RespawnText", p.transform, "Respawning...");
+		progressbar = slider("RespawnProgressbar", p.transform, 0f, 1f, 0f);
+		progressbar.gameObject.AddComponent<ProgressbarLerp>();
+		return p;
+	}
+
+	/// <summary>A mode's end panel: result background and text, and its own menu (retry, back to menu).</summary>
+	static T endPanel<T>(Transform c, UnitManager units, TimeController time) where T : EndGamePanel
+	{
+		T end = ui(typeof(T).Name, c, typeof(T)).GetComponent<T>();
+		end.unitManager = units;
+		end.timeController = time;
+		end.pauseMenu = c.GetComponentInChildren<PauseMenu>();
+		end.background = panel("EndGameBackground", end.transform).GetComponent<Image>();
+		end.resultText = text("ResultText", end.background.transform, "");
+		end.backgroundPauseMenu = panel("EndGameMenu", end.transform).GetComponent<Image>();
+		button("EndRetryButton", end.backgroundPauseMenu.transform, "Retry", null).gameObject.AddComponent<SceneLoadButton>().sceneName = SceneManager.GetActiveScene().name;
+		button("EndBackToMenuButton", end.backgroundPauseMenu.transform, "Back to menu", null).gameObject.AddComponent<SceneLoadButton>().sceneName = "MainMenu";
+		end.redWinColor = Color.red;
+		end.blueWinColor = Color.blue;
+		end.goodColor = Color.green;
+		return end;
 	}
 
 	// ---- icon generator ----
