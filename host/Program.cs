@@ -230,16 +230,13 @@ public class GameHost
 		}
 	}
 
+	/// <summary>Game time; while time is (all but) stopped, below 1%, real time.</summary>
 	void wait(float seconds)
 	{
-		float start = Time.time, startReal = Time.realtimeSinceStartup;
-		while (!ended && (Time.timeScale > 0f ? Time.time - start : Time.realtimeSinceStartup - startReal) < seconds - 1e-4f)
+		for (float waited = 0f; !ended && waited < seconds - 1e-4f; )
 		{
 			frames(1);
-			if (Time.realtimeSinceStartup - startReal > seconds * 100f + 10f)
-			{
-				break;
-			}
+			waited += Time.timeScale >= 0.01f ? Time.deltaTime : Time.unscaledDeltaTime;
 		}
 	}
 
