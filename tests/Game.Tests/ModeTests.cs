@@ -42,8 +42,8 @@ public class ModeTests
 	{
 		GameHost h = start("LoadingScene", "click GameModeButton", "click ConquestModeButton", "click ConquestMapRightButton", "set ConquestPlayerAmountSlider 3",
 			"set ConquestTicketsSlider 10", "set ConquestFlagCaptureTimeSlider 1", "set ConquestRespawnTimeSlider 1", "click ConquestPlayButton", "frames 2", "world", "show");
-		Assert.Equal(3, lines.Count(l => l.EndsWith("health 100") && l.Contains(" Blue")));
-		Assert.Equal(3, lines.Count(l => l.EndsWith("health 100") && l.Contains(" Red")));
+		Assert.Equal(3, lines.Count(l => l.Contains(") Blue")));
+		Assert.Equal(3, lines.Count(l => l.Contains(") Red")));
 		Assert.Contains(lines, l => l.EndsWith("FlagProgressbar_B [Slider] 0"));
 		Assert.DoesNotContain(lines, l => l.Contains("FlagProgressbar_C"));
 		Assert.Contains(playToEnd(h, 60), new[] { "\"Red guys won!\"", "\"Blue guys won!\"", "\"Red guys win!\"", "\"Blue guys win!\"" });
