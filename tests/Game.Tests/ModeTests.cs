@@ -54,9 +54,10 @@ public class ModeTests
 	[Fact]
 	public void kingOfTheHillFromTheMenuDrainsTheLosersTimerAndEnds()
 	{
-		GameHost h = start("LoadingScene", "click GameModeButton", "click KingOfTheHillModeButton", "set KingOfTheHillPlayerAmountSlider 3",
+		GameHost h = start("LoadingScene", "click EquipmentButton", "set HelmetToggle on", "click EquipmentCloseButton", "click GameModeButton", "click KingOfTheHillModeButton", "set KingOfTheHillPlayerAmountSlider 3",
 			"set KingOfTheHillCaptureTimeSlider 1", "set KingOfTheHillRespawnTimeSlider 1", "click KingOfTheHillPlayButton", "frames 2", "show");
 		Assert.Equal("60s", shown("BlueTeamText"));
+		Assert.Equal("Helmet(Clone)", Object.FindObjectOfType<CharacterMovementController>().GetComponent<CharacterArmorBones>().head_end.GetComponentInChildren<Armor>().name);
 		string end = playToEnd(h, 90);
 		bool blueLost = int.Parse(shown("BlueTeamText").TrimEnd('s')) <= 0;
 		Assert.Equal(blueLost ? "\"Red guys won!\"" : "\"Blue guys won!\"", end);
