@@ -18,7 +18,12 @@ public static class Assets
 		public float health = 100f;
 		public string hold = "sword"; // sword, mace, bow, crossbow, spear, none
 		public string description;
+		public Type extra; // a rider's script (it has no AI and no CharacterController)
+		public Troop rider; // a mount's rider
 	}
+
+	static readonly Troop horseRider = new Troop { name = "HorseRider", extra = typeof(Rider_AI) };
+	static readonly Troop elephantArcher = new Troop { name = "ElephantArcher", extra = typeof(Distance_ElephantRider_AI), hold = "bow" };
 
 	/// <summary>Every unit kind in the EnemyDatabase; blue id = 100 + index, red id = 200 + index.</summary>
 	public static readonly Troop[] troops =
@@ -30,12 +35,14 @@ public static class Assets
 		new Troop { name = "Peasant", ai = typeof(Unarmed_AI), hold = "none", description = "Fights with bare hands." },
 		new Troop { name = "Dummy", ai = typeof(Empty_AI), hold = "none", description = "Stands still; not counted." },
 		new Troop { name = "MaceHeavyArmored", ai = typeof(MeleeAI), hold = "mace", health = 150f, description = "Armoured, with a mace." },
+		new Troop { name = "Horseman", ai = typeof(Horse_AI), hold = "none", health = 200f, rider = horseRider, description = "A rider who strikes from the side." },
+		new Troop { name = "Elephant", ai = typeof(Elephant_AI), hold = "none", health = 600f, rider = elephantArcher, description = "Tramples; its rider shoots." },
 	};
 
 	public static void register()
 	{
-		registerPlayer();
 		cache.Clear();
+		registerPlayer();
 		Resources.register("CustomAssets/EnemyDatabase", enemyDatabase);
 		Resources.register("CustomAssets/ObjectDatabase", objectDatabase);
 		Resources.register("CustomAssets/WeaponDatabase", weaponDatabase);
@@ -57,6 +64,7 @@ public static class Assets
 				Resources.register(p, () => clip(p.Substring(p.LastIndexOf('/') + 1), 1f));
 			}
 		}
+		registerCampaign();
 	}
 
 	/// <summary>A blank audio clip of the given length.</summary>
@@ -72,115 +80,67 @@ public static class Assets
 	{
 		Resources.register("Prefabs/Character", () => character());
 		Resources.register("Prefabs/Sword", () => meleeWeapon("Long Sword", WeaponType.LongMeleeWeapon, 50f, 1.1f, true));
+		Resources.register("Prefabs/Catapult", catapult);
 	}
 
-	static Type[] boneParts = { typeof(BoxCollider), typeof(Rigidbody) };
-
-	/// <summary>A bone: a box collider of the given size on a kinematic rigidbody (the ragdoll frees it).</summary>
-	static GameObject playerBone(string name, Transform parent, Vector3 position, Vector3 size)
+	/// <summary>A catapult facing +z (Catapult_AI): a throwing arm (Mechanics) with the stone seat, the crew's seat
+	/// behind, two wheel axes, a stone prefab (CatapultProjectile) and a crew unit; driven on a CharacterController.</summary>
+	static GameObject catapult()
 	{
-		GameObject go = Scenes.obj(name, parent, typeof(BoxCollider), typeof(Rigidbody), typeof(MeshRenderer));
-		go.transform.localPosition = position;
-		go.layer = LayerMask.NameToLayer("Character_ArmatureCollider");
-		go.GetComponent<BoxCollider>().size = size;
-		go.GetComponent<BoxCollider>().center = new Vector3(0f, size.y < 0.5f ? 0f : -size.y / 2f + 0.1f, 0f);
-		go.GetComponent<Rigidbody>().isKinematic = true;
-		go.GetComponent<Rigidbody>().useGravity = false;
-		return go;
-	}
-
-	/// <summary>A humanoid facing -x (as the scripts' models do): root CharacterController, bones with colliders,
-	/// Unit, HealthComponent, CharacterBodyParts, CharacterArmorBones and an Animator.</summary>
-	public static GameObject humanBody(string name, Unit.UnitType side, float health)
-	{
-		GameObject root = Scenes.obj(name, null, typeof(Animator), typeof(CharacterController), typeof(Unit), typeof(HealthComponent), typeof(CharacterBodyParts), typeof(CharacterArmorBones));
-		root.layer = LayerMask.NameToLayer("Character_MovementCollider");
-		CharacterController cc = root.GetComponent<CharacterController>();
-		cc.center = new Vector3(0f, 1f, 0f);
-		cc.radius = 0.4f;
-		cc.height = 2f;
-		root.GetComponent<Unit>().unitType = side;
-		root.GetComponent<HealthComponent>().maxHealth = health;
-		Transform armature = Scenes.obj("Armature", root.transform).transform;
-		GameObject hips = playerBone("Hips", armature, new Vector3(0f, 1f, 0f), new Vector3(0.3f, 0.3f, 0.4f));
-		GameObject spine = playerBone("Spine", hips.transform, new Vector3(0f, 0.3f, 0f), new Vector3(0.3f, 0.2f, 0.45f));
-		GameObject head = playerBone("Head", spine.transform, new Vector3(0f, 0.45f, 0f), new Vector3(0.25f, 0.3f, 0.25f));
-		GameObject headEnd = Scenes.obj("Head_end", head.transform);
-		headEnd.transform.localPosition = new Vector3(0f, 0.2f, 0f);
-		GameObject rightArm = playerBone("RightArm", spine.transform, new Vector3(0f, 0.3f, 0.3f), new Vector3(0.12f, 0.7f, 0.12f));
-		GameObject rightHand = Scenes.obj("RightHand", rightArm.transform);
-		rightHand.transform.localPosition = new Vector3(0f, -0.65f, 0f);
-		GameObject leftArm = playerBone("LeftArm", spine.transform, new Vector3(0f, 0.3f, -0.3f), new Vector3(0.12f, 0.7f, 0.12f));
-		GameObject leftHand = Scenes.obj("LeftHand", leftArm.transform);
-		leftHand.transform.localPosition = new Vector3(0f, -0.65f, 0f);
-		Scenes.obj("LeftHand_end", leftHand.transform);
-		GameObject rightLeg = playerBone("RightLeg", hips.transform, new Vector3(0f, -0.1f, 0.12f), new Vector3(0.15f, 0.9f, 0.15f));
-		GameObject leftLeg = playerBone("LeftLeg", hips.transform, new Vector3(0f, -0.1f, -0.12f), new Vector3(0.15f, 0.9f, 0.15f));
-		CharacterBodyParts parts = root.GetComponent<CharacterBodyParts>();
-		GameObject[] all = { hips, spine, head, rightArm, leftArm, rightLeg, leftLeg };
-		parts.bodyParts = Array.ConvertAll(all, b => new CharacterBodyParts.BodyPart(b, b, b != hips && b != spine));
-		parts.rightHand = rightHand;
-		parts.leftHand = leftHand;
-		parts.middleBone = hips;
-		parts.bloodParticleSystemPrefab = Scenes.obj("Blood", null, typeof(ParticleSystem), typeof(ParticleSystemRenderer)).GetComponent<ParticleSystem>();
-		CharacterArmorBones bones = root.GetComponent<CharacterArmorBones>();
-		bones.middle = spine;
-		bones.head_end = headEnd;
-		bones.rightArm = rightArm;
-		bones.leftArm = leftArm;
-		bones.rightLeg = rightLeg;
-		bones.leftLeg = leftLeg;
+		GameObject root = new GameObject("Catapult", typeof(CharacterController), typeof(Unit));
+		root.GetComponent<CharacterController>().center = new Vector3(0f, 1f, 0f);
+		root.GetComponent<CharacterController>().radius = 1.2f;
+		root.GetComponent<Unit>().unitType = Unit.UnitType.Red;
+		Catapult_AI ai = root.AddComponent<Catapult_AI>();
+		ai.ignoreAnimations = true;
+		ai.attackInterval = 3f;
+		ai.reloadSpeed = 3f;
+		ai.shootMechanicRotation = -80f;
+		ai.attackDistance = 60f;
+		ai.minAttackDistance = 10f;
+		ai.movementSpeed = 2f;
+		ai.catapultMechanics = prop("Mechanics", new Vector3(0.3f, 0.3f, 3f), true, root.transform);
+		ai.catapultMechanics.GetComponent<BoxCollider>().isTrigger = true;
+		ai.catapultMechanics.transform.localPosition = new Vector3(0f, 1.2f, 0f);
+		ai.stonePosition = child("StonePosition", ai.catapultMechanics.transform, new Vector3(0f, 0.4f, -1.4f));
+		ai.unitTargetPos = child("UnitTargetPos", root.transform, new Vector3(0f, 0f, -3f));
+		ai.axis1 = child("Axis1", root.transform, new Vector3(0f, 0.4f, 1f));
+		ai.axis2 = child("Axis2", root.transform, new Vector3(0f, 0.4f, -1f));
+		GameObject stone = prop("Stone", Vector3.one * 0.5f, false);
+		stone.AddComponent<SphereCollider>().radius = 0.3f;
+		stone.AddComponent<Rigidbody>();
+		CatapultProjectile p = stone.AddComponent<CatapultProjectile>();
+		p.hitDamage = 100f;
+		p.impactDamage = 50f;
+		p.impactDamageRange = 3f;
+		ai.stonePrefabs = new[] { stone };
+		ai.controlUnitPrefab = unit(troops[4], true);
 		return root;
 	}
 
-	/// <summary>A clip of the given length turning a bone's local euler angles through keys (time, angle) per axis.</summary>
-	public static AnimationClip swing(string name, float length, string path, string property, float[] times, float[] angles, params string[] events)
-	{
-		AnimationClip c = new AnimationClip { name = name, length = length };
-		Keyframe[] keys = new Keyframe[times.Length];
-		for (int i = 0; i < keys.Length; i++)
-		{
-			keys[i] = new Keyframe(times[i], angles[i]);
-		}
-		c.SetCurve(path, typeof(Transform), property, new AnimationCurve(keys));
-		for (int i = 0; i < events.Length; i++)
-		{
-			c.AddEvent(new AnimationEvent { time = length * (i + 1) / (events.Length + 1), functionName = events[i] });
-		}
-		return c;
-	}
-
-	const string rightArmPath = "Armature/Hips/Spine/RightArm";
-
-	/// <summary>The arm swings forward (down-hanging hand to -x) and back, over 0.6 s.</summary>
-	public static AnimationClip strike(params string[] events)
-	{
-		return swing("Attack", 0.6f, rightArmPath, "localEulerAngles.z", new[] { 0f, 0.2f, 0.35f, 0.6f }, new[] { 0f, -70f, -110f, 0f }, events);
-	}
-
 	/// <summary>The player's controller: layer 0 (unarmed) walks, strikes and throws; a layer per weapon kind
-	/// strikes, shoots (OnShoot / CrossbowShoot) and reloads (OnReloadingFinished).</summary>
+	/// strikes, shoots (OnShoot / CrossbowShoot) and reloads (OnReloadingFinished). Strikes push the right arm
+	/// forward as the units' do.</summary>
 	static RuntimeAnimatorController playerAnimator()
 	{
-		RuntimeAnimatorController c = new RuntimeAnimatorController();
-		AnimationClip walk = swing("Walk", 0.8f, "Armature/Hips/RightLeg", "localEulerAngles.z", new[] { 0f, 0.4f, 0.8f }, new[] { -20f, 20f, -20f });
+		RuntimeAnimatorController c = new RuntimeAnimatorController { name = "Character" };
+		AnimationClip walk = anim("Walk", 0.8f, "Hips", "localPosition.y", 0.05f);
 		walk.wrapMode = WrapMode.Loop;
 		foreach (string layerName in new[] { "Base", "Melee", "Bow", "Crossbow", "HandCannon" })
 		{
 			AnimatorControllerLayer layer = c.AddLayer(layerName, layerName == "Base" ? 1f : 0f);
 			if (layerName == "Base")
 			{
-				layer.AddState("Throw", swing("Throw", 0.5f, rightArmPath, "localEulerAngles.z", new[] { 0f, 0.25f, 0.5f }, new[] { 0f, -150f, 0f }, "ThrowCurrentWeapon")).AddCondition(AnimatorConditionMode.Greater, 0f, "IsThrowingWeapon").hasExitTime = true;
+				layer.AddState("Throw", anim("Throw", 0.5f, armPath, "localPosition.y", 0.5f, "ThrowCurrentWeapon")).AddCondition(AnimatorConditionMode.Greater, 0f, "IsThrowingWeapon").hasExitTime = true;
 			}
 			if (layerName == "Base" || layerName == "Melee")
 			{
-				layer.AddState("Attack", strike("AttackFinished")).AddCondition(AnimatorConditionMode.Greater, 0f, "IsAttacking").hasExitTime = true;
+				layer.AddState("Attack", anim("Attack", 0.6f, armPath, "localPosition.x", -2.2f, "AttackFinished")).AddCondition(AnimatorConditionMode.Greater, 0f, "IsAttacking").hasExitTime = true;
 			}
 			else
 			{
-				string shot = layerName == "Crossbow" ? "CrossbowShoot" : "OnShoot";
-				layer.AddState("Shoot", swing("Shoot", 0.4f, rightArmPath, "localEulerAngles.z", new[] { 0f, 0.4f }, new[] { -90f, -90f }, shot)).AddCondition(AnimatorConditionMode.If, 0f, "IsShooting").AddCondition(AnimatorConditionMode.IfNot, 0f, "IsReloading");
-				layer.AddState("Reload", swing("Reload", 1f, rightArmPath, "localEulerAngles.z", new[] { 0f, 1f }, new[] { 0f, 0f }, "OnReloadingFinished")).AddCondition(AnimatorConditionMode.If, 0f, "IsReloading").hasExitTime = true;
+				layer.AddState("Reload", anim("Reload", 1f, null, null, 0f, "OnReloadingFinished")).AddCondition(AnimatorConditionMode.If, 0f, "IsReloading").hasExitTime = true;
+				layer.AddState("Shoot", anim("Shoot", 0.4f, null, null, 0f, layerName == "Crossbow" ? "CrossbowShoot" : "OnShoot")).AddCondition(AnimatorConditionMode.If, 0f, "IsShooting");
 			}
 			layer.AddState("Walk", walk).AddCondition(AnimatorConditionMode.If, 0f, "IsWalking");
 		}
@@ -190,13 +150,10 @@ public static class Assets
 	/// <summary>A held weapon: a box blade reaching along the hand's -y, on a frozen non-kinematic rigidbody.</summary>
 	public static GameObject meleeWeapon(string name, WeaponType type, float damage, float length, bool cut)
 	{
-		GameObject go = Scenes.obj(name, null, typeof(BoxCollider), typeof(Rigidbody), typeof(MeshRenderer), typeof(Weapon));
+		GameObject go = new GameObject(name, typeof(BoxCollider), typeof(MeshRenderer), typeof(Weapon));
 		go.GetComponent<BoxCollider>().size = new Vector3(0.1f, length, 0.1f);
 		go.GetComponent<BoxCollider>().center = new Vector3(0f, -length / 2f, 0f);
-		Rigidbody rb = go.GetComponent<Rigidbody>();
-		rb.isKinematic = false;
-		rb.useGravity = false;
-		rb.constraints = RigidbodyConstraints.FreezeAll;
+		held(go);
 		Weapon w = go.GetComponent<Weapon>();
 		w.type = type;
 		w.damage = damage;
@@ -204,10 +161,13 @@ public static class Assets
 		return go;
 	}
 
-	/// <summary>Prefabs/Character: the player on the blue side, with fists.</summary>
+	/// <summary>Prefabs/Character: the unit body (unit()) as the blue player: CharacterMovementController with its
+	/// fist weapon, CharacterAnimationHelper with layers and bones, CharacterArmorBones, a child MainCamera.</summary>
 	public static GameObject character()
 	{
-		GameObject root = humanBody("Character", Unit.UnitType.Blue, 100f);
+		GameObject root = unit(new Troop { name = "Character", hold = "none" }, false);
+		root.name = "Character";
+		UnityEngine.Object.DestroyImmediate(root.GetComponent<EnemyAnimationHelper>());
 		root.GetComponent<Unit>().isPlayer = true;
 		root.GetComponent<Animator>().runtimeAnimatorController = playerAnimator();
 		CharacterAnimationHelper helper = root.AddComponent<CharacterAnimationHelper>();
@@ -222,13 +182,21 @@ public static class Assets
 			new CharacterAnimationHelper.AnimLayer("HandCannon", new[] { WeaponType.HandCannon }, 1),
 		};
 		helper.attacks = new CharacterAnimationHelper.ProceduralAttackData[0];
-		helper.headBone = root.GetComponent<CharacterArmorBones>().middle.transform.Find("Head");
-		helper.leftArmBone = root.GetComponent<CharacterArmorBones>().leftArm.transform;
+		Transform spine = root.transform.Find("Hips/Spine");
+		helper.headBone = spine.Find("Head");
+		helper.leftArmBone = spine.Find("LeftArm");
 		helper.leftHandBone = parts.leftHand.transform;
+		child("ShieldHold", parts.leftHand.transform, Vector3.zero);
+		CharacterArmorBones bones = root.AddComponent<CharacterArmorBones>();
+		bones.middle = spine.gameObject;
+		bones.head_end = spine.Find("Head/Head_end").gameObject;
+		bones.rightArm = spine.Find("RightArm").gameObject;
+		bones.leftArm = helper.leftArmBone.gameObject;
 		GameObject fist = meleeWeapon("FistWeapon", WeaponType.None, 10f, 0.2f, false);
 		fist.transform.SetParent(parts.rightHand.transform, false);
 		move.fistWeapon = fist;
-		Camera cam = Scenes.obj("Main Camera", root.transform, typeof(Camera)).GetComponent<Camera>();
+		Camera cam = new GameObject("Main Camera", typeof(Camera)).GetComponent<Camera>();
+		cam.transform.SetParent(root.transform, false);
 		cam.gameObject.tag = "MainCamera";
 		return root;
 	}
@@ -351,6 +319,38 @@ public static class Assets
 		return s;
 	}
 
+	// ---- campaign ----
+
+	/// <summary>The campaign wall stands across the field at this z; its doors are in each level's scene.</summary>
+	public const float campaignWallZ = 10f;
+
+	static void registerCampaign()
+	{
+		Resources.register("Prefabs/CampaignWallFrame", campaignWallFrame);
+		Resources.register("Prefabs/CampaignKey", () => Scenes.obj("CampaignKey", null, typeof(MeshFilter), typeof(MeshRenderer), typeof(Key)));
+	}
+
+	/// <summary>A solid block of the given size (a wall part, a door leaf).</summary>
+	public static GameObject block(string name, Transform parent, Vector3 center, Vector3 size)
+	{
+		GameObject go = Scenes.obj(name, parent, typeof(MeshRenderer), typeof(BoxCollider));
+		go.GetComponent<BoxCollider>().center = center;
+		go.GetComponent<BoxCollider>().size = size;
+		return go;
+	}
+
+	/// <summary>The wall 6 m high across the whole 300 m field, 1 m above the ground (the level lowers it), with a 4 m
+	/// gateway at x = 0 that the level's doors close.</summary>
+	static GameObject campaignWallFrame()
+	{
+		GameObject frame = Scenes.obj("CampaignWallFrame", null);
+		frame.transform.position = new Vector3(0f, 1f, campaignWallZ);
+		block("WallLeft", frame.transform, new Vector3(-77f, 3f, 0f), new Vector3(150f, 6f, 1f));
+		block("WallRight", frame.transform, new Vector3(77f, 3f, 0f), new Vector3(150f, 6f, 1f));
+		block("Arch", frame.transform, new Vector3(0f, 5f, 0f), new Vector3(4f, 2f, 1f));
+		return frame;
+	}
+
 	/// <summary>Built once per host start, outside the scene.</summary>
 	static T once<T>(string key, Func<T> make)
 	{
@@ -468,10 +468,13 @@ public static class Assets
 	{
 		GameObject root = new GameObject(t.name + (red ? "_Enemy" : "_Ally"));
 		root.layer = LayerMask.NameToLayer("Character_MovementCollider");
-		CharacterController cc = root.AddComponent<CharacterController>();
-		cc.center = new Vector3(0f, 1f, 0f);
-		cc.height = 2f;
-		cc.radius = 0.4f;
+		if (t.extra == null)
+		{
+			CharacterController cc = root.AddComponent<CharacterController>();
+			cc.center = new Vector3(0f, 1f, 0f);
+			cc.height = 2f;
+			cc.radius = t.rider != null ? 0.8f : 0.4f;
+		}
 		root.AddComponent<Animator>();
 		root.AddComponent<Unit>().unitType = side(red);
 		root.AddComponent<HealthComponent>().maxHealth = t.health;
@@ -498,6 +501,11 @@ public static class Assets
 			plate.layer = LayerMask.NameToLayer("Character_ArmatureCollider");
 		}
 
+		if (t.ai == typeof(Elephant_AI))
+		{
+			hips.GetComponent<BoxCollider>().size = new Vector3(4.4f, 1.6f, 4.4f);
+			hips.AddComponent<ElephantBodyPart>();
+		}
 		bool ranged = t.hold == "bow" || t.hold == "crossbow";
 		EnemyAnimationHelper helper = root.AddComponent<EnemyAnimationHelper>();
 		helper.layers = new[] { new CharacterAnimationHelper.AnimLayer("Base", new[] { WeaponType.ShortMeleeWeapon }, 2) };
@@ -505,11 +513,29 @@ public static class Assets
 		helper.attacks = new CharacterAnimationHelper.ProceduralAttackData[0];
 		root.GetComponent<Animator>().runtimeAnimatorController = once("Controller", () => controller("Unit", 2f, "OnShoot"));
 
+		weapon(t, t.extra != null ? root.AddComponent(t.extra) : null, hand);
+		if (t.ai == null)
+		{
+			return root;
+		}
 		AI ai = (AI)root.AddComponent(t.ai);
 		ai.movementSpeed = 4f;
 		ai.followDistance = 15f;
 		ai.attackDistance = 2f;
 		weapon(t, ai, hand);
+		if (ai is Horse_AI horse)
+		{
+			horse.riderPrefab = unit(t.rider, red);
+			horse.riderSpawnPos = child("RiderSpawnPos", root.transform, new Vector3(0f, 1f, 0f));
+			horse.riderRotation = new Vector3(0f, -45f, 0f);
+		}
+		if (ai is Elephant_AI elephant)
+		{
+			elephant.riderPrefab = unit(t.rider, red);
+			elephant.riderSpawnPos = child("RiderSpawnPos", root.transform, new Vector3(0f, 1.8f, 0f));
+			elephant.spearPositions = new GameObject[0];
+			elephant.attackDistance = 1.5f;
+		}
 		return root;
 	}
 
@@ -525,9 +551,9 @@ public static class Assets
 	}
 
 	/// <summary>Puts the troop's weapon in the hand and sets the AI's attack fields.</summary>
-	static void weapon(Troop t, AI ai, GameObject hand)
+	static void weapon(Troop t, Component ai, GameObject hand)
 	{
-		if (t.hold == "none")
+		if (t.hold == "none" || ai == null)
 		{
 			return;
 		}
@@ -535,7 +561,7 @@ public static class Assets
 		GameObject w = prop(t.hold, ranged ? new Vector3(0.1f, 0.8f, 0.1f) : new Vector3(0.1f, 1f, 0.1f), true, hand.transform);
 		held(w);
 		Weapon weapon = ranged ? w.AddComponent<DistanceWeapon>() : w.AddComponent<Weapon>();
-		weapon.defaultHoldPosition = new Vector3(0f, ranged ? 0f : 0.5f, 0f);
+		weapon.defaultHoldPosition = new Vector3(0f, ranged ? 0f : t.extra != null ? -0.5f : 0.5f, 0f);
 		weapon.damage = t.hold == "mace" ? 60f : 50f;
 		weapon.cutEnemy = t.hold != "mace";
 		weapon.type = ranged ? (t.hold == "bow" ? WeaponType.Bow : WeaponType.Crossbow) : t.hold == "spear" ? WeaponType.Spear : WeaponType.ShortMeleeWeapon;
@@ -554,6 +580,14 @@ public static class Assets
 			d.randomAttackInterval = 0.3f;
 			d.precision = 0.1f;
 			d.followDistance = 30f;
+		}
+		if (ai is Distance_ElephantRider_AI r)
+		{
+			DistanceWeapon dw = (DistanceWeapon)weapon;
+			dw.bulletSpawnPosition = child("BulletSpawn", w.transform, new Vector3(-0.3f, 0.3f, 0f));
+			dw.bulletPrefab = once("ProjectileArrow", () => projectile("Arrow", 40f));
+			r.attackInterval = 2f;
+			r.precision = 0.1f;
 		}
 	}
 
@@ -578,7 +612,7 @@ public static class Assets
 		{
 			foreach (bool red in new[] { false, true })
 			{
-				list.Add(new EnemyDatabase.EnemyDatabaseEnemy { prefab = unit(troops[i], red), icon = sprite(troops[i].name), id = (red ? 200 : 100) + i, description = troops[i].description, type = side(red) });
+				list.Add(new EnemyDatabase.EnemyDatabaseEnemy { prefab = unit(troops[i], red), icon = sprite(troops[i].name), id = (red ? 200 : 100) + i, description = troops[i].description, type = side(red), allowInArena = troops[i].rider == null && troops[i].ai != typeof(Empty_AI) });
 			}
 		}
 		db.enemies = list.ToArray();
@@ -595,7 +629,7 @@ public static class Assets
 	static WeaponDatabase weaponDatabase()
 	{
 		WeaponDatabase db = ScriptableObject.CreateInstance<WeaponDatabase>();
-		db.weapons = new WeaponDatabase.Weapon[0];
+		db.weapons = new[] { new WeaponDatabase.Weapon { prefab = (GameObject)Resources.Load("Prefabs/Sword"), id = 1, type = WeaponDatabase.Weapon.WType.Melee }, new WeaponDatabase.Weapon { prefab = (GameObject)Resources.Load("Prefabs/Catapult"), id = 2, type = WeaponDatabase.Weapon.WType.Siege } };
 		db.shields = new WeaponDatabase.Shield[0];
 		return db;
 	}

@@ -1,6 +1,7 @@
 // Part of the host, which plays the Unity engine's part: one builder per scene name, in build order.
 // Each builder makes only the objects the scripts find by name or tag and the serialized fields they read.
 using System;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
@@ -152,6 +153,7 @@ public static class Scenes
 		bundles.notExpandedSprite = Assets.sprite("NotExpanded");
 		bundles.expandedSprite = Assets.sprite("Expanded");
 		bundles.targetPrefab = Resources.Load<GameObject>("Prefabs/TargetPoint");
+		bundles.playerPrefab = Resources.Load<GameObject>("Prefabs/Character");
 		bundles.bundlePrefab = Engine.asset(() =>
 		{
 			LevelBundlePrefab row = ui("BundleRow", null, typeof(LevelBundlePrefab)).GetComponent<LevelBundlePrefab>();
@@ -287,35 +289,160 @@ public static class Scenes
 
 	static void customBattleEditor()
 	{
+		camera("Main Camera", new Vector3(150f, 60f, 60f), new Vector3(40f, 0f, 0f));
+		Transform c = canvas();
+		// UI with its own Start comes before the editor, so its Start runs before the editor hides it.
+		UI_FileBrowser browser = fileBrowser(c);
+		Tooltip tooltip = ui("Tooltip", c, typeof(Image), typeof(Tooltip)).GetComponent<Tooltip>();
+		tooltip.childText = text("TooltipText", tooltip.transform, "");
+		MessageSystem messages = ui("MessageSystem", c, typeof(Image), typeof(MessageSystem)).GetComponent<MessageSystem>();
+		messages.text = text("MessageText", messages.transform, "");
+		UnitBehaviourPanel behaviour = panel("UnitBehaviourPanel", c).AddComponent<UnitBehaviourPanel>();
+		behaviour.defaultBehaviourToggle = toggle("DefaultBehaviourToggle", behaviour.transform, true);
+		behaviour.guardModeToggle = toggle("GuardModeToggle", behaviour.transform, false);
+		behaviour.defaultRangeToggle = toggle("DefaultRangeToggle", behaviour.transform, true);
+		behaviour.doubleRangeToggle = toggle("DoubleRangeToggle", behaviour.transform, false);
+		behaviour.halfRangeToggle = toggle("HalfRangeToggle", behaviour.transform, false);
+		behaviour.quarterRangeToggle = toggle("QuarterRangeToggle", behaviour.transform, false);
+		behaviour.errorText = text("BehaviourErrorText", behaviour.transform, "The selected units have different behaviours");
+
+		GameObject go = new GameObject("CustomBattleEditor");
+		go.SetActive(false);
+		CustomBattleEditor e = go.AddComponent<CustomBattleEditor>();
+		e.fileBrowser = browser;
+		e.messageSystem = messages;
+		e.unitBehaviourPanel = behaviour;
+		e.environmentGenerator = generator();
+		e.loadButton = button("LoadButton", c, "Load", null);
+		e.saveButton = button("SaveButton", c, "Save", null);
+		e.saveAsButton = button("SaveAsButton", c, "Save as", null);
+		e.playButton = button("PlayButton", c, "Play", null);
+		e.revertButton = button("RevertButton", c, "Undo", null);
+		e.helpButton = button("HelpButton", c, "Help", null);
+		e.helpPanel = panel("HelpPanel", c);
+		text("HelpText", e.helpPanel.transform, "Left click places or selects, drag selects, Y/X rotate, Delete removes, Escape cancels");
+		e.equipmentButton = button("EquipmentButton", c, "Equipment", null);
+		e.equipmentPanel = equipmentPanel(c);
+
+		Transform settings = panel("SettingsPanel", c).transform;
+		e.terrainTypeDropdown = edDropdown("TerrainTypeDropdown", settings, "Grassland", "Desert", "Snow", "RedKingdom");
+		e.flatTerrainToggle = toggle("FlatTerrainToggle", settings, false);
+		e.grassToggle = toggle("GrassToggle", settings, false);
+		e.rocksToggle = toggle("RocksToggle", settings, false);
+		e.treesToggle = toggle("TreesToggle", settings, false);
+		e.weatherToggle = toggle("WeatherToggle", settings, false);
+		e.newTerrainSeedButton = button("NewSeedButton", settings, "New seed", null);
+		e.spectateOnlyToggle = toggle("SpectateOnlyToggle", settings, false);
+		e.teamkillEnabledToggle = toggle("TeamkillToggle", settings, false);
+		e.gamemodeDropdown = edDropdown("GamemodeDropdown", settings, "Battle", "Reach the target", "Siege");
+		e.placePlayerButton = button("PlacePlayerButton", settings, "Place player", null);
+		e.placeTargetObjectButton = button("PlaceTargetButton", settings, "Place target", null);
+		e.placeKingButton = button("PlaceKingButton", settings, "Place king", null);
+
+		e.objectsScrollView = edScrollView("ObjectsScrollView", c, "Object", 8, typeof(ObjectSelectionImage)).GetComponent<ScrollRect>();
+		e.enemyScrollView = edScrollView("RedTroopsScrollView", c, "RedTroop", 24, typeof(TroopSelectionImage));
+		e.allyScrollView = edScrollView("BlueTroopsScrollView", c, "BlueTroop", 24, typeof(TroopSelectionImage));
+		e.unitTypeSwitch = panel("UnitTypeSwitch", c).AddComponent<UI_Switch>();
+		text("Text", panel("LeftSideOption", e.unitTypeSwitch.transform).transform, "Red");
+		text("Text", panel("RightSideOption", e.unitTypeSwitch.transform).transform, "Blue");
+		e.troopAmountSlider = slider("TroopAmountSlider", c, 1f, 100f, 10f);
+		e.troopDistanceSlider = slider("TroopDistanceSlider", c, 0f, 10f, 1f);
+		foreach (CustomBattleEditor.PlacementShape shape in Enum.GetValues(typeof(CustomBattleEditor.PlacementShape)))
+		{
+			ui(shape.ToString(), c, typeof(Image), typeof(PlacementShapeSprite)).GetComponent<PlacementShapeSprite>().placementShape = shape;
+		}
+
+		e.playerPrefab = Resources.Load<GameObject>("Prefabs/Character");
+		e.targetMarkerPrefab = Resources.Load<GameObject>("Prefabs/TargetPoint");
+		e.kingPrefab = Resources.Load<GameObject>("Prefabs/King");
+		e.unitRangeCircle = Engine.asset(() => new GameObject("RangeCircle", typeof(MeshRenderer)));
+		e.highlightedObjectMaterial = edMaterial("HighlightedObject");
+		e.blueUnitRangeCircle = edMaterial("BlueRangeCircle");
+		e.redUnitRangeCircle = edMaterial("RedRangeCircle");
+		e.highlightedRedMaterial = edMaterial("HighlightedRed");
+		e.highlightedBlueMaterial = edMaterial("HighlightedBlue");
+		e.defaultEnemyMaterial = edMaterial("Enemy");
+		e.defaultAlliedMaterial = edMaterial("Ally");
+
+		e.backToMenuPanel = panel("BackToMenuPanel", c);
+		button("BackToMenuButton", e.backToMenuPanel.transform, "Back to menu", null).gameObject.AddComponent<SceneLoadButton>().sceneName = "MainMenu";
+		button("StayButton", e.backToMenuPanel.transform, "Stay", () => e.backToMenuPanel.SetActive(false));
+		e.loadingScreenPanel = panel("LoadingPanel", c);
+		e.loadingScreenProgressbar = ui("LoadingBar", e.loadingScreenPanel.transform, typeof(Image)).GetComponent<Image>();
+		e.loadingScreenProgressbar.fillAmount = 0f;
+		e.blueUnitsText = text("BlueUnitsText", c, "0");
+		e.redUnitsText = text("RedUnitsText", c, "0");
+		e.selectionImageRect = (RectTransform)panel("SelectionRect", c).transform;
+		e.selectionPanel = panel("SelectionPanel", c);
+		e.deleteUnitsButton = button("DeleteButton", e.selectionPanel.transform, "Delete", null);
+		e.swapFactionButton = button("SwapFactionButton", e.selectionPanel.transform, "Swap faction", null);
+		e.rotate90DegreesButton = button("Rotate90Button", e.selectionPanel.transform, "Rotate 90", null);
+		e.rotate45DegreesButton = button("Rotate45Button", e.selectionPanel.transform, "Rotate 45", null);
+		go.SetActive(true);
+	}
+
+	/// <summary>The save/load browser: header, path field, up and close buttons, file name field, save button and a list with its row template (icon, label).</summary>
+	static UI_FileBrowser fileBrowser(Transform parent)
+	{
+		UI_FileBrowser b = panel("FileBrowser", parent).AddComponent<UI_FileBrowser>();
+		b.headerText = text("HeaderText", b.transform, "Files");
+		b.browseUpButton = button("BrowseUpButton", b.transform, "Up", null);
+		b.pathInputField = edInput("PathInputField", b.transform);
+		b.closeButton = button("CloseButton", b.transform, "Close", null);
+		b.createFileNameInputField = edInput("FileNameInputField", b.transform);
+		b.saveButton = button("FileSaveButton", b.transform, "Save", null);
+		b.scrollRect = ui("FileList", b.transform, typeof(ScrollRect)).GetComponent<ScrollRect>();
+		b.scrollRect.content = (RectTransform)ui("Content", b.scrollRect.transform).transform;
+		b.itemTemplate = panel("ItemTemplate", b.scrollRect.content);
+		ui("Icon", b.itemTemplate.transform, typeof(Image));
+		text("Text", b.itemTemplate.transform, "");
+		return b;
+	}
+
+	static Dropdown edDropdown(string name, Transform parent, params string[] options)
+	{
+		Dropdown d = ui(name, parent, typeof(Image), typeof(Dropdown)).GetComponent<Dropdown>();
+		foreach (string o in options)
+		{
+			d.options.Add(new Dropdown.OptionData(o));
+		}
+		return d;
+	}
+
+	static InputField edInput(string name, Transform parent)
+	{
+		InputField f = ui(name, parent, typeof(Image), typeof(InputField)).GetComponent<InputField>();
+		f.textComponent = text("Text", f.transform, "");
+		return f;
+	}
+
+	/// <summary>A scroll view whose content holds count icon slots (Image, the slot script, TextTooltip), named prefix1..prefixN.</summary>
+	static GameObject edScrollView(string name, Transform parent, string prefix, int count, Type slot)
+	{
+		ScrollRect view = ui(name, parent, typeof(ScrollRect)).GetComponent<ScrollRect>();
+		view.content = (RectTransform)ui("Content", view.transform).transform;
+		for (int i = 1; i <= count; i++)
+		{
+			ui(prefix + i, view.content, typeof(Image), slot, typeof(TextTooltip));
+		}
+		return view.gameObject;
+	}
+
+	static Material edMaterial(string name)
+	{
+		return new Material(Shader.Find("Standard")) { name = name };
 	}
 
 	static void customBattleRuntime()
 	{
 		Camera cam = camera("Main Camera", new Vector3(150f, 20f, 130f), new Vector3(30f, 0f, 0f));
-		TimeController time = obj("TimeController", null, typeof(TimeController)).GetComponent<TimeController>();
+		Transform c = battleUI();
+		TimeController time = GameObject.Find("TimeController").GetComponent<TimeController>();
+		PauseMenu pause = c.Find("PauseMenu").GetComponent<PauseMenu>();
 		UnitManager units = obj("UnitManager", null, typeof(UnitManager)).GetComponent<UnitManager>();
-		Transform c = canvas();
 		GameStatePanel state = panel("GameStatePanel", c).AddComponent<GameStatePanel>();
 		state.blueAmountText = text("BlueAmountText", state.transform, "");
 		state.redAmountText = text("RedAmountText", state.transform, "");
-
-		PauseMenu pause = obj("PauseMenu", c, typeof(PauseMenu)).GetComponent<PauseMenu>();
-		pause.backGroundPanel = panel("PauseMenuPanel", pause.transform).GetComponent<Image>();
-		pause.continueButton = button("ContinueButton", pause.backGroundPanel.transform, "Continue", null);
-		pause.spectateButton = button("SpectateButton", pause.backGroundPanel.transform, "Spectate", null);
-		pause.retryButton = button("RetryButton", pause.backGroundPanel.transform, "Retry", null);
-		pause.backToMenuButton = button("BackToMenuButton", pause.backGroundPanel.transform, "Back to menu", null);
-		pause.SpectateHUDPrefab = Engine.asset(() =>
-		{
-			SpectateHUD hud = ui("SpectateHUD", null, typeof(SpectateHUD)).GetComponent<SpectateHUD>();
-			hud.toolbar = panel("Toolbar", hud.transform);
-			hud.pauseContinueButton = button("PauseContinueButton", hud.toolbar.transform, "Pause", null);
-			hud.timeScaleSlider = ui("TimeScaleSlider", hud.toolbar.transform, typeof(Slider)).GetComponent<Slider>();
-			hud.timeScaleSlider.value = 1f;
-			hud.timeScaleText = text("TimeScaleText", hud.toolbar.transform, "");
-			hud.screenshotButton = button("ScreenshotButton", hud.toolbar.transform, "Screenshot", null);
-			return hud.gameObject;
-		});
 
 		EndGamePanel end = ui("EndGamePanel", null, typeof(EndGamePanel)).GetComponent<EndGamePanel>();
 		end.unitManager = units;
@@ -342,12 +469,139 @@ public static class Scenes
 
 	// ---- campaign ----
 
-	static void campaignLevelSelection()
+	/// <summary>The campaign levels: name, description, and the weapon and shield (by prefab name) the player takes in.</summary>
+	static readonly string[][] campaignLevels =
 	{
+		new[] { "The Gate", "Take the key from the guards and pass the wall.", "Long Sword", null },
+		new[] { "The Archers", "Archers hold the field before the wall. Find the key carrier.", "Long Sword", null },
+		new[] { "The Last Stand", "No more keys: the gate stands open, reach the marker alive.", "Long Sword", null },
+	};
+
+	static GameObject campaignGear(string name, bool shield)
+	{
+		WeaponDatabase db = Resources.Load<WeaponDatabase>("CustomAssets/WeaponDatabase");
+		return (shield ? db.shields.Select(s => s.prefab) : db.weapons.Select(w => w.prefab).Append(Assets.sword())).FirstOrDefault(p => p != null && p.name == name);
 	}
 
+	/// <summary>The map: a flag node per level in a row along x (4 m apart), seen by the panning camera.</summary>
+	static void campaignLevelSelection()
+	{
+		Camera cam = camera("Main Camera", new Vector3(0f, 4f, -12f), new Vector3(10f, 0f, 0f));
+		CampaignLevelSelectionCamera pan = cam.gameObject.AddComponent<CampaignLevelSelectionCamera>();
+		pan.minPos = new Vector3(-4f, 0f, 0f);
+		pan.maxPos = new Vector3(4f * campaignLevels.Length, 0f, 0f);
+		CampaignLevelSelection selection = obj("CampaignLevelSelection", null, typeof(CampaignLevelSelection)).GetComponent<CampaignLevelSelection>();
+		selection.lockedMaterial = new Material(Shader.Find("Standard")) { name = "Locked" };
+		selection.unlockedMaterial = new Material(Shader.Find("Standard")) { name = "Unlocked" };
+		selection.currentMaterial = new Material(Shader.Find("Standard")) { name = "Current" };
+		for (int i = 0; i < campaignLevels.Length; i++)
+		{
+			CampaignLevelNode node = obj("LevelNode_" + (i + 1), null, typeof(BoxCollider), typeof(CampaignLevelNode)).GetComponent<CampaignLevelNode>();
+			node.transform.position = new Vector3(4f * i - 4f, 0f, 0f);
+			node.GetComponent<BoxCollider>().size = new Vector3(1.5f, 3f, 0.5f);
+			node.GetComponent<BoxCollider>().center = new Vector3(0f, 1.5f, 0f);
+			obj("Flag", node.transform, typeof(SkinnedMeshRenderer), typeof(Cloth)).transform.localPosition = new Vector3(0.5f, 2.5f, 0f);
+			node.levelIndex = i;
+			node.levelName = campaignLevels[i][0];
+			node.levelDescription = campaignLevels[i][1];
+			node.levelIcon = Sprite.Create(new Texture2D(64, 64), new Rect(0f, 0f, 64f, 64f), Vector2.zero);
+			node.weaponPrefab = campaignGear(campaignLevels[i][2], false);
+			node.shieldPrefab = campaignGear(campaignLevels[i][3], true);
+		}
+		Transform c = canvas();
+		CampaignLevelPreviewScreen preview = ui("CampaignLevelPreviewScreen", c, typeof(CampaignLevelPreviewScreen)).GetComponent<CampaignLevelPreviewScreen>();
+		selection.previewScreen = preview;
+		preview.backgroundImage = ui("LevelIcon", preview.transform, typeof(Image)).GetComponent<Image>();
+		preview.chapterText = text("ChapterText", preview.transform, "");
+		preview.levelNameText = text("LevelNameText", preview.transform, "");
+		preview.levelDescriptionText = text("LevelDescriptionText", preview.transform, "");
+		preview.playButton = button("PlayButton", preview.transform, "Play", null);
+		button("PreviewCloseButton", preview.transform, "Close", preview.Hide);
+		preview.backToMenuButton = button("BackToMenuButton", preview.transform, "Back to menu", null);
+		preview.backToMenuButton.gameObject.AddComponent<SceneLoadButton>().sceneName = "MainMenu";
+		for (int i = 0; i < preview.transform.childCount - 1; i++)
+		{
+			preview.transform.GetChild(i).gameObject.SetActive(false);
+		}
+	}
+
+	/// <summary>A door leaf on its hinge at x (on the wall), swung open by its own legacy Animation clip.</summary>
+	static Animation campaignDoor(string name, Transform wall, float x, float openAngle)
+	{
+		GameObject hinge = obj(name, wall, typeof(Animation));
+		hinge.transform.localPosition = new Vector3(x, 0f, 0f);
+		Assets.block("Leaf", hinge.transform, new Vector3(x < 0f ? 1f : -1f, 2f, 0f), new Vector3(2f, 4f, 0.3f));
+		AnimationClip clip = new AnimationClip { name = name + "Open", length = 2f };
+		clip.SetCurve("Leaf", typeof(Transform), "localEulerAngles.y", new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(2f, openAngle)));
+		Animation a = hinge.GetComponent<Animation>();
+		a.playAutomatically = false;
+		a.clip = clip;
+		a.AddClip(clip, clip.name);
+		return a;
+	}
+
+	/// <summary>A level: the player starts at z = -30, red units hold the field before the wall (z = 10), the
+	/// target is behind it at z = 25. The last level has no doors and no key.</summary>
 	static void campaignLevel(int level)
 	{
+		bool last = level == campaignLevels.Length;
+		GameObject terrain = obj("TerrainPlane", null, typeof(MeshFilter), typeof(MeshRenderer), typeof(BoxCollider));
+		terrain.layer = LayerMask.NameToLayer("TerrainPlane");
+		terrain.GetComponent<BoxCollider>().center = new Vector3(0f, -0.5f, 0f);
+		terrain.GetComponent<BoxCollider>().size = new Vector3(300f, 1f, 300f);
+		obj("TargetMarker", null, typeof(MeshRenderer)).transform.position = new Vector3(0f, 0f, 25f);
+		CampaignController controller = obj("CampaignController", null, typeof(CampaignController)).GetComponent<CampaignController>();
+		controller.lastLevel = last;
+		controller.terrainType = (CustomBattleData.CustomTerrainData.TerrainType)(level - 1);
+		if (!last)
+		{
+			controller.campaignWall = obj("CampaignWall", null);
+			controller.campaignWall.transform.position = new Vector3(0f, 0f, Assets.campaignWallZ);
+			controller.door1Animation = campaignDoor("Door1", controller.campaignWall.transform, -2f, -85f);
+			controller.door2Animation = campaignDoor("Door2", controller.campaignWall.transform, 2f, 85f);
+		}
+		controller.environmentGenerator = generator();
+		UnitManager units = obj("UnitManager", null, typeof(UnitManager)).GetComponent<UnitManager>();
+		EnemyDatabase.EnemyDatabaseEnemy[] red = Resources.Load<EnemyDatabase>("CustomAssets/EnemyDatabase").getRedUnits();
+		foreach (string troop in campaignTroops[level - 1])
+		{
+			string[] t = troop.Split(' ');
+			GameObject prefab = (red.FirstOrDefault(e => e.prefab.name.StartsWith(t[0])) ?? red[0]).prefab;
+			UnityEngine.Object.Instantiate(prefab, new Vector3(float.Parse(t[1]), 0f, float.Parse(t[2])), Quaternion.identity).name = prefab.name;
+		}
+		GameObject player = (GameObject)UnityEngine.Object.Instantiate(Resources.Load("Prefabs/Character"), new Vector3(0f, 0f, -30f), Quaternion.Euler(0f, 90f, 0f));
+		player.name = "Character";
+		Transform c = battleUI();
+		CampaignEndGamePanel end = campaignEndGamePanel(c);
+		controller.endGamePanel = end;
+		end.unitManager = units;
+		end.timeController = GameObject.Find("TimeController").GetComponent<TimeController>();
+		end.pauseMenu = c.GetComponentInChildren<PauseMenu>();
+	}
+
+	/// <summary>The red troops of each level: prefab name (of the enemy database) and place x z. Guards stand 12 m
+	/// apart on the way to the gate, so the player meets them one at a time.</summary>
+	static readonly string[][] campaignTroops =
+	{
+		new[] { "Swordsman 0 -8", "Swordsman 0 4" },
+		new[] { "Swordsman 0 -8", "Archer -3 4", "Archer 3 4" },
+		new[] { "Swordsman 0 -8", "Swordsman 0 4", "Swordsman 0 16" },
+	};
+
+	/// <summary>The campaign's end panel: result, and retry (child 0), next level and menu buttons.</summary>
+	static CampaignEndGamePanel campaignEndGamePanel(Transform c)
+	{
+		CampaignEndGamePanel end = ui("EndGamePanel", c, typeof(CampaignEndGamePanel)).GetComponent<CampaignEndGamePanel>();
+		end.background = panel("ResultBackground", end.transform).GetComponent<Image>();
+		end.resultText = text("ResultText", end.background.transform, "");
+		end.backgroundPauseMenu = panel("EndGameMenu", end.transform).GetComponent<Image>();
+		button("RetryButton", end.backgroundPauseMenu.transform, "Retry", null);
+		end.nextLevelButton = button("NextLevelButton", end.backgroundPauseMenu.transform, "Next level", null);
+		button("MenuButton", end.backgroundPauseMenu.transform, "Back to menu", null).gameObject.AddComponent<SceneLoadButton>().sceneName = "MainMenu";
+		end.redWinColor = Color.red;
+		end.blueWinColor = Color.blue;
+		end.goodColor = Color.green;
+		return end;
 	}
 
 	// ---- endless arena ----
@@ -427,7 +681,7 @@ public static class Scenes
 		arena.arenaObject = floor;
 		arena.possibleUnitPointsMeshFilter = points("FanPoints", arena.transform, 120, 32f, 4f, 16f);
 		arena.possibleFlagPointsMeshFilter = points("FlagPoints", arena.transform, 40, 36f, 20f, 45f);
-		arena.characterFanAmount = 60;
+		arena.characterFanAmount = 30;
 		arena.flagAmount = 12;
 		arena.confettiAmount = 20;
 		arena.characterFanMaterials = new[] { new Material(Shader.Find("Standard")), new Material(Shader.Find("Standard")) };
@@ -611,7 +865,39 @@ public static class Scenes
 
 	// ---- icon generator ----
 
+	/// <summary>
+	/// The icon generator first, so its Start lists only the units placed here (not the riders their
+	/// Start spawns); then the camera, the environment generator and a foot unit, a horse and an
+	/// elephant (its rider comes from the prefab), placed as scene objects keep the prefab's name.
+	/// </summary>
 	static void iconGenerator()
 	{
+		IconGenerator icons = obj("IconGenerator", null, typeof(IconGenerator)).GetComponent<IconGenerator>();
+		icons.iconRenderTexture = new RenderTexture(512, 512, 24);
+		icons.unitPos = new Vector3(0f, 0f, 0f);
+		icons.unitCameraPosition = new Vector3(0f, 2f, -6f);
+		icons.unitCameraRotation = new Vector3(10f, 0f, 0f);
+		camera("Icon Camera", icons.unitCameraPosition, icons.unitCameraRotation);
+		generator();
+		EnemyDatabase database = Resources.Load<EnemyDatabase>("CustomAssets/EnemyDatabase");
+		if (database == null)
+		{
+			return;
+		}
+		GameObject[] prefabs = database.enemies.Select(e => e.prefab).Where(p => p != null).ToArray();
+		GameObject[] picked =
+		{
+			prefabs.FirstOrDefault(p => p.GetComponent<Horse_AI>() == null && p.GetComponent<Elephant_AI>() == null),
+			prefabs.FirstOrDefault(p => p.GetComponent<Horse_AI>() != null),
+			prefabs.FirstOrDefault(p => p.GetComponent<Elephant_AI>() != null)
+		};
+		for (int i = 0; i < picked.Length; i++)
+		{
+			if (picked[i] != null)
+			{
+				GameObject unit = (GameObject)UnityEngine.Object.Instantiate(picked[i], new Vector3(20f * (i + 1), 0f, 20f), Quaternion.identity);
+				unit.name = picked[i].name;
+			}
+		}
 	}
 }

@@ -77,3 +77,32 @@ public class BattleTests
 		Assert.Contains(lines, l => l.EndsWith("AmountText [Text] \"0\""));
 	}
 }
+
+public class MenuBattleTests
+{
+	[Fact]
+	public void menuSpawnsUnitsThatFightAndDie()
+	{
+		var lines = TestHost.runIn(TestHost.newDataFolder(), "LoadingScene", "frames 10", "world", "wait 40", "world");
+		int second = lines.LastIndexOf("  EnvironmentLookPoint (150.0, 0.0, 150.0)");
+		var first = lines.Take(second).Where(l => l.Contains("Swordsman_")).ToList();
+		var later = lines.Skip(second).Where(l => l.Contains("Swordsman_")).ToList();
+		Assert.Equal(2, first.Count(l => l.Contains(" health 100")));
+		Assert.True(later.Count >= 8);
+		Assert.Contains(later, l => !l.Contains(" health "));
+	}
+}
+
+public class MountedTests
+{
+	[Fact]
+	public void horseRiderAndElephantDealDamage()
+	{
+		var horse = BattleTests.play(BattleTests.bundle("Horse", BattleTests.level(BattleTests.at(BattleTests.id("Horseman", false), 150, 140), BattleTests.at(BattleTests.id("Dummy", true), 150, 147))), "frames 600", "world");
+		Assert.Contains(horse, l => l.StartsWith("  HorseRider_Ally(Clone)"));
+		Assert.Contains(horse, l => l.StartsWith("  Dummy_Enemy(Clone)") && !l.Contains(" health 100"));
+		var elephant = BattleTests.play(BattleTests.bundle("Elephant", BattleTests.level(BattleTests.at(BattleTests.id("Elephant", false), 150, 140), BattleTests.at(BattleTests.id("Dummy", true), 150, 150))), "frames 600", "world");
+		Assert.Contains(elephant, l => l.StartsWith("  ElephantArcher_Ally(Clone)"));
+		Assert.Contains(elephant, l => l.StartsWith("  Dummy_Enemy(Clone)") && !l.Contains(" health 100"));
+	}
+}

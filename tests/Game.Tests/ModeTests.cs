@@ -42,8 +42,9 @@ public class ModeTests
 	{
 		GameHost h = start("LoadingScene", "click GameModeButton", "click ConquestModeButton", "click ConquestMapRightButton", "set ConquestPlayerAmountSlider 3",
 			"set ConquestTicketsSlider 10", "set ConquestFlagCaptureTimeSlider 1", "set ConquestRespawnTimeSlider 1", "click ConquestPlayButton", "frames 2", "world", "show");
-		Assert.Equal(3, lines.Count(l => l.Contains(") Blue")));
-		Assert.Equal(3, lines.Count(l => l.Contains(") Red")));
+		Assert.Equal(2, Object.FindObjectsOfType<AI>().Count(a => a.GetComponent<Unit>().unitType == Unit.UnitType.Blue));
+		Assert.Equal(3, Object.FindObjectsOfType<AI>().Count(a => a.GetComponent<Unit>().unitType == Unit.UnitType.Red));
+		Assert.Contains(lines, l => l.Contains("Character(Clone) (-65.0") && l.Contains("Blue player"));
 		Assert.Contains(lines, l => l.EndsWith("FlagProgressbar_B [Slider] 0"));
 		Assert.DoesNotContain(lines, l => l.Contains("FlagProgressbar_C"));
 		Assert.Contains(playToEnd(h, 60), new[] { "\"Red guys won!\"", "\"Blue guys won!\"", "\"Red guys win!\"", "\"Blue guys win!\"" });
@@ -97,10 +98,10 @@ public class ModeTests
 		ConquestData.Init(Assets.conquestMaps()[0].prefab, 1, 30, 1, 1, true, false);
 		GameHost h = start("Conquest", "frames 2");
 		ConquestGamePanel panel = Object.FindObjectOfType<ConquestGamePanel>();
-		Unit red = Object.FindObjectsOfType<Unit>().Single(u => u.unitType == Unit.UnitType.Red);
+		Unit red = Object.FindObjectsOfType<AI>().Single(a => a.GetComponent<Unit>().unitType == Unit.UnitType.Red).GetComponent<Unit>();
 		red.GetComponent<HealthComponent>().addDamage(1000f);
 		h.execute("wait 1.5");
-		Assert.NotSame(red, Object.FindObjectsOfType<Unit>().Single(u => u.unitType == Unit.UnitType.Red));
+		Assert.Contains(Object.FindObjectsOfType<Unit>(), u => u.unitType == Unit.UnitType.Red && u != red && u.GetComponent<AI>() != null);
 		Assert.Equal(new[] { 30, 29 }, new[] { panel.blueTickets, panel.redTickets });
 
 		ConquestFlag flag = panel.flags[2].flag;
