@@ -140,7 +140,7 @@ public static class Scenes
 		cameraSettings(c, cam.gameObject);
 		menu.equipmentPanel = equipmentPanel(c).gameObject;
 		button("EquipmentButton", c, "Equipment", null).gameObject.AddComponent<SetActiveButton>().panel = menu.equipmentPanel;
-
+		modePanels(c, menu.equipmentPanel.GetComponent<EquipmentPanel>());
 		// J6: a background battle around the look point; J14: level bundles.
 		MainMenuEnvironment env = obj("MainMenuEnvironment", null, typeof(MainMenuEnvironment)).GetComponent<MainMenuEnvironment>();
 		env.environmentGenerator = generator();
@@ -742,12 +742,125 @@ public static class Scenes
 
 	// ---- conquest and king of the hill ----
 
-	static void conquest()
+	/// <summary>MainMenu's ConquestPanel and KingOfTheHillPanel: map selector, sliders, toggles and the Play buttons.</summary>
+	static void modePanels(Transform c, EquipmentPanel equipment)
 	{
+		Transform p = c.Find("ConquestPanel");
+		ConquestPlayButton cq = button("ConquestPlayButton", p, "Play", null).gameObject.AddComponent<ConquestPlayButton>();
+		cq.mapSelector = mapSelector("Conquest", p, Assets.conquestMaps());
+		cq.playerAmountSlider = setting("ConquestPlayerAmount", p, 1, 30, 10);
+		cq.ticketsSlider = setting("ConquestTickets", p, 10, 500, 200);
+		cq.respawnTimeSlider = setting("ConquestRespawnTime", p, 1, 30, 5);
+		cq.flagCaptureSlider = setting("ConquestFlagCaptureTime", p, 1, 30, 10);
+		cq.fairTeamsToggle = toggle("ConquestFairTeamsToggle", p, true);
+		cq.infantryOnlyToggle = toggle("ConquestInfantryOnlyToggle", p, false);
+		cq.equipmentPanel = equipment;
+		p = c.Find("KingOfTheHillPanel");
+		KingOfTheHillPlayButton k = button("KingOfTheHillPlayButton", p, "Play", null).gameObject.AddComponent<KingOfTheHillPlayButton>();
+		k.mapSelector = mapSelector("KingOfTheHill", p, Assets.kingOfTheHillMaps());
+		k.playerAmount = setting("KingOfTheHillPlayerAmount", p, 1, 30, 10);
+		k.captureTime = setting("KingOfTheHillCaptureTime", p, 1, 10, 3);
+		k.respawnTime = setting("KingOfTheHillRespawnTime", p, 1, 30, 5);
+		k.fairTeams = toggle("KingOfTheHillFairTeamsToggle", p, true);
+		k.equipmentPanel = equipment;
 	}
 
+	static MapSelector mapSelector(string mode, Transform parent, Map[] maps)
+	{
+		MapSelector m = ui(mode + "MapSelector", parent, typeof(Image), typeof(MapSelector)).GetComponent<MapSelector>();
+		m.maps = maps;
+		m.leftButton = button(mode + "MapLeftButton", m.transform, "<", null);
+		m.rightButton = button(mode + "MapRightButton", m.transform, ">", null);
+		return m;
+	}
+
+	/// <summary>A whole-number slider with its value label.</summary>
+	static Slider setting(string name, Transform parent, float min, float max, float value)
+	{
+		Slider s = slider(name + "Slider", parent, min, max, value);
+		s.wholeNumbers = true;
+		s.gameObject.AddComponent<SliderValueToText>().displayText = text(name + "Text", parent, "");
+		return s;
+	}
+
+	/// <summary>Conquest: the game panel with a progress bundle per flag of the chosen map, tickets, respawn panel, end panel.</summary>
+	static void conquest()
+	{
+		Transform c = battleUI();
+		TimeController time = GameObject.Find("TimeController").GetComponent<TimeController>();
+		ConquestGamePanel g = ui("ConquestGamePanel", c, typeof(ConquestGamePanel)).GetComponent<ConquestGamePanel>();
+		g.tc = time;
+		g.environmentGenerator = generator();
+		g.unitManager = obj("UnitManager", null, typeof(Conquest_UnitManager)).GetComponent<UnitManager>();
+		g.flags = new ConquestGamePanel.ConquestFlagProgressBundle[ConquestData.mapPrefab != null ? ConquestData.mapPrefab.GetComponent<ConquestMap>().flags.Length : 0];
+		for (int i = 0; i < g.flags.Length; i++)
+		{
+			Slider bar = slider("FlagProgressbar_" + (char)('A' + i), g.transform, 0f, 1f, 0f);
+			bar.fillRect = ui("Fill", bar.transform, typeof(Image)).GetComponent<RectTransform>();
+			g.flags[i] = new ConquestGamePanel.ConquestFlagProgressBundle { progressbar = bar };
+		}
+		g.neutralColor = Color.white;
+		g.blueColor = Color.blue;
+		g.redColor = Color.red;
+		g.blueTicketsText = text("BlueTicketsText", g.transform, "");
+		g.blueTicketsProgressbar = panel("BlueTicketsProgressbar", g.transform).GetComponent<Image>();
+		g.redTicketsText = text("RedTicketsText", g.transform, "");
+		g.redTicketsProgressbar = panel("RedTicketsProgressbar", g.transform).GetComponent<Image>();
+		g.currentFlagProgressbar = panel("CurrentFlagProgressbar", panel("CurrentFlag", g.transform).transform).GetComponent<Image>();
+		g.neutralFlagMaterial = Assets.flagMaterial("Neutral");
+		g.blueFlagMaterial = Assets.flagMaterial("Blue");
+		g.redFlagMaterial = Assets.flagMaterial("Red");
+		g.respawnPanel = respawnPanel(c, out g.respawnProgressbar);
+		endPanel<ConquestEndGamePanel>(c, g.unitManager, time).conquestGamePanel = g;
+	}
+
+	/// <summary>King of the Hill: timer sliders and texts, respawn panel and camera, the hill flag, end panel.</summary>
 	static void kingOfTheHill()
 	{
+		Transform c = battleUI();
+		TimeController time = GameObject.Find("TimeController").GetComponent<TimeController>();
+		KingOfTheHillGamePanel g = ui("KingOfTheHillGamePanel", c, typeof(KingOfTheHillGamePanel)).GetComponent<KingOfTheHillGamePanel>();
+		g.tc = time;
+		g.environmentGenerator = generator();
+		g.unitManager = obj("UnitManager", null, typeof(KingOfTheHill_UnitManager)).GetComponent<UnitManager>();
+		g.blueTeamProgressbar = slider("BlueTeamProgressbar", g.transform, 0f, 1f, 1f);
+		g.blueTeamText = text("BlueTeamText", g.transform, "");
+		g.redTeamProgressbar = slider("RedTeamProgressbar", g.transform, 0f, 1f, 1f);
+		g.redTeamText = text("RedTeamText", g.transform, "");
+		g.respawnPanel = respawnPanel(c, out g.respawnProgressbar);
+		g.respawnCamera = obj("RespawnCamera", null, typeof(Camera)).GetComponent<Camera>();
+		g.ownerFlagPrefab = Assets.hillFlag();
+		g.neutralFlagMaterial = Assets.flagMaterial("Neutral");
+		g.blueFlagMaterial = Assets.flagMaterial("Blue");
+		g.redFlagMaterial = Assets.flagMaterial("Red");
+		endPanel<KingOfTheHillEndGamePanel>(c, g.unitManager, time).kingOfTheHillGamePanel = g;
+	}
+
+	static GameObject respawnPanel(Transform c, out Slider progressbar)
+	{
+		GameObject p = panel("RespawnPanel", c);
+		text("RespawnText", p.transform, "Respawning...");
+		progressbar = slider("RespawnProgressbar", p.transform, 0f, 1f, 0f);
+		progressbar.gameObject.AddComponent<ProgressbarLerp>();
+		return p;
+	}
+
+	/// <summary>A mode's end panel: result background and text, and its own menu (retry, back to menu).</summary>
+	static T endPanel<T>(Transform c, UnitManager units, TimeController time) where T : EndGamePanel
+	{
+		T end = ui(typeof(T).Name, c, typeof(T)).GetComponent<T>();
+		end.unitManager = units;
+		end.timeController = time;
+		end.pauseMenu = c.GetComponentInChildren<PauseMenu>();
+		end.background = panel("EndGameBackground", end.transform).GetComponent<Image>();
+		end.resultText = text("ResultText", end.background.transform, "");
+		end.backgroundPauseMenu = panel("EndGameMenu", end.transform).GetComponent<Image>();
+		button("EndRetryButton", end.backgroundPauseMenu.transform, "Retry", null).gameObject.AddComponent<SceneLoadButton>().sceneName = SceneManager.GetActiveScene().name;
+		button("EndBackToMenuButton", end.backgroundPauseMenu.transform, "Back to menu", null).gameObject.AddComponent<SceneLoadButton>().sceneName = "MainMenu";
+		end.redWinColor = Color.red;
+		end.blueWinColor = Color.blue;
+		end.goodColor = Color.green;
+		return end;
 	}
 
 	// ---- icon generator ----
