@@ -24,6 +24,8 @@ public static class Assets
 
 	static readonly Troop horseRider = new Troop { name = "HorseRider", extra = typeof(Rider_AI) };
 	static readonly Troop elephantArcher = new Troop { name = "ElephantArcher", extra = typeof(Distance_ElephantRider_AI), hold = "bow" };
+	static readonly Troop elephantSpearman = new Troop { name = "ElephantSpearman", extra = typeof(SpearThrower_ElephantRider_AI), hold = "none" };
+	static readonly Troop siegeCrew = new Troop { name = "SiegeCrew", ai = typeof(Empty_AI), hold = "none" };
 
 	/// <summary>Every unit kind in the EnemyDatabase; blue id = 100 + index, red id = 200 + index.</summary>
 	public static readonly Troop[] troops =
@@ -37,6 +39,11 @@ public static class Assets
 		new Troop { name = "MaceHeavyArmored", ai = typeof(MeleeAI), hold = "mace", health = 150f, description = "Armoured, with a mace." },
 		new Troop { name = "Horseman", ai = typeof(Horse_AI), hold = "none", health = 200f, rider = horseRider, description = "A rider who strikes from the side." },
 		new Troop { name = "Elephant", ai = typeof(Elephant_AI), hold = "none", health = 600f, rider = elephantArcher, description = "Tramples; its rider shoots." },
+		new Troop { name = "Catapult", ai = typeof(Catapult_AI), hold = "none", description = "Hurls stones far; its crew works it." },
+		new Troop { name = "Ballista", ai = typeof(Ballista_AI), hold = "none", description = "Shoots heavy bolts." },
+		new Troop { name = "Hwacha", ai = typeof(Hwacha_AI), hold = "none", description = "Fires a volley of rockets." },
+		new Troop { name = "Mortar", ai = typeof(Mortar_AI), hold = "none", description = "Lobs exploding shells." },
+		new Troop { name = "SpearElephant", ai = typeof(Elephant_AI), hold = "none", health = 600f, rider = elephantSpearman, description = "Tramples; its rider throws spears." },
 	};
 
 	public static void register()
@@ -385,6 +392,7 @@ public static class Assets
 		AnimatorControllerLayer layer = c.AddLayer("Base", 1f);
 		layer.AddState("Reload", anim("Reload", 1f, null, null, 0f, "OnReloadingFinished")).AddCondition(AnimatorConditionMode.If, 0f, "IsReloading");
 		layer.AddState("Shoot", anim("Shoot", 0.6f, null, null, 0f, shootEvent)).AddCondition(AnimatorConditionMode.If, 0f, "IsShooting");
+		layer.AddState("Throw", anim("Throw", 0.5f, armPath, "localPosition.x", -0.5f, "ThrowSpear")).AddCondition(AnimatorConditionMode.Greater, 0f, "IsThrowing");
 		AnimatorState attack = layer.AddState("Attack1", anim("Attack1", 0.6f, armPath, "localPosition.x", -reach));
 		attack.AddCondition(AnimatorConditionMode.Equals, 1f, "IsAttacking");
 		attack.hasExitTime = true;
@@ -405,6 +413,10 @@ public static class Assets
 	/// </summary>
 	public static GameObject unit(Troop t, bool red)
 	{
+		if (Array.IndexOf(siegeKinds, t.ai) >= 0)
+		{
+			return siege(t, red);
+		}
 		GameObject root = new GameObject(t.name + (red ? "_Enemy" : "_Ally"));
 		root.layer = LayerMask.NameToLayer("Character_MovementCollider");
 		if (t.extra == null)
@@ -472,7 +484,9 @@ public static class Assets
 		{
 			elephant.riderPrefab = unit(t.rider, red);
 			elephant.riderSpawnPos = child("RiderSpawnPos", root.transform, new Vector3(0f, 1.8f, 0f));
-			elephant.spearPositions = new GameObject[0];
+			elephant.isSpearThrower = t.rider.extra == typeof(SpearThrower_ElephantRider_AI);
+			elephant.spearPositions = Enumerable.Range(0, elephant.isSpearThrower ? 3 : 0).Select(i => child("SpearPosition", root.transform, new Vector3(0.8f, 2f, -0.5f + 0.5f * i))).ToArray();
+			elephant.spearPrefab = once("ElephantSpear", () => spear());
 			elephant.attackDistance = 1.5f;
 		}
 		return root;
@@ -496,14 +510,7 @@ public static class Assets
 		{
 			return;
 		}
-		bool ranged = t.hold == "bow" || t.hold == "crossbow";
-		GameObject w = prop(t.hold, ranged ? new Vector3(0.1f, 0.8f, 0.1f) : new Vector3(0.1f, 1f, 0.1f), true, hand.transform);
-		held(w);
-		Weapon weapon = ranged ? w.AddComponent<DistanceWeapon>() : w.AddComponent<Weapon>();
-		weapon.defaultHoldPosition = new Vector3(0f, ranged ? 0f : t.extra != null ? -0.5f : 0.5f, 0f);
-		weapon.damage = t.hold == "mace" ? 60f : 50f;
-		weapon.cutEnemy = t.hold != "mace";
-		weapon.type = ranged ? (t.hold == "bow" ? WeaponType.Bow : WeaponType.Crossbow) : t.hold == "spear" ? WeaponType.Spear : WeaponType.ShortMeleeWeapon;
+		heldWeapon(t.hold, hand.transform, t.hold == "bow" || t.hold == "crossbow" ? 0f : t.extra != null ? -0.5f : 0.5f);
 		if (ai is MeleeAI melee)
 		{
 			melee.attackInterval = 1f;
@@ -511,9 +518,6 @@ public static class Assets
 		}
 		if (ai is Distance_AI d)
 		{
-			DistanceWeapon dw = (DistanceWeapon)weapon;
-			dw.bulletSpawnPosition = child("BulletSpawn", w.transform, new Vector3(-0.3f, 0.3f, 0f));
-			dw.bulletPrefab = once("Projectile" + t.hold, () => projectile(t.hold == "bow" ? "Arrow" : "Bolt", t.hold == "bow" ? 40f : 60f));
 			d.crossbow = t.hold == "crossbow";
 			d.attackInterval = t.hold == "bow" ? 2f : 3f;
 			d.randomAttackInterval = 0.3f;
@@ -522,12 +526,29 @@ public static class Assets
 		}
 		if (ai is Distance_ElephantRider_AI r)
 		{
-			DistanceWeapon dw = (DistanceWeapon)weapon;
-			dw.bulletSpawnPosition = child("BulletSpawn", w.transform, new Vector3(-0.3f, 0.3f, 0f));
-			dw.bulletPrefab = once("ProjectileArrow", () => projectile("Arrow", 40f));
 			r.attackInterval = 2f;
 			r.precision = 0.1f;
 		}
+	}
+
+	/// <summary>A held weapon (sword, mace, spear, bow, crossbow) on a frozen rigidbody; a bow or crossbow is a
+	/// DistanceWeapon with its bullet.</summary>
+	public static Weapon heldWeapon(string hold, Transform parent, float holdY)
+	{
+		bool ranged = hold == "bow" || hold == "crossbow";
+		GameObject w = prop(hold, ranged ? new Vector3(0.1f, 0.8f, 0.1f) : new Vector3(0.1f, 1f, 0.1f), true, parent);
+		held(w);
+		Weapon weapon = ranged ? w.AddComponent<DistanceWeapon>() : w.AddComponent<Weapon>();
+		weapon.defaultHoldPosition = new Vector3(0f, holdY, 0f);
+		weapon.damage = hold == "mace" ? 60f : 50f;
+		weapon.cutEnemy = hold != "mace";
+		weapon.type = ranged ? (hold == "bow" ? WeaponType.Bow : WeaponType.Crossbow) : hold == "spear" ? WeaponType.Spear : WeaponType.ShortMeleeWeapon;
+		if (weapon is DistanceWeapon dw)
+		{
+			dw.bulletSpawnPosition = child("BulletSpawn", w.transform, new Vector3(-0.3f, 0.3f, 0f));
+			dw.bulletPrefab = once("Projectile" + hold, () => projectile(hold == "bow" ? "Arrow" : "Bolt", hold == "bow" ? 40f : 60f));
+		}
+		return weapon;
 	}
 
 	/// <summary>An arrow or bolt: a thin box that flies (gravity on) and hurts on its first hit.</summary>
@@ -539,6 +560,169 @@ public static class Assets
 		pr.damage = damage;
 		pr.type = name == "Arrow" ? Projectile.ProjectileType.Bow : Projectile.ProjectileType.Crossbow;
 		return p;
+	}
+
+	// ---- siege engines, spears, castle and tower ----
+
+	static readonly Type[] siegeKinds = { typeof(Catapult_AI), typeof(Ballista_AI), typeof(Hwacha_AI), typeof(Mortar_AI) };
+
+	/// <summary>
+	/// A siege engine facing +Z: Unit and the engine's AI on the root, a solid cart as child 0, the crew's seat
+	/// (unitTargetPos) behind it with a crew prefab (an Empty_AI unit), and what the engine moves and shoots.
+	/// Only the catapult drives (CharacterController); the mortar's root collider is its base.
+	/// </summary>
+	static GameObject siege(Troop t, bool red)
+	{
+		GameObject root = new GameObject(t.name + (red ? "_Enemy" : "_Ally"));
+		root.AddComponent<Unit>().unitType = side(red);
+		GameObject cart = prop("Cart", new Vector3(2f, 1f, 2f), true, root.transform);
+		cart.transform.localPosition = new Vector3(0f, 0.5f, 0f);
+		GameObject seat = child("UnitTargetPos", root.transform, new Vector3(0f, 0f, -2f));
+		GameObject crew = once("Crew" + red, () => unit(siegeCrew, red));
+		AI ai = (AI)root.AddComponent(t.ai);
+		ai.followDistance = 120f;
+		ai.attackDistance = 80f;
+		ai.minAttackDistance = 5f;
+		ai.movementSpeed = 1.5f;
+		if (ai is Catapult_AI c)
+		{
+			root.layer = LayerMask.NameToLayer("Character_MovementCollider");
+			CharacterController cc = root.AddComponent<CharacterController>();
+			cc.center = new Vector3(0f, 1f, 0f);
+			cc.radius = 1.2f;
+			cc.height = 2f;
+			c.ignoreAnimations = true;
+			c.lookAtTarget = false;
+			c.attackInterval = 5f;
+			c.randomAttackInterval = 0.5f;
+			c.reloadSpeed = 3f;
+			c.defaultMechanicRotation = 0f;
+			c.shootMechanicRotation = 60f;
+			c.catapultMechanics = prop("CatapultArm", new Vector3(0.4f, 0.4f, 0.4f), true, root.transform);
+			c.catapultMechanics.transform.localPosition = new Vector3(0f, 1.2f, 0f);
+			c.stonePosition = child("StonePosition", c.catapultMechanics.transform, new Vector3(0f, 1.5f, 0f));
+			c.axis1 = child("Axis1", root.transform, new Vector3(0f, 0.3f, 0.8f));
+			c.axis2 = child("Axis2", root.transform, new Vector3(0f, 0.3f, -0.8f));
+			c.stonePrefabs = new[] { once("Stone", () => siegeShot("Stone", 0.3f, 80f, 40f, 3f, false)) };
+			c.controlUnitPrefab = crew;
+			c.unitTargetPos = seat;
+		}
+		if (ai is Ballista_AI b)
+		{
+			b.attackInterval = 4f;
+			b.randomAttackInterval = 0.5f;
+			b.ballistaMechanics = prop("BallistaMechanics", new Vector3(0.3f, 0.3f, 0.3f), true, root.transform);
+			b.ballistaMechanics.transform.localPosition = new Vector3(0f, 1.6f, 0f);
+			b.arrowSpawnPos = child("ArrowSpawnPos", b.ballistaMechanics.transform, Vector3.zero);
+			b.alternateTarget = child("AlternateTarget", root.transform, new Vector3(0f, 0f, 40f));
+			b.arrowPrefab = once("BallistaBolt", () => siegeShot("BallistaBolt", 0.15f, 100f, 20f, 1f, true));
+			b.controlUnitPrefab = crew;
+			b.unitTargetPos = seat;
+		}
+		if (ai is Hwacha_AI h)
+		{
+			h.attackInterval = 8f;
+			h.randomAttackInterval = 1f;
+			h.precision = 0.5f;
+			GameObject rack = child("Rack", root.transform, new Vector3(0f, 1.5f, 0f));
+			h.arrowSpawnPos = Enumerable.Range(0, 6).Select(i => child("ArrowSpawnPos", rack.transform, new Vector3(-0.5f + 0.2f * i, 0f, 0f))).ToArray();
+			h.arrowPrefab = once("Rocket", () =>
+			{
+				GameObject p = projectile("Rocket", 40f);
+				p.GetComponent<Projectile>().type = Projectile.ProjectileType.Bow;
+				return p;
+			});
+			h.controlUnitPrefab = crew;
+			h.unitTargetPos = seat;
+		}
+		if (ai is Mortar_AI m)
+		{
+			root.AddComponent<BoxCollider>().size = new Vector3(1f, 1f, 1f);
+			m.attackInterval = 5f;
+			m.randomAttackInterval = 0.5f;
+			m.bulletSpawnPos = child("BulletSpawnPos", root.transform, new Vector3(0f, 2f, 0.5f));
+			m.projectilePrefab = once("Shell", () => siegeShot("Shell", 0.2f, 60f, 50f, 4f, false));
+			m.controlUnitPrefab = crew;
+			m.unitTargetPos = seat;
+		}
+		return root;
+	}
+
+	/// <summary>A siege shot (stone, bolt, shell): a CatapultProjectile on a frozen rigidbody with gravity, so it
+	/// rests in its engine until the engine frees and throws it.</summary>
+	static GameObject siegeShot(string name, float size, float hit, float impact, float range, bool cut)
+	{
+		GameObject p = prop(name, Vector3.one * size, true);
+		Rigidbody rb = p.AddComponent<Rigidbody>();
+		rb.constraints = RigidbodyConstraints.FreezeAll;
+		CatapultProjectile cp = p.AddComponent<CatapultProjectile>();
+		cp.hitDamage = hit;
+		cp.impactDamage = impact;
+		cp.impactDamageRange = range;
+		cp.cutEnemy = cut;
+		return p;
+	}
+
+	/// <summary>A throwing spear kept on an elephant until its rider draws it: frozen, gravity on for the throw.</summary>
+	static GameObject spear()
+	{
+		Weapon w = heldWeapon("spear", null, -0.5f);
+		w.GetComponent<Rigidbody>().useGravity = true;
+		w.damage = 60f;
+		return w.gameObject;
+	}
+
+	/// <summary>The castle: a wall of five chunks along X, each a stone block and a wooden walkway on top with a
+	/// placement area where units stand (4.2 m up); chunks 0 and 3 bring down the last one (Castle.destroyChunk).</summary>
+	static GameObject castle()
+	{
+		GameObject root = new GameObject("Castle");
+		Castle c = root.AddComponent<Castle>();
+		c.castleStoneMaterial = material("CastleStone");
+		c.castleWoodMaterial = material("CastleWood");
+		c.chunks = Enumerable.Range(0, 5).Select(i =>
+		{
+			GameObject wall = prop("Wall" + i, new Vector3(6f, 4f, 2f), true, root.transform);
+			wall.transform.localPosition = new Vector3(-12f + 6f * i, 2f, 0f);
+			wall.GetComponent<MeshRenderer>().sharedMaterial = c.castleStoneMaterial;
+			GameObject walk = prop("Walkway" + i, new Vector3(6f, 0.2f, 2f), true, root.transform);
+			walk.transform.localPosition = new Vector3(-12f + 6f * i, 4.1f, 0f);
+			walk.GetComponent<MeshRenderer>().sharedMaterial = c.castleWoodMaterial;
+			GameObject area = child("Platform" + i, root.transform, new Vector3(-12f + 6f * i, 4.2f, 0f));
+			BoxCollider box = area.AddComponent<BoxCollider>();
+			box.size = new Vector3(6f, 0.2f, 2f);
+			box.isTrigger = true;
+			return new Castle.CastleChunk { parts = new[] { wall, walk }, health = 100f, unitPlacementAreas = new[] { new Castle.UnitPositionCollider { positionObject = area } } };
+		}).ToArray();
+		return root;
+	}
+
+	/// <summary>A wooden tower: four legs, a floor 6 m up and a parapet; a help collider round the legs (wood
+	/// takes half a blade's damage); units on the floor stand within 2 m of unitSpawnMiddle.</summary>
+	static GameObject tower()
+	{
+		GameObject root = new GameObject("Tower");
+		Tower t = root.AddComponent<Tower>();
+		List<GameObject> parts = new List<GameObject>();
+		foreach (Vector3 corner in new[] { new Vector3(-1.8f, 3f, -1.8f), new Vector3(1.8f, 3f, -1.8f), new Vector3(-1.8f, 3f, 1.8f), new Vector3(1.8f, 3f, 1.8f) })
+		{
+			GameObject leg = prop("Leg", new Vector3(0.4f, 6f, 0.4f), true, root.transform);
+			leg.transform.localPosition = corner;
+			parts.Add(leg);
+		}
+		GameObject floor = prop("Floor", new Vector3(4f, 0.2f, 4f), true, root.transform);
+		floor.transform.localPosition = new Vector3(0f, 6.1f, 0f);
+		parts.Add(floor);
+		GameObject parapet = prop("Parapet", new Vector3(4f, 1f, 0.2f), true, root.transform);
+		parapet.transform.localPosition = new Vector3(0f, 6.7f, 1.9f);
+		parts.Add(parapet);
+		GameObject help = child("HelpCollider", root.transform, new Vector3(0f, 3f, 0f));
+		help.layer = LayerMask.NameToLayer("Weapon_HelpCollider");
+		help.AddComponent<BoxCollider>().size = new Vector3(4f, 6f, 4f);
+		t.parts = parts.ToArray();
+		t.unitSpawnMiddle = child("UnitSpawnMiddle", root.transform, new Vector3(0f, 6.2f, 0f));
+		t.distance = 2f;
+		return root;
 	}
 
 	// ---- databases ----
@@ -561,15 +745,46 @@ public static class Assets
 	static ObjectDatabase objectDatabase()
 	{
 		ObjectDatabase db = ScriptableObject.CreateInstance<ObjectDatabase>();
-		db.objects = new ObjectDatabase.CustomObject[0];
+		db.objects = new[]
+		{
+			new ObjectDatabase.CustomObject { prefab = castle(), icon = sprite("Castle"), id = 100000, description = "A castle wall; its parts collapse under damage." },
+			new ObjectDatabase.CustomObject { prefab = tower(), icon = sprite("Tower"), id = 100001, description = "A wooden tower; it falls under damage." },
+		};
 		return db;
 	}
 
+	/// <summary>Melee, distance and siege weapons and shields for the player, named as EquipmentPanel selects them
+	/// ("Sword", "Bow", "Shield3"); siege weapons are the blue engines, placed at the player.</summary>
 	static WeaponDatabase weaponDatabase()
 	{
 		WeaponDatabase db = ScriptableObject.CreateInstance<WeaponDatabase>();
-		db.weapons = new WeaponDatabase.Weapon[0];
-		db.shields = new WeaponDatabase.Shield[0];
+		List<WeaponDatabase.Weapon> list = new List<WeaponDatabase.Weapon>();
+		foreach (string[] w in new[] { new[] { "Sword", "sword" }, new[] { "LongSword", "sword" }, new[] { "Mace", "mace" }, new[] { "Spear", "spear" }, new[] { "Bow", "bow" }, new[] { "Crossbow", "crossbow" } })
+		{
+			Weapon weapon = heldWeapon(w[1], null, 0f);
+			weapon.gameObject.name = w[0];
+			if (w[0] == "LongSword")
+			{
+				weapon.type = WeaponType.LongMeleeWeapon;
+				weapon.damage = 60f;
+				weapon.transform.localScale = new Vector3(1f, 1.3f, 1f);
+			}
+			list.Add(new WeaponDatabase.Weapon { prefab = weapon.gameObject, icon = sprite(w[0]), id = list.Count, type = weapon is DistanceWeapon ? WeaponDatabase.Weapon.WType.Distance : WeaponDatabase.Weapon.WType.Melee });
+		}
+		foreach (Type kind in siegeKinds.Take(3))
+		{
+			GameObject engine = siege(troops.First(t => t.ai == kind), false);
+			engine.name = engine.name.Replace("_Ally", "");
+			list.Add(new WeaponDatabase.Weapon { prefab = engine, icon = sprite(engine.name), id = list.Count, type = WeaponDatabase.Weapon.WType.Siege });
+		}
+		db.weapons = list.ToArray();
+		db.shields = Enumerable.Range(1, 3).Select(i =>
+		{
+			GameObject shield = prop("Shield" + i, new Vector3(0.1f, 0.6f + 0.1f * i, 0.5f), true);
+			held(shield);
+			shield.AddComponent<Shield>().defaultHoldPosition = new Vector3(0f, 0f, 0f);
+			return new WeaponDatabase.Shield { prefab = shield, icon = sprite(shield.name) };
+		}).ToArray();
 		return db;
 	}
 

@@ -106,3 +106,23 @@ public class MountedTests
 		Assert.Contains(elephant, l => l.StartsWith("  Dummy_Enemy(Clone)") && !l.Contains(" health 100"));
 	}
 }
+
+public class SiegeTests
+{
+	static CustomBattleData.CustomBattleObject guard(int id, float x, float z)
+	{
+		return new CustomBattleData.CustomBattleObject(id, new SerializableVector3(x, 0, z), new SerializableVector3(0, 0, 0), true, false, false, false);
+	}
+
+	[Fact]
+	public void eachSiegeEngineFiresAndItsShotDamagesAUnit()
+	{
+		string[] engines = { "Catapult", "Ballista", "Hwacha", "Mortar" };
+		var objects = engines.SelectMany((e, i) => new[] { BattleTests.at(BattleTests.id(e, false), 60 + 50 * i, 130), guard(BattleTests.id("Dummy", true), 60 + 50 * i, 155) }).Append(guard(BattleTests.id("Swordsman", true), 290, 10)).ToArray();
+		var lines = BattleTests.play(BattleTests.bundle("Siege", BattleTests.level(objects)), "frames 540", "world");
+		for (int i = 0; i < engines.Length; i++)
+		{
+			Assert.Contains(lines, l => l.StartsWith("  Dummy_Enemy(Clone) (" + (60 + 50 * i) + ".0,") && !l.Contains(" health 100"));
+		}
+	}
+}
