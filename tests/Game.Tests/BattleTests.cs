@@ -126,3 +126,48 @@ public class SiegeTests
 		}
 	}
 }
+
+public class CastleTests
+{
+	static CustomBattleData.CustomBattleObject guard(int id, float x, float y, float z)
+	{
+		return new CustomBattleData.CustomBattleObject(id, new SerializableVector3(x, y, z), new SerializableVector3(0, 0, 0), true, false, false, false);
+	}
+
+	static CustomBattleData.CustomBattleObject building(int id, float x, float z)
+	{
+		return new CustomBattleData.CustomBattleObject(id, new SerializableVector3(x, 0, z), new SerializableVector3(0, 0, 0), new SerializableVector3(1, 1, 1));
+	}
+
+	static bool fallen(GameObject part)
+	{
+		return part.GetComponent<Rigidbody>() != null && !part.GetComponent<Rigidbody>().isKinematic;
+	}
+
+	/// <summary>Red ballistas shoot at blue swordsmen behind a castle wall and a tower: the bolts bring down the
+	/// chunk and the tower in their way; then H brings down the other tower and its guard on top.</summary>
+	[Fact]
+	public void castleChunkAndTowerCollapseUnderDamageAndHCollapsesTowers()
+	{
+		int ballista = BattleTests.id("Ballista", true), swordsman = BattleTests.id("Swordsman", false);
+		string data = BattleTests.bundle("Walls", BattleTests.level(building(100000, 80, 140), building(100001, 150, 140), building(100001, 220, 140),
+			guard(ballista, 80, 0, 120), guard(ballista, 150, 0, 120), guard(swordsman, 80, 0, 155), guard(swordsman, 150, 0, 155), guard(swordsman, 220, 6.2f, 140)));
+		GameHost host = new GameHost(l => { });
+		host.start("LoadingScene", data);
+		foreach (string c in new[] { "frames 3", "click ExpandButton", "click LevelButton", "frames 3", "click StartButton", "frames 300" })
+		{
+			host.execute(c);
+		}
+		Castle castle = UnityEngine.Object.FindObjectOfType<Castle>();
+		Tower[] towers = UnityEngine.Object.FindObjectsOfType<Tower>().OrderBy(t => t.transform.position.x).ToArray();
+		Unit onTop = UnityEngine.Object.FindObjectsOfType<Unit>().First(u => u.transform.position.y > 5f);
+		Assert.True(fallen(castle.chunks[2].parts[0]));
+		Assert.False(fallen(castle.chunks[1].parts[0]));
+		Assert.True(fallen(towers[0].parts[4]));
+		Assert.False(fallen(towers[1].parts[4]));
+		host.execute("key H");
+		host.execute("frames 2");
+		Assert.True(fallen(towers[1].parts[4]));
+		Assert.True(onTop == null);
+	}
+}
