@@ -167,10 +167,13 @@ public static class Assets
 
 	const string rightArmPath = "Armature/Hips/Spine/RightArm";
 
-	/// <summary>The arm swings forward (down-hanging hand to -x) and back, over 0.6 s.</summary>
+	/// <summary>The arm swings forward (down-hanging hand to -x) and in to the middle (z 0, where an enemy's body
+	/// is; bones, not the movement capsule, take the blow), and back, over 0.6 s.</summary>
 	public static AnimationClip strike(params string[] events)
 	{
-		return swing("Attack", 0.6f, rightArmPath, "localEulerAngles.z", new[] { 0f, 0.2f, 0.35f, 0.6f }, new[] { 0f, -70f, -110f, 0f }, events);
+		AnimationClip c = swing("Attack", 0.6f, rightArmPath, "localEulerAngles.z", new[] { 0f, 0.2f, 0.35f, 0.6f }, new[] { 0f, -70f, -110f, 0f }, events);
+		c.SetCurve(rightArmPath, typeof(Transform), "localPosition.z", new AnimationCurve(new Keyframe(0f, 0.3f), new Keyframe(0.2f, 0f), new Keyframe(0.45f, 0f), new Keyframe(0.6f, 0.3f)));
+		return c;
 	}
 
 	/// <summary>The player's controller: layer 0 (unarmed) walks, strikes and throws; a layer per weapon kind
@@ -206,6 +209,7 @@ public static class Assets
 	public static GameObject meleeWeapon(string name, WeaponType type, float damage, float length, bool cut)
 	{
 		GameObject go = Scenes.obj(name, null, typeof(BoxCollider), typeof(Rigidbody), typeof(MeshRenderer), typeof(Weapon));
+		go.layer = LayerMask.NameToLayer("Character_ArmatureCollider");
 		go.GetComponent<BoxCollider>().size = new Vector3(0.1f, length, 0.1f);
 		go.GetComponent<BoxCollider>().center = new Vector3(0f, -length / 2f, 0f);
 		Rigidbody rb = go.GetComponent<Rigidbody>();
@@ -358,9 +362,11 @@ public static class Assets
 		return go;
 	}
 
-	/// <summary>A held item: collider, and a rigidbody that follows its hand (FreezeAll, no gravity).</summary>
+	/// <summary>A held item: collider, and a rigidbody that follows its hand (FreezeAll, no gravity); part of the
+	/// armature, so (CharacterBodyParts.Start) it strikes bones and armour, not the movement capsule.</summary>
 	static void held(GameObject go)
 	{
+		go.layer = LayerMask.NameToLayer("Character_ArmatureCollider");
 		Rigidbody rb = go.AddComponent<Rigidbody>();
 		rb.isKinematic = false;
 		rb.useGravity = false;
@@ -385,7 +391,8 @@ public static class Assets
 
 	const string armPath = "Hips/Spine/RightArm";
 
-	/// <summary>The swing carries the right arm (and what it holds) forward (-X, the models' front) by reach and back.</summary>
+	/// <summary>The swing carries the right arm (and what it holds) forward (-X, the models' front) by reach and in
+	/// to the middle (z 0), where the enemy's body is, and back.</summary>
 	static RuntimeAnimatorController controller(string name, float reach, string shootEvent)
 	{
 		RuntimeAnimatorController c = new RuntimeAnimatorController { name = name };
@@ -393,7 +400,9 @@ public static class Assets
 		layer.AddState("Reload", anim("Reload", 1f, null, null, 0f, "OnReloadingFinished")).AddCondition(AnimatorConditionMode.If, 0f, "IsReloading");
 		layer.AddState("Shoot", anim("Shoot", 0.6f, null, null, 0f, shootEvent)).AddCondition(AnimatorConditionMode.If, 0f, "IsShooting");
 		layer.AddState("Throw", anim("Throw", 0.5f, armPath, "localPosition.x", -0.5f, "ThrowSpear")).AddCondition(AnimatorConditionMode.Greater, 0f, "IsThrowing");
-		AnimatorState attack = layer.AddState("Attack1", anim("Attack1", 0.6f, armPath, "localPosition.x", -reach));
+		AnimationClip swingClip = anim("Attack1", 0.6f, armPath, "localPosition.x", -reach);
+		swingClip.SetCurve(armPath, typeof(Transform), "localPosition.z", new AnimationCurve(new Keyframe(0f, 0.35f), new Keyframe(0.3f, 0f), new Keyframe(0.6f, 0.35f)));
+		AnimatorState attack = layer.AddState("Attack1", swingClip);
 		attack.AddCondition(AnimatorConditionMode.Equals, 1f, "IsAttacking");
 		attack.hasExitTime = true;
 		return c;
@@ -448,8 +457,7 @@ public static class Assets
 		if (t.name.Contains("Armored"))
 		{
 			GameObject plate = prop("ChestPlate", new Vector3(0.45f, 0.55f, 0.55f), true, spine.transform);
-			plate.AddComponent<Armor>();
-			plate.layer = LayerMask.NameToLayer("Character_ArmatureCollider");
+			armour(plate);
 		}
 
 		if (t.ai == typeof(Elephant_AI))
@@ -490,6 +498,16 @@ public static class Assets
 			elephant.attackDistance = 1.5f;
 		}
 		return root;
+	}
+
+	/// <summary>Armour on the armature with its own kinematic rigidbody, so a hit reports the plate itself (the
+	/// ragdoll removes that rigidbody).</summary>
+	static void armour(GameObject a)
+	{
+		a.AddComponent<Armor>();
+		a.layer = LayerMask.NameToLayer("Character_ArmatureCollider");
+		a.AddComponent<Rigidbody>().isKinematic = true;
+		a.GetComponent<Rigidbody>().useGravity = false;
 	}
 
 	static GameObject bone(string name, Transform parent, Vector3 localPosition, Vector3 size)
@@ -794,7 +812,7 @@ public static class Assets
 		db.objects = new[] { "Helmet", "ChestPlate", "HeavyChestPlate", "RightArmPlate", "LeftArmPlate", "RightLegPlate", "LeftLegPlate" }.Select(n =>
 		{
 			GameObject a = prop(n, new Vector3(0.3f, 0.3f, 0.3f), true);
-			a.AddComponent<Armor>();
+			armour(a);
 			return a;
 		}).ToArray();
 		return db;

@@ -171,3 +171,16 @@ public class CastleTests
 		Assert.True(onTop == null);
 	}
 }
+
+public class CombatRuleTests
+{
+	/// <summary>A sword's cut on the armoured unit's chest plate takes 30 % (50 to 15); a hit on the movement
+	/// capsule would ragdoll it at once.</summary>
+	[Fact]
+	public void armourReducesACut()
+	{
+		var lines = BattleTests.play(BattleTests.bundle("Armour", BattleTests.level(BattleTests.at(BattleTests.id("Swordsman", false), 150, 150), BattleTests.at(BattleTests.id("MaceHeavyArmored", true), 153, 150))),
+			Enumerable.Repeat(new[] { "frames 2", "world" }, 60).SelectMany(c => c).ToArray());
+		Assert.Contains(lines, l => l.StartsWith("  MaceHeavyArmored_Enemy(Clone)") && l.EndsWith("health 135"));
+	}
+}

@@ -85,7 +85,7 @@ public class CampaignLevelTests
 	[Fact]
 	public void deathShowsADeathMessageAndNoNextLevel()
 	{
-		var lines = TestHost.runIn(TestHost.newDataFolder(), "CampaignLevel_1", "wait 10", "show");
+		var lines = TestHost.runIn(TestHost.newDataFolder(), "CampaignLevel_1", "wait 16", "show");
 		Assert.Contains(lines, l => EndGamePanel.deathMessages.Any(m => l.EndsWith("ResultText [Text] \"" + m + "\"")));
 		Assert.Contains(lines, l => l.EndsWith("NextLevelButton [Button, disabled] \"Next level\""));
 		Assert.Equal(0, PlayerPrefs.GetInt("CLI"));
