@@ -54,6 +54,7 @@ public static class Assets
 		Resources.register("CustomAssets/ObjectDatabase", objectDatabase);
 		Resources.register("CustomAssets/WeaponDatabase", weaponDatabase);
 		Resources.register("CustomAssets/ArmorDatabase", armorDatabase);
+		Resources.register("Prefabs/King", () => unit(new Troop { name = "King", ai = typeof(MeleeAI), health = 200f }, true));
 		Resources.register("Prefabs/TargetPoint", () => prop("TargetPoint", Vector3.one * 0.3f, false));
 		Resources.register("Materials/BlueShield_Material", () => material("BlueShield_Material"));
 		foreach (string name in new[] { "Equipment_None", "Equipment_Shield_None" })

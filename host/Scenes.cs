@@ -153,6 +153,7 @@ public static class Scenes
 		bundles.notExpandedSprite = Assets.sprite("NotExpanded");
 		bundles.expandedSprite = Assets.sprite("Expanded");
 		bundles.targetPrefab = Resources.Load<GameObject>("Prefabs/TargetPoint");
+		bundles.kingPrefab = Resources.Load<GameObject>("Prefabs/King");
 		bundles.bundlePrefab = Engine.asset(() =>
 		{
 			LevelBundlePrefab row = ui("BundleRow", null, typeof(LevelBundlePrefab)).GetComponent<LevelBundlePrefab>();

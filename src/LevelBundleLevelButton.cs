@@ -21,6 +21,7 @@ public class LevelBundleLevelButton : MonoBehaviour
 			// Needs a LevelBundlesPanel in the scene when clicked.
 			CustomBattleEditorRuntimeData.characterPrefab = FindObjectOfType<LevelBundlesPanel>().playerPrefab;
 			CustomBattleEditorRuntimeData.targetPrefab = FindObjectOfType<LevelBundlesPanel>().targetPrefab;
+			CustomBattleEditorRuntimeData.kingPrefab = FindObjectOfType<LevelBundlesPanel>().kingPrefab;
 
 			CustomBattleEditorRuntimeData.readOnlyMode = true;
 

@@ -30,7 +30,7 @@ public class LevelBundlesPanel : MonoBehaviour
 	[Header("Prefabs")]
 	public GameObject playerPrefab;
 
-	public GameObject targetPrefab;
+	public GameObject targetPrefab, kingPrefab;
 
 	[HideInInspector]
 	public List<bool> expanded = new List<bool>();

@@ -61,6 +61,15 @@ public class BattleTests
 		Assert.Contains(lines, l => l.StartsWith("  Swordsman_Ally(Clone)"));
 	}
 
+	/// <summary>A bundle level with a king (id -4): the bundle button hands on the king prefab, so setup goes on.</summary>
+	[Fact]
+	public void bundleLevelWithAKingSetsUpItsUnits()
+	{
+		var lines = play(bundle("King", level(at(-4, 150, 150), at(id("Swordsman", false), 140, 150))), "frames 10", "world");
+		Assert.Contains(lines, l => l.StartsWith("  King_Enemy(Clone)"));
+		Assert.Contains(lines, l => l.StartsWith("  Swordsman_Ally(Clone)"));
+	}
+
 	[Fact]
 	public void meleeAgainstRangedBattleEndsWithAWinner()
 	{
