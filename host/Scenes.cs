@@ -154,6 +154,7 @@ public static class Scenes
 		bundles.expandedSprite = Assets.sprite("Expanded");
 		bundles.targetPrefab = Resources.Load<GameObject>("Prefabs/TargetPoint");
 		bundles.playerPrefab = Resources.Load<GameObject>("Prefabs/Character");
+		bundles.kingPrefab = Resources.Load<GameObject>("Prefabs/King");
 		bundles.bundlePrefab = Engine.asset(() =>
 		{
 			LevelBundlePrefab row = ui("BundleRow", null, typeof(LevelBundlePrefab)).GetComponent<LevelBundlePrefab>();

@@ -61,6 +61,15 @@ public class BattleTests
 		Assert.Contains(lines, l => l.StartsWith("  Swordsman_Ally(Clone)"));
 	}
 
+	/// <summary>A bundle level with a king (id -4): the bundle button hands on the king prefab, so setup goes on.</summary>
+	[Fact]
+	public void bundleLevelWithAKingSetsUpItsUnits()
+	{
+		var lines = play(bundle("King", level(at(-4, 150, 150), at(id("Swordsman", false), 140, 150))), "frames 10", "world");
+		Assert.Contains(lines, l => l.StartsWith("  King_Enemy(Clone)"));
+		Assert.Contains(lines, l => l.StartsWith("  Swordsman_Ally(Clone)"));
+	}
+
 	[Fact]
 	public void meleeAgainstRangedBattleEndsWithAWinner()
 	{
@@ -104,5 +113,83 @@ public class MountedTests
 		var elephant = BattleTests.play(BattleTests.bundle("Elephant", BattleTests.level(BattleTests.at(BattleTests.id("Elephant", false), 150, 140), BattleTests.at(BattleTests.id("Dummy", true), 150, 150))), "frames 600", "world");
 		Assert.Contains(elephant, l => l.StartsWith("  ElephantArcher_Ally(Clone)"));
 		Assert.Contains(elephant, l => l.StartsWith("  Dummy_Enemy(Clone)") && !l.Contains(" health 100"));
+	}
+}
+
+public class SiegeTests
+{
+	static CustomBattleData.CustomBattleObject guard(int id, float x, float z)
+	{
+		return new CustomBattleData.CustomBattleObject(id, new SerializableVector3(x, 0, z), new SerializableVector3(0, 0, 0), true, false, false, false);
+	}
+
+	[Fact]
+	public void eachSiegeEngineFiresAndItsShotDamagesAUnit()
+	{
+		string[] engines = { "Catapult", "Ballista", "Hwacha", "Mortar" };
+		var objects = engines.SelectMany((e, i) => new[] { BattleTests.at(BattleTests.id(e, false), 60 + 50 * i, 130), guard(BattleTests.id("Dummy", true), 60 + 50 * i, 155) }).Append(guard(BattleTests.id("Swordsman", true), 290, 10)).ToArray();
+		var lines = BattleTests.play(BattleTests.bundle("Siege", BattleTests.level(objects)), "frames 540", "world");
+		for (int i = 0; i < engines.Length; i++)
+		{
+			Assert.Contains(lines, l => l.StartsWith("  Dummy_Enemy(Clone) (" + (60 + 50 * i) + ".0,") && !l.Contains(" health 100"));
+		}
+	}
+}
+
+public class CastleTests
+{
+	static CustomBattleData.CustomBattleObject guard(int id, float x, float y, float z)
+	{
+		return new CustomBattleData.CustomBattleObject(id, new SerializableVector3(x, y, z), new SerializableVector3(0, 0, 0), true, false, false, false);
+	}
+
+	static CustomBattleData.CustomBattleObject building(int id, float x, float z)
+	{
+		return new CustomBattleData.CustomBattleObject(id, new SerializableVector3(x, 0, z), new SerializableVector3(0, 0, 0), new SerializableVector3(1, 1, 1));
+	}
+
+	static bool fallen(GameObject part)
+	{
+		return part.GetComponent<Rigidbody>() != null && !part.GetComponent<Rigidbody>().isKinematic;
+	}
+
+	/// <summary>Red ballistas shoot at blue swordsmen behind a castle wall and a tower: the bolts bring down the
+	/// chunk and the tower in their way; then H brings down the other tower and its guard on top.</summary>
+	[Fact]
+	public void castleChunkAndTowerCollapseUnderDamageAndHCollapsesTowers()
+	{
+		int ballista = BattleTests.id("Ballista", true), swordsman = BattleTests.id("Swordsman", false);
+		string data = BattleTests.bundle("Walls", BattleTests.level(building(100000, 80, 140), building(100001, 150, 140), building(100001, 220, 140),
+			guard(ballista, 80, 0, 120), guard(ballista, 150, 0, 120), guard(swordsman, 80, 0, 155), guard(swordsman, 150, 0, 155), guard(swordsman, 220, 6.2f, 140)));
+		GameHost host = new GameHost(l => { });
+		host.start("LoadingScene", data);
+		foreach (string c in new[] { "frames 3", "click ExpandButton", "click LevelButton", "frames 3", "click StartButton", "frames 300" })
+		{
+			host.execute(c);
+		}
+		Castle castle = UnityEngine.Object.FindObjectOfType<Castle>();
+		Tower[] towers = UnityEngine.Object.FindObjectsOfType<Tower>().OrderBy(t => t.transform.position.x).ToArray();
+		Unit onTop = UnityEngine.Object.FindObjectsOfType<Unit>().First(u => u.transform.position.y > 5f);
+		Assert.True(fallen(castle.chunks[2].parts[0]));
+		Assert.False(fallen(castle.chunks[1].parts[0]));
+		Assert.True(fallen(towers[0].parts[4]));
+		Assert.False(fallen(towers[1].parts[4]));
+		host.execute("key H");
+		host.execute("frames 2");
+		Assert.True(fallen(towers[1].parts[4]));
+		Assert.True(onTop == null);
+	}
+}
+
+public class CombatRuleTests
+{
+	/// <summary>A sword's cut on the armoured unit's chest plate takes 30 % (50 to 15); a hit on the movement
+	/// capsule would ragdoll it at once.</summary>
+	[Fact]
+	public void armourReducesACut()
+	{
+		var lines = BattleTests.play(BattleTests.bundle("Armour", BattleTests.level(BattleTests.at(BattleTests.id("Swordsman", false), 150, 150), BattleTests.at(BattleTests.id("MaceHeavyArmored", true), 153, 150))),
+			Enumerable.Repeat(new[] { "frames 2", "world" }, 60).SelectMany(c => c).ToArray());
+		Assert.Contains(lines, l => l.StartsWith("  MaceHeavyArmored_Enemy(Clone)") && l.EndsWith("health 135"));
 	}
 }
