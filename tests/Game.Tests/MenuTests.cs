@@ -126,3 +126,37 @@ public class MenuTests
 		Settings.soundEffectVolume = 1f;
 	}
 }
+
+public class EquipmentTests
+{
+	[Fact]
+	public void equipmentPicksShowTheirNamesAndReachTheMatchPlayer()
+	{
+		var lines = TestHost.run("click EquipmentButton", "show", "click MiddleSideOption", "show", "click LeftSideOption", "show", "click WeaponUpButton", "click ShieldDownButton", "click ArmPlateToggle", "show");
+		var shows = new System.Collections.Generic.List<System.Collections.Generic.List<string>>();
+		foreach (string l in lines)
+		{
+			if (l.StartsWith("scene: "))
+			{
+				shows.Add(new System.Collections.Generic.List<string>());
+			}
+			else if (shows.Count > 0)
+			{
+				shows[shows.Count - 1].Add(l);
+			}
+		}
+		Assert.Contains("  Canvas/EquipmentPanel/WeaponText [Text] \"Weapon\\n(Sword)\"", shows[0]);
+		Assert.Contains("  Canvas/EquipmentPanel/WeaponText [Text] \"Weapon\\n(Bow)\"", shows[1]);
+		Assert.DoesNotContain(shows[1], l => l.Contains("ShieldText"));
+		Assert.Contains("  Canvas/EquipmentPanel/ShieldText [Text] \"Shield\\n(Shield3)\"", shows[2]);
+		Assert.Contains("  Canvas/EquipmentPanel/WeaponText [Text] \"Weapon\\n(Long Sword)\"", shows[3]);
+		Assert.Contains("  Canvas/EquipmentPanel/ShieldText [Text] \"Shield\\n(None)\"", shows[3]);
+		EquipmentPanel panel = Object.FindObjectOfType<EquipmentPanel>();
+		Assert.True(panel.useArmPlate);
+
+		TestHost.run("click EquipmentButton", "click WeaponUpButton", "click EquipmentCloseButton", "click GameModeButton", "click KingOfTheHillModeButton", "click KingOfTheHillPlayButton", "frames 5");
+		Assert.Equal("KingOfTheHill", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+		Weapon held = GameObject.Find("Character(Clone)").GetComponentInChildren<Weapon>();
+		Assert.Equal("LongSword(Clone)", held.name);
+	}
+}
