@@ -156,7 +156,7 @@ public static class Assets
 
 	/// <summary>The player's controller: layer 0 (unarmed) walks, strikes and throws; a layer per weapon kind
 	/// strikes, shoots (OnShoot / CrossbowShoot) and reloads (OnReloadingFinished). Strikes push the right arm
-	/// forward as the units' do.</summary>
+	/// forward and in to the middle (z 0) as the units' do: held weapons hit bones and armour, not the capsule.</summary>
 	static RuntimeAnimatorController playerAnimator()
 	{
 		RuntimeAnimatorController c = new RuntimeAnimatorController { name = "Character" };
@@ -171,7 +171,9 @@ public static class Assets
 			}
 			if (layerName == "Base" || layerName == "Melee")
 			{
-				layer.AddState("Attack", anim("Attack", 0.6f, armPath, "localPosition.x", -2.2f, "AttackFinished")).AddCondition(AnimatorConditionMode.Greater, 0f, "IsAttacking").hasExitTime = true;
+				AnimationClip attack = anim("Attack", 0.6f, armPath, "localPosition.x", -2.2f, "AttackFinished");
+				attack.SetCurve(armPath, typeof(Transform), "localPosition.z", new AnimationCurve(new Keyframe(0f, 0.35f), new Keyframe(0.3f, 0f), new Keyframe(0.6f, 0.35f)));
+				layer.AddState("Attack", attack).AddCondition(AnimatorConditionMode.Greater, 0f, "IsAttacking").hasExitTime = true;
 			}
 			else
 			{

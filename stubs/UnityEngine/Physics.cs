@@ -1349,7 +1349,7 @@ namespace UnityEngine
 			}
 			v = freeze(v, fc, RigidbodyConstraints.FreezePositionX, RigidbodyConstraints.FreezePositionY, RigidbodyConstraints.FreezePositionZ);
 			Vector3 d = v * dt;
-			Vector3 total = Vector3.zero;
+			Vector3 total = depenetrate(b);
 			bool blocked = false;
 			for (int iter = 0; iter < 3 && d.sqrMagnitude > 1e-14f; iter++)
 			{
@@ -1437,6 +1437,60 @@ namespace UnityEngine
 				v.z = 0f;
 			}
 			return v;
+		}
+
+		/// <summary>Pushes a body out of what blocks it and it overlaps (as Unity's physics does with a body that starts
+		/// inside a collider), each time the shortest way along the world's axes or the other box's (frozen axes kept);
+		/// returns the move.</summary>
+		static Vector3 depenetrate(Rigidbody b)
+		{
+			Vector3 moved = Vector3.zero;
+			foreach (Collider c in b.colliders)
+			{
+				Shape s = c.shape;
+				if (c.isTrigger || s.kind == Shape.None || s.kind == Shape.Mesh)
+				{
+					continue;
+				}
+				queryCache(s.min, s.max, candidates);
+				foreach (Collider o in candidates.ToArray())
+				{
+					Vector3 pa, pb, n;
+					if (o.isTrigger || o.body == b || o.shape.kind == Shape.None || o.shape.kind == Shape.Mesh || layersIgnored(c, o)
+						|| (o.body != null && (jointPairs.Contains(pairKey(b.GetInstanceID(), o.body.GetInstanceID())) || (o.body.free && o.rootTransform == c.rootTransform)))
+						|| Geometry.distance(s, Vector3.zero, o.shape, out pa, out pb, out n) > 0f)
+					{
+						continue;
+					}
+					float reach = (s.max - s.min).magnitude + (o.shape.max - o.shape.min).magnitude;
+					Vector3 best = Vector3.zero;
+					foreach (Vector3 axis in o.shape.kind == Shape.Box ? new[] { Vector3.right, Vector3.up, Vector3.forward, o.shape.ax, o.shape.ay, o.shape.az } : new[] { Vector3.right, Vector3.up, Vector3.forward })
+					{
+						foreach (Vector3 dir in new[] { axis.normalized, -axis.normalized })
+						{
+							// From outside, reach away along dir, cast back to where the shapes meet.
+							float toi = 1f;
+							Vector3 normal = Vector3.zero, point = Vector3.zero;
+							s.translate(dir * reach);
+							Geometry.cast(s, -dir * reach, o.shape, false, ref toi, ref normal, ref point);
+							s.translate(-dir * reach);
+							Vector3 outMove = dir * reach * (1f - toi);
+							if (best == Vector3.zero || outMove.sqrMagnitude < best.sqrMagnitude)
+							{
+								best = outMove;
+							}
+						}
+					}
+					best = freeze(best, b.constraints, RigidbodyConstraints.FreezePositionX, RigidbodyConstraints.FreezePositionY, RigidbodyConstraints.FreezePositionZ);
+					b.transform.position += best;
+					foreach (Collider own in b.colliders)
+					{
+						own.shape.translate(best);
+					}
+					moved += best;
+				}
+			}
+			return moved;
 		}
 
 		/// <summary>Earliest hit of the body's colliders moved along d against what blocks them.</summary>

@@ -38,17 +38,35 @@ public class PlayerTests
 			return run("world").Where(l => l.Contains(" Red ")).Select(position).ToList();
 		}
 
-		/// <summary>Turns the player (not yet turned: facing -x) to the first enemy, walks up to it and strikes.</summary>
+		/// <summary>Turns the player (not yet turned: facing -x) to the first enemy and fights as at the keyboard: walks (W)
+		/// while no enemy is within 4 m, stands while one is, and swings (LMB) when one is within 2.6 m, once per 0.6 s
+		/// swing; until the first enemy lies dead (a hard enemy strikes back, an armoured one takes more than one cut).</summary>
 		public void killFirstEnemy()
 		{
+			string first = run("world").First(l => l.Contains(" Red "));
+			first = first.Substring(0, first.IndexOf(" ("));
 			Vector3 e = enemies()[0] - player();
 			double yaw = Math.Atan2(e.z, -e.x) * 180 / Math.PI;
-			run("mouse " + (960 + 24 * yaw).ToString(CultureInfo.InvariantCulture) + " 540", "key W down");
-			for (int i = 0; i < 40 && Vector3.Distance(player(), enemies()[0]) > 1.5f; i++)
+			run("mouse " + (960 + 24 * yaw).ToString(CultureInfo.InvariantCulture) + " 540");
+			bool walking = false;
+			int sinceSwing = 6;
+			for (int i = 0; i < 300 && !run("world").Any(l => l.StartsWith(first + " (") && !l.Contains(" Red ")); i++)
 			{
-				run("wait 0.2");
+				float nearest = enemies().Select(p => Vector3.Distance(p, player())).DefaultIfEmpty(99f).Min();
+				if (walking != nearest > 4f)
+				{
+					walking = !walking;
+					run(walking ? "key W down" : "key W up");
+				}
+				if (nearest <= 2.6f && sinceSwing >= 6)
+				{
+					run("button 0");
+					sinceSwing = 0;
+				}
+				run("wait 0.1");
+				sinceSwing++;
 			}
-			run("key W up", "button 0", "wait 0.7");
+			run("key W up", "wait 0.7");
 		}
 
 		public Vector3 player()
@@ -182,9 +200,10 @@ public class SiegeEngineTests
 	{
 		CustomBattleData level = BattleTests.level(BattleTests.at(-2, 150, 150), BattleTests.at(BattleTests.id("Swordsman", true), 150, 250));
 		level.spectateOnly = false;
-		level.weaponPrefabIndex = 1; // the equipment list sorted as EquipmentPanel sorts it: None, Catapult, Long Sword
-		var lines = BattleTests.play(BattleTests.bundle("Siege", level), "wait 3.2", "show", "key W down", "wait 1", "key W up", "key D down", "wait 1", "key D up",
+		level.weaponPrefabIndex = 1; // the equipment list sorted as EquipmentPanel sorts it: None, Catapult, Ballista, Hwacha, Bow, …
+		var lines = BattleTests.play(BattleTests.bundle("Siege", level), "wait 5.6", "show", "key W down", "wait 1", "key W up", "key D down", "wait 1", "key D up",
 			"button 0", "frames 30", "show", "world", "key G", "frames 2", "show", "key G", "frames 2", "show");
+		// The catapult is first loaded 5 ± 0.5 s after the start (its attackInterval), so the player waits 5.6 s.
 		int shot = lines.IndexOf("scene: CustomBattleRuntime", lines.IndexOf("scene: CustomBattleRuntime") + 1);
 		Assert.Contains(lines.Take(shot), l => l.EndsWith("SiegeNoticeText [Text] \"Press G to leave Catapult(Clone)\""));
 		Assert.DoesNotContain(lines.Take(shot), l => l.Contains("ReloadProgress"));
@@ -193,8 +212,9 @@ public class SiegeEngineTests
 		Assert.Contains(lines, l => l.EndsWith("SiegeNoticeText [Text] \"Press G to use Catapult\""));
 		Assert.EndsWith("SiegeNoticeText [Text] \"Press G to leave Catapult(Clone)\"", lines.Last(l => l.Contains("SiegeNoticeText")));
 		Transform engine = GameObject.Find("Catapult(Clone)").transform;
-		// Placed at the player's spot turned to -105.64 (CustomBattleStartCanvas); W drove it 2 m/s for 1 s, D turned it 20°/s.
-		Assert.InRange(Vector3.Distance(new Vector3(engine.position.x, 0f, engine.position.z), new Vector3(150f, 0f, 150f)), 1.8f, 2.5f);
+		// Placed at the player's spot turned to -105.64 (CustomBattleStartCanvas); W drove it 1 s at its movementSpeed, D turned it 20°/s.
+		float speed = engine.GetComponent<Catapult_AI>().movementSpeed;
+		Assert.InRange(Vector3.Distance(new Vector3(engine.position.x, 0f, engine.position.z), new Vector3(150f, 0f, 150f)), 0.9f * speed, 1.25f * speed);
 		Assert.InRange(engine.eulerAngles.y, 360f - 105.64f + 19f, 360f - 105.64f + 22f);
 	}
 }
