@@ -614,7 +614,14 @@ public static class Assets
 		{
 			return;
 		}
-		heldWeapon(t.hold, hand.transform, t.hold == "bow" || t.hold == "crossbow" ? 0f : t.extra != null ? -0.5f : 0.5f);
+		Weapon held = heldWeapon(t.hold, hand.transform, t.hold == "bow" || t.hold == "crossbow" ? 0f : t.extra != null ? -0.5f : 0.5f);
+		if (ai is SpearThrower_AI thrower)
+		{
+			// the spear it throws (SpearThrower_AI.OnAttackPossible): frozen in the hand, gravity on for the throw
+			thrower.spear = held.gameObject;
+			thrower.attackDistance = 10f;
+			held.GetComponent<Rigidbody>().useGravity = true;
+		}
 		if (ai is MeleeAI melee)
 		{
 			melee.attackInterval = 1f;

@@ -87,6 +87,19 @@ public class BattleTests
 	}
 }
 
+public class RangedTests
+{
+	/// <summary>The spear thrower throws the spear in its hand from about 7 m (it has nothing else to hurt with):
+	/// the dummy is cut down (ragdoll, no health), and no error is logged.</summary>
+	[Fact]
+	public void spearThrowerThrowsItsSpearAndHits()
+	{
+		var lines = BattleTests.play(BattleTests.bundle("Spear", BattleTests.level(BattleTests.at(BattleTests.id("SpearThrower", false), 150, 138), BattleTests.at(BattleTests.id("Dummy", true), 150, 150))), "frames 120", "world");
+		Assert.DoesNotContain(lines, l => l.Contains("Exception"));
+		Assert.Contains(lines, l => l.StartsWith("  Dummy_Enemy(Clone)") && !l.Contains(" health "));
+	}
+}
+
 public class MenuBattleTests
 {
 	[Fact]
