@@ -676,7 +676,16 @@ public static class Scenes
 	{
 		Arena arena = obj("Arena", null, typeof(Arena)).GetComponent<Arena>();
 		GameObject floor = obj("ArenaFloor", arena.transform, typeof(MeshFilter), typeof(MeshRenderer), typeof(MeshCollider));
-		Mesh ground = new Mesh { vertices = new[] { new Vector3(-40, 0, -40), new Vector3(-40, 0, 40), new Vector3(40, 0, 40), new Vector3(40, 0, -40) }, triangles = new[] { 0, 1, 2, 0, 2, 3 } };
+		// the floor, and the stands' wall round it (31 m out, 20 m high) that stops what misses
+		System.Collections.Generic.List<Vector3> v = new System.Collections.Generic.List<Vector3> { new Vector3(-40, 0, -40), new Vector3(-40, 0, 40), new Vector3(40, 0, 40), new Vector3(40, 0, -40) };
+		System.Collections.Generic.List<int> tris = new System.Collections.Generic.List<int> { 0, 1, 2, 0, 2, 3 };
+		for (int i = 0; i < 24; i++)
+		{
+			Vector3 a = Quaternion.Euler(0f, 15f * i, 0f) * new Vector3(0f, 0f, 31f), b = Quaternion.Euler(0f, 15f * (i + 1), 0f) * new Vector3(0f, 0f, 31f);
+			v.AddRange(new[] { a, a + Vector3.up * 20f, b + Vector3.up * 20f, b });
+			tris.AddRange(new[] { v.Count - 4, v.Count - 3, v.Count - 2, v.Count - 4, v.Count - 2, v.Count - 1 });
+		}
+		Mesh ground = new Mesh { vertices = v.ToArray(), triangles = tris.ToArray() };
 		floor.GetComponent<MeshFilter>().sharedMesh = ground;
 		floor.GetComponent<MeshCollider>().sharedMesh = ground;
 		arena.arenaObject = floor;

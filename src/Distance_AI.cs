@@ -152,9 +152,8 @@ public class Distance_AI : AI {
 
 	void calcPrecision( ref Vector3 targetPos){
 		targetPos.x += UnityEngine.Random.Range (-precision, precision);
-		// Vertical spread is skewed upward. The range runs from -2×precision up to a fixed +1.5,
-		// whatever the precision.
-		targetPos.y += UnityEngine.Random.Range (-precision * 2, 1.5f);
+		// Vertical spread is symmetric, ±2×precision.
+		targetPos.y += UnityEngine.Random.Range (-precision * 2, precision * 2);
 		targetPos.z += UnityEngine.Random.Range (-precision, precision);
 	}
 

@@ -98,6 +98,17 @@ public class RangedTests
 		Assert.DoesNotContain(lines, l => l.Contains("Exception"));
 		Assert.Contains(lines, l => l.StartsWith("  Dummy_Enemy(Clone)") && !l.Contains(" health "));
 	}
+
+	/// <summary>A crossbowman's bolts (60 each, one per 3 s) hit a dummy standing 20 m off: the first takes it to 40,
+	/// the second kills it.</summary>
+	[Fact]
+	public void crossbowBoltsHitAStandingTarget()
+	{
+		var lines = BattleTests.play(BattleTests.bundle("Bolts", BattleTests.level(BattleTests.at(BattleTests.id("Crossbowman", false), 150, 120), BattleTests.at(BattleTests.id("Dummy", true), 150, 150))), "frames 90", "world", "frames 240", "world");
+		int second = lines.LastIndexOf("  UnitManager (0.0, 0.0, 0.0)");
+		Assert.Contains(lines.Take(second), l => l.StartsWith("  Dummy_Enemy(Clone)") && l.EndsWith(" health 40"));
+		Assert.Contains(lines.Skip(second), l => l.StartsWith("  Dummy_Enemy(Clone)") && !l.Contains(" health "));
+	}
 }
 
 public class MenuBattleTests
