@@ -207,6 +207,87 @@ public class CastleTests
 
 public class CombatRuleTests
 {
+	GameHost host;
+	HealthComponent target;
+	GameObject holder;
+
+	/// <summary>A red dummy from the EnemyDatabase on a ground block at (0, 0, 500), and a mace (60, blunt) held by a bare red unit
+	/// root (no AI, no animation helper, so it hurts on touch) 2 m off along +X at spine height.</summary>
+	void arena()
+	{
+		host = new GameHost(l => { });
+		host.start("IconGenerator", TestHost.newDataFolder());
+		GameObject ground = new GameObject("Ground", typeof(BoxCollider));
+		ground.transform.position = new Vector3(0f, -0.5f, 500f);
+		ground.GetComponent<BoxCollider>().size = new Vector3(20f, 1f, 20f);
+		EnemyDatabase db = (EnemyDatabase)Resources.Load("CustomAssets/EnemyDatabase");
+		target = UnityEngine.Object.Instantiate(db.enemies.First(e => e.id == BattleTests.id("Dummy", true)).prefab, new Vector3(0f, 0f, 500f), Quaternion.identity).GetComponent<HealthComponent>();
+		holder = new GameObject("Holder", typeof(Unit));
+		holder.GetComponent<Unit>().unitType = Unit.UnitType.Red;
+		Assets.heldWeapon("mace", holder.transform, 0f);
+		reach(2f);
+		reach(2f);
+	}
+
+	/// <summary>Puts the mace's middle x metres from the dummy's spine for two frames (a physics step at least).</summary>
+	void reach(float x)
+	{
+		holder.transform.position = target.transform.position + new Vector3(x, 1.45f, 0f);
+		host.execute("frames 2");
+	}
+
+	void strike()
+	{
+		reach(0f);
+		reach(2f);
+	}
+
+	/// <summary>Same-side blows do nothing while the battle's teamkill is off, and hurt once it is on; a second
+	/// blow within 0.3 s does nothing, one after it does.</summary>
+	[Fact]
+	public void teamkillOffSparesTheSameSideAndTheCooldownEatsAQuickSecondBlow()
+	{
+		arena();
+		CustomBattleEditorRuntimeData.currentBattleData = BattleTests.level();
+		try
+		{
+			strike();
+			Assert.Equal(100f, target.Health);
+			CustomBattleEditorRuntimeData.currentBattleData.teamkillEnabled = true;
+			strike();
+			Assert.Equal(40f, target.Health);
+			strike();
+			Assert.Equal(40f, target.Health);
+			host.execute("frames 20");
+			strike();
+			Assert.True(target == null || target.Health < 40f);
+		}
+		finally
+		{
+			CustomBattleEditorRuntimeData.currentBattleData = null;
+		}
+	}
+
+	/// <summary>A shield on the dummy's side takes the blow and the follow-through into the body (within its
+	/// 0.3 s cooldown): no damage. Without the shield the same swing hurts.</summary>
+	[Fact]
+	public void aShieldBlocksTheBlowAndItsFollowThrough()
+	{
+		arena();
+		WeaponDatabase db = (WeaponDatabase)Resources.Load("CustomAssets/WeaponDatabase");
+		GameObject shield = UnityEngine.Object.Instantiate(db.shields[0].prefab, target.GetComponent<CharacterBodyParts>().middleBone.transform);
+		host.execute("frames 1");
+		shield.transform.localPosition = new Vector3(0.35f, 0f, 0f);
+		reach(0.35f);
+		reach(0f);
+		reach(2f);
+		Assert.Equal(100f, target.Health);
+		UnityEngine.Object.Destroy(shield);
+		host.execute("frames 20");
+		strike();
+		Assert.Equal(40f, target.Health);
+	}
+
 	/// <summary>A sword's cut on the armoured unit's chest plate takes 30 % (50 to 15); a hit on the movement
 	/// capsule would ragdoll it at once.</summary>
 	[Fact]
