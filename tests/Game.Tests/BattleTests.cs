@@ -217,6 +217,7 @@ public class CombatRuleTests
 	{
 		host = new GameHost(l => { });
 		host.start("IconGenerator", TestHost.newDataFolder());
+		CustomBattleEditorRuntimeData.currentBattleData = null; // a battle before may have left its data: no custom battle here
 		GameObject ground = new GameObject("Ground", typeof(BoxCollider));
 		ground.transform.position = new Vector3(0f, -0.5f, 500f);
 		ground.GetComponent<BoxCollider>().size = new Vector3(20f, 1f, 20f);
