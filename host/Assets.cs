@@ -837,9 +837,12 @@ public static class Assets
 		List<EnemyDatabase.EnemyDatabaseEnemy> list = new List<EnemyDatabase.EnemyDatabaseEnemy>();
 		for (int i = 0; i < troops.Length; i++)
 		{
+			// A siege engine has no HealthComponent: it never dies, so Conquest and King of the Hill never respawn
+			// its slot, and a team of engines that cannot reach a flag or the hill never ends the match.
+			bool mode = Array.IndexOf(siegeKinds, troops[i].ai) < 0;
 			foreach (bool red in new[] { false, true })
 			{
-				list.Add(new EnemyDatabase.EnemyDatabaseEnemy { prefab = unit(troops[i], red), icon = sprite(troops[i].name), id = (red ? 200 : 100) + i, description = troops[i].description, type = side(red), allowInArena = troops[i].rider == null && troops[i].ai != typeof(Empty_AI) });
+				list.Add(new EnemyDatabase.EnemyDatabaseEnemy { prefab = unit(troops[i], red), icon = sprite(troops[i].name), id = (red ? 200 : 100) + i, description = troops[i].description, type = side(red), allowInArena = troops[i].rider == null && troops[i].ai != typeof(Empty_AI), allowInConquest = mode, allowInKingOfTheHill = mode });
 			}
 		}
 		db.enemies = list.ToArray();
