@@ -22,9 +22,10 @@ public static class TestHost
 		return GameHost.run(dataPath, scene, commands);
 	}
 
-	/// <summary>Starts the game as a player does, in a fresh data folder.</summary>
+	/// <summary>Starts the game as a player does, in a fresh data folder, with the game's statics as in a fresh process.</summary>
 	public static List<string> run(params string[] commands)
 	{
+		GameHost.resetStatics();
 		return runIn(newDataFolder(), "LoadingScene", commands);
 	}
 }
