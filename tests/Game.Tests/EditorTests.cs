@@ -46,4 +46,25 @@ public class EditorTests
 		Assert.EndsWith("\"5\"", line(lines, "RedUnitsText"));
 		Assert.EndsWith("\"5\"", line(lines, "BlueUnitsText"));
 	}
+
+	[Fact]
+	public void savedBattleIsWrittenAsXmlAndLoadsBack()
+	{
+		string data = TestHost.newDataFolder(), dir = Path.Combine(data, "battles");
+		Directory.CreateDirectory(Path.Combine(dir, "saves"));
+		var lines = GameHost.run(data, "CustomBattleEditor", "set TroopAmountSlider 3", "click RedTroop1", "mouse 900 500", "button 0", "key Escape",
+			"frames 2", "world", "click SaveAsButton", "set PathInputField " + dir, "click saves", "set FileNameInputField mybattle", "click FileSaveButton",
+			"mouse 5 5", "button 0 down", "mouse 1915 1075", "button 0 up", "key Delete", "frames 2", "show",
+			"click LoadButton", "set PathInputField " + Path.Combine(dir, "saves"), "click mybattle.xml", "frames 3", "show", "world");
+		string file = Path.Combine(dir, "saves", "mybattle.xml");
+		Assert.Contains(lines, l => l.EndsWith("MessageText [Text] \"Game saved at:\\n" + file + "\""));
+		Assert.Equal(3, System.Xml.Linq.XDocument.Load(file).Descendants("CustomBattleObject").Count());
+		int saved = lines.FindIndex(l => l.Contains("Game saved at"));
+		var before = lines.Take(saved).Where(l => l.StartsWith("  Swordsman_Enemy")).ToList();
+		Assert.Equal(3, before.Count);
+		int load = lines.FindLastIndex(l => l.Contains("RedUnitsText"));
+		Assert.EndsWith("\"0\"", lines.Take(load).Last(l => l.Contains("RedUnitsText")));
+		Assert.EndsWith("\"3\"", lines[load]);
+		Assert.Equal(before, lines.Skip(load).Where(l => l.StartsWith("  Swordsman_Enemy")).ToList());
+	}
 }
