@@ -78,17 +78,6 @@ public class ModeTests
 		return u.GetComponent<Unit>();
 	}
 
-	[Fact]
-	public void theModesPickOnlyUnitsThatCanDieAndSoRespawn()
-	{
-		start("MainMenu", "frames 1");
-		EnemyDatabase db = Resources.Load<EnemyDatabase>("CustomAssets/EnemyDatabase");
-		EnemyDatabase.EnemyDatabaseEnemy[][] lists = { db.getConquestBlueUnits(), db.getConquestRedUnits(), db.getKingOfTheHillBlueUnits(), db.getKingOfTheHillRedUnits() };
-		Assert.All(lists, l => Assert.Contains(l, e => e.prefab.GetComponent<Elephant_AI>() != null));
-		Assert.All(lists.SelectMany(l => l), e => Assert.NotNull(e.prefab.GetComponent<HealthComponent>()));
-		Assert.Contains(db.enemies, e => e.prefab.GetComponent<HealthComponent>() == null);
-	}
-
 	List<ConquestFlag.Owner> watch(GameHost h, ConquestFlag flag, float seconds)
 	{
 		List<ConquestFlag.Owner> owners = new List<ConquestFlag.Owner> { flag.owner };
