@@ -128,15 +128,18 @@ public class MenuBattleTests
 
 public class MountedTests
 {
+	/// <summary>The horse and its rider hurt a dummy; the elephant walks into a dummy 3 m ahead and tramples it
+	/// dead (33 a contact) within 15 frames, before its rider's first arrow is in the air.</summary>
 	[Fact]
 	public void horseRiderAndElephantDealDamage()
 	{
 		var horse = BattleTests.play(BattleTests.bundle("Horse", BattleTests.level(BattleTests.at(BattleTests.id("Horseman", false), 150, 140), BattleTests.at(BattleTests.id("Dummy", true), 150, 147))), "frames 600", "world");
 		Assert.Contains(horse, l => l.StartsWith("  HorseRider_Ally(Clone)"));
 		Assert.Contains(horse, l => l.StartsWith("  Dummy_Enemy(Clone)") && !l.Contains(" health 100"));
-		var elephant = BattleTests.play(BattleTests.bundle("Elephant", BattleTests.level(BattleTests.at(BattleTests.id("Elephant", false), 150, 140), BattleTests.at(BattleTests.id("Dummy", true), 150, 150))), "frames 600", "world");
+		var elephant = BattleTests.play(BattleTests.bundle("Elephant", BattleTests.level(BattleTests.at(BattleTests.id("Elephant", false), 150, 140), BattleTests.at(BattleTests.id("Dummy", true), 150, 143))), "frames 15", "world");
 		Assert.Contains(elephant, l => l.StartsWith("  ElephantArcher_Ally(Clone)"));
-		Assert.Contains(elephant, l => l.StartsWith("  Dummy_Enemy(Clone)") && !l.Contains(" health 100"));
+		Assert.Contains(elephant, l => l.StartsWith("  Dummy_Enemy(Clone)") && !l.Contains(" health "));
+		Assert.DoesNotContain(elephant, l => l.StartsWith("  Arrow(Clone)"));
 	}
 }
 
@@ -178,24 +181,31 @@ public class CastleTests
 	}
 
 	/// <summary>Red ballistas shoot at blue swordsmen behind a castle wall and a tower: the bolts bring down the
-	/// chunk and the tower in their way; then H brings down the other tower and its guard on top.</summary>
+	/// chunk and the tower in their way, and the red guard on that chunk's walkway with it (the one on the chunk
+	/// beside it stands); then H brings down the other tower and its guard on top.</summary>
 	[Fact]
 	public void castleChunkAndTowerCollapseUnderDamageAndHCollapsesTowers()
 	{
 		int ballista = BattleTests.id("Ballista", true), swordsman = BattleTests.id("Swordsman", false);
 		string data = BattleTests.bundle("Walls", BattleTests.level(building(100000, 80, 140), building(100001, 150, 140), building(100001, 220, 140),
-			guard(ballista, 80, 0, 120), guard(ballista, 150, 0, 120), guard(swordsman, 80, 0, 155), guard(swordsman, 150, 0, 155), guard(swordsman, 220, 6.2f, 140)));
+			guard(ballista, 80, 0, 120), guard(ballista, 150, 0, 120), guard(swordsman, 80, 0, 155), guard(swordsman, 150, 0, 155), guard(swordsman, 220, 6.2f, 140),
+			guard(swordsman + 100, 80, 4.2f, 140), guard(swordsman + 100, 74, 4.2f, 140)));
 		GameHost host = new GameHost(l => { });
 		host.start("LoadingScene", data);
-		foreach (string c in new[] { "frames 3", "click ExpandButton", "click LevelButton", "frames 3", "click StartButton", "frames 300" })
+		foreach (string c in new[] { "frames 3", "click ExpandButton", "click LevelButton", "frames 3", "click StartButton", "frames 3" })
 		{
 			host.execute(c);
 		}
+		Unit[] onWall = UnityEngine.Object.FindObjectsOfType<Unit>().Where(u => u.transform.position.y > 3f && u.transform.position.y < 5f).OrderBy(u => u.transform.position.x).ToArray();
+		host.execute("frames 300");
 		Castle castle = UnityEngine.Object.FindObjectOfType<Castle>();
 		Tower[] towers = UnityEngine.Object.FindObjectsOfType<Tower>().OrderBy(t => t.transform.position.x).ToArray();
 		Unit onTop = UnityEngine.Object.FindObjectsOfType<Unit>().First(u => u.transform.position.y > 5f);
 		Assert.True(fallen(castle.chunks[2].parts[0]));
 		Assert.False(fallen(castle.chunks[1].parts[0]));
+		Assert.Equal(2, onWall.Length);
+		Assert.True(onWall[0] != null);
+		Assert.True(onWall[1] == null);
 		Assert.True(fallen(towers[0].parts[4]));
 		Assert.False(fallen(towers[1].parts[4]));
 		host.execute("key H");
