@@ -186,10 +186,10 @@ public class CastleTests
 	[Fact]
 	public void castleChunkAndTowerCollapseUnderDamageAndHCollapsesTowers()
 	{
-		int ballista = BattleTests.id("Ballista", true), swordsman = BattleTests.id("Swordsman", false);
+		int ballista = BattleTests.id("Ballista", true), swordsman = BattleTests.id("Swordsman", false), redGuard = BattleTests.id("Swordsman", true);
 		string data = BattleTests.bundle("Walls", BattleTests.level(building(100000, 80, 140), building(100001, 150, 140), building(100001, 220, 140),
 			guard(ballista, 80, 0, 120), guard(ballista, 150, 0, 120), guard(swordsman, 80, 0, 155), guard(swordsman, 150, 0, 155), guard(swordsman, 220, 6.2f, 140),
-			guard(swordsman + 100, 80, 4.2f, 140), guard(swordsman + 100, 74, 4.2f, 140)));
+			guard(redGuard, 80, 4.2f, 140), guard(redGuard, 74, 4.2f, 140)));
 		GameHost host = new GameHost(l => { });
 		host.start("LoadingScene", data);
 		foreach (string c in new[] { "frames 3", "click ExpandButton", "click LevelButton", "frames 3", "click StartButton", "frames 3" })
