@@ -160,13 +160,17 @@ public static class Assets
 		helper.headBone = spine.Find("Head");
 		helper.leftArmBone = spine.Find("LeftArm");
 		helper.leftHandBone = parts.leftHand.transform;
-		child("ShieldHold", parts.leftHand.transform, Vector3.zero);
+		// The hand's first child holds the shield (pickupShield); CustomBattleStartCanvas empties it as the body's leftHand.
+		parts.leftHand = child("ShieldHold", parts.leftHand.transform, Vector3.zero);
 		CharacterArmorBones bones = root.AddComponent<CharacterArmorBones>();
 		bones.middle = spine.gameObject;
 		bones.head_end = spine.Find("Head/Head_end").gameObject;
 		bones.rightArm = spine.Find("RightArm").gameObject;
 		bones.leftArm = helper.leftArmBone.gameObject;
 		GameObject fist = meleeWeapon("FistWeapon", WeaponType.None, 10f, 0.2f, false);
+		// Fists pass other weapons (ignoreOtherWeaponHit), as CustomBattleStartCanvas and CharacterBodyParts expect
+		// of a body's own weapon: a chosen weapon hides them rather than destroying them.
+		fist.GetComponent<Weapon>().ignoreOtherWeaponHit = true;
 		fist.transform.SetParent(parts.rightHand.transform, false);
 		move.fistWeapon = fist;
 		Camera cam = new GameObject("Main Camera", typeof(Camera)).GetComponent<Camera>();
@@ -661,9 +665,12 @@ public static class Assets
 			b.attackInterval = 4f;
 			b.randomAttackInterval = 0.5f;
 			b.ballistaMechanics = prop("BallistaMechanics", new Vector3(0.3f, 0.3f, 0.3f), true, root.transform);
+			// The model as Ballista_AI turns it: tilted 270° on x, so its local z is up (A/D turn about it) and local y
+			// points where it shoots (LookRotation of the negated aim); the player's aim point turns with it.
 			b.ballistaMechanics.transform.localPosition = new Vector3(0f, 1.6f, 0f);
+			b.ballistaMechanics.transform.localRotation = Quaternion.Euler(270f, 180f, 0f);
 			b.arrowSpawnPos = child("ArrowSpawnPos", b.ballistaMechanics.transform, Vector3.zero);
-			b.alternateTarget = child("AlternateTarget", root.transform, new Vector3(0f, 0f, 40f));
+			b.alternateTarget = child("AlternateTarget", b.ballistaMechanics.transform, new Vector3(0f, 40f, 0f));
 			b.arrowPrefab = once("BallistaBolt", () => siegeShot("BallistaBolt", 0.15f, 100f, 20f, 1f, true));
 			b.controlUnitPrefab = crew;
 			b.unitTargetPos = seat;

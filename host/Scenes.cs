@@ -624,6 +624,7 @@ public static class Scenes
 		hud.pickUpShieldNotice = panel("PickupShieldNotice", hud.transform).GetComponent<Image>();
 		hud.pickUpShieldText = text("PickupShieldText", hud.pickUpShieldNotice.transform, "");
 		hud.bowCrosshair = panel("BowCrosshair", hud.transform).GetComponent<Image>();
+		hud.bowCrosshair.sprite = Assets.sprite("BowCrosshair");
 		hud.keyNotice = panel("KeyNotice", hud.transform);
 		text("KeyNoticeText", hud.keyNotice.transform, "You picked up the key!");
 		hud.reloadBackground = panel("ReloadBackground", hud.transform);

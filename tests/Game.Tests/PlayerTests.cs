@@ -130,6 +130,33 @@ public class PlayerTests
 	}
 
 	[Fact]
+	public void j25_bundlePlayerTakesADeadArchersBowForHisShieldShootsAndTakesTheShieldBackWithQ()
+	{
+		CustomBattleData level = BattleTests.level(BattleTests.at(-2, 150, 150), BattleTests.at(BattleTests.id("Archer", true), 148, 150),
+			BattleTests.at(BattleTests.id("Swordsman", true), 150, 290)); // far off: the battle (and time) goes on
+		level.spectateOnly = false;
+		level.weaponPrefabIndex = 6; // Sword, in EquipmentPanel's order
+		level.shieldPrefabIndex = 1; // Shield2
+		// Cut the archer down, throw the sword, step to its bow and take it (RMB + E); shoot (LMB); throw the bow and
+		// take the shield it cost (RMB + Q); first person (C). (The fists come back 0.3 s after a throw and reset the
+		// animation layers, so the bow is taken after that.)
+		var lines = BattleTests.play(BattleTests.bundle("Shield", level), "button 0", "wait 1.6", "key W down", "wait 0.2", "key W up",
+			"button 1 down", "button 0", "wait 1", "show", "key E", "button 1 up", "frames 2", "show", "world",
+			"button 0", "wait 0.6", "show", "world", "wait 1", "button 1 down", "button 0", "wait 0.8", "show", "key Q", "button 1 up", "key C", "frames 2");
+		var shows = lines.Select((l, i) => l == "scene: CustomBattleRuntime" ? i : -1).Where(i => i >= 0).ToList();
+		Func<int, IEnumerable<string>> part = k => lines.Skip(shows[k]).Take(k + 1 < shows.Count ? shows[k + 1] - shows[k] : lines.Count);
+		Assert.Contains(part(0), l => l.EndsWith("PickupText [Text] \"Press E to pick up bow\""));
+		Assert.Contains(part(1), l => l.EndsWith("HUD/BowCrosshair [Image] \"BowCrosshair\""));
+		Assert.Contains(part(1), l => l.StartsWith("  Shield2(Clone) ("));
+		Assert.DoesNotContain(part(1), l => l.StartsWith("  Arrow(Clone) "));
+		Assert.Contains(part(2), l => l.StartsWith("  Arrow(Clone) "));
+		Assert.Contains(part(3), l => l.EndsWith("PickupShieldText [Text] \"Press Q to pick up Shield2(Clone)\""));
+		GameObject player = GameObject.Find("Character(Clone)");
+		Assert.Equal(player.GetComponent<CharacterAnimationHelper>().leftHandBone.GetChild(0), GameObject.Find("Shield2(Clone)").transform.parent);
+		Assert.Equal(player.GetComponent<CharacterArmorBones>().head_end.transform, Camera.main.transform.parent);
+	}
+
+	[Fact]
 	public void highscoreIsSavedOnlyWhenHigher()
 	{
 		// One kill against no saved record: saved.
@@ -216,5 +243,24 @@ public class SiegeEngineTests
 		float speed = engine.GetComponent<Catapult_AI>().movementSpeed;
 		Assert.InRange(Vector3.Distance(new Vector3(engine.position.x, 0f, engine.position.z), new Vector3(150f, 0f, 150f)), 0.9f * speed, 1.25f * speed);
 		Assert.InRange(engine.eulerAngles.y, 360f - 105.64f + 19f, 360f - 105.64f + 22f);
+	}
+
+	[Fact]
+	public void j26_playerTurnsTheBallistaWithDAndAimsTheHwachaFartherWithR()
+	{
+		// Ballista (placed facing +x): D held 1 s turns its mechanics 20°, so the bolt flies 20° right of +x.
+		CustomBattleData level = BattleTests.level(BattleTests.at(-2, 150, 150), BattleTests.at(BattleTests.id("Swordsman", true), 150, 250));
+		level.spectateOnly = false;
+		level.weaponPrefabIndex = 2;
+		BattleTests.play(BattleTests.bundle("Siege", level), "wait 6", "key D down", "wait 1", "key D up", "button 0", "frames 30");
+		Vector3 bolt = GameObject.Find("BallistaBolt(Clone)").transform.position - GameObject.Find("Ballista(Clone)").transform.position;
+		Assert.InRange(Math.Atan2(-bolt.z, bolt.x) * 180 / Math.PI, 18.5, 22.5);
+		// Hwacha (facing -x, first loaded 8 ± 1 s in): R held 1 s moves the aim from 10 to 25 m; the volley flies to it.
+		level.weaponPrefabIndex = 3;
+		BattleTests.play(BattleTests.bundle("Siege", level), "wait 9.5", "key R down", "wait 1", "key R up", "button 0", "wait 3.5");
+		Assert.InRange(150f - GameObject.Find("TargetPoint(Clone)").transform.position.x, 24.5f, 25.5f);
+		var rockets = UnityEngine.Object.FindObjectsOfType<Projectile>().Where(p => p.name == "Rocket(Clone)").Select(p => p.transform.position).ToList();
+		Assert.Equal(6, rockets.Count);
+		Assert.All(rockets, r => Assert.True(150f - r.x > 15f && Math.Abs(r.z - 150f) < 1.5f, r.ToString()));
 	}
 }
