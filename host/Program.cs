@@ -81,7 +81,6 @@ public class GameHost
 		Engine.reset();
 		Engine.dataPath = string.IsNullOrEmpty(dataPath) ? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".battle-game") : dataPath;
 		Directory.CreateDirectory(Engine.dataPath);
-		UnityEngine.PlayerPrefs.Save();
 		Engine.log = print;
 		Scenes.register();
 		Assets.register();

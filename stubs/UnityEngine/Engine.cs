@@ -179,6 +179,7 @@ namespace UnityEngine
 			float dt = real * Time.timeScale;
 
 			fixedAccumulator += dt;
+			Behaviour[] all = behaviours();
 			int steps = 0;
 			while (Time.fixedDeltaTime > 0f && fixedAccumulator >= Time.fixedDeltaTime && steps < 20)
 			{
@@ -187,7 +188,7 @@ namespace UnityEngine
 				Time.deltaTime = Time.fixedDeltaTime;
 				Time.fixedTime += Time.fixedDeltaTime;
 				Time.inFixedTimeStep = true;
-				forEachStarted("FixedUpdate");
+				forEachStarted(all, "FixedUpdate");
 				Physics.step(Time.fixedDeltaTime);
 				Time.inFixedTimeStep = false;
 			}
@@ -195,7 +196,9 @@ namespace UnityEngine
 			Time.deltaTime = dt;
 			Time.time += dt;
 
-			foreach (Behaviour b in behaviours())
+			// Components made from here on are not started, so this frame's Update and LateUpdate skip them anyway.
+			all = behaviours();
+			foreach (Behaviour b in all)
 			{
 				if (!b.started && b.awoken && !b.destroyed && b.isActiveAndEnabled)
 				{
@@ -211,11 +214,11 @@ namespace UnityEngine
 			Action events = uiEvents;
 			uiEvents = null;
 			events?.Invoke();
-			forEachStarted("Update");
+			forEachStarted(all, "Update");
 			runCoroutines(false);
 			runInvokes();
 			Animator.step(dt);
-			forEachStarted("LateUpdate");
+			forEachStarted(all, "LateUpdate");
 			runCoroutines(true);
 			Input.endFrame();
 
@@ -376,14 +379,14 @@ namespace UnityEngine
 			}
 		}
 
-		static IEnumerable<Behaviour> behaviours()
+		static Behaviour[] behaviours()
 		{
 			return components.OfType<Behaviour>().ToArray();
 		}
 
-		static void forEachStarted(string message)
+		static void forEachStarted(Behaviour[] all, string message)
 		{
-			foreach (Behaviour b in behaviours())
+			foreach (Behaviour b in all)
 			{
 				if (b.started && !b.destroyed && b.isActiveAndEnabled)
 				{
