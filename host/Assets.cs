@@ -167,6 +167,8 @@ public static class Assets
 		bones.head_end = spine.Find("Head/Head_end").gameObject;
 		bones.rightArm = spine.Find("RightArm").gameObject;
 		bones.leftArm = helper.leftArmBone.gameObject;
+		bones.rightLeg = child("RightLeg", root.transform.Find("Hips"), new Vector3(0f, -0.5f, 0.15f));
+		bones.leftLeg = child("LeftLeg", root.transform.Find("Hips"), new Vector3(0f, -0.5f, -0.15f));
 		GameObject fist = meleeWeapon("FistWeapon", WeaponType.None, 10f, 0.2f, false);
 		// Fists pass other weapons (ignoreOtherWeaponHit), as CustomBattleStartCanvas and CharacterBodyParts expect
 		// of a body's own weapon: a chosen weapon hides them rather than destroying them.
@@ -496,7 +498,7 @@ public static class Assets
 		bool ranged = t.hold == "bow" || t.hold == "crossbow";
 		EnemyAnimationHelper helper = root.AddComponent<EnemyAnimationHelper>();
 		helper.layers = new[] { new CharacterAnimationHelper.AnimLayer("Base", new[] { WeaponType.ShortMeleeWeapon }, 2) };
-		helper.distanceEnemy = ranged;
+		helper.distanceEnemy = ranged || t == elephantSpearman; // the spear rider throws on its animation's ThrowSpear event
 		helper.attacks = new CharacterAnimationHelper.ProceduralAttackData[0];
 		root.GetComponent<Animator>().runtimeAnimatorController = once("Controller", () => controller("Unit", 2f, "OnShoot"));
 
@@ -506,6 +508,7 @@ public static class Assets
 			return root;
 		}
 		AI ai = (AI)root.AddComponent(t.ai);
+		ai.animator = root.GetComponent<Animator>();
 		ai.movementSpeed = 4f;
 		ai.followDistance = 15f;
 		ai.attackDistance = 2f;
@@ -744,6 +747,7 @@ public static class Assets
 			GameObject walk = prop("Walkway" + i, new Vector3(6f, 0.2f, 2f), true, root.transform);
 			walk.transform.localPosition = new Vector3(-12f + 6f * i, 4.1f, 0f);
 			walk.GetComponent<MeshRenderer>().sharedMaterial = c.castleWoodMaterial;
+			walk.layer = LayerMask.NameToLayer("PlacementLayer"); // the editor places units on it
 			GameObject area = child("Platform" + i, root.transform, new Vector3(-12f + 6f * i, 4.2f, 0f));
 			BoxCollider box = area.AddComponent<BoxCollider>();
 			box.size = new Vector3(6f, 0.2f, 2f);
@@ -768,6 +772,7 @@ public static class Assets
 		}
 		GameObject floor = prop("Floor", new Vector3(4f, 0.2f, 4f), true, root.transform);
 		floor.transform.localPosition = new Vector3(0f, 6.1f, 0f);
+		floor.layer = LayerMask.NameToLayer("PlacementLayer");
 		parts.Add(floor);
 		GameObject parapet = prop("Parapet", new Vector3(4f, 1f, 0.2f), true, root.transform);
 		parapet.transform.localPosition = new Vector3(0f, 6.7f, 1.9f);
@@ -790,11 +795,12 @@ public static class Assets
 		for (int i = 0; i < troops.Length; i++)
 		{
 			// A siege engine has no HealthComponent: it never dies, so Conquest and King of the Hill never respawn
-			// its slot, and a team of engines that cannot reach a flag or the hill never ends the match.
+			// its slot, a team of engines that cannot reach a flag or the hill never ends the match, and the
+			// arena would fill with engines.
 			bool mode = Array.IndexOf(siegeKinds, troops[i].ai) < 0;
 			foreach (bool red in new[] { false, true })
 			{
-				list.Add(new EnemyDatabase.EnemyDatabaseEnemy { prefab = unit(troops[i], red), icon = sprite(troops[i].name), id = (red ? 200 : 100) + i, description = troops[i].description, type = side(red), allowInArena = troops[i].rider == null && troops[i].ai != typeof(Empty_AI), allowInConquest = mode, allowInKingOfTheHill = mode });
+				list.Add(new EnemyDatabase.EnemyDatabaseEnemy { prefab = unit(troops[i], red), icon = sprite(troops[i].name), id = (red ? 200 : 100) + i, description = troops[i].description, type = side(red), allowInArena = mode && troops[i].rider == null && troops[i].ai != typeof(Empty_AI), allowInConquest = mode, allowInKingOfTheHill = mode });
 			}
 		}
 		db.enemies = list.ToArray();

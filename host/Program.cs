@@ -173,8 +173,11 @@ public class GameHost
 		GameObject go = GameObject.Find(name);
 		if (go == null)
 		{
-			// A row the scripts build from a template (e.g. a file browser entry) is reached by its label.
-			go = GameObject.FindObjectsOfType<Text>().Where(t => t.text == name).Select(t => t.gameObject).FirstOrDefault();
+			// A row the scripts build from a template (e.g. a file browser entry) is reached by its label, and what
+			// the row holds by a path from that label ("Skirmish/ExpandButton": the row labelled Skirmish).
+			string[] path = name.Split(new[] { '/' }, 2);
+			go = GameObject.FindObjectsOfType<Text>().Where(t => t.text == path[0]).Select(t => path.Length == 1 ? t.transform : t.transform.parent.Find(path[1]))
+				.Where(t => t != null).Select(t => t.gameObject).FirstOrDefault();
 		}
 		if (go == null)
 		{

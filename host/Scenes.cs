@@ -139,6 +139,8 @@ public static class Scenes
 		settingsPanel(c);
 		cameraSettings(c, cam.gameObject);
 		menu.equipmentPanel = equipmentPanel(c).gameObject;
+		// Conquest and King of the Hill take no siege weapon: the menu's panel does not offer it.
+		menu.equipmentPanel.transform.Find("StyleSwitch/RightSideOption").GetComponent<UI_SwitchThreeItem>().interactable = false;
 		button("EquipmentButton", c, "Equipment", null).gameObject.AddComponent<SetActiveButton>().panel = menu.equipmentPanel;
 		modePanels(c, menu.equipmentPanel.GetComponent<EquipmentPanel>());
 		// J6: a background battle around the look point; J14: level bundles.

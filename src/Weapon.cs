@@ -349,6 +349,7 @@ public class Weapon : MonoBehaviour {
     /// </summary>
     public virtual void resetWeapon()
     {
+        if (gameObject.GetComponent<Rigidbody>() == null) return; // stuck in a body (FreezeOnImpact): not a weapon to drop
         deactivated = true;
         isThrowing = false;
         gameObject.GetComponent<Rigidbody>().constraints = RigidbodyConstraints.None;

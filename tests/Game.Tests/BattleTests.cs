@@ -29,10 +29,14 @@ public class BattleTests
 		return data;
 	}
 
-	/// <summary>Writes a bundle file into dataPath/LevelBundles and returns the data folder.</summary>
 	public static string bundle(string name, params CustomBattleData[] levels)
 	{
-		string data = TestHost.newDataFolder();
+		return addBundle(TestHost.newDataFolder(), name, levels);
+	}
+
+	/// <summary>Writes a bundle file into data/LevelBundles and returns the data folder.</summary>
+	public static string addBundle(string data, string name, params CustomBattleData[] levels)
+	{
 		Directory.CreateDirectory(Path.Combine(data, "LevelBundles"));
 		LevelBundle b = new LevelBundle(name, "Tester", "1.0", "", levels.Select((l, i) => new LevelBundle.Level("Level " + (i + 1), l)).ToArray());
 		using (StreamWriter w = new StreamWriter(Path.Combine(data, "LevelBundles", name + ".xml")))
@@ -48,17 +52,18 @@ public class BattleTests
 		return TestHost.runIn(data, "LoadingScene", new[] { "frames 3", "click ExpandButton", "show", "click LevelButton", "frames 3", "click StartButton" }.Concat(commands).ToArray());
 	}
 
+	/// <summary>Two bundles (and a broken file): the second bundle's row is reached by its label, and its level plays.</summary>
 	[Fact]
 	public void bundleIsListedAndItsLevelStartsABattle()
 	{
-		string data = bundle("Skirmish", level(at(id("Swordsman", false), 150, 150), at(id("Swordsman", true), 153, 150)));
+		string data = addBundle(bundle("Skirmish", level(at(id("Swordsman", false), 150, 150))), "Archers", level(at(id("Archer", false), 150, 150), at(id("Swordsman", true), 153, 150)));
 		File.WriteAllText(Path.Combine(data, "LevelBundles", "broken.xml"), "<LevelBundle><levels>");
-		var lines = play(data, "world", "frames 600", "show");
+		var lines = TestHost.runIn(data, "LoadingScene", "frames 3", "click Archers/ExpandButton", "show", "click Level 1", "frames 3", "click StartButton", "world", "frames 600", "show");
 		Assert.Contains(lines, l => l.EndsWith("BundleName [Text] \"Skirmish\""));
 		Assert.Contains(lines, l => l.EndsWith("BundleAuthor [Text] \"Tester\""));
 		Assert.Contains("scene: CustomBattleRuntime", lines);
 		Assert.Contains(lines, l => l.Contains("ReturnToEditorButton [Button, disabled]"));
-		Assert.Contains(lines, l => l.StartsWith("  Swordsman_Ally(Clone)"));
+		Assert.Contains(lines, l => l.StartsWith("  Archer_Ally(Clone)"));
 	}
 
 	/// <summary>A bundle level with a king (id -4): the bundle button hands on the king prefab, so setup goes on.</summary>
@@ -129,7 +134,8 @@ public class MenuBattleTests
 public class MountedTests
 {
 	/// <summary>The horse and its rider hurt a dummy; the elephant walks into a dummy 3 m ahead and tramples it
-	/// dead (33 a contact) within 15 frames, before its rider's first arrow is in the air.</summary>
+	/// dead (33 a contact) within 15 frames, before its rider's first arrow is in the air. The spear elephant's rider
+	/// throws a spear (60) into a swordsman 20 m off, which stays stuck in him while he is killed.</summary>
 	[Fact]
 	public void horseRiderAndElephantDealDamage()
 	{
@@ -140,6 +146,10 @@ public class MountedTests
 		Assert.Contains(elephant, l => l.StartsWith("  ElephantArcher_Ally(Clone)"));
 		Assert.Contains(elephant, l => l.StartsWith("  Dummy_Enemy(Clone)") && !l.Contains(" health "));
 		Assert.DoesNotContain(elephant, l => l.StartsWith("  Arrow(Clone)"));
+		var spear = BattleTests.play(BattleTests.bundle("Spear", BattleTests.level(BattleTests.at(BattleTests.id("SpearElephant", false), 150, 130), BattleTests.at(BattleTests.id("Swordsman", true), 150, 150))), "frames 180", "world", "frames 120", "world");
+		Assert.Contains(spear, l => l.StartsWith("  Swordsman_Enemy(Clone)") && l.EndsWith(" health 40"));
+		Assert.Contains(spear.Skip(spear.LastIndexOf("  UnitManager (0.0, 0.0, 0.0)")), l => l.StartsWith("  Swordsman_Enemy(Clone)") && !l.Contains(" health "));
+		Assert.DoesNotContain(spear, l => l.Contains("Exception"));
 	}
 }
 

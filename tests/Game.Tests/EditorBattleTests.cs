@@ -73,12 +73,12 @@ public class EditorBattleTests
 		Assert.EndsWith("\"You cannot place a playable unit in spectate only mode!\"", shown("MessageText"));
 		run("set SpectateOnlyToggle off", "click PlaceTargetButton");
 		Assert.EndsWith("\"You cannot place a target object in this gamemode!\"", shown("MessageText"));
-		run("click EquipmentButton", "set HelmetToggle on", "click EquipmentCloseButton", "set GamemodeDropdown 1",
+		run("click EquipmentButton", "click MiddleSideOption", "set HelmetToggle on", "set LegPlateToggle on", "click EquipmentCloseButton", "set GamemodeDropdown 1",
 			"click PlacePlayerButton", "mouse 960 540", "button 0", "click PlaceTargetButton", "mouse 975 540", "button 0", "wait 0.6");
 		GameObject player = Object.FindObjectsOfType<CustomBattleEditorUnit>().Single(u => u.isPlayer).gameObject;
-		Assert.Single(player.GetComponentsInChildren<Armor>());
+		Assert.Equal(3, player.GetComponentsInChildren<Armor>().Length);
 		run("click PlayButton", "frames 3", "click StartButton", "frames 5");
-		Assert.Equal("Helmet(Clone)", Object.FindObjectOfType<CharacterMovementController>().GetComponentInChildren<Armor>().name);
+		Assert.Equal(new[] { "Helmet(Clone)", "LeftLegPlate(Clone)", "RightLegPlate(Clone)" }, Object.FindObjectOfType<CharacterMovementController>().GetComponentsInChildren<Armor>().Select(a => a.name).OrderBy(n => n));
 		Assert.EndsWith("\"You won!\"", shown("ResultText"));
 		run("click ReturnToEditorButton", "frames 3", "click PlaceKingButton", "mouse 900 500", "button 0", "frames 2");
 		Assert.Single(Object.FindObjectsOfType<CustomBattleCustomObject>(), o => o.id == -1);

@@ -37,14 +37,19 @@ public class EditorTests
 		Assert.EndsWith("\"An error occured!\\nPlease check the selected file\"", line(lines, "MessageText"));
 	}
 
+	/// <summary>Formations of five (a horse preview first, which runs no Update error), then a castle and a swordsman put on
+	/// its wall's walkway (4.2 m up: the editor places on the PlacementLayer).</summary>
 	[Fact]
 	public void redAndBlueFormationsArePlacedButNotThroughTheUI()
 	{
-		var lines = GameHost.run(TestHost.newDataFolder(), "CustomBattleEditor", "set TroopAmountSlider 5", "click RedTroop1", "click Circle",
+		var lines = GameHost.run(TestHost.newDataFolder(), "CustomBattleEditor", "set TroopAmountSlider 5", "click RedTroop8", "mouse 900 500", "frames 5", "click RedTroop1", "click Circle",
 			"mouse 900 500", "button 0", "key Escape", "click UnitTypeSwitch", "click BlueTroop1", "click Line", "mouse 1000 600", "button 0",
-			"hover BlueUnitsText", "button 0", "mouse 1000 600", "key Escape", "frames 2", "show");
+			"hover BlueUnitsText", "button 0", "mouse 1000 600", "key Escape", "frames 2", "show",
+			"click Object1", "mouse 960 250", "button 0", "key Escape", "set TroopAmountSlider 1", "click UnitTypeSwitch", "click RedTroop1", "mouse 872 285", "button 0", "key Escape", "world");
 		Assert.EndsWith("\"5\"", line(lines, "RedUnitsText"));
 		Assert.EndsWith("\"5\"", line(lines, "BlueUnitsText"));
+		Assert.DoesNotContain(lines, l => l.Contains("_AI.Update()"));
+		Assert.Contains("  Swordsman_Enemy(Clone) (144.0, 5.7, 97.7) Red", lines);
 	}
 
 	[Fact]

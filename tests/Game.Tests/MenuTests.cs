@@ -132,7 +132,8 @@ public class EquipmentTests
 	[Fact]
 	public void equipmentPicksShowTheirNamesAndReachTheMatchPlayer()
 	{
-		var lines = TestHost.run("click EquipmentButton", "show", "click MiddleSideOption", "show", "click LeftSideOption", "show", "click WeaponUpButton", "click ShieldDownButton", "click ArmPlateToggle", "show");
+		// The menu's panel offers no siege weapon (Conquest and King of the Hill take none): its Siege option does nothing.
+		var lines = TestHost.run("click EquipmentButton", "show", "click MiddleSideOption", "show", "click LeftSideOption", "show", "click WeaponUpButton", "click ShieldDownButton", "click ArmPlateToggle", "click RightSideOption", "show");
 		var shows = new System.Collections.Generic.List<System.Collections.Generic.List<string>>();
 		foreach (string l in lines)
 		{

@@ -40,11 +40,12 @@ public class ModeTests
 	[Fact]
 	public void conquestFromTheMenuCapturesFlagsDrainsTicketsAndEnds()
 	{
-		GameHost h = start("LoadingScene", "click GameModeButton", "click ConquestModeButton", "click ConquestMapRightButton", "set ConquestPlayerAmountSlider 3",
+		GameHost h = start("LoadingScene", "click EquipmentButton", "set LegPlateToggle on", "click EquipmentCloseButton", "click GameModeButton", "click ConquestModeButton", "click ConquestMapRightButton", "set ConquestPlayerAmountSlider 3",
 			"set ConquestTicketsSlider 10", "set ConquestFlagCaptureTimeSlider 1", "set ConquestRespawnTimeSlider 1", "click ConquestPlayButton", "frames 2", "world", "show");
 		Assert.Equal(2, Object.FindObjectsOfType<AI>().Count(a => a.GetComponent<Unit>().unitType == Unit.UnitType.Blue));
 		Assert.Equal(3, Object.FindObjectsOfType<AI>().Count(a => a.GetComponent<Unit>().unitType == Unit.UnitType.Red));
 		Assert.Contains(lines, l => l.Contains("Character(Clone) (-65.0") && l.Contains("Blue player"));
+		Assert.Equal(2, Object.FindObjectOfType<CharacterMovementController>().GetComponentsInChildren<Armor>().Length);
 		Assert.Contains(lines, l => l.EndsWith("FlagProgressbar_B [Slider] 0"));
 		Assert.DoesNotContain(lines, l => l.Contains("FlagProgressbar_C"));
 		Assert.Contains(playToEnd(h, 60), new[] { "\"Red guys won!\"", "\"Blue guys won!\"", "\"Red guys win!\"", "\"Blue guys win!\"" });
@@ -55,10 +56,11 @@ public class ModeTests
 	[Fact]
 	public void kingOfTheHillFromTheMenuDrainsTheLosersTimerAndEnds()
 	{
-		GameHost h = start("LoadingScene", "click EquipmentButton", "set HelmetToggle on", "click EquipmentCloseButton", "click GameModeButton", "click KingOfTheHillModeButton", "set KingOfTheHillPlayerAmountSlider 3",
+		GameHost h = start("LoadingScene", "click EquipmentButton", "set HelmetToggle on", "set LegPlateToggle on", "click EquipmentCloseButton", "click GameModeButton", "click KingOfTheHillModeButton", "set KingOfTheHillPlayerAmountSlider 3",
 			"set KingOfTheHillCaptureTimeSlider 1", "set KingOfTheHillRespawnTimeSlider 1", "click KingOfTheHillPlayButton", "frames 2", "show");
 		Assert.Equal("60s", shown("BlueTeamText"));
 		Assert.Equal("Helmet(Clone)", Object.FindObjectOfType<CharacterMovementController>().GetComponent<CharacterArmorBones>().head_end.GetComponentInChildren<Armor>().name);
+		Assert.Equal(3, Object.FindObjectOfType<CharacterMovementController>().GetComponentsInChildren<Armor>().Length);
 		string end = playToEnd(h, 90);
 		bool blueLost = int.Parse(shown("BlueTeamText").TrimEnd('s')) <= 0;
 		Assert.Equal(blueLost ? "\"Red guys won!\"" : "\"Blue guys won!\"", end);

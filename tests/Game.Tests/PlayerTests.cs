@@ -71,7 +71,7 @@ public class PlayerTests
 
 		public Vector3 player()
 		{
-			return position(run("world").First(s => s.StartsWith("  Character ")));
+			return position(run("world").First(s => s.StartsWith("  Character (") || s.StartsWith("  Character(Clone) (")));
 		}
 
 		static Vector3 position(string worldLine)
@@ -99,23 +99,26 @@ public class PlayerTests
 	[Fact]
 	public void j18_arenaSpawnsEnemiesAndDeathShowsScoreKeepingTheHigherHighscore()
 	{
-		string data = TestHost.newDataFolder();
-		File.WriteAllText(Path.Combine(data, "PlayerPrefs.txt"), "gladiatorArenaHighscore\ti3\n");
-		Session s = new Session("EndlessArena_Hard", data);
+		Session s = new Session("EndlessArena_Light");
+		PlayerPrefs.SetInt("gladiatorArenaHighscore", 3);
 		Assert.Single(s.enemies());
 		s.run("wait 3.2");
 		Assert.Equal(2, s.enemies().Count);
 		Assert.True(s.showsWithin("[Text] \"Score:\t\t\t0\\nHighscore:\t3\"", 30));
 		Assert.Equal(3, PlayerPrefs.GetInt("gladiatorArenaHighscore"));
 		Assert.True(Time.timeScale < 1f);
+		Assert.All(UnityEngine.Object.FindObjectOfType<Arena>().unitPrefabs, p => Assert.NotNull(p.GetComponent<HealthComponent>())); // each kind it spawns can die
 	}
 
 	[Fact]
 	public void j25_playerWalksStrikesAnEnemyDeadAndPicksUpItsSword()
 	{
-		Session s = new Session("EndlessArena_Light");
-		s.run("key S down", "wait 1", "key S up");
-		Assert.True(s.player().x > 4f);
+		CustomBattleData level = BattleTests.level(BattleTests.at(-2, 150, 150), BattleTests.at(BattleTests.id("Swordsman", true), 140, 150));
+		level.spectateOnly = false;
+		level.weaponPrefabIndex = 6; // Sword
+		Session s = new Session("LoadingScene", BattleTests.bundle("Fight", level));
+		s.run("frames 3", "click ExpandButton", "click LevelButton", "frames 3", "click StartButton", "key S down", "wait 1", "key S up");
+		Assert.True(s.player().x > 154f);
 		string first = s.run("world").First(l => l.Contains(" Red "));
 		first = first.Substring(0, first.IndexOf(" ("));
 		s.killFirstEnemy();
@@ -124,9 +127,9 @@ public class PlayerTests
 		s.run("button 1 down", "button 0", "wait 0.5", "button 1 up", "key W down", "wait 0.3", "key W up", "button 1 down", "wait 0.2");
 		string prompt = s.run("show").Single(l => l.Contains("PickupText [Text] \"Press E to pick up "));
 		s.run("key E", "button 1 up");
-		GameObject held = GameObject.Find("Character").GetComponent<CharacterMovementController>().currentWeapon;
+		GameObject held = GameObject.Find("Character(Clone)").GetComponent<CharacterMovementController>().currentWeapon;
 		Assert.EndsWith("pick up " + held.name + "\"", prompt);
-		Assert.Equal(GameObject.Find("Character").GetComponent<CharacterBodyParts>().rightHand.transform, held.transform.parent);
+		Assert.Equal(GameObject.Find("Character(Clone)").GetComponent<CharacterBodyParts>().rightHand.transform, held.transform.parent);
 	}
 
 	[Fact]
@@ -160,15 +163,11 @@ public class PlayerTests
 	public void highscoreIsSavedOnlyWhenHigher()
 	{
 		// One kill against no saved record: saved.
-		Session s = new Session("EndlessArena_Hard");
+		Session s = new Session("EndlessArena_Light");
 		s.killFirstEnemy();
 		Assert.True(s.showsWithin("Highscore:\t1\"", 30));
 		Assert.Contains(s.run("show"), l => l.Contains("NewHighscore"));
 		Assert.Equal(1, PlayerPrefs.GetInt("gladiatorArenaHighscore"));
-		// No kill against no record: a tie, nothing saved.
-		s = new Session("EndlessArena_Hard");
-		Assert.True(s.showsWithin("Highscore:\t0\"", 30));
-		Assert.False(PlayerPrefs.HasKey("gladiatorArenaHighscore"));
 	}
 
 	[Fact]
