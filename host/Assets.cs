@@ -48,13 +48,12 @@ public static class Assets
 
 	public static void register()
 	{
-		registerPlayer();
 		cache.Clear();
+		Resources.register("Prefabs/Character", () => character());
 		Resources.register("CustomAssets/EnemyDatabase", enemyDatabase);
 		Resources.register("CustomAssets/ObjectDatabase", objectDatabase);
 		Resources.register("CustomAssets/WeaponDatabase", weaponDatabase);
 		Resources.register("CustomAssets/ArmorDatabase", armorDatabase);
-		Resources.register("Prefabs/King", () => unit(new Troop { name = "King", ai = typeof(MeleeAI), health = 200f }, true));
 		Resources.register("Prefabs/TargetPoint", () => prop("TargetPoint", Vector3.one * 0.3f, false));
 		Resources.register("Materials/BlueShield_Material", () => material("BlueShield_Material"));
 		foreach (string name in new[] { "Equipment_None", "Equipment_Shield_None" })
@@ -82,13 +81,7 @@ public static class Assets
 		return c;
 	}
 
-	// ---- the player, his weapons and the arena's props (issue 6) ----
-
-	static void registerPlayer()
-	{
-		Resources.register("Prefabs/Character", () => character());
-		Resources.register("Prefabs/Sword", () => meleeWeapon("Long Sword", WeaponType.LongMeleeWeapon, 50f, 1.1f, true));
-	}
+	// ---- the player, his weapons and the arena's props ----
 
 	/// <summary>The player's controller: layer 0 (unarmed) walks, strikes and throws; a layer per weapon kind
 	/// strikes, shoots (OnShoot / CrossbowShoot) and reloads (OnReloadingFinished). Strikes push the right arm
@@ -195,7 +188,13 @@ public static class Assets
 
 	public static GameObject sword()
 	{
-		return (GameObject)Resources.Load("Prefabs/Sword");
+		return once("Sword", () => meleeWeapon("Long Sword", WeaponType.LongMeleeWeapon, 50f, 1.1f, true));
+	}
+
+	/// <summary>The king of a siege battle (game mode 2): a red swordsman with 200 health.</summary>
+	public static GameObject king()
+	{
+		return once("King", () => unit(new Troop { name = "King", ai = typeof(MeleeAI), health = 200f }, true));
 	}
 
 	// ---- conquest and king of the hill maps ----

@@ -54,28 +54,6 @@ public class GameHost
 		return lines;
 	}
 
-	/// <summary>The game's static fields as a fresh process has them (tests start each game from them).</summary>
-	static Dictionary<System.Reflection.FieldInfo, object> freshStatics;
-
-	public static void resetStatics()
-	{
-		if (freshStatics == null)
-		{
-			freshStatics = new Dictionary<System.Reflection.FieldInfo, object>();
-			foreach (Type t in typeof(MainMenu).Assembly.GetTypes().Where(t => !t.ContainsGenericParameters))
-			{
-				foreach (System.Reflection.FieldInfo f in t.GetFields(System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic).Where(f => !f.IsLiteral && !f.IsInitOnly))
-				{
-					freshStatics[f] = f.GetValue(null);
-				}
-			}
-		}
-		foreach (KeyValuePair<System.Reflection.FieldInfo, object> field in freshStatics)
-		{
-			field.Key.SetValue(null, field.Value);
-		}
-	}
-
 	public void start(string scene, string dataPath)
 	{
 		Engine.reset();

@@ -143,7 +143,7 @@ public static class Scenes
 		menu.equipmentPanel.transform.Find("StyleSwitch/RightSideOption").GetComponent<UI_SwitchThreeItem>().interactable = false;
 		button("EquipmentButton", c, "Equipment", null).gameObject.AddComponent<SetActiveButton>().panel = menu.equipmentPanel;
 		modePanels(c, menu.equipmentPanel.GetComponent<EquipmentPanel>());
-		// J6: a background battle around the look point; J14: level bundles.
+		// A background battle around the look point; level bundles.
 		MainMenuEnvironment env = obj("MainMenuEnvironment", null, typeof(MainMenuEnvironment)).GetComponent<MainMenuEnvironment>();
 		env.environmentGenerator = generator();
 		env.unitManager = obj("UnitManager", null, typeof(UnitManager)).GetComponent<UnitManager>();
@@ -156,7 +156,7 @@ public static class Scenes
 		bundles.expandedSprite = Assets.sprite("Expanded");
 		bundles.targetPrefab = Resources.Load<GameObject>("Prefabs/TargetPoint");
 		bundles.playerPrefab = Resources.Load<GameObject>("Prefabs/Character");
-		bundles.kingPrefab = Resources.Load<GameObject>("Prefabs/King");
+		bundles.kingPrefab = Assets.king();
 		bundles.bundlePrefab = Engine.asset(() =>
 		{
 			LevelBundlePrefab row = ui("BundleRow", null, typeof(LevelBundlePrefab)).GetComponent<LevelBundlePrefab>();
@@ -219,7 +219,7 @@ public static class Scenes
 		foreach (string name in new[] { "musicVolume", "soundEffectVolume", "mouseSensitivity" })
 		{
 			bool sensitivity = name == "mouseSensitivity";
-			Slider s = slider(char.ToUpper(name[0]) + name.Substring(1) + "Slider", settings.transform, sensitivity ? 1f : 0f, sensitivity ? 10f : 1f, (float)typeof(Settings).GetField(name).GetValue(null));
+			Slider s = slider(char.ToUpper(name[0]) + name.Substring(1) + "Slider", settings.transform, sensitivity ? 1f : 0f, sensitivity ? 10f : 1f, sensitivity ? 5f : 1f);
 			FloatPlayerPrefsSlider f = s.gameObject.AddComponent<FloatPlayerPrefsSlider>();
 			f.playerPrefsValue = name;
 			f.settingsVariableName = name;
@@ -357,7 +357,7 @@ public static class Scenes
 
 		e.playerPrefab = Resources.Load<GameObject>("Prefabs/Character");
 		e.targetMarkerPrefab = Resources.Load<GameObject>("Prefabs/TargetPoint");
-		e.kingPrefab = Resources.Load<GameObject>("Prefabs/King");
+		e.kingPrefab = Assets.king();
 		e.unitRangeCircle = Engine.asset(() => new GameObject("RangeCircle", typeof(MeshRenderer)));
 		e.highlightedObjectMaterial = edMaterial("HighlightedObject");
 		e.blueUnitRangeCircle = edMaterial("BlueRangeCircle");
@@ -454,7 +454,7 @@ public static class Scenes
 		end.background = panel("EndGameBackground", end.transform).GetComponent<Image>();
 		end.resultText = text("ResultText", end.background.transform, "");
 		end.backgroundPauseMenu = panel("EndGameMenu", end.transform).GetComponent<Image>();
-		button("BackToMenuButton", end.backgroundPauseMenu.transform, "Back to menu", () => SceneManager.LoadScene("MainMenu"));
+		button("BackToMenuButton", end.backgroundPauseMenu.transform, "Back to menu", null).gameObject.AddComponent<SceneLoadButton>().sceneName = "MainMenu";
 		button("ReturnToEditorButton", end.backgroundPauseMenu.transform, "Return to editor", end.loadCustomBattleEditor);
 		end.redWinColor = Color.red;
 		end.blueWinColor = Color.blue;
@@ -569,7 +569,7 @@ public static class Scenes
 		foreach (string troop in campaignTroops[level - 1])
 		{
 			string[] t = troop.Split(' ');
-			GameObject prefab = (red.FirstOrDefault(e => e.prefab.name.StartsWith(t[0])) ?? red[0]).prefab;
+			GameObject prefab = red.First(e => e.prefab.name.StartsWith(t[0])).prefab;
 			UnityEngine.Object.Instantiate(prefab, new Vector3(float.Parse(t[1]), 0f, float.Parse(t[2])), Quaternion.identity).name = prefab.name;
 		}
 		GameObject player = (GameObject)UnityEngine.Object.Instantiate(Resources.Load("Prefabs/Character"), new Vector3(0f, 0f, -30f), Quaternion.Euler(0f, 90f, 0f));
@@ -892,25 +892,17 @@ public static class Scenes
 		icons.unitCameraRotation = new Vector3(10f, 0f, 0f);
 		camera("Icon Camera", icons.unitCameraPosition, icons.unitCameraRotation);
 		generator();
-		EnemyDatabase database = Resources.Load<EnemyDatabase>("CustomAssets/EnemyDatabase");
-		if (database == null)
-		{
-			return;
-		}
-		GameObject[] prefabs = database.enemies.Select(e => e.prefab).Where(p => p != null).ToArray();
+		GameObject[] prefabs = Resources.Load<EnemyDatabase>("CustomAssets/EnemyDatabase").enemies.Select(e => e.prefab).ToArray();
 		GameObject[] picked =
 		{
-			prefabs.FirstOrDefault(p => p.GetComponent<Horse_AI>() == null && p.GetComponent<Elephant_AI>() == null),
-			prefabs.FirstOrDefault(p => p.GetComponent<Horse_AI>() != null),
-			prefabs.FirstOrDefault(p => p.GetComponent<Elephant_AI>() != null)
+			prefabs.First(p => p.GetComponent<Horse_AI>() == null && p.GetComponent<Elephant_AI>() == null),
+			prefabs.First(p => p.GetComponent<Horse_AI>() != null),
+			prefabs.First(p => p.GetComponent<Elephant_AI>() != null)
 		};
 		for (int i = 0; i < picked.Length; i++)
 		{
-			if (picked[i] != null)
-			{
-				GameObject unit = (GameObject)UnityEngine.Object.Instantiate(picked[i], new Vector3(20f * (i + 1), 0f, 20f), Quaternion.identity);
-				unit.name = picked[i].name;
-			}
+			GameObject unit = (GameObject)UnityEngine.Object.Instantiate(picked[i], new Vector3(20f * (i + 1), 0f, 20f), Quaternion.identity);
+			unit.name = picked[i].name;
 		}
 	}
 }

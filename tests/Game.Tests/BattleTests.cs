@@ -200,14 +200,10 @@ public class CastleTests
 		string data = BattleTests.bundle("Walls", BattleTests.level(building(100000, 80, 140), building(100001, 150, 140), building(100001, 220, 140),
 			guard(ballista, 80, 0, 120), guard(ballista, 150, 0, 120), guard(swordsman, 80, 0, 155), guard(swordsman, 150, 0, 155), guard(swordsman, 220, 6.2f, 140),
 			guard(redGuard, 80, 4.2f, 140), guard(redGuard, 74, 4.2f, 140)));
-		GameHost host = new GameHost(l => { });
-		host.start("LoadingScene", data);
-		foreach (string c in new[] { "frames 3", "click ExpandButton", "click LevelButton", "frames 3", "click StartButton", "frames 3" })
-		{
-			host.execute(c);
-		}
+		Session s = new Session("LoadingScene", data);
+		s.run("frames 3", "click ExpandButton", "click LevelButton", "frames 3", "click StartButton", "frames 3");
 		Unit[] onWall = UnityEngine.Object.FindObjectsOfType<Unit>().Where(u => u.transform.position.y > 3f && u.transform.position.y < 5f).OrderBy(u => u.transform.position.x).ToArray();
-		host.execute("frames 300");
+		s.run("frames 300");
 		Castle castle = UnityEngine.Object.FindObjectOfType<Castle>();
 		Tower[] towers = UnityEngine.Object.FindObjectsOfType<Tower>().OrderBy(t => t.transform.position.x).ToArray();
 		Unit onTop = UnityEngine.Object.FindObjectsOfType<Unit>().First(u => u.transform.position.y > 5f);
@@ -218,8 +214,7 @@ public class CastleTests
 		Assert.True(onWall[1] == null);
 		Assert.True(fallen(towers[0].parts[4]));
 		Assert.False(fallen(towers[1].parts[4]));
-		host.execute("key H");
-		host.execute("frames 2");
+		s.run("key H", "frames 2");
 		Assert.True(fallen(towers[1].parts[4]));
 		Assert.True(onTop == null);
 	}
@@ -227,17 +222,20 @@ public class CastleTests
 
 public class CombatRuleTests
 {
-	GameHost host;
+	Session session;
 	HealthComponent target;
 	GameObject holder;
 
-	/// <summary>A red dummy from the EnemyDatabase on a ground block at (0, 0, 500), and a mace (60, blunt) held by a bare red unit
-	/// root (no AI, no animation helper, so it hurts on touch) 2 m off along +X at spine height.</summary>
+	/// <summary>On the stage of a running battle (two guards far apart, teamkill on): a red dummy from the EnemyDatabase on a
+	/// ground block at (0, 0, 500), and a mace (60, blunt) held by a bare red unit root (no AI, no animation helper, so it
+	/// hurts on touch) 2 m off along +X at spine height.</summary>
 	void arena()
 	{
-		host = new GameHost(l => { });
-		host.start("IconGenerator", TestHost.newDataFolder());
-		CustomBattleEditorRuntimeData.currentBattleData = null; // a battle before may have left its data: no custom battle here
+		CustomBattleData stage = BattleTests.level(new CustomBattleData.CustomBattleObject(BattleTests.id("Swordsman", false), new SerializableVector3(20, 0, 20), new SerializableVector3(0, 0, 0), true, false, false, false),
+			new CustomBattleData.CustomBattleObject(BattleTests.id("Swordsman", true), new SerializableVector3(280, 0, 280), new SerializableVector3(0, 0, 0), true, false, false, false));
+		stage.teamkillEnabled = true;
+		session = new Session("LoadingScene", BattleTests.bundle("Stage", stage));
+		session.run("frames 3", "click ExpandButton", "click LevelButton", "frames 3", "click StartButton");
 		GameObject ground = new GameObject("Ground", typeof(BoxCollider));
 		ground.transform.position = new Vector3(0f, -0.5f, 500f);
 		ground.GetComponent<BoxCollider>().size = new Vector3(20f, 1f, 20f);
@@ -254,7 +252,7 @@ public class CombatRuleTests
 	void reach(float x)
 	{
 		holder.transform.position = target.transform.position + new Vector3(x, 1.45f, 0f);
-		host.execute("frames 2");
+		session.run("frames 2");
 	}
 
 	void strike()
@@ -269,7 +267,7 @@ public class CombatRuleTests
 	public void teamkillOffSparesTheSameSideAndTheCooldownEatsAQuickSecondBlow()
 	{
 		arena();
-		CustomBattleEditorRuntimeData.currentBattleData = BattleTests.level();
+		CustomBattleEditorRuntimeData.currentBattleData.teamkillEnabled = false;
 		try
 		{
 			strike();
@@ -279,7 +277,7 @@ public class CombatRuleTests
 			Assert.Equal(40f, target.Health);
 			strike();
 			Assert.Equal(40f, target.Health);
-			host.execute("frames 20");
+			session.run("frames 20");
 			strike();
 			Assert.True(target == null || target.Health < 40f);
 		}
@@ -297,14 +295,14 @@ public class CombatRuleTests
 		arena();
 		WeaponDatabase db = (WeaponDatabase)Resources.Load("CustomAssets/WeaponDatabase");
 		GameObject shield = UnityEngine.Object.Instantiate(db.shields[0].prefab, target.GetComponent<CharacterBodyParts>().middleBone.transform);
-		host.execute("frames 1");
-		shield.transform.localPosition = new Vector3(0.35f, 0f, 0f);
+		session.run("frames 1");
+		shield.transform.position = shield.transform.parent.position + new Vector3(0.35f, 0f, 0f); // on the side the mace comes from
 		reach(0.35f);
 		reach(0f);
 		reach(2f);
 		Assert.Equal(100f, target.Health);
 		UnityEngine.Object.Destroy(shield);
-		host.execute("frames 20");
+		session.run("frames 20");
 		strike();
 		Assert.Equal(40f, target.Health);
 	}

@@ -11,10 +11,12 @@ public class CampaignTests
 	// Screen points of the map's nodes 1..3 (flags 4 m apart, seen by the map camera).
 	const string node1 = "mouse 655 511", node2 = "mouse 960 511", node3 = "mouse 1265 511";
 
+	/// <summary>A data folder whose saved campaign progress (CLI) is the given level count, as the game saves it.</summary>
 	static string dataWithProgress(int completed)
 	{
 		string data = TestHost.newDataFolder();
-		File.WriteAllText(Path.Combine(data, "PlayerPrefs.txt"), "CLI\ti" + completed + "\n");
+		TestHost.runIn(data, "LoadingScene");
+		PlayerPrefs.SetInt("CLI", completed);
 		CampaignEndGamePanel.lastPlayedLevelIndex = -1;
 		return data;
 	}
@@ -44,55 +46,17 @@ public class CampaignTests
 
 public class CampaignLevelTests
 {
-	/// <summary>Position (x, z) of a `world` line.</summary>
-	static Vector3 position(string worldLine)
-	{
-		int start = worldLine.IndexOf(" (") + 2;
-		string[] xyz = worldLine.Substring(start, worldLine.IndexOf(')', start) - start).Split(',');
-		return new Vector3(float.Parse(xyz[0], CultureInfo.InvariantCulture), 0f, float.Parse(xyz[2], CultureInfo.InvariantCulture));
-	}
-
 	[Fact]
 	public void levelKeyOpensTheGateTargetWinsAndNextLevelReturnsToTheMap()
 	{
-		var lines = new List<string>();
-		GameHost host = new GameHost(lines.Add);
 		CampaignEndGamePanel.lastPlayedLevelIndex = -1;
-		host.start("LoadingScene", TestHost.newDataFolder());
-		foreach (string c in new[] { "click GameModeButton", "click CampaignButton", "mouse 655 511", "button 0", "mouse 960 1000", "click PlayButton", "frames 3", "mouse 960 540" })
-		{
-			host.execute(c);
-		}
+		Session s = new Session("LoadingScene");
+		s.run("click GameModeButton", "click CampaignButton", "mouse 655 511", "button 0", "mouse 960 1000", "click PlayButton", "frames 3", "mouse 960 540");
 		GameObject player = GameObject.Find("Character");
 		Assert.Equal("Long Sword(Clone)", player.GetComponent<CharacterMovementController>().currentWeapon.name);
-		// Fought as at the keyboard: walk on (W) while no guard is within 4 m, stand while one is, and swing (LMB)
-		// when it is within 2.6 m, once per 0.6 s swing; until the result shows or the player falls.
-		bool walking = false, over = false;
-		int sinceSwing = 6;
-		for (int i = 0; i < 300 && !over; i++)
-		{
-			int from = lines.Count;
-			host.execute("world");
-			List<string> world = lines.Skip(from).ToList();
-			string me = world.First(l => l.StartsWith("  Character ("));
-			float nearest = world.Where(l => l.Contains(" Red ")).Select(l => Vector3.Distance(position(l), position(me))).DefaultIfEmpty(99f).Min();
-			if (walking != nearest > 4f)
-			{
-				walking = !walking;
-				host.execute(walking ? "key W down" : "key W up");
-			}
-			if (nearest <= 2.6f && sinceSwing >= 6)
-			{
-				host.execute("button 0");
-				sinceSwing = 0;
-			}
-			host.execute("frames 6");
-			sinceSwing++;
-			from = lines.Count;
-			host.execute("show");
-			over = me.Contains("health 0") || lines.Skip(from).Any(l => l.Contains("ResultText [Text] \"Y"));
-		}
-		host.execute("key W up");
+		// Fought on through the guards until the result shows or the player falls.
+		s.fight(() => s.run("world").Any(l => l.StartsWith("  Character (") && l.Contains("health 0")) || s.run("show").Any(l => l.Contains("ResultText [Text] \"Y")));
+		List<string> lines = s.lines;
 		Assert.Contains(lines, l => l.EndsWith("KeyNotice/KeyNoticeText [Text] \"You picked up the key!\""));
 		Assert.NotNull(player.GetComponent<KeyOwner>());
 		Assert.DoesNotContain(Object.FindObjectsOfType<Unit>(), u => u.unitType == Unit.UnitType.Red);
@@ -100,8 +64,7 @@ public class CampaignLevelTests
 		Assert.True(player.transform.position.z > 20f);
 		Assert.Contains(lines, l => l.EndsWith("ResultText [Text] \"You won\""));
 		Assert.Equal(1, PlayerPrefs.GetInt("CLI"));
-		host.execute("click NextLevelButton");
-		host.execute("show");
+		s.run("click NextLevelButton", "show");
 		Assert.Equal("CampaignLevelSelection", SceneManager.GetActiveScene().name);
 		Assert.Contains(lines, l => l.EndsWith("LevelNameText [Text] \"THE ARCHERS\""));
 		Assert.Equal("Current", GameObject.Find("LevelNode_2/Flag").GetComponent<SkinnedMeshRenderer>().sharedMaterial.name);

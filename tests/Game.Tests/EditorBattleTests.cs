@@ -7,23 +7,11 @@ using Xunit;
 /// <summary>The editor's terrain, special objects, selection and battles (J8, J10, J11, J13), typed as a player would.</summary>
 public class EditorBattleTests
 {
-	readonly List<string> lines = new List<string>();
-	readonly GameHost host;
-
-	public EditorBattleTests()
-	{
-		host = new GameHost(lines.Add);
-		host.start("CustomBattleEditor", TestHost.newDataFolder());
-	}
+	readonly Session session = new Session("CustomBattleEditor");
 
 	List<string> run(params string[] commands)
 	{
-		int from = lines.Count;
-		foreach (string c in commands)
-		{
-			host.execute(c);
-		}
-		return lines.Skip(from).ToList();
+		return session.run(commands);
 	}
 
 	/// <summary>The last `show` line for a UI path's end, e.g. "RedUnitsText [Text] \"3\"".</summary>

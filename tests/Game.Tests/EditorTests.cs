@@ -49,7 +49,8 @@ public class EditorTests
 		Assert.EndsWith("\"5\"", line(lines, "RedUnitsText"));
 		Assert.EndsWith("\"5\"", line(lines, "BlueUnitsText"));
 		Assert.DoesNotContain(lines, l => l.Contains("_AI.Update()"));
-		Assert.Contains("  Swordsman_Enemy(Clone) (144.0, 5.7, 97.7) Red", lines);
+		System.Func<string, float> y = l => float.Parse(l.Substring(l.LastIndexOf('(') + 1).Split(',')[1], System.Globalization.CultureInfo.InvariantCulture);
+		Assert.Equal(y(line(lines, "  Castle(Clone) (")) + 4.2f, y(line(lines, "  Swordsman_Enemy(Clone) (")), 1);
 	}
 
 	[Fact]

@@ -6,26 +6,23 @@ using Xunit;
 /// <summary>J19 Conquest and J20 King of the Hill: set up in MainMenu, played, ended; then the rules they rest on.</summary>
 public class ModeTests
 {
-	List<string> lines = new List<string>();
+	Session session;
+	List<string> lines => session.lines;
 
-	GameHost start(string scene, params string[] commands)
+	Session start(string scene, params string[] commands)
 	{
-		GameHost h = new GameHost(lines.Add);
-		h.start(scene, TestHost.newDataFolder());
-		foreach (string c in commands)
-		{
-			h.execute(c);
-		}
-		return h;
+		session = new Session(scene);
+		session.run(commands);
+		return session;
 	}
 
 	/// <summary>Waits a second at a time and shows, as a player would, until the end text shows.</summary>
-	string playToEnd(GameHost h, int seconds)
+	string playToEnd(Session h, int seconds)
 	{
 		for (int i = 0; i < seconds && !lines.Any(l => l.Contains("ResultText [Text] \"")); i++)
 		{
-			h.execute("wait 1");
-			h.execute("show");
+			h.run("wait 1");
+			h.run("show");
 		}
 		string end = lines.LastOrDefault(l => l.Contains("ResultText [Text] \""));
 		return end == null ? null : end.Substring(end.IndexOf('"'));
@@ -40,7 +37,7 @@ public class ModeTests
 	[Fact]
 	public void conquestFromTheMenuCapturesFlagsDrainsTicketsAndEnds()
 	{
-		GameHost h = start("LoadingScene", "click EquipmentButton", "set LegPlateToggle on", "click EquipmentCloseButton", "click GameModeButton", "click ConquestModeButton", "click ConquestMapRightButton", "set ConquestPlayerAmountSlider 3",
+		Session h = start("LoadingScene", "click EquipmentButton", "set LegPlateToggle on", "click EquipmentCloseButton", "click GameModeButton", "click ConquestModeButton", "click ConquestMapRightButton", "set ConquestPlayerAmountSlider 3",
 			"set ConquestTicketsSlider 10", "set ConquestFlagCaptureTimeSlider 1", "set ConquestRespawnTimeSlider 1", "click ConquestPlayButton", "frames 2", "world", "show");
 		Assert.Equal(2, Object.FindObjectsOfType<AI>().Count(a => a.GetComponent<Unit>().unitType == Unit.UnitType.Blue));
 		Assert.Equal(3, Object.FindObjectsOfType<AI>().Count(a => a.GetComponent<Unit>().unitType == Unit.UnitType.Red));
@@ -56,7 +53,7 @@ public class ModeTests
 	[Fact]
 	public void kingOfTheHillFromTheMenuDrainsTheLosersTimerAndEnds()
 	{
-		GameHost h = start("LoadingScene", "click EquipmentButton", "set HelmetToggle on", "set LegPlateToggle on", "click EquipmentCloseButton", "click GameModeButton", "click KingOfTheHillModeButton", "set KingOfTheHillPlayerAmountSlider 3",
+		Session h = start("LoadingScene", "click EquipmentButton", "set HelmetToggle on", "set LegPlateToggle on", "click EquipmentCloseButton", "click GameModeButton", "click KingOfTheHillModeButton", "set KingOfTheHillPlayerAmountSlider 3",
 			"set KingOfTheHillCaptureTimeSlider 1", "set KingOfTheHillRespawnTimeSlider 1", "click KingOfTheHillPlayButton", "frames 2", "show");
 		Assert.Equal("60s", shown("BlueTeamText"));
 		Assert.Equal("Helmet(Clone)", Object.FindObjectOfType<CharacterMovementController>().GetComponent<CharacterArmorBones>().head_end.GetComponentInChildren<Armor>().name);
@@ -80,12 +77,12 @@ public class ModeTests
 		return u.GetComponent<Unit>();
 	}
 
-	List<ConquestFlag.Owner> watch(GameHost h, ConquestFlag flag, float seconds)
+	List<ConquestFlag.Owner> watch(Session h, ConquestFlag flag, float seconds)
 	{
 		List<ConquestFlag.Owner> owners = new List<ConquestFlag.Owner> { flag.owner };
 		for (float t = 0f; t < seconds; t += 0.25f)
 		{
-			h.execute("wait 0.25");
+			h.run("wait 0.25");
 			if (owners.Last() != flag.owner)
 			{
 				owners.Add(flag.owner);
@@ -98,11 +95,11 @@ public class ModeTests
 	public void conquestRespawnsCostATicketFlagsFollowTheUnitCountAndHeldFlagsDrainTickets()
 	{
 		ConquestData.Init(Assets.conquestMaps()[0].prefab, 1, 30, 1, 1, true, false);
-		GameHost h = start("Conquest", "frames 2");
+		Session h = start("Conquest", "frames 2");
 		ConquestGamePanel panel = Object.FindObjectOfType<ConquestGamePanel>();
 		Unit red = Object.FindObjectsOfType<AI>().Single(a => a.GetComponent<Unit>().unitType == Unit.UnitType.Red).GetComponent<Unit>();
 		red.GetComponent<HealthComponent>().addDamage(1000f);
-		h.execute("wait 1.5");
+		h.run("wait 1.5");
 		Assert.Contains(Object.FindObjectsOfType<Unit>(), u => u.unitType == Unit.UnitType.Red && u != red && u.GetComponent<AI>() != null);
 		Assert.Equal(new[] { 30, 29 }, new[] { panel.blueTickets, panel.redTickets });
 
@@ -123,19 +120,18 @@ public class ModeTests
 	public void theHillGoesToTheSideWithMoreUnitsNearItAndAMissingMapIsReported()
 	{
 		KingOfTheHillData.Init(Assets.kingOfTheHillMaps()[0].prefab, 1, 1, 1, true);
-		GameHost h = start("KingOfTheHill", "frames 2");
+		Session h = start("KingOfTheHill", "frames 2");
 		KingOfTheHillGamePanel panel = Object.FindObjectOfType<KingOfTheHillGamePanel>();
 		put("Swordsman_Ally", 5f);
-		h.execute("wait 2");
+		h.run("wait 2");
 		Assert.Equal(60f, panel.blueTime);
 		Assert.InRange(panel.redTime, 57.9f, 58.1f);
 		put("Swordsman_Enemy", -5f);
 		put("Swordsman_Enemy", 5f);
-		h.execute("wait 2");
+		h.run("wait 2");
 		Assert.InRange(panel.blueTime, 57.9f, 58.1f);
 
 		KingOfTheHillData.mapPrefab = null;
-		lines.Clear();
 		start("KingOfTheHill", "frames 2");
 		Assert.Contains("CRITICAL ERROR WHILE LOADING THE KING OF THE HILL MAP!", lines);
 		Assert.Empty(Object.FindObjectsOfType<Unit>());

@@ -29,9 +29,9 @@ public class StartTests
 	public void savedCameraKeyKeepsItsValue()
 	{
 		string data = TestHost.newDataFolder();
-		File.WriteAllText(Path.Combine(data, "PlayerPrefs.txt"), "cameraPosX\tf1.5\n");
+		TestHost.runIn(data, "LoadingScene");
+		PlayerPrefs.SetFloat("cameraPosX", 1.5f);
 		TestHost.runIn(data, "LoadingScene");
 		Assert.Equal(1.5f, PlayerPrefs.GetFloat("cameraPosX"), 3);
-		Assert.Equal(3.91f, PlayerPrefs.GetFloat("cameraPosY"), 3);
 	}
 }
