@@ -82,21 +82,6 @@ namespace UnityEngine
 			return Engine.instantiate(original, position, rotation, null, false);
 		}
 
-		public static Object Instantiate(Object original, Vector3 position, Quaternion rotation, Transform parent)
-		{
-			return Engine.instantiate(original, position, rotation, parent, true);
-		}
-
-		public static Object Instantiate(Object original, Transform parent)
-		{
-			return Engine.instantiate(original, null, null, parent, false);
-		}
-
-		public static Object Instantiate(Object original, Transform parent, bool instantiateInWorldSpace)
-		{
-			return Engine.instantiate(original, null, null, parent, instantiateInWorldSpace);
-		}
-
 		public static T Instantiate<T>(T original) where T : Object
 		{
 			return (T)Engine.instantiate(original, null, null, null, false);
@@ -105,11 +90,6 @@ namespace UnityEngine
 		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
 		{
 			return (T)Engine.instantiate(original, position, rotation, null, false);
-		}
-
-		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object
-		{
-			return (T)Engine.instantiate(original, position, rotation, parent, true);
 		}
 
 		public static T Instantiate<T>(T original, Transform parent) where T : Object
@@ -155,11 +135,6 @@ namespace UnityEngine
 		{
 			return Engine.findObjects(typeof(T)).Cast<T>().ToArray();
 		}
-
-		public static Object[] FindObjectsOfType(Type type)
-		{
-			return Engine.findObjects(type).ToArray();
-		}
 	}
 
 	public sealed class GameObject : Object
@@ -171,10 +146,6 @@ namespace UnityEngine
 		[NonSerialized] internal string sceneName;
 		public string tag = "Untagged";
 		public int layer;
-
-		public GameObject() : this("New Game Object")
-		{
-		}
 
 		public GameObject(string name) : this(name, new Type[0])
 		{
@@ -268,19 +239,9 @@ namespace UnityEngine
 			return transform.GetComponent<T>();
 		}
 
-		public Component GetComponent(Type type)
-		{
-			return transform.GetComponent(type);
-		}
-
 		public T GetComponentInChildren<T>()
 		{
 			return transform.GetComponentInChildren<T>();
-		}
-
-		public T GetComponentInChildren<T>(bool includeInactive)
-		{
-			return transform.GetComponentInChildren<T>(includeInactive);
 		}
 
 		public T GetComponentInParent<T>()
@@ -303,14 +264,6 @@ namespace UnityEngine
 			return transform.GetComponentsInChildren<T>(includeInactive);
 		}
 
-		public void SendMessage(string methodName)
-		{
-			foreach (Component c in components.ToArray())
-			{
-				Engine.send(c, methodName);
-			}
-		}
-
 		public static GameObject Find(string name)
 		{
 			foreach (GameObject go in Engine.liveObjects())
@@ -321,16 +274,6 @@ namespace UnityEngine
 				}
 			}
 			return null;
-		}
-
-		public static GameObject FindWithTag(string tag)
-		{
-			return FindGameObjectsWithTag(tag).FirstOrDefault();
-		}
-
-		public static GameObject FindGameObjectWithTag(string tag)
-		{
-			return FindWithTag(tag);
 		}
 
 		public static GameObject[] FindGameObjectsWithTag(string tag)
@@ -369,17 +312,6 @@ namespace UnityEngine
 			}
 		}
 
-		public string tag
-		{
-			get { return gameObject.tag; }
-			set { gameObject.tag = value; }
-		}
-
-		public bool CompareTag(string t)
-		{
-			return gameObject.tag == t;
-		}
-
 		public T GetComponent<T>()
 		{
 			foreach (Component c in gameObject.components)
@@ -390,16 +322,6 @@ namespace UnityEngine
 				}
 			}
 			return default(T);
-		}
-
-		public Component GetComponent(Type type)
-		{
-			return gameObject.components.FirstOrDefault(c => type.IsInstanceOfType(c) && !c.destroyed);
-		}
-
-		public Component GetComponent(string type)
-		{
-			return gameObject.components.FirstOrDefault(c => c.GetType().Name == type && !c.destroyed);
 		}
 
 		public T[] GetComponents<T>()
@@ -460,21 +382,6 @@ namespace UnityEngine
 			}
 			return default(T);
 		}
-
-		public T[] GetComponentsInParent<T>()
-		{
-			List<T> result = new List<T>();
-			for (Transform t = transform; t != null; t = t.parent)
-			{
-				result.AddRange(t.GetComponents<T>());
-			}
-			return result.ToArray();
-		}
-
-		public void SendMessage(string methodName)
-		{
-			gameObject.SendMessage(methodName);
-		}
 	}
 
 	public class Behaviour : Component
@@ -517,17 +424,6 @@ namespace UnityEngine
 			return Engine.startCoroutine(this, routine);
 		}
 
-		public Coroutine StartCoroutine(string methodName)
-		{
-			IEnumerator routine = (IEnumerator)Engine.send(this, methodName);
-			return routine == null ? null : Engine.startCoroutine(this, routine);
-		}
-
-		public void StopCoroutine(Coroutine routine)
-		{
-			Engine.stopCoroutine(this, routine);
-		}
-
 		public void StopCoroutine(IEnumerator routine)
 		{
 			Engine.stopCoroutine(this, routine);
@@ -543,11 +439,6 @@ namespace UnityEngine
 			Engine.invoke(this, methodName, time, -1f);
 		}
 
-		public void InvokeRepeating(string methodName, float time, float repeatRate)
-		{
-			Engine.invoke(this, methodName, time, repeatRate);
-		}
-
 		public void CancelInvoke()
 		{
 			Engine.cancelInvoke(this, null);
@@ -556,11 +447,6 @@ namespace UnityEngine
 		public void CancelInvoke(string methodName)
 		{
 			Engine.cancelInvoke(this, methodName);
-		}
-
-		public bool IsInvoking(string methodName)
-		{
-			return Engine.isInvoking(this, methodName);
 		}
 
 		public static void print(object message)
@@ -663,33 +549,6 @@ namespace UnityEngine
 			return b == 0f ? a : a / b;
 		}
 
-		public void DetachChildren()
-		{
-			foreach (Transform c in children.ToArray())
-			{
-				c.SetParent(null);
-			}
-		}
-
-		public int GetSiblingIndex()
-		{
-			return parentTransform == null ? 0 : parentTransform.children.IndexOf(this);
-		}
-
-		public void SetSiblingIndex(int index)
-		{
-			if (parentTransform != null)
-			{
-				parentTransform.children.Remove(this);
-				parentTransform.children.Insert(Math.Min(index, parentTransform.children.Count), this);
-			}
-		}
-
-		public void SetAsLastSibling()
-		{
-			SetSiblingIndex(int.MaxValue);
-		}
-
 		public bool IsChildOf(Transform p)
 		{
 			for (Transform t = this; t != null; t = t.parentTransform)
@@ -766,12 +625,6 @@ namespace UnityEngine
 			set { rotation = Quaternion.Euler(value); }
 		}
 
-		public Vector3 localEulerAngles
-		{
-			get { return localRotation.eulerAngles; }
-			set { localRotation = Quaternion.Euler(value); }
-		}
-
 		public Vector3 forward
 		{
 			get { return rotation * Vector3.forward; }
@@ -810,11 +663,6 @@ namespace UnityEngine
 			return parentTransform == null ? v : parentTransform.TransformPoint(v);
 		}
 
-		public Vector3 TransformPoint(float x, float y, float z)
-		{
-			return TransformPoint(new Vector3(x, y, z));
-		}
-
 		public Vector3 InverseTransformPoint(Vector3 p)
 		{
 			if (parentTransform != null)
@@ -828,31 +676,6 @@ namespace UnityEngine
 		public Vector3 TransformDirection(Vector3 d)
 		{
 			return rotation * d;
-		}
-
-		public Vector3 InverseTransformDirection(Vector3 d)
-		{
-			return Quaternion.Inverse(rotation) * d;
-		}
-
-		public Vector3 TransformVector(Vector3 v)
-		{
-			return TransformPoint(v) - TransformPoint(Vector3.zero);
-		}
-
-		public void Translate(Vector3 translation)
-		{
-			Translate(translation, Space.Self);
-		}
-
-		public void Translate(Vector3 translation, Space relativeTo)
-		{
-			position += relativeTo == Space.Self ? TransformDirection(translation) : translation;
-		}
-
-		public void Translate(float x, float y, float z)
-		{
-			Translate(new Vector3(x, y, z));
 		}
 
 		public void Rotate(Vector3 eulers)
@@ -876,35 +699,6 @@ namespace UnityEngine
 		public void Rotate(float x, float y, float z)
 		{
 			Rotate(new Vector3(x, y, z), Space.Self);
-		}
-
-		public void Rotate(float x, float y, float z, Space relativeTo)
-		{
-			Rotate(new Vector3(x, y, z), relativeTo);
-		}
-
-		public void Rotate(Vector3 axis, float angle)
-		{
-			Rotate(axis, angle, Space.Self);
-		}
-
-		public void Rotate(Vector3 axis, float angle, Space relativeTo)
-		{
-			if (relativeTo == Space.Self)
-			{
-				localRotation = localRotation * Quaternion.AngleAxis(angle, axis);
-			}
-			else
-			{
-				rotation = Quaternion.AngleAxis(angle, axis) * rotation;
-			}
-		}
-
-		public void RotateAround(Vector3 point, Vector3 axis, float angle)
-		{
-			Quaternion q = Quaternion.AngleAxis(angle, axis);
-			position = point + q * (position - point);
-			rotation = q * rotation;
 		}
 
 		public void LookAt(Transform target)
@@ -981,10 +775,6 @@ namespace UnityEngine
 	[AttributeUsage(AttributeTargets.Field)]
 	public class TextAreaAttribute : Attribute
 	{
-		public TextAreaAttribute()
-		{
-		}
-
 		public TextAreaAttribute(int minLines, int maxLines)
 		{
 		}
@@ -994,10 +784,6 @@ namespace UnityEngine
 	public class RequireComponent : Attribute
 	{
 		public RequireComponent(Type type)
-		{
-		}
-
-		public RequireComponent(Type type, Type type2)
 		{
 		}
 	}
