@@ -74,27 +74,27 @@ namespace UnityEngine
 
 		public static Object Instantiate(Object original)
 		{
-			return Engine.instantiate(original, null, null, null, false);
+			return Engine.instantiate(original, null, null, null);
 		}
 
 		public static Object Instantiate(Object original, Vector3 position, Quaternion rotation)
 		{
-			return Engine.instantiate(original, position, rotation, null, false);
+			return Engine.instantiate(original, position, rotation, null);
 		}
 
 		public static T Instantiate<T>(T original) where T : Object
 		{
-			return (T)Engine.instantiate(original, null, null, null, false);
+			return (T)Engine.instantiate(original, null, null, null);
 		}
 
 		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
 		{
-			return (T)Engine.instantiate(original, position, rotation, null, false);
+			return (T)Engine.instantiate(original, position, rotation, null);
 		}
 
 		public static T Instantiate<T>(T original, Transform parent) where T : Object
 		{
-			return (T)Engine.instantiate(original, null, null, parent, false);
+			return (T)Engine.instantiate(original, null, null, parent);
 		}
 
 		public static void Destroy(Object obj)
@@ -143,7 +143,6 @@ namespace UnityEngine
 		[NonSerialized] internal bool activeSelfFlag = true;
 		[NonSerialized] internal bool dontDestroy;
 		[NonSerialized] internal bool asset;
-		[NonSerialized] internal string sceneName;
 		public string tag = "Untagged";
 		public int layer;
 
@@ -436,7 +435,7 @@ namespace UnityEngine
 
 		public void Invoke(string methodName, float time)
 		{
-			Engine.invoke(this, methodName, time, -1f);
+			Engine.invoke(this, methodName, time);
 		}
 
 		public void CancelInvoke()

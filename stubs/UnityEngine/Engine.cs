@@ -21,7 +21,6 @@ namespace UnityEngine
 		internal IEnumerator routine;
 		internal object waitFor;
 		internal float resumeTime;
-		internal bool realtime;
 		internal bool endOfFrame;
 		internal bool done;
 	}
@@ -36,21 +35,7 @@ namespace UnityEngine
 		}
 	}
 
-	public class WaitForSecondsRealtime : YieldInstruction
-	{
-		internal float seconds;
-
-		public WaitForSecondsRealtime(float seconds)
-		{
-			this.seconds = seconds;
-		}
-	}
-
 	public sealed class WaitForEndOfFrame : YieldInstruction
-	{
-	}
-
-	public sealed class WaitForFixedUpdate : YieldInstruction
 	{
 	}
 
@@ -61,7 +46,6 @@ namespace UnityEngine
 			public MonoBehaviour owner;
 			public string method;
 			public float at;
-			public float repeat;
 		}
 
 		class SceneEntry
@@ -75,9 +59,8 @@ namespace UnityEngine
 		/// <summary>The host's pointer events for the next frame (run in its Update phase, as Unity's EventSystem does).</summary>
 		public static Action uiEvents;
 		public static bool quitRequested;
-		public static string dataPath = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".game-data");
+		public static string dataPath;
 		internal static bool assetMode;
-		internal static bool loading;
 		static List<SceneEntry> scenes = new List<SceneEntry>();
 		static List<GameObject> objects = new List<GameObject>();
 		static List<Component> components = new List<Component>();
@@ -186,11 +169,8 @@ namespace UnityEngine
 				fixedAccumulator -= Time.fixedDeltaTime;
 				steps++;
 				Time.deltaTime = Time.fixedDeltaTime;
-				Time.fixedTime += Time.fixedDeltaTime;
-				Time.inFixedTimeStep = true;
 				forEachStarted(all, "FixedUpdate");
 				Physics.step(Time.fixedDeltaTime);
-				Time.inFixedTimeStep = false;
 			}
 
 			Time.deltaTime = dt;
@@ -264,11 +244,6 @@ namespace UnityEngine
 			return scenes.FindIndex(s => s.name == name);
 		}
 
-		internal static int sceneCount
-		{
-			get { return scenes.Count; }
-		}
-
 		internal static string sceneName(int index)
 		{
 			return index >= 0 && index < scenes.Count ? scenes[index].name : "";
@@ -306,7 +281,6 @@ namespace UnityEngine
 			activeScene = index;
 			Debug.Log("Loading scene " + scenes[index].name);
 			List<Component> saved = beginBatch();
-			loading = true;
 			try
 			{
 				scenes[index].build();
@@ -315,7 +289,6 @@ namespace UnityEngine
 			{
 				logException(e);
 			}
-			loading = false;
 			endBatch(saved);
 			SceneManager.raiseLoaded(SceneManager.GetActiveScene());
 			foreach (Behaviour b in behaviours())
@@ -334,7 +307,6 @@ namespace UnityEngine
 			if (!go.asset)
 			{
 				objects.Add(go);
-				go.sceneName = sceneName(activeScene);
 			}
 		}
 
@@ -633,12 +605,6 @@ namespace UnityEngine
 				if (current is WaitForSeconds w)
 				{
 					co.resumeTime = Time.time + w.seconds;
-					co.realtime = false;
-				}
-				else if (current is WaitForSecondsRealtime wr)
-				{
-					co.resumeTime = Time.realtimeSinceStartup + wr.seconds;
-					co.realtime = true;
 				}
 				else if (current is WaitForEndOfFrame)
 				{
@@ -663,7 +629,7 @@ namespace UnityEngine
 			{
 				return op.isDone;
 			}
-			return (co.realtime ? Time.realtimeSinceStartup : Time.time) >= co.resumeTime;
+			return Time.time >= co.resumeTime;
 		}
 
 		static void runCoroutines(bool endOfFrame)
@@ -711,19 +677,14 @@ namespace UnityEngine
 
 		// ---- Invoke ----
 
-		internal static void invoke(MonoBehaviour owner, string method, float time, float repeat)
+		internal static void invoke(MonoBehaviour owner, string method, float time)
 		{
-			invokes.Add(new InvokeEntry { owner = owner, method = method, at = Time.time + time, repeat = repeat });
+			invokes.Add(new InvokeEntry { owner = owner, method = method, at = Time.time + time });
 		}
 
 		internal static void cancelInvoke(MonoBehaviour owner, string method)
 		{
 			invokes.RemoveAll(i => i.owner == (object)owner && (method == null || i.method == method));
-		}
-
-		internal static bool isInvoking(MonoBehaviour owner, string method)
-		{
-			return invokes.Any(i => i.owner == (object)owner && i.method == method);
 		}
 
 		static void runInvokes()
@@ -741,14 +702,7 @@ namespace UnityEngine
 				}
 				if (entry.at <= Time.time)
 				{
-					if (entry.repeat > 0f)
-					{
-						entry.at += entry.repeat;
-					}
-					else
-					{
-						invokes.Remove(entry);
-					}
+					invokes.Remove(entry);
 					send(entry.owner, entry.method);
 				}
 			}
@@ -756,7 +710,7 @@ namespace UnityEngine
 
 		// ---- Instantiate ----
 
-		internal static Object instantiate(Object original, Vector3? position, Quaternion? rotation, Transform parent, bool worldStays)
+		internal static Object instantiate(Object original, Vector3? position, Quaternion? rotation, Transform parent)
 		{
 			if (original == null)
 			{
@@ -792,7 +746,7 @@ namespace UnityEngine
 			root.name = source.name + "(Clone)";
 			if (parent != null)
 			{
-				root.transform.SetParent(parent, worldStays);
+				root.transform.SetParent(parent, false);
 			}
 			if (position.HasValue)
 			{

@@ -14,16 +14,14 @@ namespace UnityEngine
 		public static float deltaTime;
 		public static float timeScale = 1f;
 		public static float fixedDeltaTime = 0.02f;
-		public static float fixedTime;
 		public static float unscaledDeltaTime;
 		public static float unscaledTime;
 		public static float realtimeSinceStartup;
 		public static int frameCount;
-		internal static bool inFixedTimeStep;
 
 		internal static void reset()
 		{
-			time = deltaTime = fixedTime = unscaledDeltaTime = unscaledTime = realtimeSinceStartup = 0f;
+			time = deltaTime = unscaledDeltaTime = unscaledTime = realtimeSinceStartup = 0f;
 			timeScale = 1f;
 			fixedDeltaTime = 0.02f;
 			frameCount = 0;
@@ -67,21 +65,6 @@ namespace UnityEngine
 		public static bool GetKeyUp(KeyCode key)
 		{
 			return up.Contains(key);
-		}
-
-		public static bool GetMouseButton(int button)
-		{
-			return held.Contains(KeyCode.Mouse0 + button);
-		}
-
-		public static bool GetMouseButtonDown(int button)
-		{
-			return down.Contains(KeyCode.Mouse0 + button);
-		}
-
-		public static bool GetMouseButtonUp(int button)
-		{
-			return up.Contains(KeyCode.Mouse0 + button);
 		}
 
 		public static float GetAxisRaw(string axis)
@@ -162,20 +145,10 @@ namespace UnityEngine
 		{
 			Engine.log("Error: " + message);
 		}
-
-		public static void LogException(Exception exception)
-		{
-			Engine.logException(exception);
-		}
 	}
 
 	public static class Application
 	{
-		public static string persistentDataPath
-		{
-			get { return Engine.dataPath; }
-		}
-
 		public static string dataPath
 		{
 			get { return Engine.dataPath; }
@@ -206,8 +179,7 @@ namespace UnityEngine
 	public enum CursorLockMode
 	{
 		None,
-		Locked,
-		Confined
+		Locked
 	}
 
 	public static class Cursor
@@ -273,14 +245,6 @@ namespace UnityEngine
 			return store.ContainsKey(key);
 		}
 
-		public static void DeleteKey(string key)
-		{
-			if (store.Remove(key))
-			{
-				Save();
-			}
-		}
-
 		public static void SetFloat(string key, float value)
 		{
 			set(key, "f" + value.ToString("R", CultureInfo.InvariantCulture));
@@ -291,11 +255,6 @@ namespace UnityEngine
 			set(key, "i" + value.ToString(CultureInfo.InvariantCulture));
 		}
 
-		public static void SetString(string key, string value)
-		{
-			set(key, "s" + value);
-		}
-
 		public static float GetFloat(string key, float defaultValue = 0f)
 		{
 			return store.TryGetValue(key, out string v) && v.StartsWith("f") ? float.Parse(v.Substring(1), CultureInfo.InvariantCulture) : defaultValue;
@@ -304,11 +263,6 @@ namespace UnityEngine
 		public static int GetInt(string key, int defaultValue = 0)
 		{
 			return store.TryGetValue(key, out string v) && v.StartsWith("i") ? int.Parse(v.Substring(1), CultureInfo.InvariantCulture) : defaultValue;
-		}
-
-		public static string GetString(string key, string defaultValue = "")
-		{
-			return store.TryGetValue(key, out string v) && v.StartsWith("s") ? v.Substring(1) : defaultValue;
 		}
 	}
 
@@ -337,12 +291,6 @@ namespace UnityEngine
 			o = Engine.asset(make);
 			made[path] = o;
 			return o;
-		}
-
-		public static Object Load(string path, Type type)
-		{
-			Object o = Load(path);
-			return o != null && type.IsInstanceOfType(o) ? o : null;
 		}
 
 		public static T Load<T>(string path) where T : Object
@@ -449,8 +397,7 @@ namespace UnityEngine.SceneManagement
 {
 	public enum LoadSceneMode
 	{
-		Single,
-		Additive
+		Single
 	}
 
 	public struct Scene
@@ -478,19 +425,9 @@ namespace UnityEngine.SceneManagement
 			return new Scene { name = Engine.sceneName(Engine.activeSceneIndex), buildIndex = Engine.activeSceneIndex };
 		}
 
-		public static int sceneCountInBuildSettings
-		{
-			get { return Engine.sceneCount; }
-		}
-
 		public static void LoadScene(string name)
 		{
 			Engine.requestLoad(Engine.sceneIndex(name), name);
-		}
-
-		public static void LoadScene(string name, LoadSceneMode mode)
-		{
-			LoadScene(name);
 		}
 
 		public static void LoadScene(int index)
@@ -508,17 +445,7 @@ namespace UnityEngine.SceneManagement
 			return LoadSceneAsync(name);
 		}
 
-		public static AsyncOperation LoadSceneAsync(int index)
-		{
-			return Engine.requestLoad(index, index.ToString());
-		}
-
 		public static bool UnloadScene(string name)
-		{
-			return false;
-		}
-
-		public static bool UnloadScene(int index)
 		{
 			return false;
 		}
@@ -537,16 +464,6 @@ namespace UnityEngine.Events
 	public abstract class UnityEventBase
 	{
 		[NonSerialized] internal List<Delegate> listeners = new List<Delegate>();
-
-		public void RemoveAllListeners()
-		{
-			listeners.Clear();
-		}
-
-		public int GetPersistentEventCount()
-		{
-			return 0;
-		}
 
 		protected void invokeAll(params object[] args)
 		{
@@ -572,11 +489,6 @@ namespace UnityEngine.Events
 			listeners.Add(call);
 		}
 
-		public void RemoveListener(UnityAction call)
-		{
-			listeners.Remove(call);
-		}
-
 		public void Invoke()
 		{
 			invokeAll();
@@ -589,11 +501,6 @@ namespace UnityEngine.Events
 		public void AddListener(UnityAction<T0> call)
 		{
 			listeners.Add(call);
-		}
-
-		public void RemoveListener(UnityAction<T0> call)
-		{
-			listeners.Remove(call);
 		}
 
 		public void Invoke(T0 arg0)
@@ -610,11 +517,6 @@ namespace UnityEngine.Events
 			listeners.Add(call);
 		}
 
-		public void RemoveListener(UnityAction<T0, T1> call)
-		{
-			listeners.Remove(call);
-		}
-
 		public void Invoke(T0 arg0, T1 arg1)
 		{
 			invokeAll(arg0, arg1);
@@ -627,11 +529,6 @@ namespace UnityEngine.Events
 		public void AddListener(UnityAction<T0, T1, T2> call)
 		{
 			listeners.Add(call);
-		}
-
-		public void RemoveListener(UnityAction<T0, T1, T2> call)
-		{
-			listeners.Remove(call);
 		}
 
 		public void Invoke(T0 arg0, T1 arg1, T2 arg2)
