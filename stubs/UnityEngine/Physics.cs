@@ -11,7 +11,6 @@ namespace UnityEngine
 	{
 		Force = 0,
 		Impulse = 1,
-		VelocityChange = 2,
 		Acceleration = 5
 	}
 
@@ -39,8 +38,6 @@ namespace UnityEngine
 
 	public enum RigidbodyInterpolation
 	{
-		None = 0,
-		Interpolate = 1,
 		Extrapolate = 2
 	}
 
@@ -49,7 +46,6 @@ namespace UnityEngine
 	{
 		None = 0,
 		Sides = 1,
-		Above = 2,
 		Below = 4
 	}
 
@@ -62,26 +58,6 @@ namespace UnityEngine
 			"TerrainPlane", "PlacementLayer", "Character_MovementCollider", "Character_ArmatureCollider",
 			"Weapon_HelpCollider", "Projectile_Collider", "CatapultProjectile_Collider", "HwachaProjectile_Collider"
 		};
-
-		int mask;
-
-		public int value
-		{
-			get { return mask; }
-			set { mask = value; }
-		}
-
-		public static implicit operator int(LayerMask m)
-		{
-			return m.mask;
-		}
-
-		public static implicit operator LayerMask(int value)
-		{
-			LayerMask m;
-			m.mask = value;
-			return m;
-		}
 
 		/// <summary>The layer's index, or -1 for a name that is not a layer.</summary>
 		public static int NameToLayer(string layerName)
@@ -114,39 +90,18 @@ namespace UnityEngine
 	public struct RaycastHit
 	{
 		Vector3 hitPoint;
-		Vector3 hitNormal;
-		float hitDistance;
 		Collider hitCollider;
 
-		internal RaycastHit(Collider collider, Vector3 point, Vector3 normal, float distance)
+		internal RaycastHit(Collider collider, Vector3 point)
 		{
 			hitCollider = collider;
 			hitPoint = point;
-			hitNormal = normal;
-			hitDistance = distance;
 		}
 
 		public Vector3 point
 		{
 			get { return hitPoint; }
 			set { hitPoint = value; }
-		}
-
-		public Vector3 normal
-		{
-			get { return hitNormal; }
-			set { hitNormal = value; }
-		}
-
-		public float distance
-		{
-			get { return hitDistance; }
-			set { hitDistance = value; }
-		}
-
-		public Collider collider
-		{
-			get { return hitCollider; }
 		}
 
 		public Rigidbody rigidbody
@@ -172,22 +127,15 @@ namespace UnityEngine
 	public struct ContactPoint
 	{
 		Vector3 contactPoint;
-		Vector3 contactNormal;
 
-		internal ContactPoint(Vector3 point, Vector3 normal)
+		internal ContactPoint(Vector3 point)
 		{
 			contactPoint = point;
-			contactNormal = normal;
 		}
 
 		public Vector3 point
 		{
 			get { return contactPoint; }
-		}
-
-		public Vector3 normal
-		{
-			get { return contactNormal; }
 		}
 	}
 
@@ -197,24 +145,12 @@ namespace UnityEngine
 		Collider other;
 		Rigidbody otherBody;
 		ContactPoint[] points;
-		Vector3 relative;
 
-		internal Collision(Collider other, Rigidbody otherBody, ContactPoint[] points, Vector3 relative)
+		internal Collision(Collider other, Rigidbody otherBody, ContactPoint[] points)
 		{
 			this.other = other;
 			this.otherBody = otherBody;
 			this.points = points;
-			this.relative = relative;
-		}
-
-		public Collider collider
-		{
-			get { return other; }
-		}
-
-		public Rigidbody rigidbody
-		{
-			get { return otherBody; }
 		}
 
 		/// <summary>As in Unity: the other rigidbody's transform when it has one, else the other collider's.</summary>
@@ -231,11 +167,6 @@ namespace UnityEngine
 		public ContactPoint[] contacts
 		{
 			get { return points; }
-		}
-
-		public Vector3 relativeVelocity
-		{
-			get { return relative; }
 		}
 	}
 
@@ -298,11 +229,6 @@ namespace UnityEngine
 			get { return !destroyed && enabledFlag && gameObjectRef != null && gameObject.activeInHierarchy; }
 		}
 
-		internal static Vector3 column(Frame m, int i)
-		{
-			return i == 0 ? new Vector3(m.m00, m.m10, m.m20) : i == 1 ? new Vector3(m.m01, m.m11, m.m21) : new Vector3(m.m02, m.m12, m.m22);
-		}
-
 		internal static float length(float x, float y, float z)
 		{
 			return Mathf.Sqrt(x * x + y * y + z * z);
@@ -323,41 +249,6 @@ namespace UnityEngine
 			Vector3 az = s2 > 1e-9f ? c2 / s2 : Vector3.forward;
 			Vector3 half = new Vector3(Mathf.Abs(size.x) * s0 * 0.5f, Mathf.Abs(size.y) * s1 * 0.5f, Mathf.Abs(size.z) * s2 * 0.5f);
 			shape.setBox(m.MultiplyPoint3x4(center), ax, ay, az, half);
-		}
-	}
-
-	public sealed class SphereCollider : Collider
-	{
-		public Vector3 center;
-		public float radius = 0.5f;
-
-		internal override void build(Frame m, Rigidbody body)
-		{
-			float s = Mathf.Max(length(m.m00, m.m10, m.m20), Mathf.Max(length(m.m01, m.m11, m.m21), length(m.m02, m.m12, m.m22)));
-			Vector3 c = m.MultiplyPoint3x4(center);
-			shape.setCapsule(c, c, Mathf.Abs(radius) * s);
-		}
-	}
-
-	public sealed class CapsuleCollider : Collider
-	{
-		public Vector3 center;
-		public float radius = 0.5f;
-		public float height = 2f;
-		/// <summary>The axis the capsule runs along: 0 = X, 1 = Y, 2 = Z.</summary>
-		public int direction = 1;
-
-		internal override void build(Frame m, Rigidbody body)
-		{
-			int axis = direction < 0 || direction > 2 ? 1 : direction;
-			Vector3 col = column(m, axis);
-			float along = col.magnitude;
-			float across = Mathf.Max(column(m, (axis + 1) % 3).magnitude, column(m, (axis + 2) % 3).magnitude);
-			Vector3 dir = along > 1e-9f ? col / along : Vector3.up;
-			float r = Mathf.Abs(radius) * across;
-			float halfSegment = Mathf.Max(0f, Mathf.Abs(height) * along * 0.5f - r);
-			Vector3 c = m.MultiplyPoint3x4(center);
-			shape.setCapsule(c - dir * halfSegment, c + dir * halfSegment, r);
 		}
 	}
 
@@ -382,11 +273,6 @@ namespace UnityEngine
 		[NonSerialized] bool worldValid;
 		[NonSerialized] Vector3 worldMin, worldMax;
 		[NonSerialized] internal List<int> found = new List<int>();
-
-		internal int triangleCount
-		{
-			get { return gridTriangles == null ? 0 : gridTriangles.Length / 3; }
-		}
 
 		internal override void build(Frame matrix, Rigidbody body)
 		{
@@ -586,20 +472,7 @@ namespace UnityEngine
 		public Vector3 center;
 		public float radius = 0.5f;
 		public float height = 2f;
-		public float slopeLimit = 45f;
 		public float stepOffset = 0.3f;
-		[NonSerialized] internal bool grounded;
-		[NonSerialized] internal Vector3 lastVelocity;
-
-		public bool isGrounded
-		{
-			get { return grounded; }
-		}
-
-		public Vector3 velocity
-		{
-			get { return lastVelocity; }
-		}
 
 		public CollisionFlags Move(Vector3 motion)
 		{
@@ -619,8 +492,6 @@ namespace UnityEngine
 
 	public class Rigidbody : Component
 	{
-		public float mass = 1f;
-		public float drag;
 		public CollisionDetectionMode collisionDetectionMode;
 		public RigidbodyInterpolation interpolation;
 		bool gravityFlag = true;
@@ -628,7 +499,6 @@ namespace UnityEngine
 		RigidbodyConstraints constraintFlags;
 		[NonSerialized] Vector3 massCenter;
 		[NonSerialized] internal Vector3 linear;
-		[NonSerialized] internal Vector3 angular;
 		[NonSerialized] internal Vector3 force;
 		[NonSerialized] internal Vector3 acceleration;
 		[NonSerialized] internal Vector3 deltaVelocity;
@@ -680,16 +550,6 @@ namespace UnityEngine
 			}
 		}
 
-		public Vector3 angularVelocity
-		{
-			get { return angular; }
-			set
-			{
-				angular = value;
-				sleeping = false;
-			}
-		}
-
 		public Vector3 centerOfMass
 		{
 			get { return massCenter; }
@@ -703,7 +563,6 @@ namespace UnityEngine
 
 		public void AddForce(Vector3 force, ForceMode mode)
 		{
-			float m = Mathf.Max(mass, 1e-7f);
 			switch (mode)
 			{
 				case ForceMode.Force:
@@ -711,9 +570,6 @@ namespace UnityEngine
 					break;
 				case ForceMode.Acceleration:
 					acceleration += force;
-					break;
-				case ForceMode.Impulse:
-					deltaVelocity += force / m;
 					break;
 				default:
 					deltaVelocity += force;
@@ -725,30 +581,14 @@ namespace UnityEngine
 		/// <summary>Moved by physics: not kinematic and not frozen in place.</summary>
 		internal bool free
 		{
-			get
-			{
-				if (kinematicFlag)
-				{
-					return false;
-				}
-				bool positionFrozen = (constraintFlags & RigidbodyConstraints.FreezePosition) == RigidbodyConstraints.FreezePosition;
-				bool rotationFixed = (constraintFlags & RigidbodyConstraints.FreezeRotation) == RigidbodyConstraints.FreezeRotation || angular.sqrMagnitude == 0f;
-				return !(positionFrozen && rotationFixed);
-			}
+			get { return !kinematicFlag && (constraintFlags & RigidbodyConstraints.FreezePosition) != RigidbodyConstraints.FreezePosition; }
 		}
 	}
 
-	/// <summary>Joints are kept as data; the two bodies they join do not collide with each other unless
-	/// enableCollision is set.</summary>
-	public class Joint : Component
+	/// <summary>Kept as data.</summary>
+	public class CharacterJoint : Component
 	{
-		public Rigidbody connectedBody;
-		public bool enableCollision;
 		public bool enablePreprocessing = true;
-	}
-
-	public class CharacterJoint : Joint
-	{
 	}
 
 	public static class Physics
@@ -769,7 +609,6 @@ namespace UnityEngine
 		static readonly List<Collider> colliders = new List<Collider>();
 		static readonly List<Rigidbody> bodies = new List<Rigidbody>();
 		static readonly List<Rigidbody> moving = new List<Rigidbody>();
-		static readonly HashSet<long> jointPairs = new HashSet<long>();
 		static readonly List<int> largeList = new List<int>();
 		const float cellSize = 4f;
 		static readonly Dictionary<long, int> cellIndex = new Dictionary<long, int>();
@@ -798,8 +637,6 @@ namespace UnityEngine
 			internal Collider a;
 			internal Collider b;
 			internal Vector3 point;
-			/// <summary>Points from b towards a.</summary>
-			internal Vector3 normal;
 			internal bool trigger;
 		}
 
@@ -908,10 +745,10 @@ namespace UnityEngine
 					continue;
 				}
 				c.updateShape();
-				if (rayCollider(c, origin, dir, best, out float t, out Vector3 n))
+				if (rayCollider(c, origin, dir, best, out float t, out _))
 				{
 					best = t;
-					hitInfo = new RaycastHit(c, origin + dir * t, n, t);
+					hitInfo = new RaycastHit(c, origin + dir * t);
 					found = true;
 				}
 			}
@@ -1053,12 +890,11 @@ namespace UnityEngine
 			return a < b ? ((long)a << 32) | (uint)b : ((long)b << 32) | (uint)a;
 		}
 
-		/// <summary>Takes every live collider, rigidbody and joint of the scene with world shapes.</summary>
+		/// <summary>Takes every live collider and rigidbody of the scene with world shapes.</summary>
 		static void gather()
 		{
 			colliders.Clear();
 			bodies.Clear();
-			jointPairs.Clear();
 			List<Component> all = Engine.liveComponents;
 			for (int i = 0; i < all.Count; i++)
 			{
@@ -1081,14 +917,6 @@ namespace UnityEngine
 						rb.slot = bodies.Count;
 						rb.colliders.Clear();
 						bodies.Add(rb);
-					}
-				}
-				else if (c is Joint j)
-				{
-					Rigidbody own = j.GetComponent<Rigidbody>();
-					if (!j.enableCollision && own != null && j.connectedBody != null && c.gameObject.activeInHierarchy)
-					{
-						jointPairs.Add(pairKey(own.GetInstanceID(), j.connectedBody.GetInstanceID()));
 					}
 				}
 			}
@@ -1339,14 +1167,10 @@ namespace UnityEngine
 		{
 			Transform t = b.transform;
 			RigidbodyConstraints fc = b.constraints;
-			Vector3 v = b.linear + (b.acceleration + b.force / Mathf.Max(b.mass, 1e-7f) + (b.useGravity ? gravityValue : Vector3.zero)) * dt + b.deltaVelocity;
+			Vector3 v = b.linear + (b.acceleration + b.force + (b.useGravity ? gravityValue : Vector3.zero)) * dt + b.deltaVelocity;
 			b.force = Vector3.zero;
 			b.acceleration = Vector3.zero;
 			b.deltaVelocity = Vector3.zero;
-			if (b.drag > 0f)
-			{
-				v *= 1f / (1f + b.drag * dt);
-			}
 			v = freeze(v, fc, RigidbodyConstraints.FreezePositionX, RigidbodyConstraints.FreezePositionY, RigidbodyConstraints.FreezePositionZ);
 			Vector3 d = v * dt;
 			Vector3 total = depenetrate(b);
@@ -1392,20 +1216,8 @@ namespace UnityEngine
 			}
 			slack = Mathf.Max(slack, Mathf.Abs(total.x));
 
-			Vector3 w = freeze(b.angular, fc, RigidbodyConstraints.FreezeRotationX, RigidbodyConstraints.FreezeRotationY, RigidbodyConstraints.FreezeRotationZ);
-			w *= 1f / (1f + 0.05f * dt);
-			if (w.sqrMagnitude > 1e-12f)
-			{
-				t.rotation = Quaternion.AngleAxis(w.magnitude * dt * Mathf.Rad2Deg, w.normalized) * t.rotation;
-				foreach (Collider c in b.colliders)
-				{
-					c.updateShape();
-				}
-			}
-			b.angular = w;
-
 			// A body that keeps resting on something goes to sleep; it is looked at again every 30 steps or when pushed.
-			if (blocked && v.sqrMagnitude < 0.01f && total.sqrMagnitude < 1e-5f && w.sqrMagnitude < 1e-4f)
+			if (blocked && v.sqrMagnitude < 0.01f && total.sqrMagnitude < 1e-5f)
 			{
 				b.restSteps++;
 				if (b.restSteps >= 10)
@@ -1457,7 +1269,7 @@ namespace UnityEngine
 				{
 					Vector3 pa, pb, n;
 					if (o.isTrigger || o.body == b || o.shape.kind == Shape.None || o.shape.kind == Shape.Mesh || layersIgnored(c, o)
-						|| (o.body != null && (jointPairs.Contains(pairKey(b.GetInstanceID(), o.body.GetInstanceID())) || (o.body.free && o.rootTransform == c.rootTransform)))
+						|| (o.body != null && o.body.free && o.rootTransform == c.rootTransform)
 						|| Geometry.distance(s, Vector3.zero, o.shape, out pa, out pb, out n) > 0f)
 					{
 						continue;
@@ -1513,9 +1325,9 @@ namespace UnityEngine
 					{
 						continue;
 					}
-					if (o.body != null && (jointPairs.Contains(pairKey(b.GetInstanceID(), o.body.GetInstanceID())) || (o.body.free && o.rootTransform == c.rootTransform)))
+					if (o.body != null && o.body.free && o.rootTransform == c.rootTransform)
 					{
-						// Joined bodies, and the parts of one ragdoll, do not stop each other.
+						// The parts of one ragdoll do not stop each other.
 						continue;
 					}
 					hit |= castAgainst(s, d, o.shape, true, ref toi, ref normal, ref point);
@@ -1577,7 +1389,7 @@ namespace UnityEngine
 			{
 				return false;
 			}
-			return ra == null || rb == null || !jointPairs.Contains(pairKey(ra.GetInstanceID(), rb.GetInstanceID()));
+			return true;
 		}
 
 		static void findContacts()
@@ -1653,7 +1465,7 @@ namespace UnityEngine
 			{
 				return;
 			}
-			Vector3 point, normal;
+			Vector3 point;
 			if (a.still && b.still)
 			{
 				if (!contacts.TryGetValue(pairKey(a.GetInstanceID(), b.GetInstanceID()), out Contact kept))
@@ -1661,17 +1473,12 @@ namespace UnityEngine
 					return;
 				}
 				point = kept.point;
-				normal = ReferenceEquals(kept.a, a) ? kept.normal : -kept.normal;
 			}
-			else if (!touching(a, b, out point, out normal))
+			else if (!touching(a, b, out point))
 			{
 				return;
 			}
 			Collider first = a.slot < b.slot ? a : b, second = a.slot < b.slot ? b : a;
-			if (!ReferenceEquals(first, a))
-			{
-				normal = -normal;
-			}
 			long key = pairKey(first.GetInstanceID(), second.GetInstanceID());
 			if (nextContacts.ContainsKey(key))
 			{
@@ -1687,24 +1494,20 @@ namespace UnityEngine
 			c.a = first;
 			c.b = second;
 			c.point = point;
-			c.normal = normal;
 			nextContacts[key] = c;
 			nextList.Add(c);
 		}
 
-		/// <summary>Whether two colliders touch (within the contact offset), with a point between them and the
-		/// normal from b towards a.</summary>
-		static bool touching(Collider a, Collider b, out Vector3 point, out Vector3 normal)
+		/// <summary>Whether two colliders touch (within the contact offset), with a point between them.</summary>
+		static bool touching(Collider a, Collider b, out Vector3 point)
 		{
 			point = Vector3.zero;
-			normal = Vector3.up;
 			Shape sa = a.shape, sb = b.shape;
 			if (sa.kind == Shape.Mesh && sb.kind == Shape.Mesh)
 			{
 				return false;
 			}
-			bool flip = sa.kind == Shape.Mesh;
-			if (flip)
+			if (sa.kind == Shape.Mesh)
 			{
 				Shape tmp = sa;
 				sa = sb;
@@ -1722,29 +1525,23 @@ namespace UnityEngine
 					{
 						continue;
 					}
-					float d = Geometry.distance(sa, Vector3.zero, scratch, out Vector3 pa, out Vector3 pb, out Vector3 n);
+					float d = Geometry.distance(sa, Vector3.zero, scratch, out Vector3 pa, out Vector3 pb, out _);
 					if (d <= contactOffset && d < best)
 					{
 						best = d;
 						point = (pa + pb) * 0.5f;
-						normal = n;
 						found = true;
 					}
 				}
 			}
 			else
 			{
-				float d = Geometry.distance(sa, Vector3.zero, sb, out Vector3 pa, out Vector3 pb, out Vector3 n);
+				float d = Geometry.distance(sa, Vector3.zero, sb, out Vector3 pa, out Vector3 pb, out _);
 				if (d <= contactOffset)
 				{
 					point = (pa + pb) * 0.5f;
-					normal = n;
 					found = true;
 				}
-			}
-			if (flip)
-			{
-				normal = -normal;
 			}
 			return found;
 		}
@@ -1765,16 +1562,14 @@ namespace UnityEngine
 
 		static void send(Contact c, string message)
 		{
-			Vector3 va = c.a.body != null ? c.a.body.linear : Vector3.zero;
-			Vector3 vb = c.b.body != null ? c.b.body.linear : Vector3.zero;
 			if (c.trigger)
 			{
 				sendSide(c.a, message, c.b);
 				sendSide(c.b, message, c.a);
 				return;
 			}
-			sendSide(c.a, message, new Collision(c.b, c.b.body, new[] { new ContactPoint(c.point, c.normal) }, va - vb));
-			sendSide(c.b, message, new Collision(c.a, c.a.body, new[] { new ContactPoint(c.point, -c.normal) }, vb - va));
+			sendSide(c.a, message, new Collision(c.b, c.b.body, new[] { new ContactPoint(c.point) }));
+			sendSide(c.b, message, new Collision(c.a, c.a.body, new[] { new ContactPoint(c.point) }));
 		}
 
 		/// <summary>To the scripts on the collider's object and on its rigidbody's object.</summary>
@@ -1909,11 +1704,9 @@ namespace UnityEngine
 					}
 				}
 			}
-			bool grounded = false;
 			if (v <= 0f && ground && groundY >= bottom + v - 0.01f)
 			{
 				pos.y += groundY - bottom;
-				grounded = true;
 				flags |= CollisionFlags.Below;
 			}
 			else
@@ -1921,8 +1714,6 @@ namespace UnityEngine
 				pos.y += v;
 			}
 			t.position = pos;
-			cc.grounded = grounded;
-			cc.lastVelocity = Time.deltaTime > 0f ? (pos - start) / Time.deltaTime : Vector3.zero;
 			cc.updateShape();
 			return flags;
 		}
