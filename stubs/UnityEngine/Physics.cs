@@ -215,11 +215,11 @@ namespace UnityEngine
 		/// <summary>Recomputes the world-space shape from the transform.</summary>
 		internal void updateShape()
 		{
-			build(Frame.of(transform), Physics.findBody(this));
+			build(transform.localToWorldMatrix, Physics.findBody(this));
 		}
 
 		/// <summary>The world-space shape through the transform's frame; body is the attached rigidbody.</summary>
-		internal virtual void build(Frame m, Rigidbody body)
+		internal virtual void build(Matrix4x4 m, Rigidbody body)
 		{
 			shape.kind = Shape.None;
 		}
@@ -240,7 +240,7 @@ namespace UnityEngine
 		public Vector3 center;
 		public Vector3 size = Vector3.one;
 
-		internal override void build(Frame m, Rigidbody body)
+		internal override void build(Matrix4x4 m, Rigidbody body)
 		{
 			Vector3 c0 = new Vector3(m.m00, m.m10, m.m20), c1 = new Vector3(m.m01, m.m11, m.m21), c2 = new Vector3(m.m02, m.m12, m.m22);
 			float s0 = c0.magnitude, s1 = c1.magnitude, s2 = c2.magnitude;
@@ -268,13 +268,13 @@ namespace UnityEngine
 		[NonSerialized] int[] stamps;
 		[NonSerialized] int stamp;
 		[NonSerialized] internal Vector3[] world;
-		[NonSerialized] Frame worldMatrix;
-		[NonSerialized] Frame inverseMatrix;
+		[NonSerialized] Matrix4x4 worldMatrix;
+		[NonSerialized] Matrix4x4 inverseMatrix;
 		[NonSerialized] bool worldValid;
 		[NonSerialized] Vector3 worldMin, worldMax;
 		[NonSerialized] internal List<int> found = new List<int>();
 
-		internal override void build(Frame matrix, Rigidbody body)
+		internal override void build(Matrix4x4 matrix, Rigidbody body)
 		{
 			Mesh m = sharedMesh;
 			if (ReferenceEquals(m, null) || m.destroyed || m.vertexData.Length == 0)
@@ -322,7 +322,7 @@ namespace UnityEngine
 			}
 		}
 
-		static bool same(Frame a, Frame b)
+		static bool same(Matrix4x4 a, Matrix4x4 b)
 		{
 			return a.m00 == b.m00 && a.m01 == b.m01 && a.m02 == b.m02 && a.m03 == b.m03
 				&& a.m10 == b.m10 && a.m11 == b.m11 && a.m12 == b.m12 && a.m13 == b.m13
@@ -479,7 +479,7 @@ namespace UnityEngine
 			return Physics.moveController(this, motion);
 		}
 
-		internal override void build(Frame m, Rigidbody body)
+		internal override void build(Matrix4x4 m, Rigidbody body)
 		{
 			float sy = length(m.m01, m.m11, m.m21);
 			float sxz = Mathf.Max(length(m.m00, m.m10, m.m20), length(m.m02, m.m12, m.m22));
@@ -926,7 +926,7 @@ namespace UnityEngine
 				// One walk up the parents: active, attached rigidbody, root and world frame.
 				Collider c = colliders[i];
 				Transform t = c.transform;
-				Frame f = Frame.local(t);
+				Matrix4x4 f = Matrix4x4.TRS(t.localPosition, t.localRotation, t.localScale);
 				Rigidbody body = null;
 				bool active = true;
 				Transform root = t;
@@ -947,7 +947,7 @@ namespace UnityEngine
 					}
 					if (!ReferenceEquals(p, t))
 					{
-						f = Frame.local(p).then(f);
+						f = Matrix4x4.TRS(p.localPosition, p.localRotation, p.localScale) * f;
 					}
 					root = p;
 				}
@@ -1716,107 +1716,6 @@ namespace UnityEngine
 			t.position = pos;
 			cc.updateShape();
 			return flags;
-		}
-	}
-
-	/// <summary>A transform's local-to-world affine map (3x4, fields named as Matrix4x4's), built without the
-	/// general 4x4 product.</summary>
-	internal struct Frame
-	{
-		internal float m00, m01, m02, m03;
-		internal float m10, m11, m12, m13;
-		internal float m20, m21, m22, m23;
-
-		internal static Frame of(Transform t)
-		{
-			Frame f = local(t);
-			for (Transform p = t.parentTransform; p != null; p = p.parentTransform)
-			{
-				f = local(p).then(f);
-			}
-			return f;
-		}
-
-		internal static Frame local(Transform t)
-		{
-			Quaternion q = t.localRotation;
-			Vector3 s = t.localScale, p = t.localPosition;
-			float x = q.x, y = q.y, z = q.z, w = q.w;
-			float n = x * x + y * y + z * z + w * w;
-			float k = n > 0f ? 2f / n : 0f;
-			float xx = x * x * k, yy = y * y * k, zz = z * z * k, xy = x * y * k, xz = x * z * k, yz = y * z * k, wx = w * x * k, wy = w * y * k, wz = w * z * k;
-			Frame f;
-			f.m00 = (1f - yy - zz) * s.x;
-			f.m10 = (xy + wz) * s.x;
-			f.m20 = (xz - wy) * s.x;
-			f.m01 = (xy - wz) * s.y;
-			f.m11 = (1f - xx - zz) * s.y;
-			f.m21 = (yz + wx) * s.y;
-			f.m02 = (xz + wy) * s.z;
-			f.m12 = (yz - wx) * s.z;
-			f.m22 = (1f - xx - yy) * s.z;
-			f.m03 = p.x;
-			f.m13 = p.y;
-			f.m23 = p.z;
-			return f;
-		}
-
-		/// <summary>This map applied after b.</summary>
-		internal Frame then(Frame b)
-		{
-			Frame r;
-			r.m00 = m00 * b.m00 + m01 * b.m10 + m02 * b.m20;
-			r.m10 = m10 * b.m00 + m11 * b.m10 + m12 * b.m20;
-			r.m20 = m20 * b.m00 + m21 * b.m10 + m22 * b.m20;
-			r.m01 = m00 * b.m01 + m01 * b.m11 + m02 * b.m21;
-			r.m11 = m10 * b.m01 + m11 * b.m11 + m12 * b.m21;
-			r.m21 = m20 * b.m01 + m21 * b.m11 + m22 * b.m21;
-			r.m02 = m00 * b.m02 + m01 * b.m12 + m02 * b.m22;
-			r.m12 = m10 * b.m02 + m11 * b.m12 + m12 * b.m22;
-			r.m22 = m20 * b.m02 + m21 * b.m12 + m22 * b.m22;
-			r.m03 = m00 * b.m03 + m01 * b.m13 + m02 * b.m23 + m03;
-			r.m13 = m10 * b.m03 + m11 * b.m13 + m12 * b.m23 + m13;
-			r.m23 = m20 * b.m03 + m21 * b.m13 + m22 * b.m23 + m23;
-			return r;
-		}
-
-		internal Vector3 MultiplyPoint3x4(Vector3 p)
-		{
-			return new Vector3(
-				m00 * p.x + m01 * p.y + m02 * p.z + m03,
-				m10 * p.x + m11 * p.y + m12 * p.z + m13,
-				m20 * p.x + m21 * p.y + m22 * p.z + m23);
-		}
-
-		/// <summary>The inverse map (all zero when singular, as Unity's).</summary>
-		internal Frame inverse
-		{
-			get
-			{
-				float c00 = m11 * m22 - m12 * m21, c01 = m02 * m21 - m01 * m22, c02 = m01 * m12 - m02 * m11;
-				float c10 = m12 * m20 - m10 * m22, c11 = m00 * m22 - m02 * m20, c12 = m02 * m10 - m00 * m12;
-				float c20 = m10 * m21 - m11 * m20, c21 = m01 * m20 - m00 * m21, c22 = m00 * m11 - m01 * m10;
-				float det = m00 * c00 + m01 * c10 + m02 * c20;
-				Frame r = new Frame();
-				if (Math.Abs(det) < 1e-20f)
-				{
-					return r;
-				}
-				float inv = 1f / det;
-				r.m00 = c00 * inv;
-				r.m01 = c01 * inv;
-				r.m02 = c02 * inv;
-				r.m10 = c10 * inv;
-				r.m11 = c11 * inv;
-				r.m12 = c12 * inv;
-				r.m20 = c20 * inv;
-				r.m21 = c21 * inv;
-				r.m22 = c22 * inv;
-				r.m03 = -(r.m00 * m03 + r.m01 * m13 + r.m02 * m23);
-				r.m13 = -(r.m10 * m03 + r.m11 * m13 + r.m12 * m23);
-				r.m23 = -(r.m20 * m03 + r.m21 * m13 + r.m22 * m23);
-				return r;
-			}
 		}
 	}
 
