@@ -2,28 +2,26 @@
 // the Animator with a small controller the host builds, and the legacy Animation component.
 //
 // How the host builds an Animator controller (a shared asset; each Animator instance keeps its own runtime state):
-//   AnimationClip swing = new AnimationClip { name = "Swing", length = 1f };            // wrapMode Once: holds the last frame
+//   AnimationClip swing = new AnimationClip { name = "Swing", length = 1f };            // wrapMode Default: holds the last frame
 //   swing.SetCurve("Hips/Arm", typeof(Transform), "localPosition.z", new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(0.5f, 1f), new Keyframe(1f, 0f)));
 //   swing.SetCurve("Hips/Arm", typeof(Transform), "localEulerAngles.x", new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(0.5f, 90f)));
 //   swing.AddEvent(new AnimationEvent { time = 0.5f, functionName = "OnShoot" });
 //   RuntimeAnimatorController c = new RuntimeAnimatorController { name = "Archer" };
 //   AnimatorControllerLayer body = c.AddLayer("Base", 1f);
-//   body.AddState("Swing", swing).AddCondition(AnimatorConditionMode.If, 0f, "IsAttacking");   // bool/trigger true
+//   body.AddState("Swing", swing).AddCondition(AnimatorConditionMode.If, 0f, "IsAttacking");   // bool true
 //   body.AddState("Attack2", other).AddCondition(AnimatorConditionMode.Equals, 2f, "IsAttacking"); // int == 2
-//   body.defaultState = new AnimatorState("Idle", idle);                                         // may stay null
 //   animator.runtimeAnimatorController = c;
-// Each frame, per layer: a state that has hasExitTime (or was started by a trigger) and has not played its clip to the end
-// yet stays; otherwise the first state whose conditions all hold plays (a state without conditions always holds), else
-// defaultState. A newly chosen state restarts its clip at time 0 and consumes the triggers its conditions test. Time runs
-// by deltaTime * animator.speed * state.speed; a clip loops if its wrapMode is Loop or PingPong, else it holds its end.
-// Curves: "localPosition.x|y|z", "localRotation.x|y|z|w" (normalised), "localEulerAngles.x|y|z" (degrees) and
-// "localScale.x|y|z" on typeof(Transform), on a child path relative to the animated object ("" is the object itself);
-// components without a curve keep their value. A clip's length is what the host sets, else its last key or event time.
+// Each frame, per layer: a state that has hasExitTime and has not played its clip to the end yet stays; otherwise the
+// first state whose conditions all hold plays (a state without conditions always holds), else none. A newly chosen
+// state restarts its clip at time 0. Time runs by deltaTime; a clip loops if its wrapMode is Loop, else it holds its end.
+// Curves: "localPosition.x|y|z" and "localEulerAngles.x|y|z" (degrees) on typeof(Transform), on a child path relative
+// to the animated object ("" is the object itself); components without a curve keep their value. A clip's length is
+// what the host sets, else its last key or event time.
 // Like Unity's "write defaults", every property any clip of the controller animates is first put back to the value it had
 // when the Animator first ran, then the layers are applied in order (layer 0 at weight 1, others blended by their
 // weight; a layer at weight 0 neither writes nor sends events). Events crossed this frame (also on loop wrap-around)
 // are sent by name to every MonoBehaviour on the Animator's object while it is enabled and fireEvents is on.
-// The legacy Animation plays its named clips the same way (no write defaults; a Once clip stops on its last frame).
+// The legacy Animation plays its named clips the same way (no write defaults; a clip that does not loop stops on its last frame).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -33,30 +31,21 @@ namespace UnityEngine
 {
 	public enum WrapMode
 	{
-		Default = 0,
-		Once = 1,
-		Clamp = 1,
-		Loop = 2,
-		PingPong = 4,
-		ClampForever = 8
+		Default,
+		Loop
 	}
 
 	public enum AnimatorCullingMode
 	{
-		AlwaysAnimate = 0,
-		CullUpdateTransforms = 1,
-		CullCompletely = 2
+		AlwaysAnimate
 	}
 
-	/// <summary>As Unity's editor: If/IfNot test a bool or trigger, the others compare an int or float with the threshold.</summary>
+	/// <summary>As Unity's editor: If tests a bool, the others compare an int or float with the threshold.</summary>
 	public enum AnimatorConditionMode
 	{
-		If = 1,
-		IfNot = 2,
-		Greater = 3,
-		Less = 4,
-		Equals = 6,
-		NotEqual = 7
+		If,
+		Greater,
+		Equals
 	}
 
 	[Serializable]
@@ -64,27 +53,15 @@ namespace UnityEngine
 	{
 		public float time;
 		public float value;
-		public float inTangent;
-		public float outTangent;
 
 		public Keyframe(float time, float value)
 		{
 			this.time = time;
 			this.value = value;
-			inTangent = 0f;
-			outTangent = 0f;
-		}
-
-		public Keyframe(float time, float value, float inTangent, float outTangent)
-		{
-			this.time = time;
-			this.value = value;
-			this.inTangent = inTangent;
-			this.outTangent = outTangent;
 		}
 	}
 
-	/// <summary>Keys sorted by time; Evaluate is Unity's cubic Hermite on the keys' tangents, clamped outside the keys.</summary>
+	/// <summary>Keys sorted by time; Evaluate is Unity's cubic Hermite with flat tangents (the only keys made here), clamped outside the keys.</summary>
 	[Serializable]
 	public class AnimationCurve
 	{
@@ -104,23 +81,6 @@ namespace UnityEngine
 		public int length
 		{
 			get { return keyList.Length; }
-		}
-
-		/// <summary>Adds a key and returns its index, or -1 when a key already sits at that time.</summary>
-		public int AddKey(Keyframe key)
-		{
-			if (keyList.Any(k => k.time == key.time))
-			{
-				return -1;
-			}
-			keys = keyList.Concat(new[] { key }).ToArray();
-			return Array.FindIndex(keyList, k => k.time == key.time);
-		}
-
-		public static AnimationCurve Linear(float timeStart, float valueStart, float timeEnd, float valueEnd)
-		{
-			float tangent = timeEnd == timeStart ? 0f : (valueEnd - valueStart) / (timeEnd - timeStart);
-			return new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, tangent), new Keyframe(timeEnd, valueEnd, tangent, 0f));
 		}
 
 		public float Evaluate(float time)
@@ -145,14 +105,13 @@ namespace UnityEngine
 			}
 			Keyframe a = k[i], b = k[i + 1];
 			float dt = b.time - a.time;
-			if (float.IsInfinity(a.outTangent) || float.IsInfinity(b.inTangent) || dt <= 0f)
+			if (dt <= 0f)
 			{
 				return a.value;
 			}
 			float t = (time - a.time) / dt;
 			float t2 = t * t, t3 = t2 * t;
-			float m0 = a.outTangent * dt, m1 = b.inTangent * dt;
-			return (2f * t3 - 3f * t2 + 1f) * a.value + (t3 - 2f * t2 + t) * m0 + (t3 - t2) * m1 + (-2f * t3 + 3f * t2) * b.value;
+			return (2f * t3 - 3f * t2 + 1f) * a.value + (-2f * t3 + 3f * t2) * b.value;
 		}
 	}
 
@@ -168,9 +127,7 @@ namespace UnityEngine
 	{
 		internal string path;
 		internal AnimationCurve[] position = new AnimationCurve[3];
-		internal AnimationCurve[] rotation = new AnimationCurve[4];
 		internal AnimationCurve[] euler = new AnimationCurve[3];
-		internal AnimationCurve[] scale = new AnimationCurve[3];
 
 		internal bool hasPosition
 		{
@@ -179,12 +136,7 @@ namespace UnityEngine
 
 		internal bool hasRotation
 		{
-			get { return rotation.Any(c => c != null) || euler.Any(c => c != null); }
-		}
-
-		internal bool hasScale
-		{
-			get { return scale.Any(c => c != null); }
+			get { return euler.Any(c => c != null); }
 		}
 
 		static float value(AnimationCurve c, float time, float current)
@@ -200,24 +152,12 @@ namespace UnityEngine
 				Vector3 s = new Vector3(value(position[0], time, v.x), value(position[1], time, v.y), value(position[2], time, v.z));
 				t.localPosition = weight >= 1f ? s : Vector3.Lerp(v, s, weight);
 			}
-			if (rotation.Any(c => c != null))
-			{
-				Quaternion q = t.localRotation;
-				Quaternion s = Quaternion.Normalize(new Quaternion(value(rotation[0], time, q.x), value(rotation[1], time, q.y), value(rotation[2], time, q.z), value(rotation[3], time, q.w)));
-				t.localRotation = weight >= 1f ? s : Quaternion.Slerp(q, s, weight);
-			}
-			if (euler.Any(c => c != null))
+			if (hasRotation)
 			{
 				Quaternion q = t.localRotation;
 				Vector3 e = q.eulerAngles;
 				Quaternion s = Quaternion.Euler(value(euler[0], time, e.x), value(euler[1], time, e.y), value(euler[2], time, e.z));
 				t.localRotation = weight >= 1f ? s : Quaternion.Slerp(q, s, weight);
-			}
-			if (hasScale)
-			{
-				Vector3 v = t.localScale;
-				Vector3 s = new Vector3(value(scale[0], time, v.x), value(scale[1], time, v.y), value(scale[2], time, v.z));
-				t.localScale = weight >= 1f ? s : Vector3.Lerp(v, s, weight);
 			}
 		}
 	}
@@ -248,7 +188,7 @@ namespace UnityEngine
 				float last = 0f;
 				foreach (ClipTrack t in tracks)
 				{
-					foreach (AnimationCurve c in t.position.Concat(t.rotation).Concat(t.euler).Concat(t.scale))
+					foreach (AnimationCurve c in t.position.Concat(t.euler))
 					{
 						if (c != null && c.length > 0)
 						{
@@ -267,7 +207,7 @@ namespace UnityEngine
 
 		internal bool loops
 		{
-			get { return wrapMode == WrapMode.Loop || wrapMode == WrapMode.PingPong; }
+			get { return wrapMode == WrapMode.Loop; }
 		}
 
 		/// <summary>Unity's API: type must be typeof(Transform); a null curve removes that property's curve.</summary>
@@ -278,7 +218,7 @@ namespace UnityEngine
 				throw new ArgumentException("AnimationClip.SetCurve: only Transform properties are animated here, not " + type);
 			}
 			string[] parts = propertyName.Split('.');
-			string[] axes = { "x", "y", "z", "w" };
+			string[] axes = { "x", "y", "z" };
 			int axis = parts.Length == 2 ? Array.IndexOf(axes, parts[1]) : -1;
 			relativePath = relativePath ?? "";
 			ClipTrack track = tracks.FirstOrDefault(t => t.path == relativePath);
@@ -293,14 +233,8 @@ namespace UnityEngine
 				case "localPosition":
 					target = track.position;
 					break;
-				case "localRotation":
-					target = track.rotation;
-					break;
 				case "localEulerAngles":
 					target = track.euler;
-					break;
-				case "localScale":
-					target = track.scale;
 					break;
 			}
 			if (target == null || axis < 0 || axis >= target.Length)
@@ -331,11 +265,6 @@ namespace UnityEngine
 			if (mode == WrapMode.Loop)
 			{
 				return Mathf.Repeat(t, len);
-			}
-			if (mode == WrapMode.PingPong)
-			{
-				float r = Mathf.Repeat(t, len * 2f);
-				return r > len ? len * 2f - r : r;
 			}
 			return Mathf.Clamp(t, 0f, len);
 		}
@@ -456,7 +385,6 @@ namespace UnityEngine
 	{
 		public string name;
 		public AnimationClip clip;
-		public float speed = 1f;
 		/// <summary>Once started, the state plays its clip to the end before the conditions are looked at again.</summary>
 		public bool hasExitTime;
 		public List<AnimatorCondition> conditions = new List<AnimatorCondition>();
@@ -480,9 +408,6 @@ namespace UnityEngine
 		public string name;
 		public float defaultWeight;
 		public List<AnimatorState> states = new List<AnimatorState>();
-		/// <summary>Plays when no state's conditions hold; null plays nothing.</summary>
-		public AnimatorState defaultState;
-
 		public AnimatorState AddState(string name, AnimationClip clip)
 		{
 			AnimatorState s = new AnimatorState(name, clip);
@@ -505,7 +430,7 @@ namespace UnityEngine
 
 		public AnimationClip[] animationClips
 		{
-			get { return layers.SelectMany(l => l.states.Concat(new[] { l.defaultState })).Where(s => s != null && s.clip != null).Select(s => s.clip).Distinct().ToArray(); }
+			get { return layers.SelectMany(l => l.states).Where(s => s.clip != null).Select(s => s.clip).Distinct().ToArray(); }
 		}
 	}
 
@@ -523,16 +448,13 @@ namespace UnityEngine
 		{
 			internal Vector3 position;
 			internal Quaternion rotation;
-			internal Vector3 scale;
-			internal bool hasPosition, hasRotation, hasScale;
+			internal bool hasPosition, hasRotation;
 		}
 
 		RuntimeAnimatorController controller;
 		public AnimatorCullingMode cullingMode;
-		[NonSerialized] public float speed = 1f;
 		[NonSerialized] public bool fireEvents = true;
 		[NonSerialized] Dictionary<string, float> values = new Dictionary<string, float>();
-		[NonSerialized] HashSet<string> triggers = new HashSet<string>();
 		[NonSerialized] RuntimeAnimatorController ready;
 		[NonSerialized] float[] weights;
 		[NonSerialized] LayerRun[] runs;
@@ -579,12 +501,11 @@ namespace UnityEngine
 				{
 					if (!defaults.TryGetValue(b.target, out Pose p))
 					{
-						p = new Pose { position = b.target.localPosition, rotation = b.target.localRotation, scale = b.target.localScale };
+						p = new Pose { position = b.target.localPosition, rotation = b.target.localRotation };
 						defaults[b.target] = p;
 					}
 					p.hasPosition |= b.track.hasPosition;
 					p.hasRotation |= b.track.hasRotation;
-					p.hasScale |= b.track.hasScale;
 				}
 			}
 			bound = true;
@@ -602,40 +523,9 @@ namespace UnityEngine
 			values[name] = value ? 1f : 0f;
 		}
 
-		public bool GetBool(string name)
-		{
-			return get(name) != 0f;
-		}
-
 		public void SetInteger(string name, int value)
 		{
 			values[name] = value;
-		}
-
-		public int GetInteger(string name)
-		{
-			return (int)get(name);
-		}
-
-		public void SetFloat(string name, float value)
-		{
-			values[name] = value;
-		}
-
-		public float GetFloat(string name)
-		{
-			return get(name);
-		}
-
-		public void SetTrigger(string name)
-		{
-			triggers.Add(name);
-			values[name] = 1f;
-		}
-
-		public void ResetTrigger(string name)
-		{
-			values[name] = 0f;
 		}
 
 		// ---- layers ----
@@ -655,16 +545,6 @@ namespace UnityEngine
 			weights[layerIndex] = weight;
 		}
 
-		public float GetLayerWeight(int layerIndex)
-		{
-			if (!ensure() || layerIndex < 0 || layerIndex >= weights.Length)
-			{
-				Debug.LogError("Invalid Layer Index '" + layerIndex + "'");
-				return 0f;
-			}
-			return weights[layerIndex];
-		}
-
 		// ---- playing ----
 
 		bool holds(AnimatorState s)
@@ -678,20 +558,11 @@ namespace UnityEngine
 					case AnimatorConditionMode.If:
 						ok = v != 0f;
 						break;
-					case AnimatorConditionMode.IfNot:
-						ok = v == 0f;
-						break;
 					case AnimatorConditionMode.Greater:
 						ok = v > c.threshold;
 						break;
-					case AnimatorConditionMode.Less:
-						ok = v < c.threshold;
-						break;
-					case AnimatorConditionMode.Equals:
-						ok = v == c.threshold;
-						break;
 					default:
-						ok = v != c.threshold;
+						ok = v == c.threshold;
 						break;
 				}
 				if (!ok)
@@ -700,12 +571,6 @@ namespace UnityEngine
 				}
 			}
 			return true;
-		}
-
-		/// <summary>True when one of the state's conditions is a trigger that is set.</summary>
-		bool triggered(AnimatorState s)
-		{
-			return s.conditions.Any(c => c.mode == AnimatorConditionMode.If && triggers.Contains(c.parameter) && get(c.parameter) != 0f);
 		}
 
 		AnimatorState choose(AnimatorControllerLayer layer, LayerRun run)
@@ -721,7 +586,7 @@ namespace UnityEngine
 					return s;
 				}
 			}
-			return layer.defaultState;
+			return null;
 		}
 
 		void advance(float dt)
@@ -747,10 +612,6 @@ namespace UnityEngine
 					{
 						t.localRotation = pair.Value.rotation;
 					}
-					if (pair.Value.hasScale)
-					{
-						t.localScale = pair.Value.scale;
-					}
 				}
 			}
 			List<AnimationEvent> crossed = new List<AnimationEvent>();
@@ -758,25 +619,13 @@ namespace UnityEngine
 			for (int i = 0; i < runs.Length; i++)
 			{
 				LayerRun run = runs[i];
-				bool held = run.state != null && run.hold && !run.completed;
 				AnimatorState s = choose(controller.layers[i], run);
-				if (s != run.state || !held && s != null && triggered(s))
+				if (s != run.state)
 				{
 					run.state = s;
 					run.time = 0f;
 					run.completed = false;
 					run.hold = s != null && s.hasExitTime;
-					if (s != null && triggered(s))
-					{
-						foreach (AnimatorCondition c in s.conditions)
-						{
-							if (c.mode == AnimatorConditionMode.If && triggers.Contains(c.parameter))
-							{
-								values[c.parameter] = 0f;
-							}
-						}
-						run.hold = true;
-					}
 				}
 				if (s == null)
 				{
@@ -789,7 +638,7 @@ namespace UnityEngine
 					continue;
 				}
 				float len = clip.length;
-				float from = run.time, to = from + dt * speed * s.speed;
+				float from = run.time, to = from + dt;
 				if (to >= len)
 				{
 					run.completed = true;
@@ -852,7 +701,6 @@ namespace UnityEngine
 		public string name;
 		public AnimationClip clip;
 		public float time;
-		public float speed = 1f;
 
 		public float length
 		{
@@ -939,17 +787,6 @@ namespace UnityEngine
 			get { return name != null && stateMap().TryGetValue(name, out AnimationState s) ? s : null; }
 		}
 
-		public bool isPlaying
-		{
-			get { return states != null && states.Values.Any(s => s.playing); }
-		}
-
-		public bool IsPlaying(string name)
-		{
-			AnimationState s = this[name];
-			return s != null && s.playing;
-		}
-
 		public bool Play()
 		{
 			return clip != null && Play(clip.name);
@@ -980,25 +817,6 @@ namespace UnityEngine
 			return true;
 		}
 
-		public void Stop()
-		{
-			foreach (AnimationState s in stateMap().Values)
-			{
-				s.playing = false;
-				s.time = 0f;
-			}
-		}
-
-		public void Stop(string name)
-		{
-			AnimationState s = this[name];
-			if (s != null)
-			{
-				s.playing = false;
-				s.time = 0f;
-			}
-		}
-
 		/// <summary>Poses the object at the current time of every playing clip, without sending events.</summary>
 		public void Sample()
 		{
@@ -1027,14 +845,14 @@ namespace UnityEngine
 			foreach (AnimationState s in states.Values.Where(x => x.playing).ToList())
 			{
 				WrapMode mode = s.wrapMode;
-				bool loop = mode == WrapMode.Loop || mode == WrapMode.PingPong;
-				float from = s.time, to = from + dt * s.speed;
+				bool loop = mode == WrapMode.Loop;
+				float from = s.time, to = from + dt;
 				s.time = to;
 				s.sample(1f);
 				crossed.Clear();
 				s.clip.crossed(from, to, loop, crossed);
 				events.AddRange(crossed.Select(e => new KeyValuePair<AnimationClip, AnimationEvent>(s.clip, e)));
-				if (!loop && mode != WrapMode.ClampForever && to >= s.length)
+				if (!loop && to >= s.length)
 				{
 					s.playing = false;
 					s.time = 0f;

@@ -71,10 +71,6 @@ namespace UnityEngine
 		public int boneIndex1;
 		public int boneIndex2;
 		public int boneIndex3;
-		public float weight0;
-		public float weight1;
-		public float weight2;
-		public float weight3;
 	}
 
 	public struct CombineInstance
@@ -410,8 +406,6 @@ namespace UnityEngine
 
 	public sealed class Sprite : Object
 	{
-		Texture2D spriteTexture;
-
 		Sprite()
 		{
 		}
@@ -420,13 +414,7 @@ namespace UnityEngine
 		{
 			Sprite sprite = new Sprite();
 			sprite.name = "";
-			sprite.spriteTexture = texture;
 			return sprite;
-		}
-
-		public Texture2D texture
-		{
-			get { return spriteTexture; }
 		}
 	}
 
@@ -514,33 +502,18 @@ namespace UnityEngine
 
 	// ---- particles ----
 
-	/// <summary>Plays and stops as state only; no particles. Before any Play/Stop it plays if playOnAwake and it is in the scene.</summary>
+	/// <summary>No particles, and no script asks whether one plays: Play and Stop do nothing.</summary>
 	public class ParticleSystem : Component
 	{
 		public bool playOnAwake = true;
 		public bool loop = true;
-		[NonSerialized] bool? playState;
 
-		public bool isPlaying
-		{
-			get { return playState ?? (playOnAwake && !gameObject.asset && gameObject.activeInHierarchy); }
-		}
-
-		/// <summary>Plays this system and those of its children, as Unity's Play() does.</summary>
 		public void Play()
 		{
-			foreach (ParticleSystem p in GetComponentsInChildren<ParticleSystem>(true))
-			{
-				p.playState = true;
-			}
 		}
 
 		public void Stop()
 		{
-			foreach (ParticleSystem p in GetComponentsInChildren<ParticleSystem>(true))
-			{
-				p.playState = false;
-			}
 		}
 	}
 
@@ -548,9 +521,7 @@ namespace UnityEngine
 
 	public enum AudioRolloffMode
 	{
-		Logarithmic,
-		Linear,
-		Custom
+		Linear
 	}
 
 	/// <summary>A blank clip: only a name and a length.</summary>
@@ -578,14 +549,13 @@ namespace UnityEngine
 
 	/// <summary>
 	/// Plays as state only: isPlaying holds until the clip's length has passed (audio runs in real
-	/// time, so unscaled time, as in Unity), or forever when looping. playOnAwake plays on enable;
-	/// disabling stops it.
+	/// time, so unscaled time, as in Unity), or forever when looping. It plays on enable (Unity's
+	/// playOnAwake, which no script turns off); disabling stops it.
 	/// </summary>
 	public class AudioSource : Behaviour
 	{
 		public AudioClip clip;
 		public bool loop;
-		public bool playOnAwake = true;
 		public AudioRolloffMode rolloffMode;
 		public float minDistance = 1f;
 		public float maxDistance = 500f;
@@ -629,10 +599,7 @@ namespace UnityEngine
 
 		void OnEnable()
 		{
-			if (playOnAwake)
-			{
-				Play();
-			}
+			Play();
 		}
 
 		void OnDisable()
