@@ -31,9 +31,7 @@ namespace UnityEngine.EventSystems
 	{
 		public enum InputButton
 		{
-			Left,
-			Right,
-			Middle
+			Left
 		}
 
 		public Vector2 position;
