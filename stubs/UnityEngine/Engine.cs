@@ -653,11 +653,11 @@ namespace UnityEngine
 			coroutines.RemoveAll(c => c.done);
 		}
 
-		internal static void stopCoroutine(MonoBehaviour owner, object routine)
+		internal static void stopCoroutine(MonoBehaviour owner, IEnumerator routine)
 		{
 			foreach (Coroutine co in coroutines)
 			{
-				if (co.owner == owner && (co == routine || co.routine == routine))
+				if (co.owner == owner && co.routine == routine)
 				{
 					co.done = true;
 				}

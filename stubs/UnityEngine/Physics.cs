@@ -1,5 +1,5 @@
 // Stand-in for Unity: physics (plain, real).
-// Box, sphere, capsule, mesh and character-controller colliders; rigidbodies that fall, take AddForce and
+// Box, mesh and character-controller colliders; rigidbodies that fall, take AddForce and
 // stop at what they hit (swept, so fast projectiles do not pass through thin things); collision and
 // trigger enter/exit messages; CharacterController.Move; Raycast, OverlapSphere, layers and masks.
 using System;
@@ -725,7 +725,7 @@ namespace UnityEngine
 		// ---- queries ----
 
 		/// <summary>Nearest hit of every live collider on the mask's layers (triggers too, as Unity's default).
-		/// A ray that starts inside a sphere, capsule or box does not hit it.</summary>
+		/// A ray that starts inside a capsule or box does not hit it.</summary>
 		static bool raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance, int layerMask)
 		{
 			hitInfo = new RaycastHit();
@@ -1719,7 +1719,7 @@ namespace UnityEngine
 		}
 	}
 
-	/// <summary>A world-space shape: a segment with a radius (sphere, capsule, character controller), an
+	/// <summary>A world-space shape: a segment with a radius (character controller), an
 	/// oriented box, one triangle, a convex point cloud, or a triangle mesh (through its MeshCollider).</summary>
 	internal sealed class Shape
 	{
