@@ -160,8 +160,8 @@ public static class Assets
 		bones.head_end = spine.Find("Head/Head_end").gameObject;
 		bones.rightArm = spine.Find("RightArm").gameObject;
 		bones.leftArm = helper.leftArmBone.gameObject;
-		bones.rightLeg = child("RightLeg", root.transform.Find("Hips"), new Vector3(0f, -0.5f, 0.15f));
-		bones.leftLeg = child("LeftLeg", root.transform.Find("Hips"), new Vector3(0f, -0.5f, -0.15f));
+		bones.rightLeg = child("RightLeg", spine.parent, new Vector3(0f, -0.5f, 0.15f));
+		bones.leftLeg = child("LeftLeg", spine.parent, new Vector3(0f, -0.5f, -0.15f));
 		GameObject fist = meleeWeapon("FistWeapon", WeaponType.None, 10f, 0.2f, false);
 		// Fists pass other weapons (ignoreOtherWeaponHit), as CustomBattleStartCanvas and CharacterBodyParts expect
 		// of a body's own weapon: a chosen weapon hides them rather than destroying them.

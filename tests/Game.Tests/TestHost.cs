@@ -105,7 +105,8 @@ public class Session
 		int sinceSwing = 6;
 		for (int i = 0; i < 300 && !done(); i++)
 		{
-			float nearest = enemies().Select(p => Vector3.Distance(p, player())).DefaultIfEmpty(99f).Min();
+			Vector3 me = player();
+			float nearest = enemies().Select(p => Vector3.Distance(p, me)).DefaultIfEmpty(99f).Min();
 			if (walking != nearest > 4f)
 			{
 				walking = !walking;
