@@ -565,6 +565,7 @@ public static class Assets
 			thrower.spear = held.gameObject;
 			thrower.attackDistance = 10f;
 			held.GetComponent<Rigidbody>().useGravity = true;
+			held.cutEnemy = false; // a thrown spear hurts, as the elephant rider's (SpearThrower_ElephantRider_AI)
 		}
 		if (ai is MeleeAI melee)
 		{

@@ -94,14 +94,24 @@ public class BattleTests
 
 public class RangedTests
 {
-	/// <summary>The spear thrower throws the spear in its hand from about 7 m (it has nothing else to hurt with):
-	/// the dummy is cut down (ragdoll, no health), and no error is logged.</summary>
+	/// <summary>The spear thrower throws the spear in its hand from about 7 m: it takes its damage (50) off the dummy,
+	/// and no error is logged.</summary>
 	[Fact]
 	public void spearThrowerThrowsItsSpearAndHits()
 	{
 		var lines = BattleTests.play(BattleTests.bundle("Spear", BattleTests.level(BattleTests.at(BattleTests.id("SpearThrower", false), 150, 138), BattleTests.at(BattleTests.id("Dummy", true), 150, 150))), "frames 120", "world");
 		Assert.DoesNotContain(lines, l => l.Contains("Exception"));
-		Assert.Contains(lines, l => l.StartsWith("  Dummy_Enemy(Clone)") && !l.Contains(" health "));
+		Assert.Contains(lines, l => l.StartsWith("  Dummy_Enemy(Clone)") && l.EndsWith(" health 50"));
+	}
+
+	/// <summary>A spear thrown at the player takes its damage (50 of his 100) off him and leaves him the player (not a ragdoll that never dies).</summary>
+	[Fact]
+	public void thrownSpearHurtsThePlayer()
+	{
+		CustomBattleData level = BattleTests.level(BattleTests.at(-2, 150, 150), BattleTests.at(BattleTests.id("SpearThrower", true), 150, 162));
+		level.spectateOnly = false;
+		var lines = BattleTests.play(BattleTests.bundle("Spear", level), "frames 120", "world");
+		Assert.Contains(lines, l => l.StartsWith("  Character(Clone)") && l.EndsWith(" Blue player health 50"));
 	}
 
 	/// <summary>A crossbowman's bolts (60 each, one per 3 s) hit a dummy standing 20 m off: the first takes it to 40,
