@@ -81,9 +81,8 @@ public class AmbientMusic : MonoBehaviour {
         catch
         {
             Debug.LogWarning("Ambient Music Error occured, try again to set clip in 30 seconds");
-            // An empty clip list throws at the index; this retries after 30 s, but the timer may
-            // trigger an earlier try.
-            Invoke("nextAudioClip", 30f);
+            // An empty clip list or a missing clip throws; the timer retries after 30 s.
+            timer = 30f;
         }
     }
 

@@ -195,10 +195,9 @@ public class Arena : MonoBehaviour {
                 flagPossibleVectors.Add(possibleFlagPointsMeshFilter.transform.localToWorldMatrix.MultiplyPoint3x4(flagPossiblePositions.vertices[i]));
         }
 
-        // Stops when i reaches the list count; because each pass also removes one entry, this ends
-        // at about half of the eligible points, e.g. 30 points give 15 confetti objects.
+        // Stops when no eligible point is left, as each pass removes the one it used.
         for (int i = 0; i < confettiAmount; i++) {
-            if (i >= flagPossibleVectors.Count)
+            if (flagPossibleVectors.Count == 0)
                 break;
 
             if (flagPossibleVectors.Count > 0) {

@@ -2,6 +2,9 @@ using System.Linq;
 using System;
 
 public static class ArrayExtensions {
+    // One generator for all calls, so calls close in time still draw different numbers.
+    static readonly System.Random rnd = new System.Random();
+
     /// <summary>
     /// Provides a random element of an array.
     /// </summary>
@@ -9,9 +12,6 @@ public static class ArrayExtensions {
     /// <param name="source">The array to get an element from.</param>
     /// <returns>A random element.</returns>
     public static T randomElement<T>(T[] source) {
-        // A new Random per call is seeded from the clock, so calls close in time can return the
-        // same element.
-        System.Random rnd = new System.Random();
         return source[rnd.Next(0, source.Length)];
     }
 
@@ -23,7 +23,6 @@ public static class ArrayExtensions {
     /// <returns>A shuffle array.</returns>
     public static T[] shuffleArray<T>(this T[] source) {
         // Sorting by a random key gives a new shuffled array and leaves the source unchanged.
-        System.Random rnd = new System.Random();
         return source.OrderBy(n => rnd.Next()).ToArray();
     }
 }

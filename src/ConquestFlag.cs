@@ -42,9 +42,8 @@ public class ConquestFlag : MonoBehaviour {
         playerIsInRange = false;
         isChanging = false;
 
-        // The third argument is used as a layer mask, yet NameToLayer returns a layer index, not a
-        // bit mask.
-        var units = Physics.OverlapSphere(this.gameObject.transform.position, 20f, LayerMask.NameToLayer("Character_MovementController"));
+        // The third argument is a layer mask: the bit of the units' movement collider layer.
+        var units = Physics.OverlapSphere(this.gameObject.transform.position, 20f, 1 << LayerMask.NameToLayer("Character_MovementCollider"));
 
         //How many Units of each team are around the flag
         int blueUnits = 0, redUnits = 0;

@@ -19,6 +19,10 @@ public class GladiatorArenaAmbience : MonoBehaviour {
         KillNotifier.onEnemyKilled += KillNotifier_onEnemyKilled;
     }
 
+    void OnDestroy() {
+        KillNotifier.onEnemyKilled -= KillNotifier_onEnemyKilled;
+    }
+
     private void KillNotifier_onEnemyKilled(object sender, System.EventArgs e) {
         // Each kill adds 0.2 mood, capped at 1, so five kills fill it from zero.
         mood += 0.2f;

@@ -50,6 +50,10 @@ public class GladiatorArenaScreen : MonoBehaviour {
         }
     }
 
+    void OnDestroy() {
+        KillNotifier.onEnemyKilled -= KillNotifier_onEnemyKilled;
+    }
+
     private void KillNotifier_onEnemyKilled(object sender, System.EventArgs e) {
         kills++;
     }

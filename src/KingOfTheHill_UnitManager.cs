@@ -41,7 +41,7 @@ public class KingOfTheHill_UnitManager : UnitManager
 
 			// Casts down from height 100 to drop the point onto the terrain; on a miss the flag's
 			// own height is kept.
-			if (Physics.Raycast(new Ray(new Vector3(x, 100, z), Vector3.down), out hit, 1000, LayerMask.NameToLayer("TerrainPlane"))) {
+			if (Physics.Raycast(new Ray(new Vector3(x, 100, z), Vector3.down), out hit, 1000, 1 << LayerMask.NameToLayer("TerrainPlane"))) {
 				y = hit.point.y;
 			}
 

@@ -72,11 +72,12 @@ public class RandomEnvironmentGenerator : MonoBehaviour
             }
         }
 
-        // Vertex index is x * size + z. Each l emits two triangles toward the next column. The
-        // loop also runs for the last row index, so quads wrap from the top edge of one column to
-        // the bottom edge of the next.
+        // Vertex index is x * size + z. Each l emits two triangles toward the next column; the
+        // last row index of a column is skipped, so no quad wraps into the next column.
         for (int l = 0; l < meshData.vertices.Count - size - 1; l++)
         {
+            if ((l + 1) % size == 0)
+                continue;
             meshData.triangles.Add(l);
             meshData.triangles.Add(l + 1);
             meshData.triangles.Add(l + size);

@@ -52,6 +52,11 @@ public class EditorBattleTests
 		Assert.Single(Object.FindObjectsOfType<MeshCollider>());
 		run("set WeatherToggle off", "set TerrainTypeDropdown Grassland", "click NewSeedButton");
 		Assert.NotEqual(trees, layout());
+		// Each triangle joins neighbouring rows: none wraps from a column's last row to the next column's first.
+		Mesh mesh = GameObject.Find("Terrain").GetComponent<MeshFilter>().mesh;
+		Vector3[] v = mesh.vertices;
+		int[] tri = mesh.triangles;
+		Assert.DoesNotContain(Enumerable.Range(0, tri.Length / 3), i => Mathf.Abs(v[tri[3 * i]].z - v[tri[3 * i + 1]].z) > 1);
 	}
 
 	[Fact]

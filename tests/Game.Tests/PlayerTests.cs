@@ -17,7 +17,9 @@ public class PlayerTests
 		Assert.Single(s.enemies());
 		s.run("wait 3.2");
 		Assert.Equal(2, s.enemies().Count);
-		Assert.True(s.showsWithin("[Text] \"Score:\t\t\t0\\nHighscore:\t3\"", 30));
+		// An enemy's arrow may kill one of its own side first: the score shown is the kills counted, the higher highscore stays.
+		Assert.True(s.showsWithin("\\nHighscore:\t3\"", 30));
+		Assert.Contains("[Text] \"Score:\t\t\t" + UnityEngine.Object.FindObjectOfType<GladiatorArenaScreen>().kills + "\\nHighscore:\t3\"", s.run("show").Last(l => l.Contains("Highscore")));
 		Assert.Equal(3, PlayerPrefs.GetInt("gladiatorArenaHighscore"));
 		Assert.True(Time.timeScale < 1f);
 		Assert.All(UnityEngine.Object.FindObjectOfType<Arena>().unitPrefabs, p => Assert.NotNull(p.GetComponent<HealthComponent>())); // each kind it spawns can die
