@@ -45,8 +45,8 @@ public class CampaignLevelSelection : MonoBehaviour {
         }
 
         // -1 means no level was played; any other value reopens that level's preview on returning
-        // to the map and must be a valid index into the sorted array.
-        if (CampaignEndGamePanel.lastPlayedLevelIndex != -1) {
+        // to the map, unless it is past the last level.
+        if (CampaignEndGamePanel.lastPlayedLevelIndex != -1 && CampaignEndGamePanel.lastPlayedLevelIndex < levels.Length) {
             Play(levels[CampaignEndGamePanel.lastPlayedLevelIndex]);
         }
     }

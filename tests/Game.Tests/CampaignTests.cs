@@ -77,4 +77,21 @@ public class CampaignLevelTests
 		Assert.Contains(lines, l => l.EndsWith("NextLevelButton [Button, disabled] \"Next level\""));
 		Assert.Equal(0, PlayerPrefs.GetInt("CLI"));
 	}
+
+	[Fact]
+	public void nextLevelAfterTheLastLevelReturnsToTheMap()
+	{
+		CampaignEndGamePanel.lastPlayedLevelIndex = -1;
+		Session s = new Session("LoadingScene");
+		PlayerPrefs.SetInt("CLI", 2);
+		s.run("click GameModeButton", "click CampaignButton", "mouse 1265 511", "button 0", "mouse 960 1000", "click PlayButton", "frames 3", "mouse 960 540");
+		Assert.Equal("CampaignLevel_3", SceneManager.GetActiveScene().name);
+		s.fight(() => s.run("world").Any(l => l.StartsWith("  Character (") && l.Contains("health 0")) || s.run("show").Any(l => l.Contains("ResultText [Text] \"Y")));
+		Assert.Contains(s.lines, l => l.EndsWith("ResultText [Text] \"You won\""));
+		List<string> lines = s.run("click NextLevelButton", "show");
+		Assert.Equal("CampaignLevelSelection", SceneManager.GetActiveScene().name);
+		Assert.DoesNotContain(lines, l => l.Contains("Exception"));
+		Assert.Contains(lines, l => l.EndsWith("BackToMenuButton [Button] \"Back to menu\""));
+		CampaignEndGamePanel.lastPlayedLevelIndex = -1;
+	}
 }
