@@ -152,9 +152,9 @@ public class UnitBehaviourPanel : MonoBehaviour {
                 units[i] = null;
             } else {
                 try {
-                    // Every unit is compared against units[0]; any exception here is swallowed and
-                    // that unit is treated as matching.
-                    if(units[i] != null && !units[0].equalBehaviourValues(units[i])) {
+                    // Every unit is compared against the first one not excluded; any exception here
+                    // is swallowed and that unit is treated as matching.
+                    if(units[i] != null && !units.First(n => n != null).equalBehaviourValues(units[i])) {
                         errorText.gameObject.SetActive(true);
                         defaultBehaviourToggle.interactable = false;
                         guardModeToggle.interactable = false;
@@ -162,6 +162,7 @@ public class UnitBehaviourPanel : MonoBehaviour {
                         doubleRangeToggle.interactable = false;
                         halfRangeToggle.interactable = false;
                         quarterRangeToggle.interactable = false;
+                        this.units = units.Where(n => n != null).ToArray();
                         return;
                     }
                 } catch {

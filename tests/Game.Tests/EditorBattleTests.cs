@@ -153,4 +153,19 @@ public class EditorBattleTests
 		Assert.EndsWith("\"1\"", shown("RedUnitsText"));
 		Assert.Equal(1f, Time.timeScale);
 	}
+
+	[Fact]
+	public void J11_differingBehavioursBehindASiegeEngineAreNotEditedTogether()
+	{
+		run("set TroopAmountSlider 1", "click RedTroop10", "mouse 900 500", "button 0", "click RedTroop1", "mouse 1000 520", "button 0",
+			"mouse 1100 540", "button 0", "key Escape", "frames 2");
+		CustomBattleEditorUnit[] red = units(Unit.UnitType.Red);
+		Assert.NotNull(red[0].GetComponent<Catapult_AI>());
+		run(at(Camera.main.WorldToScreenPoint(red[1].transform.position + Vector3.up)), "button 0", "set DefaultBehaviourToggle off", "set GuardModeToggle on");
+		Assert.True(red[1].guardMode && !red[2].guardMode);
+		Vector3[] screen = red.Select(u => Camera.main.WorldToScreenPoint(u.transform.position)).ToArray();
+		run(at(screen.Aggregate(Vector3.Min) - Vector3.one * 30f), "button 0 down", at(screen.Aggregate(Vector3.Max) + Vector3.one * 30f), "button 0 up", "frames 1");
+		Assert.Equal("Canvas/UnitBehaviourPanel/BehaviourErrorText [Text] \"The selected units have different behaviours\"", shown("BehaviourErrorText"));
+		Assert.False(GameObject.Find("GuardModeToggle").GetComponent<UnityEngine.UI.Toggle>().interactable);
+	}
 }
