@@ -75,7 +75,7 @@ public class UI_FileBrowser : MonoBehaviour {
 	private string[] currentDrives;
 	/// <summary>
 	/// Directory last listed by browseDown; null while the drive list is shown, so saving then
-	/// builds a path starting with "/".
+	/// is refused.
 	/// </summary>
 	private string lastParentPath;
 	/// <summary>
@@ -223,6 +223,11 @@ public class UI_FileBrowser : MonoBehaviour {
             print("You have to add a file name");
             return;
         }
+        else if (lastParentPath == null)
+        {
+            print("You have to choose a folder");
+            return;
+        }
         else if (File.Exists(lastParentPath + "/" + createFileNameInputField.text + allowedExtension))
         {
             print("This file does already exists");
@@ -313,10 +318,10 @@ public class UI_FileBrowser : MonoBehaviour {
     public void browseDown(string parentDirectory)
     {
 
-        lastParentPath = parentDirectory;
         // Throws for a missing or unreadable folder; pathInputFieldChanged checks existence first,
         // clicked items do not.
         string[] directorys = Directory.GetFileSystemEntries(parentDirectory);
+        lastParentPath = parentDirectory;
 
         FileSystemEntry[] entries = new FileSystemEntry[directorys.Length];
 
@@ -416,8 +421,8 @@ public class UI_FileBrowser : MonoBehaviour {
             newItem.GetComponent<RectTransform>().anchorMin = rect.anchorMin;
             newItem.GetComponent<RectTransform>().anchorMax = rect.anchorMax;
             // Rows stack downward: with height 30 and margin 5, row 0 is centred at y -20, row 1
-            // at -50.
-            newItem.GetComponent<RectTransform>().anchoredPosition = new Vector2(rect.anchoredPosition.x, (i * -rect.sizeDelta.y) - (rect.sizeDelta.y / 2) - entryMargin);
+            // at -55.
+            newItem.GetComponent<RectTransform>().anchoredPosition = new Vector2(rect.anchoredPosition.x, (i * -(rect.sizeDelta.y + entryMargin)) - (rect.sizeDelta.y / 2) - entryMargin);
 
             // Content height grows by height plus margin per row, e.g. 3 rows of 30 with margin 5
             // give 105.

@@ -73,4 +73,14 @@ public class EditorTests
 		Assert.EndsWith("\"3\"", lines[load]);
 		Assert.Equal(before, lines.Skip(load).Where(l => l.StartsWith("  Swordsman_Enemy")).ToList());
 	}
+
+	[Fact]
+	public void savingWhileTheDrivesAreListedWritesNoFile()
+	{
+		string name = "battle" + System.Guid.NewGuid().ToString("N");
+		var lines = GameHost.run(TestHost.newDataFolder(), "CustomBattleEditor", "click SaveAsButton", "set FileNameInputField " + name, "click FileSaveButton", "show");
+		Assert.Contains("You have to choose a folder", lines);
+		Assert.DoesNotContain(lines, l => l.Contains("Game saved at"));
+		Assert.False(File.Exists("/" + name + ".xml"));
+	}
 }
