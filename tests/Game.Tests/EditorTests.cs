@@ -83,4 +83,13 @@ public class EditorTests
 		Assert.DoesNotContain(lines, l => l.Contains("Game saved at"));
 		Assert.False(File.Exists("/" + name + ".xml"));
 	}
+
+	[Fact]
+	public void siegeModeLeavesALaterCustomBattleInItsOwnMode()
+	{
+		var lines = TestHost.run("click GameModeButton", "click SiegeModeButton", "frames 3", "key Escape", "click BackToMenuButton", "frames 3",
+			"click GameModeButton", "click CustomBattleButton", "frames 3", "show");
+		Assert.Equal(2, lines.Count(l => l == "Loading scene CustomBattleEditor"));
+		Assert.Contains("GamemodeDropdown [Dropdown] 0 \"Battle\"", line(lines, "GamemodeDropdown"));
+	}
 }
