@@ -239,7 +239,8 @@ public class CustomBattleEditor : MonoBehaviour {
 
         troopAmountSlider.onValueChanged.AddListener((float a) => {
             if(preview != null) {
-                if(preview.Length > 0) {
+                // The player, king and target marker are the preview itself, so they are not rebuilt.
+                if(preview.Length > 0 && preview[0] != player && preview[0] != king && preview[0] != targetMarker) {
                     preparePreview(currentId, preview[0].transform.rotation.eulerAngles);
                 }
             }
@@ -635,7 +636,7 @@ public class CustomBattleEditor : MonoBehaviour {
                         return null;
                 };
             for(int i = 0; i < selectedUnits.Length; i++) {
-                if(selectedUnits[i].GetComponent<CustomBattleEditorUnit>() != null) {
+                if(selectedUnits[i] != null && selectedUnits[i].GetComponent<CustomBattleEditorUnit>() != null) {
                     var e = lambda(selectedUnits[i].GetComponent<CustomBattleEditorUnit>().id,
                         selectedUnits[i].GetComponent<CustomBattleEditorUnit>().unitType);
                     if(e != null) {
@@ -666,6 +667,10 @@ public class CustomBattleEditor : MonoBehaviour {
                             if(selectedUnits[i].GetComponent<Hwacha_AI>().controlUnit != null)
                                 Destroy(selectedUnits[i].GetComponent<Hwacha_AI>().controlUnit.gameObject);
                         }
+                        if(selectedUnits[i].GetComponent<Mortar_AI>() != null) {
+                            if(selectedUnits[i].GetComponent<Mortar_AI>().controlUnit != null)
+                                Destroy(selectedUnits[i].GetComponent<Mortar_AI>().controlUnit.gameObject);
+                        }
                         if(selectedUnits[i].GetComponent<Castle>() != null)
                             requestTerrainRebuild();
                         Destroy(selectedUnits[i]);
@@ -678,7 +683,7 @@ public class CustomBattleEditor : MonoBehaviour {
 
         rotate90DegreesButton.onClick.AddListener(() => {
             for(int i = 0; i < selectedUnits.Length; i++) {
-                if(selectedUnits[i].GetComponent<CustomBattleEditorUnit>() != null) {
+                if(selectedUnits[i] != null && selectedUnits[i].GetComponent<CustomBattleEditorUnit>() != null) {
                     selectedUnits[i].transform.rotation = Quaternion.Euler(selectedUnits[i].transform.eulerAngles.x,
                         selectedUnits[i].transform.eulerAngles.y + 90,
                         selectedUnits[i].transform.eulerAngles.z);
@@ -687,7 +692,7 @@ public class CustomBattleEditor : MonoBehaviour {
         });
         rotate45DegreesButton.onClick.AddListener(() => {
             for(int i = 0; i < selectedUnits.Length; i++) {
-                if(selectedUnits[i].GetComponent<CustomBattleEditorUnit>() != null) {
+                if(selectedUnits[i] != null && selectedUnits[i].GetComponent<CustomBattleEditorUnit>() != null) {
                     selectedUnits[i].transform.rotation = Quaternion.Euler(selectedUnits[i].transform.eulerAngles.x,
                         selectedUnits[i].transform.eulerAngles.y + 45,
                         selectedUnits[i].transform.eulerAngles.z);
@@ -972,6 +977,11 @@ public class CustomBattleEditor : MonoBehaviour {
                         if(unit.GetComponent<Hwacha_AI>() != null) {
                             if(unit.GetComponent<Hwacha_AI>().controlUnit != null) {
                                 Destroy(unit.GetComponent<Hwacha_AI>().controlUnit.gameObject);
+                            }
+                        }
+                        if(unit.GetComponent<Mortar_AI>() != null) {
+                            if(unit.GetComponent<Mortar_AI>().controlUnit != null) {
+                                Destroy(unit.GetComponent<Mortar_AI>().controlUnit.gameObject);
                             }
                         }
                         if(unit.GetComponent<Castle>() != null)
@@ -1321,6 +1331,10 @@ public class CustomBattleEditor : MonoBehaviour {
             int i2 = 0;
             int i5 = 0;
             foreach(GameObject unit in selectedUnits) {
+                // Entries destroyed since they were selected (undone or replaced) have nothing to
+                // restore.
+                if(unit == null)
+                    continue;
                 if(unit.GetComponent<CustomBattleEditorUnit>() != null) {
                     i5 = 0;
                     foreach(var renderer in unit.GetComponentsInChildren<SkinnedMeshRenderer>()) {
@@ -1815,6 +1829,9 @@ Quaternion.Euler(p.GetComponent<Elephant_AI>().riderRotation));
             if(preview[i].GetComponent<Hwacha_AI>() != null) {
                 Destroy(preview[i].GetComponent<Hwacha_AI>().controlUnit.gameObject);
             }
+            if(preview[i].GetComponent<Mortar_AI>() != null) {
+                Destroy(preview[i].GetComponent<Mortar_AI>().controlUnit.gameObject);
+            }
             Destroy(preview[i]);
         }
         preview = null;
@@ -1840,6 +1857,21 @@ Quaternion.Euler(p.GetComponent<Elephant_AI>().riderRotation));
             undoData.RemoveAt(undoData.Count - 1);
             if(undo.action == TroopPlacementUndoData.TroopPlacementAction.Place) {
                 for(int i = 0; i < undo.troops.Length; i++) {
+                    // Riders and crews are separate objects, so they go with their mount or machine.
+                    if(undo.troops[i] != null) {
+                        if(undo.troops[i].GetComponent<Horse_AI>() != null)
+                            Destroy(undo.troops[i].GetComponent<Horse_AI>().rider);
+                        if(undo.troops[i].GetComponent<Elephant_AI>() != null)
+                            Destroy(undo.troops[i].GetComponent<Elephant_AI>().rider);
+                        if(undo.troops[i].GetComponent<Catapult_AI>() != null && undo.troops[i].GetComponent<Catapult_AI>().controlUnit != null)
+                            Destroy(undo.troops[i].GetComponent<Catapult_AI>().controlUnit.gameObject);
+                        if(undo.troops[i].GetComponent<Ballista_AI>() != null && undo.troops[i].GetComponent<Ballista_AI>().controlUnit != null)
+                            Destroy(undo.troops[i].GetComponent<Ballista_AI>().controlUnit.gameObject);
+                        if(undo.troops[i].GetComponent<Hwacha_AI>() != null && undo.troops[i].GetComponent<Hwacha_AI>().controlUnit != null)
+                            Destroy(undo.troops[i].GetComponent<Hwacha_AI>().controlUnit.gameObject);
+                        if(undo.troops[i].GetComponent<Mortar_AI>() != null && undo.troops[i].GetComponent<Mortar_AI>().controlUnit != null)
+                            Destroy(undo.troops[i].GetComponent<Mortar_AI>().controlUnit.gameObject);
+                    }
                     Destroy(undo.troops[i]);
                 }
             }
@@ -1899,6 +1931,9 @@ Quaternion.Euler(p.GetComponent<Elephant_AI>().riderRotation));
                     }
                     if(unit.GetComponent<Hwacha_AI>() != null) {
                         Destroy(unit.GetComponent<Hwacha_AI>().controlUnit.gameObject);
+                    }
+                    if(unit.GetComponent<Mortar_AI>() != null) {
+                        Destroy(unit.GetComponent<Mortar_AI>().controlUnit.gameObject);
                     }
                     Destroy(unit.gameObject);
                 }

@@ -92,4 +92,16 @@ public class EditorTests
 		Assert.Equal(2, lines.Count(l => l == "Loading scene CustomBattleEditor"));
 		Assert.Contains("GamemodeDropdown [Dropdown] 0 \"Battle\"", line(lines, "GamemodeDropdown"));
 	}
+
+	[Fact]
+	public void undoingAPlacementRemovesItsRidersAndCrews()
+	{
+		var lines = GameHost.run(TestHost.newDataFolder(), "CustomBattleEditor", "set TroopAmountSlider 1", "click RedTroop8", "mouse 900 500", "button 0",
+			"click RedTroop10", "mouse 900 700", "button 0", "click RedTroop13", "mouse 1000 600", "button 0", "key Escape", "frames 2", "world",
+			"click RevertButton", "click RevertButton", "click RevertButton", "frames 2", "world");
+		int undo = lines.LastIndexOf("  Terrain (0.0, 0.0, 0.0)");
+		Assert.Contains(lines.Take(undo), l => l.StartsWith("  HorseRider_Enemy(Clone)"));
+		Assert.Contains(lines.Take(undo), l => l.StartsWith("  SiegeCrew_Enemy(Clone)"));
+		Assert.DoesNotContain(lines.Skip(undo), l => l.Contains(" Red"));
+	}
 }
