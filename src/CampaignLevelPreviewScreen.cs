@@ -46,8 +46,8 @@ public class CampaignLevelPreviewScreen : MonoBehaviour {
         this.levelNameText.text = node.levelName.ToUpper();
         this.levelDescriptionText.text = node.levelDescription.ToUpper();
 
-        // A listener is added on every Draw and none is ever removed, so after several previews
-        // one click runs each earlier node's listener too.
+        // The previous node's listener is removed first, so one click plays only this node.
+        playButton.onClick.RemoveAllListeners();
         playButton.onClick.AddListener(() => {
             // Scene names count from 1 while levelIndex counts from 0, so levelIndex 4 loads
             // "CampaignLevel_5".

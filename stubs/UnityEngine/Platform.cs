@@ -464,6 +464,11 @@ namespace UnityEngine.Events
 	{
 		[NonSerialized] internal List<Delegate> listeners = new List<Delegate>();
 
+		public void RemoveAllListeners()
+		{
+			listeners.Clear();
+		}
+
 		protected void invokeAll(params object[] args)
 		{
 			foreach (Delegate d in listeners.ToArray())
