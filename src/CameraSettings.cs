@@ -41,12 +41,11 @@ public class CameraSettings : MonoBehaviour {
     public Button rotDown;
 
     /// <summary>
-    /// With no saved keys GetFloat returns 0, so a first run starts at the origin with no rotation
-    /// and Update then clamps it to x 1, y 2.
+    /// With no saved keys the default position and rotation are used.
     /// </summary>
     void Start() {
-        cameraObject.transform.localPosition = new Vector3(PlayerPrefs.GetFloat("cameraPosX"), PlayerPrefs.GetFloat("cameraPosY"), PlayerPrefs.GetFloat("cameraPosZ"));
-        cameraObject.transform.localRotation = Quaternion.Euler(PlayerPrefs.GetFloat("cameraRotX"), PlayerPrefs.GetFloat("cameraRotY"), PlayerPrefs.GetFloat("cameraRotZ"));
+        cameraObject.transform.localPosition = new Vector3(PlayerPrefs.GetFloat("cameraPosX", defaultCameraPosition.x), PlayerPrefs.GetFloat("cameraPosY", defaultCameraPosition.y), PlayerPrefs.GetFloat("cameraPosZ", defaultCameraPosition.z));
+        cameraObject.transform.localRotation = Quaternion.Euler(PlayerPrefs.GetFloat("cameraRotX", defaultCameraRotation.x), PlayerPrefs.GetFloat("cameraRotY", defaultCameraRotation.y), PlayerPrefs.GetFloat("cameraRotZ", defaultCameraRotation.z));
 
         restoreButton.onClick.AddListener(() => {
             cameraObject.transform.localPosition = defaultCameraPosition;
