@@ -105,6 +105,7 @@ public class IconGenerator : MonoBehaviour
         image.ReadPixels(new Rect(0, 0, 512, 512), 0, 0);
         image.Apply();
         byte[] bytes = image.EncodeToPNG();
+        Destroy(image);
         System.IO.FileStream file = System.IO.File.Open("D://Desktop/" + name + ".png", System.IO.FileMode.Create);
         System.IO.BinaryWriter binary = new System.IO.BinaryWriter(file);
         binary.Write(bytes);

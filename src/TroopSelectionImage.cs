@@ -44,7 +44,7 @@ public class TroopSelectionImage : MonoBehaviour, IPointerClickHandler {
 		foreach(TroopSelectionImage objT in FindObjectsOfType<TroopSelectionImage>())
 		{
 			//set them in the default color
-			objT.GetComponent<Image>().color = defaultColor;
+			objT.GetComponent<Image>().color = objT.defaultColor;
 		}
 		//set this button in highlighted color
 		gameObject.GetComponent<Image>().color = highlightedColor;

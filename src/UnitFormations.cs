@@ -14,7 +14,7 @@ public static class UnitFormations {
             if(amount > 4) {
                 xSquare = 3;
             }
-            if(xSquare > 8) {
+            if(amount > 8) {
                 xSquare = 4;
             }
 

@@ -5,13 +5,15 @@ using Animation = UnityEngine.Animation;
 public class UnscaledUIAnimation : MonoBehaviour {
 
     Animation anim;
+    System.Collections.IEnumerator playing;
 
     // Use this for initialization
     void OnEnable() {
         anim = gameObject.GetComponent<Animation>();
-        // Each call creates a fresh enumerator, so this stop does not stop a coroutine already
-        // running.
-        StopCoroutine(anim.Play(anim.clip.name, false, null));
-        StartCoroutine(anim.Play(anim.clip.name, false, null));
+        // Stops the coroutine still running from the previous enable, if any.
+        if (playing != null)
+            StopCoroutine(playing);
+        playing = anim.Play(anim.clip.name, false, null);
+        StartCoroutine(playing);
     }
 }
