@@ -73,4 +73,35 @@ public class EditorTests
 		Assert.EndsWith("\"3\"", lines[load]);
 		Assert.Equal(before, lines.Skip(load).Where(l => l.StartsWith("  Swordsman_Enemy")).ToList());
 	}
+
+	[Fact]
+	public void savingWhileTheDrivesAreListedWritesNoFile()
+	{
+		string name = "battle" + System.Guid.NewGuid().ToString("N");
+		var lines = GameHost.run(TestHost.newDataFolder(), "CustomBattleEditor", "click SaveAsButton", "set FileNameInputField " + name, "click FileSaveButton", "show");
+		Assert.Contains("You have to choose a folder", lines);
+		Assert.DoesNotContain(lines, l => l.Contains("Game saved at"));
+		Assert.False(File.Exists("/" + name + ".xml"));
+	}
+
+	[Fact]
+	public void siegeModeLeavesALaterCustomBattleInItsOwnMode()
+	{
+		var lines = TestHost.run("click GameModeButton", "click SiegeModeButton", "frames 3", "key Escape", "click BackToMenuButton", "frames 3",
+			"click GameModeButton", "click CustomBattleButton", "frames 3", "show");
+		Assert.Equal(2, lines.Count(l => l == "Loading scene CustomBattleEditor"));
+		Assert.Contains("GamemodeDropdown [Dropdown] 0 \"Battle\"", line(lines, "GamemodeDropdown"));
+	}
+
+	[Fact]
+	public void undoingAPlacementRemovesItsRidersAndCrews()
+	{
+		var lines = GameHost.run(TestHost.newDataFolder(), "CustomBattleEditor", "set TroopAmountSlider 1", "click RedTroop8", "mouse 900 500", "button 0",
+			"click RedTroop10", "mouse 900 700", "button 0", "click RedTroop13", "mouse 1000 600", "button 0", "key Escape", "frames 2", "world",
+			"click RevertButton", "click RevertButton", "click RevertButton", "frames 2", "world");
+		int undo = lines.LastIndexOf("  Terrain (0.0, 0.0, 0.0)");
+		Assert.Contains(lines.Take(undo), l => l.StartsWith("  HorseRider_Enemy(Clone)"));
+		Assert.Contains(lines.Take(undo), l => l.StartsWith("  SiegeCrew_Enemy(Clone)"));
+		Assert.DoesNotContain(lines.Skip(undo), l => l.Contains(" Red"));
+	}
 }
