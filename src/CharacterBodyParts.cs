@@ -138,9 +138,9 @@ public class CharacterBodyParts : MonoBehaviour
             //Create Broken Ragdol, disassemble body part that was hit
             for (int i = 0; i < bodyParts.Length; i++)
             {
-                // Only the first entry whose bone matches and that can be removed is handled; the
-                // break below ends the search.
-                if (bodyParts[i].bone == part && bodyParts[i].removeable)
+                // Only the first entry whose bone matches, that can be removed and that is not
+                // already detached (null mesh) is handled; the break below ends the search.
+                if (bodyParts[i].bone == part && bodyParts[i].removeable && bodyParts[i].mesh != null)
                 {
                     //Show Body Parts
                     if (gameObject.GetComponent<CombineSkinnedMeshes>())
@@ -229,7 +229,7 @@ public class CharacterBodyParts : MonoBehaviour
                     bodyParts[i].mesh = null;
 
                     //Gameobjects have to look like Dummy_Prefab Setting!, ignoreColliders have an[IgnoreAnimation] tag at the end!
-                    if (bodyParts[i].bone.transform.GetChild(0)) //Spine_Lower/Hips
+                    if (bodyParts[i].bone.transform.childCount > 0) //Spine_Lower/Hips
                     {
                         GameObject nextObject = bodyParts[i].bone.transform.GetChild(0).gameObject;
 

@@ -317,6 +317,34 @@ public class CombatRuleTests
 		Assert.Equal(40f, target.Health);
 	}
 
+	/// <summary>The dummy's head, cut off (dismemberment on), is cut again: the second call leaves the detached head as it is.</summary>
+	[Fact]
+	public void aHeadCutOffTwiceIsLeftAsItIs()
+	{
+		arena();
+		CharacterBodyParts parts = target.GetComponent<CharacterBodyParts>();
+		GameObject head = parts.bodyParts.Single(b => b.removeable).bone;
+		parts.destroyBodyPart(head);
+		Assert.Null(head.transform.parent);
+		parts.destroyBodyPart(head);
+		session.run("frames 2");
+		Assert.Null(head.transform.parent);
+		Assert.DoesNotContain(session.lines, l => l.Contains("Exception"));
+	}
+
+	/// <summary>A head bone with no children (no Head_end) is cut off all the same.</summary>
+	[Fact]
+	public void aHeadWithoutChildBonesIsCutOff()
+	{
+		arena();
+		CharacterBodyParts parts = target.GetComponent<CharacterBodyParts>();
+		GameObject head = parts.bodyParts.Single(b => b.removeable).bone;
+		UnityEngine.Object.DestroyImmediate(head.transform.GetChild(0).gameObject);
+		parts.destroyBodyPart(head);
+		Assert.Null(head.transform.parent);
+		Assert.False(head.GetComponent<Rigidbody>().isKinematic);
+	}
+
 	/// <summary>A sword's cut on the armoured unit's chest plate takes 30 % (50 to 15); a hit on the movement
 	/// capsule would ragdoll it at once.</summary>
 	[Fact]
