@@ -35,6 +35,7 @@ public class Distance_ElephantRider_AI : ElephantRider_AI {
 	}
 
 	void Shoot(){
+		if (elephant.GetComponent<AI>().target == null) { return; }
 
 		attackTimer = UnityEngine.Random.Range( attackInterval - randomAttackInterval, attackInterval + randomAttackInterval);
 
@@ -52,7 +53,7 @@ public class Distance_ElephantRider_AI : ElephantRider_AI {
 
 		newBullet.layer = LayerMask.NameToLayer ("Projectile_Collider");
 		newBullet.transform.position	= weapon.bulletSpawnPosition.transform.TransformPoint (Vector3.zero);
-		newBullet.transform.LookAt (new Vector3 (elephant.GetComponent<AI>().target.transform.position.x, 0f, elephant.GetComponent<AI>().target.transform.position.z));
+		newBullet.transform.LookAt (new Vector3 (elephant.GetComponent<AI>().target.transform.position.x, newBullet.transform.position.y, elephant.GetComponent<AI>().target.transform.position.z));
 		newBullet.transform.Rotate (new Vector3 (-90f, 0f, 0f));
 
 		Vector3 targetPos = elephant.GetComponent<AI>().target.transform.position;

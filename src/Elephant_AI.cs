@@ -93,7 +93,8 @@ public class Elephant_AI : AI {
 
 				if(lookAtTarget){
 					Quaternion lookRotation = Quaternion.LookRotation (moveDirection.normalized);
-					gameObject.transform.rotation = Quaternion.Lerp (gameObject.transform.rotation, lookRotation, Time.deltaTime * 3);
+					// Turns from the heading without the 90° that correctAngle added last frame.
+					gameObject.transform.rotation = Quaternion.Lerp (correctAngle ? gameObject.transform.rotation * Quaternion.Euler (0f, -90f, 0f) : gameObject.transform.rotation, lookRotation, Time.deltaTime * 3);
 
 					// Keeps only the yaw from the Lerp result. correctAngle adds 90° for models
 					// whose forward axis is turned sideways.
@@ -111,7 +112,7 @@ public class Elephant_AI : AI {
 
 			if(lookAtTarget){
 				Quaternion lookRotation = Quaternion.LookRotation (moveDirection.normalized);
-				gameObject.transform.rotation = Quaternion.Lerp (gameObject.transform.rotation, lookRotation, Time.deltaTime * 3);
+				gameObject.transform.rotation = Quaternion.Lerp (correctAngle ? gameObject.transform.rotation * Quaternion.Euler (0f, -90f, 0f) : gameObject.transform.rotation, lookRotation, Time.deltaTime * 3);
 				gameObject.transform.rotation = Quaternion.Euler (0f, gameObject.transform.rotation.eulerAngles.y, 0f);
 
 				if (correctAngle) {

@@ -132,7 +132,8 @@ public class Horse_AI : AI {
 			movementSpeedMultiplier *= 0.5f;
 		}
 
-		moveDirection.y = -9.81f;
+		// Only the horizontal direction is normalized; the second Move below pulls down.
+		moveDirection.y = 0f;
 
 
 		if (characterController != null) {

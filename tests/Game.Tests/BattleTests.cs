@@ -144,7 +144,7 @@ public class MenuBattleTests
 public class MountedTests
 {
 	/// <summary>The horse and its rider hurt a dummy; the elephant walks into a dummy 3 m ahead and tramples it
-	/// dead (33 a contact) within 15 frames, before its rider's first arrow is in the air. The spear elephant's rider
+	/// (33 a contact, on each of its three bones) within 15 frames, before its rider's first arrow is in the air. The spear elephant's rider
 	/// throws a spear (60) into a swordsman 20 m off, which stays stuck in him while he is killed.</summary>
 	[Fact]
 	public void horseRiderAndElephantDealDamage()
@@ -154,12 +154,61 @@ public class MountedTests
 		Assert.Contains(horse, l => l.StartsWith("  Dummy_Enemy(Clone)") && !l.Contains(" health 100"));
 		var elephant = BattleTests.play(BattleTests.bundle("Elephant", BattleTests.level(BattleTests.at(BattleTests.id("Elephant", false), 150, 140), BattleTests.at(BattleTests.id("Dummy", true), 150, 143))), "frames 15", "world");
 		Assert.Contains(elephant, l => l.StartsWith("  ElephantArcher_Ally(Clone)"));
-		Assert.Contains(elephant, l => l.StartsWith("  Dummy_Enemy(Clone)") && !l.Contains(" health "));
+		Assert.Contains(elephant, l => l.StartsWith("  Dummy_Enemy(Clone)") && l.EndsWith(" health 1"));
 		Assert.DoesNotContain(elephant, l => l.StartsWith("  Arrow(Clone)"));
 		var spear = BattleTests.play(BattleTests.bundle("Spear", BattleTests.level(BattleTests.at(BattleTests.id("SpearElephant", false), 150, 130), BattleTests.at(BattleTests.id("Swordsman", true), 150, 150))), "frames 180", "world", "frames 120", "world");
 		Assert.Contains(spear, l => l.StartsWith("  Swordsman_Enemy(Clone)") && l.EndsWith(" health 40"));
 		Assert.Contains(spear.Skip(spear.LastIndexOf("  UnitManager (0.0, 0.0, 0.0)")), l => l.StartsWith("  Swordsman_Enemy(Clone)") && !l.Contains(" health "));
 		Assert.DoesNotContain(spear, l => l.Contains("Exception"));
+	}
+
+	/// <summary>A blue mounted troop and a red dummy ahead on +Z; a red guard far off keeps the battle going.</summary>
+	static Session mounted(string troop, float z, float targetZ)
+	{
+		Session s = new Session("LoadingScene", BattleTests.bundle("Mounted", BattleTests.level(BattleTests.at(BattleTests.id(troop, false), 150, z), BattleTests.at(BattleTests.id("Dummy", true), 150, targetZ),
+			new CustomBattleData.CustomBattleObject(BattleTests.id("Swordsman", true), new SerializableVector3(290, 0, 10), new SerializableVector3(0, 0, 0), true, false, false, false))));
+		s.run("frames 3", "click ExpandButton", "click LevelButton", "frames 3", "click StartButton");
+		return s;
+	}
+
+	/// <summary>An elephant walking to a dummy 30 m off keeps its front (the model's -X) toward it (+Z), frame after frame.</summary>
+	[Fact]
+	public void elephantFacesItsFarTarget()
+	{
+		Session s = mounted("Elephant", 120, 150);
+		s.run("frames 60");
+		Transform elephant = GameObject.Find("Elephant_Ally(Clone)").transform;
+		for (int i = 0; i < 5; i++)
+		{
+			s.run("frames 2");
+			Vector3 front = -elephant.right;
+			Assert.InRange(Math.Atan2(Math.Abs(front.x), front.z) * 180 / Math.PI, 0, 10);
+		}
+	}
+
+	/// <summary>A horse 7 m from a dummy closes in at its speed (4 ± 0.51 m/s): at least 2.5 m in 0.75 s.</summary>
+	[Fact]
+	public void horseKeepsItsSpeedNearItsTarget()
+	{
+		Session s = mounted("Horseman", 140, 147);
+		s.run("frames 5");
+		float start = GameObject.Find("Horseman_Ally(Clone)").transform.position.z;
+		s.run("frames 45");
+		Assert.True(GameObject.Find("Horseman_Ally(Clone)").transform.position.z - start >= 2.5f);
+	}
+
+	/// <summary>The elephant archer's first shot leaves at frame 148, 0.48 s into its draw; the dummy dies 13 frames
+	/// before: the shot is dropped, with no arrow and no error.</summary>
+	[Fact]
+	public void elephantRiderDropsTheShotWhenTheTargetDiesMidDraw()
+	{
+		Session s = mounted("Elephant", 120, 145);
+		s.run("frames 135");
+		Assert.Null(UnityEngine.Object.FindObjectOfType<Projectile>());
+		GameObject.Find("Dummy_Enemy(Clone)").GetComponent<HealthComponent>().addDamage(100f);
+		s.run("frames 60");
+		Assert.DoesNotContain(s.lines, l => l.Contains("Exception"));
+		Assert.Null(UnityEngine.Object.FindObjectOfType<Projectile>());
 	}
 }
 
