@@ -117,6 +117,14 @@ public class CharacterMovementController : MonoBehaviour {
         }
 
 
+        // An engine destroyed while it is steered is left as with G.
+        if (useSiegeWeapon && siegeWeapon == null)
+        {
+            useSiegeWeapon = false;
+            hud.hideSiegeInfo();
+            hud.hideReloadInfo();
+        }
+
         // player controls siege weapons
         if (useSiegeWeapon)
         {
@@ -315,14 +323,15 @@ public class CharacterMovementController : MonoBehaviour {
                 Destroy(targetPoint);
             }
 
-            // Only the single nearest engine is checked. If another unit holds it, the player gets
-            // no offer, even when a free engine is also within reach. ToArray()[0] relies on the
-            // length check above.
+            // Only the single nearest engine that still exists is checked. If another unit holds
+            // it, the player gets no offer, even when a free engine is also within reach. With
+            // every engine destroyed there is none (null).
             if (allSiegeWeapons != null && allSiegeWeapons.Length > 0)
             {
                 GameObject siegeWeapon = (from n in allSiegeWeapons
+                                         where n != null
                                          orderby Vector3.Distance(this.gameObject.transform.position, n.transform.position) ascending
-                                         select n).ToArray()[0];
+                                         select n).FirstOrDefault();
 
                 if (siegeWeapon != null)
                 {
@@ -493,9 +502,8 @@ public class CharacterMovementController : MonoBehaviour {
                 Camera.main.transform.localRotation = Quaternion.Lerp(Camera.main.transform.localRotation, defaultCameraRotation, Time.deltaTime * 5f);
             }
 
-            // Full turn rate needs both world x and z movement to be non-zero. Otherwise the
-            // character turns at half rate.
-            if (newVector.x != 0 && newVector.z != 0) {
+            // The character turns at full rate while it moves and at half rate while it stands.
+            if (newVector.x != 0 || newVector.z != 0) {
 				this.gameObject.transform.Rotate (new Vector3 (0, Input.GetAxis("Mouse X") * Time.deltaTime * mouseSpeed, 0));
 			} else {
 				this.gameObject.transform.Rotate (new Vector3 (0, Input.GetAxis("Mouse X") * Time.deltaTime * mouseSpeed * 0.5f, 0));
@@ -514,7 +522,7 @@ public class CharacterMovementController : MonoBehaviour {
         }
 
         // states (walking or standing)
-        if (newVector.x != 0 && newVector.z != 0) {
+        if (newVector.x != 0 || newVector.z != 0) {
 			an.SetBool("IsWalking", true);
 		} else {
 			an.SetBool("IsWalking", false);
@@ -723,7 +731,7 @@ public class CharacterMovementController : MonoBehaviour {
 	private void shootArrow(float power){
 		DistanceWeapon distanceWeapon = currentWeapon.GetComponent<DistanceWeapon> ();
 
-		Vector3 lookToPoint = this.gameObject.transform.right * 30f;
+		Vector3 lookToPoint = -this.gameObject.transform.right * 30f;
 
 		GameObject newObj = Instantiate(distanceWeapon.bulletPrefab);
 
@@ -738,7 +746,7 @@ public class CharacterMovementController : MonoBehaviour {
 		newObj.layer = LayerMask.NameToLayer ("Projectile_Collider");
 
 		newObj.transform.position = distanceWeapon.bulletSpawnPosition.transform.TransformPoint(Vector3.zero);
-		newObj.transform.LookAt (new Vector3 (lookToPoint.x, 0, lookToPoint.z));
+		newObj.transform.LookAt (newObj.transform.position + new Vector3 (lookToPoint.x, 0, lookToPoint.z));
 
 		if (weaponBehaviour == WeaponBehaviour.Crossbow) {
 			newObj.transform.Rotate (new Vector3 (-90f, 0, 0));

@@ -72,6 +72,28 @@ public class PlayerTests
 		Assert.Equal(player.GetComponent<CharacterArmorBones>().head_end.transform, Camera.main.transform.parent);
 	}
 
+	/// <summary>The player's crossbow bolt, in the frame it leaves, already faces its flight (-X, the player's front) as
+	/// Projectile keeps it: its look rotation turned -90° about x.</summary>
+	[Fact]
+	public void j25_crossbowBoltLeavesFacingItsFlight()
+	{
+		CustomBattleData level = BattleTests.level(BattleTests.at(-2, 150, 150), BattleTests.at(BattleTests.id("Swordsman", true), 150, 290));
+		level.spectateOnly = false;
+		level.weaponPrefabIndex = 5; // Crossbow
+		Session s = new Session("LoadingScene", BattleTests.bundle("Bolt", level));
+		s.run("frames 3", "click ExpandButton", "click LevelButton", "frames 3", "click StartButton", "frames 2", "button 0");
+		Projectile bolt = null;
+		for (int i = 0; i < 60 && bolt == null; i++)
+		{
+			s.run("frames 1");
+			bolt = UnityEngine.Object.FindObjectOfType<Projectile>();
+		}
+		Vector3 flight = bolt.GetComponent<Rigidbody>().velocity;
+		Quaternion expected = Quaternion.LookRotation(flight) * Quaternion.Euler(-90f, 0f, 0f);
+		Assert.True(flight.x < -49f);
+		Assert.True(Vector3.Distance(expected * Vector3.up, bolt.transform.up) < 0.02f && Vector3.Distance(expected * Vector3.forward, bolt.transform.forward) < 0.02f);
+	}
+
 	[Fact]
 	public void highscoreIsSavedOnlyWhenHigher()
 	{
@@ -171,5 +193,38 @@ public class SiegeEngineTests
 		var rockets = UnityEngine.Object.FindObjectsOfType<Projectile>().Where(p => p.name == "Rocket(Clone)").Select(p => p.transform.position).ToList();
 		Assert.Equal(6, rockets.Count);
 		Assert.All(rockets, r => Assert.True(150f - r.x > 15f && Math.Abs(r.z - 150f) < 1.5f, r.ToString()));
+	}
+	/// <summary>The catapult the player steers is destroyed: he is off it (no leave prompt, no reload bar) and walks
+	/// with W again.</summary>
+	[Fact]
+	public void j26_playerWhoseEngineIsDestroyedWalksAgain()
+	{
+		CustomBattleData level = BattleTests.level(BattleTests.at(-2, 150, 150), BattleTests.at(BattleTests.id("Swordsman", true), 150, 250));
+		level.spectateOnly = false;
+		level.weaponPrefabIndex = 1; // Catapult
+		Session s = new Session("LoadingScene", BattleTests.bundle("Siege", level));
+		s.run("frames 3", "click ExpandButton", "click LevelButton", "frames 3", "click StartButton", "wait 2");
+		UnityEngine.Object.Destroy(GameObject.Find("Catapult(Clone)"));
+		s.run("frames 2");
+		Vector3 start = s.player();
+		s.run("key W down", "wait 1", "key W up");
+		Assert.True(Vector3.Distance(start, s.player()) > 3f);
+		Assert.DoesNotContain(s.run("show"), l => l.Contains("SiegeNoticeText") || l.Contains("ReloadProgress"));
+	}
+
+	/// <summary>The player leaves his catapult with G beside a crewed ballista nearer to him; once the ballista is
+	/// destroyed, the catapult (within 5 m) is offered.</summary>
+	[Fact]
+	public void j26_aDestroyedEngineNearerThanAFreeOneLeavesItOffered()
+	{
+		CustomBattleData level = BattleTests.level(BattleTests.at(-2, 150, 150), BattleTests.at(BattleTests.id("Swordsman", true), 150, 290), BattleTests.at(BattleTests.id("Ballista", false), 153.5f, 150));
+		level.spectateOnly = false;
+		level.weaponPrefabIndex = 1; // Catapult
+		Session s = new Session("LoadingScene", BattleTests.bundle("Siege", level));
+		s.run("frames 3", "click ExpandButton", "click LevelButton", "frames 3", "click StartButton", "wait 2", "key G", "frames 2");
+		Assert.DoesNotContain(s.run("show"), l => l.Contains("SiegeNoticeText"));
+		UnityEngine.Object.Destroy(GameObject.Find("Ballista_Ally(Clone)"));
+		s.run("frames 2");
+		Assert.Contains(s.run("show"), l => l.EndsWith("SiegeNoticeText [Text] \"Press G to use Catapult\""));
 	}
 }
