@@ -215,9 +215,7 @@ public abstract class AI : MonoBehaviour{
 
 
 
-		// Both x and z must be non-zero, so movement straight along one axis leaves isMoving false
-		// even though the walk animation below plays.
-		if (moveDir.x != 0 && moveDir.z != 0) {
+		if (moveDir.x != 0 || moveDir.z != 0) {
 			isMoving = true;
 		}
 
@@ -251,6 +249,7 @@ public abstract class AI : MonoBehaviour{
 
 	protected void enableDamage() {
 		damageAllowed = true;
+		CancelInvoke ("blockDamage");
 		Invoke ("blockDamage", 1f);
 	}
 

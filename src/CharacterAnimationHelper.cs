@@ -312,8 +312,8 @@ public class CharacterAnimationHelper : MonoBehaviour
         damageAllowed = true;
 
         // Damage closes one second later no matter how long the animation runs. A new attack
-        // inside that window adds another Invoke, and the earlier one can close the newer window
-        // early.
+        // inside that window cancels the earlier close, so the newer window lasts its full second.
+        CancelInvoke("blockDamage");
         Invoke("blockDamage", 1);
     }
     void blockDamage()

@@ -48,9 +48,8 @@ public class Distance_AI : AI {
 	void Start () {
 		weapon = gameObject.GetComponentInChildren<DistanceWeapon> ();
 
-		// Whenever crossbow is false, the bow curve is chosen first. The sling and hand-cannon
-		// branches are reached only if both earlier tests fail.
-		if(!crossbow){
+		// The bow curve is chosen when none of crossbow, sling or hand cannon is set.
+		if(!crossbow && !sling && !handCannon){
 			projectilFlyTime = Distance_AI.bowProjectileFlyTime;
 		} else if (crossbow){
 			projectilFlyTime = Distance_AI.crossbowProjectileFlyTime;
@@ -113,9 +112,9 @@ public class Distance_AI : AI {
 
 		newBullet.layer = LayerMask.NameToLayer ("Projectile_Collider");
 		newBullet.transform.position	= weapon.bulletSpawnPosition.transform.TransformPoint (Vector3.zero);
-		// Aims at the target's ground position so the projectile only yaws. The -90° pitch that
-		// follows lines the prefab's axis up with the flight direction.
-		newBullet.transform.LookAt (new Vector3 (target.transform.position.x, 0f, target.transform.position.z));
+		// Aims at the target's position at the projectile's own height so the projectile only yaws.
+		// The -90° pitch that follows lines the prefab's axis up with the flight direction.
+		newBullet.transform.LookAt (new Vector3 (target.transform.position.x, newBullet.transform.position.y, target.transform.position.z));
 		newBullet.transform.Rotate (new Vector3 (-90f, 0f, 0f));
 
 		Vector3 targetPos = target.transform.position;

@@ -26,6 +26,7 @@ public class SpearThrower_ElephantRider_AI : ElephantRider_AI
         {
             gameObject.GetComponent<CharacterBodyParts>().createCompleteRagdoll();
             Destroy(this);
+            return;
         }
 
         if (attackTimer > 0) attackTimer -= Time.deltaTime;
@@ -97,6 +98,8 @@ public class SpearThrower_ElephantRider_AI : ElephantRider_AI
     void ThrowSpear()
     {
         an.SetInteger("IsThrowing", 0);
+        // A target that died during the throw keeps the spear in hand for the next one.
+        if (elephant.GetComponent<AI>().target == null) return;
 
         loaded = false;
 
