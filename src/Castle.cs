@@ -17,6 +17,9 @@ public class Castle : MonoBehaviour {
         public GameObject combinedObject2;
 
         public UnitPositionCollider[] unitPlacementAreas;
+
+        [System.NonSerialized]
+        public bool destroyed;
     }
 
     [System.Serializable]
@@ -131,21 +134,20 @@ public class Castle : MonoBehaviour {
         //Adjust the AI of units standing on the castle platforms
         Unit[] allUnits = FindObjectsOfType<Unit>();
         // Runs once at start, so units placed on walls later keep their ground settings. A unit
-        // inside two overlapping areas gets its multipliers applied twice.
+        // inside two overlapping areas gets its multipliers from the first one only.
         for(int u = 0; u < allUnits.Length; u++)
         {
             for (int i = 0; i < chunks.Length; i++)
             {
                 for (int k = 0; k < chunks[i].unitPlacementAreas.Length; k++)
                 {
-                    if (allUnits[u] != null)
+                    // Placement areas without a positionObject are skipped, as in the size setup above.
+                    if (allUnits[u] != null && chunks[i].unitPlacementAreas[k].positionObject != null)
                     {
-                        // Every placement area must have a positionObject here, even though the
-                        // size setup above skips the ones without it.
                         if (Mathf.Abs(allUnits[u].transform.position.y - chunks[i].unitPlacementAreas[k].positionObject.transform.TransformPoint(Vector3.zero).y) <= 1f &&
                             chunks[i].unitPlacementAreas[k].flatRegionCheck(allUnits[u].transform.position))
                         {
-                            if (allUnits[u].GetComponent<AI>() != null)
+                            if (allUnits[u].GetComponent<AI>() != null && !allUnits[u].GetComponent<AI>().isOnPlatform)
                             {
                                 allUnits[u].GetComponent<AI>().isOnPlatform = true;
                                 allUnits[u].GetComponent<AI>().moveSlowlyTowardsFarTargets = false;       
@@ -191,12 +193,15 @@ public class Castle : MonoBehaviour {
 
         chunk.health -= damage;
         // Health keeps dropping after a chunk is destroyed, so every later hit on a part of that
-        // chunk calls destroyChunk again.
+        // chunk calls destroyChunk again, which then does nothing.
         if (chunk.health <= 0f)
             destroyChunk(chunk);
     }
 
     public void destroyChunk(CastleChunk chunk) {
+        if (chunk.destroyed) return;
+        chunk.destroyed = true;
+
         //Cascading Chunks;
         for(int i = 0; i < chunks.Length; i++) {
             if(chunks[i] == chunk) {
@@ -213,7 +218,8 @@ public class Castle : MonoBehaviour {
         for (int i = 0; i < chunk.parts.Length; i++) {
             if (chunk.parts[i] != null) {
                 // The merged meshes are gone, so each part must draw itself again before it falls.
-                chunk.parts[i].GetComponent<MeshRenderer>().enabled = true;
+                if (chunk.parts[i].GetComponent<MeshRenderer>() != null)
+                    chunk.parts[i].GetComponent<MeshRenderer>().enabled = true;
 
                 if (chunk.parts[i].GetComponent<Rigidbody>() == null) {
                     chunk.parts[i].AddComponent<Rigidbody>();
@@ -223,8 +229,7 @@ public class Castle : MonoBehaviour {
                 chunk.parts[i].GetComponent<Rigidbody>().constraints = RigidbodyConstraints.None;
                 chunk.parts[i].GetComponent<Rigidbody>().collisionDetectionMode = CollisionDetectionMode.Continuous;
 
-                // Falling parts are removed after 40 to 50 seconds, so they stay null-checked
-                // above on later calls.
+                // Falling parts are removed after 40 to 50 seconds.
                 Destroy(chunk.parts[i], UnityEngine.Random.Range(40f, 50f));
             }
         }
@@ -237,7 +242,8 @@ public class Castle : MonoBehaviour {
             {
                 for (int i = 0; i < chunk.unitPlacementAreas.Length; i++)
                 {
-                    if (Mathf.Abs(allUnits[u].transform.position.y - chunk.unitPlacementAreas[i].positionObject.transform.TransformPoint(Vector3.zero).y) <= 1f &&
+                    if (chunk.unitPlacementAreas[i].positionObject != null &&
+                        Mathf.Abs(allUnits[u].transform.position.y - chunk.unitPlacementAreas[i].positionObject.transform.TransformPoint(Vector3.zero).y) <= 1f &&
                         chunk.unitPlacementAreas[i].flatRegionCheck(allUnits[u].transform.position))
                     {
                         if (allUnits[u].GetComponent<CharacterBodyParts>() != null)
@@ -249,8 +255,7 @@ public class Castle : MonoBehaviour {
                             if (allUnits[u].GetComponent<Catapult_AI>() != null)
                             {
                                 // AddComponent fails if a Rigidbody is already present, so a
-                                // weapon standing in two areas, or on a chunk destroyed twice,
-                                // only receives a body once.
+                                // weapon standing in two areas only receives a body once.
                                 allUnits[u].gameObject.AddComponent<Rigidbody>();
                                 foreach(MeshCollider c in allUnits[u].GetComponentsInChildren<MeshCollider>())
                                 {

@@ -20,6 +20,7 @@ public class Tower : MonoBehaviour
     public bool combineMeshes = false;
 
     private GameObject[] combinedMeshes;
+    private bool destroyed;
 
     void Start()
     {
@@ -89,7 +90,7 @@ public class Tower : MonoBehaviour
                 // flatDistanceCheck.
                 if (Mathf.Abs(units[i].transform.position.y - unitSpawnMiddle.transform.TransformPoint(Vector3.zero).y) <= 1f)
                 {
-                    if (flatDistanceCheck(unitSpawnMiddle.transform.TransformPoint(Vector3.zero), units[i].transform.position))
+                    if (flatDistanceCheck(unitSpawnMiddle.transform.TransformPoint(Vector3.zero), units[i].transform.position, distance))
                     {
                         unitsOnTop.Add(units[i]);
                         if (units[i].GetComponent<AI>() != null)
@@ -115,7 +116,7 @@ public class Tower : MonoBehaviour
                 }
             }
         }
-        // The second platform reuses distance, not distance2.
+        // The second platform uses its own footprint, distance2.
         if (unitSpawnMiddle2 != null)
         {
             for (int i = 0; i < units.Length; i++)
@@ -124,7 +125,7 @@ public class Tower : MonoBehaviour
                 {
                     if (Mathf.Abs(units[i].transform.position.y - unitSpawnMiddle2.transform.TransformPoint(Vector3.zero).y) <= 1f)
                     {
-                        if (flatDistanceCheck(unitSpawnMiddle2.transform.TransformPoint(Vector3.zero), units[i].transform.position))
+                        if (flatDistanceCheck(unitSpawnMiddle2.transform.TransformPoint(Vector3.zero), units[i].transform.position, distance2))
                         {
                             unitsOnTop.Add(units[i]);
                             if (units[i].GetComponent<AI>() != null)
@@ -151,7 +152,7 @@ public class Tower : MonoBehaviour
         }
     }
 
-    bool flatDistanceCheck(Vector3 midPos, Vector3 pos)
+    bool flatDistanceCheck(Vector3 midPos, Vector3 pos, float distance)
     {
         Vector3 mid = midPos;
         // Square footprint on the x/z plane, not a circle: with distance 3 a point 3 along both
@@ -173,6 +174,8 @@ public class Tower : MonoBehaviour
 
     public void DestroyTower()
     {
+        if (destroyed) return;
+        destroyed = true;
         for (int i = 0; i < parts.Length; i++)
         {
             // Parts without a rigidbody get one so every part can fall freely.
@@ -206,16 +209,16 @@ public class Tower : MonoBehaviour
             {
                 for (int i = 0; i < combinedMeshes.Length; i++)
                 {
-
+                    Destroy(combinedMeshes[i].GetComponent<MeshFilter>().sharedMesh);
                     Destroy(combinedMeshes[i]);
 
                 }
             }
         }
-        // Units must carry CharacterBodyParts, otherwise this throws.
+        // Units without CharacterBodyParts (siege engines) have no ragdoll and are skipped.
         for (int i = 0; i < unitsOnTop.Count; i++)
         {
-            if (unitsOnTop[i] != null)
+            if (unitsOnTop[i] != null && unitsOnTop[i].GetComponent<CharacterBodyParts>() != null)
             {
                 unitsOnTop[i].GetComponent<CharacterBodyParts>().createCompleteRagdoll();
             }
@@ -231,7 +234,7 @@ public class Tower : MonoBehaviour
     }
 
     /// <summary>
-    /// Repeated damage after health reaches zero calls DestroyTower again each time.
+    /// Repeated damage after health reaches zero calls DestroyTower again, which then does nothing.
     /// </summary>
     public void addDamage(float value)
     {

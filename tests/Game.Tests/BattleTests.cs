@@ -228,6 +228,119 @@ public class CastleTests
 		Assert.True(fallen(towers[1].parts[4]));
 		Assert.True(onTop == null);
 	}
+
+	Session session;
+
+	/// <summary>A running battle (two guards far apart) and a building from the ObjectDatabase (0 castle, 1 tower) at
+	/// (0, 0, 500), with the given change before its Start.</summary>
+	T stage<T>(int index, Action<T> change = null) where T : Component
+	{
+		session = new Session("LoadingScene", BattleTests.bundle("Stage", BattleTests.level(guard(BattleTests.id("Swordsman", false), 20, 0, 20), guard(BattleTests.id("Swordsman", true), 280, 0, 280))));
+		session.run("frames 3", "click ExpandButton", "click LevelButton", "frames 3", "click StartButton");
+		ObjectDatabase db = (ObjectDatabase)Resources.Load("CustomAssets/ObjectDatabase");
+		T building = UnityEngine.Object.Instantiate(db.objects[index].prefab, new Vector3(0f, 0f, 500f), Quaternion.identity).GetComponent<T>();
+		change?.Invoke(building);
+		session.run("frames 2");
+		return building;
+	}
+
+	/// <summary>Break sounds played at the staged building.</summary>
+	static int sounds()
+	{
+		return UnityEngine.Object.FindObjectsOfType<AudioSource>().Count(a => a.name == "AudioSource" && a.transform.position.z > 400f);
+	}
+
+	/// <summary>A wall of four chunks: its last chunk (index 3) is also the one chunk 3 brings down; it falls once.</summary>
+	[Fact]
+	public void theLastChunkOfAFourChunkCastleFallsOnce()
+	{
+		Castle castle = stage<Castle>(0, c => c.chunks = c.chunks.Take(4).ToArray());
+		castle.addDamage(castle.chunks[3].parts[0], 100f);
+		session.run("frames 2");
+		Assert.True(fallen(castle.chunks[3].parts[1]));
+		Assert.Equal(1, sounds());
+	}
+
+	/// <summary>Chunk 0 brings down chunk 4 (two break sounds); more hits on chunk 0 break nothing again, and chunk 3
+	/// breaks alone (chunk 4 is down already).</summary>
+	[Fact]
+	public void aFallenChunkBreaksOnlyOnce()
+	{
+		Castle castle = stage<Castle>(0);
+		castle.addDamage(castle.chunks[0].parts[0], 100f);
+		session.run("frames 2");
+		Assert.Equal(2, sounds());
+		castle.addDamage(castle.chunks[0].parts[1], 20f);
+		session.run("frames 2");
+		Assert.Equal(2, sounds());
+		castle.addDamage(castle.chunks[3].parts[0], 100f);
+		session.run("frames 2");
+		Assert.Equal(3, sounds());
+	}
+
+	/// <summary>Chunk 0's placement area has no position object: an archer on chunk 1's walkway still gets the platform's
+	/// doubled follow range, and chunk 0 still falls.</summary>
+	[Fact]
+	public void aPlacementAreaWithoutPositionObjectIsSkipped()
+	{
+		GameObject archer = null;
+		Distance_AI onWall = null;
+		Castle castle = stage<Castle>(0, c =>
+		{
+			c.chunks[0].unitPlacementAreas[0].positionObject = null;
+			archer = ((EnemyDatabase)Resources.Load("CustomAssets/EnemyDatabase")).enemies.First(e => e.id == BattleTests.id("Archer", true)).prefab;
+			onWall = UnityEngine.Object.Instantiate(archer, new Vector3(-6f, 4.2f, 500f), Quaternion.identity).GetComponent<Distance_AI>();
+		});
+		Assert.True(onWall.isOnPlatform);
+		Assert.Equal(archer.GetComponent<Distance_AI>().followDistance * 2f, onWall.followDistance);
+		castle.addDamage(castle.chunks[0].parts[0], 100f);
+		session.run("frames 2");
+		Assert.True(fallen(castle.chunks[0].parts[1]));
+	}
+
+	/// <summary>A part without a mesh renderer (drawn by nothing) falls with its chunk, and so does the part after it.</summary>
+	[Fact]
+	public void aPartWithoutMeshRendererFallsWithItsChunk()
+	{
+		Castle castle = stage<Castle>(0, c => UnityEngine.Object.DestroyImmediate(c.chunks[1].parts[0].GetComponent<MeshRenderer>()));
+		castle.addDamage(castle.chunks[1].parts[1], 100f);
+		session.run("frames 2");
+		Assert.True(fallen(castle.chunks[1].parts[0]));
+		Assert.True(fallen(castle.chunks[1].parts[1]));
+		Assert.Equal(1, sounds());
+	}
+
+	/// <summary>A tower brought down by damage breaks once: more damage and H do not bring it down again.</summary>
+	[Fact]
+	public void aFallenTowerBreaksOnlyOnce()
+	{
+		Tower tower = stage<Tower>(1);
+		tower.addDamage(200f);
+		session.run("frames 2");
+		Assert.True(fallen(tower.parts[4]));
+		tower.addDamage(20f);
+		session.run("key H", "frames 2");
+		Assert.Equal(1, sounds());
+	}
+
+	/// <summary>A ballista stands on a tower beside a swordsman: when the tower falls the swordsman falls as a ragdoll
+	/// and the break sounds.</summary>
+	[Fact]
+	public void aTowerWithASiegeEngineOnTopFalls()
+	{
+		Animator swordsman = null;
+		Tower tower = stage<Tower>(1, t =>
+		{
+			EnemyDatabase db = (EnemyDatabase)Resources.Load("CustomAssets/EnemyDatabase");
+			UnityEngine.Object.Instantiate(db.enemies.First(e => e.id == BattleTests.id("Ballista", true)).prefab, new Vector3(-0.5f, 6.2f, 500f), Quaternion.identity);
+			swordsman = UnityEngine.Object.Instantiate(db.enemies.First(e => e.id == BattleTests.id("Swordsman", true)).prefab, new Vector3(1f, 6.2f, 500.5f), Quaternion.identity).GetComponent<Animator>();
+		});
+		session.run("frames 10");
+		tower.addDamage(200f);
+		session.run("frames 2");
+		Assert.False(swordsman.enabled);
+		Assert.Equal(1, sounds());
+	}
 }
 
 public class CombatRuleTests
