@@ -214,8 +214,8 @@ public class Catapult_AI : AI {
 	}
 
 	/// <summary>
-	/// Only fires when the interval has elapsed. loaded is not checked, and repeated calls before
-	/// the shot can start several coroutines.
+	/// Only fires when the interval has elapsed. Repeated calls before the shot can start several
+	/// coroutines; a swing stops once no stone is loaded, so only one of them fires it.
 	/// </summary>
 	public void shootFromPlayer(){
 		if (shootTimer <= 0) {
@@ -224,7 +224,7 @@ public class Catapult_AI : AI {
 	}
 
 	private IEnumerator prepareShoot(){
-		while (true) {
+		while (loaded) {
 			Vector3 angle = catapultMechanics.transform.localRotation.eulerAngles;
 			angle.x = shootMechanicRotation;
 			Quaternion targetRot = Quaternion.Euler (angle);

@@ -172,4 +172,17 @@ public class SiegeEngineTests
 		Assert.Equal(6, rockets.Count);
 		Assert.All(rockets, r => Assert.True(150f - r.x > 15f && Math.Abs(r.z - 150f) < 1.5f, r.ToString()));
 	}
+
+	/// <summary>A second click on the catapult while its arm still swings (about 14 frames) fires nothing more and
+	/// throws nothing: one stone flies.</summary>
+	[Fact]
+	public void j26_aSecondClickDuringTheCatapultSwingFiresNothingMore()
+	{
+		CustomBattleData level = BattleTests.level(BattleTests.at(-2, 150, 150), BattleTests.at(BattleTests.id("Swordsman", true), 150, 250));
+		level.spectateOnly = false;
+		level.weaponPrefabIndex = 1;
+		var lines = BattleTests.play(BattleTests.bundle("Siege", level), "wait 5.6", "button 0", "frames 4", "button 0", "frames 30", "world");
+		Assert.DoesNotContain(lines, l => l.Contains("Exception"));
+		Assert.Single(lines, l => l.StartsWith("  Stone(Clone) "));
+	}
 }
