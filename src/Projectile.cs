@@ -33,8 +33,9 @@ public class Projectile : MonoBehaviour {
     public bool directDestroyOnImpact;
     private void Start()
     {
-        // Center of mass is set to the collider bounds center so flight stays stable.
-        GetComponent<Rigidbody>().centerOfMass = GetComponent<Collider>().bounds.center;
+        // Center of mass is set to the collider bounds center so flight stays stable; the rigidbody
+        // takes it in local space.
+        GetComponent<Rigidbody>().centerOfMass = transform.InverseTransformPoint(GetComponent<Collider>().bounds.center);
         GetComponent<Rigidbody>().interpolation = RigidbodyInterpolation.Extrapolate;
 
     }
