@@ -229,4 +229,17 @@ public class SiegeEngineTests
 		s.run("frames 2");
 		Assert.Contains(s.run("show"), l => l.EndsWith("SiegeNoticeText [Text] \"Press G to use Catapult\""));
 	}
+
+	/// <summary>A second click on the catapult while its arm still swings (about 14 frames) fires nothing more and
+	/// throws nothing: one stone flies.</summary>
+	[Fact]
+	public void j26_aSecondClickDuringTheCatapultSwingFiresNothingMore()
+	{
+		CustomBattleData level = BattleTests.level(BattleTests.at(-2, 150, 150), BattleTests.at(BattleTests.id("Swordsman", true), 150, 250));
+		level.spectateOnly = false;
+		level.weaponPrefabIndex = 1;
+		var lines = BattleTests.play(BattleTests.bundle("Siege", level), "wait 5.6", "button 0", "frames 4", "button 0", "frames 30", "world");
+		Assert.DoesNotContain(lines, l => l.Contains("Exception"));
+		Assert.Single(lines, l => l.StartsWith("  Stone(Clone) "));
+	}
 }
