@@ -52,6 +52,14 @@ public class BattleTests
 		return TestHost.runIn(data, "LoadingScene", new[] { "frames 3", "click ExpandButton", "show", "click LevelButton", "frames 3", "click StartButton" }.Concat(commands).ToArray());
 	}
 
+	/// <summary>A session in the data folder with its bundle's level started, as a player clicks it.</summary>
+	public static Session start(string data)
+	{
+		Session s = new Session("LoadingScene", data);
+		s.run("frames 3", "click ExpandButton", "click LevelButton", "frames 3", "click StartButton");
+		return s;
+	}
+
 	/// <summary>Two bundles (and a broken file): the second bundle's row is reached by its label, and its level plays.</summary>
 	[Fact]
 	public void bundleIsListedAndItsLevelStartsABattle()
@@ -165,9 +173,8 @@ public class MountedTests
 	/// <summary>A blue mounted troop and a red dummy ahead on +Z; a red guard far off keeps the battle going.</summary>
 	static Session mounted(string troop, float z, float targetZ)
 	{
-		Session s = new Session("LoadingScene", BattleTests.bundle("Mounted", BattleTests.level(BattleTests.at(BattleTests.id(troop, false), 150, z), BattleTests.at(BattleTests.id("Dummy", true), 150, targetZ),
+		Session s = BattleTests.start(BattleTests.bundle("Mounted", BattleTests.level(BattleTests.at(BattleTests.id(troop, false), 150, z), BattleTests.at(BattleTests.id("Dummy", true), 150, targetZ),
 			new CustomBattleData.CustomBattleObject(BattleTests.id("Swordsman", true), new SerializableVector3(290, 0, 10), new SerializableVector3(0, 0, 0), true, false, false, false))));
-		s.run("frames 3", "click ExpandButton", "click LevelButton", "frames 3", "click StartButton");
 		return s;
 	}
 
@@ -259,8 +266,8 @@ public class CastleTests
 		string data = BattleTests.bundle("Walls", BattleTests.level(building(100000, 80, 140), building(100001, 150, 140), building(100001, 220, 140),
 			guard(ballista, 80, 0, 120), guard(ballista, 150, 0, 120), guard(swordsman, 80, 0, 155), guard(swordsman, 150, 0, 155), guard(swordsman, 220, 6.2f, 140),
 			guard(redGuard, 80, 4.2f, 140), guard(redGuard, 74, 4.2f, 140)));
-		Session s = new Session("LoadingScene", data);
-		s.run("frames 3", "click ExpandButton", "click LevelButton", "frames 3", "click StartButton", "frames 3");
+		Session s = BattleTests.start(data);
+		s.run("frames 3");
 		Unit[] onWall = UnityEngine.Object.FindObjectsOfType<Unit>().Where(u => u.transform.position.y > 3f && u.transform.position.y < 5f).OrderBy(u => u.transform.position.x).ToArray();
 		s.run("frames 300");
 		Castle castle = UnityEngine.Object.FindObjectOfType<Castle>();
@@ -284,8 +291,7 @@ public class CastleTests
 	/// (0, 0, 500), with the given change before its Start.</summary>
 	T stage<T>(int index, Action<T> change = null) where T : Component
 	{
-		session = new Session("LoadingScene", BattleTests.bundle("Stage", BattleTests.level(guard(BattleTests.id("Swordsman", false), 20, 0, 20), guard(BattleTests.id("Swordsman", true), 280, 0, 280))));
-		session.run("frames 3", "click ExpandButton", "click LevelButton", "frames 3", "click StartButton");
+		session = BattleTests.start(BattleTests.bundle("Stage", BattleTests.level(guard(BattleTests.id("Swordsman", false), 20, 0, 20), guard(BattleTests.id("Swordsman", true), 280, 0, 280))));
 		ObjectDatabase db = (ObjectDatabase)Resources.Load("CustomAssets/ObjectDatabase");
 		T building = UnityEngine.Object.Instantiate(db.objects[index].prefab, new Vector3(0f, 0f, 500f), Quaternion.identity).GetComponent<T>();
 		change?.Invoke(building);
@@ -406,8 +412,7 @@ public class CombatRuleTests
 		CustomBattleData stage = BattleTests.level(new CustomBattleData.CustomBattleObject(BattleTests.id("Swordsman", false), new SerializableVector3(20, 0, 20), new SerializableVector3(0, 0, 0), true, false, false, false),
 			new CustomBattleData.CustomBattleObject(BattleTests.id("Swordsman", true), new SerializableVector3(280, 0, 280), new SerializableVector3(0, 0, 0), true, false, false, false));
 		stage.teamkillEnabled = true;
-		session = new Session("LoadingScene", BattleTests.bundle("Stage", stage));
-		session.run("frames 3", "click ExpandButton", "click LevelButton", "frames 3", "click StartButton");
+		session = BattleTests.start(BattleTests.bundle("Stage", stage));
 		GameObject ground = new GameObject("Ground", typeof(BoxCollider));
 		ground.transform.position = new Vector3(0f, -0.5f, 500f);
 		ground.GetComponent<BoxCollider>().size = new Vector3(20f, 1f, 20f);

@@ -31,8 +31,8 @@ public class PlayerTests
 		CustomBattleData level = BattleTests.level(BattleTests.at(-2, 150, 150), BattleTests.at(BattleTests.id("Swordsman", true), 140, 150));
 		level.spectateOnly = false;
 		level.weaponPrefabIndex = 6; // Sword
-		Session s = new Session("LoadingScene", BattleTests.bundle("Fight", level));
-		s.run("frames 3", "click ExpandButton", "click LevelButton", "frames 3", "click StartButton", "key S down", "wait 1", "key S up");
+		Session s = BattleTests.start(BattleTests.bundle("Fight", level));
+		s.run("key S down", "wait 1", "key S up");
 		Assert.True(s.player().x > 154f);
 		string first = s.run("world").First(l => l.Contains(" Red "));
 		first = first.Substring(0, first.IndexOf(" ("));
@@ -82,8 +82,8 @@ public class PlayerTests
 		CustomBattleData level = BattleTests.level(BattleTests.at(-2, 150, 150), BattleTests.at(BattleTests.id("Swordsman", true), 150, 290));
 		level.spectateOnly = false;
 		level.weaponPrefabIndex = 5; // Crossbow
-		Session s = new Session("LoadingScene", BattleTests.bundle("Bolt", level));
-		s.run("frames 3", "click ExpandButton", "click LevelButton", "frames 3", "click StartButton", "frames 2", "button 0");
+		Session s = BattleTests.start(BattleTests.bundle("Bolt", level));
+		s.run("frames 2", "button 0");
 		Projectile bolt = null;
 		for (int i = 0; i < 60 && bolt == null; i++)
 		{
@@ -204,8 +204,8 @@ public class SiegeEngineTests
 		CustomBattleData level = BattleTests.level(BattleTests.at(-2, 150, 150), BattleTests.at(BattleTests.id("Swordsman", true), 150, 250));
 		level.spectateOnly = false;
 		level.weaponPrefabIndex = 1; // Catapult
-		Session s = new Session("LoadingScene", BattleTests.bundle("Siege", level));
-		s.run("frames 3", "click ExpandButton", "click LevelButton", "frames 3", "click StartButton", "wait 2");
+		Session s = BattleTests.start(BattleTests.bundle("Siege", level));
+		s.run("wait 2");
 		UnityEngine.Object.Destroy(GameObject.Find("Catapult(Clone)"));
 		s.run("frames 2");
 		Vector3 start = s.player();
@@ -222,8 +222,8 @@ public class SiegeEngineTests
 		CustomBattleData level = BattleTests.level(BattleTests.at(-2, 150, 150), BattleTests.at(BattleTests.id("Swordsman", true), 150, 290), BattleTests.at(BattleTests.id("Ballista", false), 153.5f, 150));
 		level.spectateOnly = false;
 		level.weaponPrefabIndex = 1; // Catapult
-		Session s = new Session("LoadingScene", BattleTests.bundle("Siege", level));
-		s.run("frames 3", "click ExpandButton", "click LevelButton", "frames 3", "click StartButton", "wait 2", "key G", "frames 2");
+		Session s = BattleTests.start(BattleTests.bundle("Siege", level));
+		s.run("wait 2", "key G", "frames 2");
 		Assert.DoesNotContain(s.run("show"), l => l.Contains("SiegeNoticeText"));
 		UnityEngine.Object.Destroy(GameObject.Find("Ballista_Ally(Clone)"));
 		s.run("frames 2");
