@@ -63,9 +63,9 @@ public abstract class AI : MonoBehaviour{
 		if (!ignoreAnimations) {
 			animator = gameObject.GetComponent<Animator> ();
 		}
-		Weapon[] ar = gameObject.GetComponentsInChildren<Weapon> ();
-		for (int i = 0; i < ar.Length; i++) {
-			ar [i].deactivated = false;
+		Weapon[] weapons = gameObject.GetComponentsInChildren<Weapon> ();
+		for (int i = 0; i < weapons.Length; i++) {
+			weapons [i].deactivated = false;
 		}
 
 		//Difference between light and auxiliary
@@ -148,12 +148,12 @@ public abstract class AI : MonoBehaviour{
 
 		if (target != null) {
 			if (followPlayer) {
-				bool kacke = false;
+				bool attackTriggered = false;
 				float dist = flatDistance (gameObject.transform.position, target.transform.position);
 				// Distance ignores height, so a target on a wall above counts as in range.
 				if (dist <= attackDistance) {
 					OnAttackPossible ();
-					kacke = true;
+					attackTriggered = true;
 				} else {
 					moveDir = target.transform.position - gameObject.transform.position;
 				}
@@ -163,14 +163,14 @@ public abstract class AI : MonoBehaviour{
 				// Also fires within half a unit beyond attackDistance while the unit keeps
 				// walking, so an attack can start before the unit stops. With attackDistance 2,
 				// the attack is triggered from 2.5.
-				if (!kacke && dist < attackDistance + 0.5f) {
+				if (!attackTriggered && dist < attackDistance + 0.5f) {
 					OnAttackPossible ();
 				}
 
 				if (lookAtTarget) {
-					Vector3 targetPos2 = target.transform.position;
-					targetPos2.y = 0f;
-					gameObject.transform.LookAt (targetPos2);
+					Vector3 targetPos = target.transform.position;
+					targetPos.y = 0f;
+					gameObject.transform.LookAt (targetPos);
 					if (correctAngle) {
 						// The extra 90 degrees of yaw lines up models whose forward axis is not
 						// +Z.
@@ -182,9 +182,9 @@ public abstract class AI : MonoBehaviour{
 			} else {
 				if (Vector3.Distance (gameObject.transform.position, target.transform.position) > 0.01f) {
 					if (lookAtTarget) {
-						Vector3 targetPos2 = target.transform.position;
-						targetPos2.y = 0f;
-						gameObject.transform.LookAt (targetPos2);
+						Vector3 targetPos = target.transform.position;
+						targetPos.y = 0f;
+						gameObject.transform.LookAt (targetPos);
 						if (correctAngle) {
 							gameObject.transform.rotation = Quaternion.Euler (0, gameObject.transform.rotation.eulerAngles.y + 90f, 0);
 						} else {
@@ -199,9 +199,9 @@ public abstract class AI : MonoBehaviour{
 			if (moveTarget != Vector3.zero && moveSlowlyTowardsFarTargets) {
 				moveDir = moveTarget - gameObject.transform.position;
 				if (lookAtTarget) {
-					Vector3 targetPos2 = moveTarget;
-					targetPos2.y = 0f;
-					gameObject.transform.LookAt (targetPos2);
+					Vector3 targetPos = moveTarget;
+					targetPos.y = 0f;
+					gameObject.transform.LookAt (targetPos);
 					if (correctAngle) {
 						gameObject.transform.rotation = Quaternion.Euler (0, gameObject.transform.rotation.eulerAngles.y + 90f, 0);
 					} else {
