@@ -171,8 +171,8 @@ public class Horse_AI : AI {
 			// Random.Range with ints excludes the upper bound. All other targets get animation 1.
 			if (target.GetComponent<AI> ().GetType () == typeof(Horse_AI)) {
 				if (target.GetComponent<Horse_AI> ().rider != null) {
-					int henkker = UnityEngine.Random.Range (2, 4);
-					rider.GetComponent<Animator> ().SetInteger ("IsAttacking", henkker);
+					int attackIndex = UnityEngine.Random.Range (2, 4);
+					rider.GetComponent<Animator> ().SetInteger ("IsAttacking", attackIndex);
 				} else {
 					rider.GetComponent<Animator> ().SetInteger ("IsAttacking", 1);
 				}
