@@ -36,7 +36,7 @@ public class Distance_AI : AI {
 	bool reloaded = true;
 
 
-	AnimationCurve projectilFlyTime;
+	AnimationCurve projectileFlyTime;
 	DistanceWeapon weapon;
 	float attackTimer;
 
@@ -50,13 +50,13 @@ public class Distance_AI : AI {
 
 		// The bow curve is chosen when none of crossbow, sling or hand cannon is set.
 		if(!crossbow && !sling && !handCannon){
-			projectilFlyTime = Distance_AI.bowProjectileFlyTime;
+			projectileFlyTime = Distance_AI.bowProjectileFlyTime;
 		} else if (crossbow){
-			projectilFlyTime = Distance_AI.crossbowProjectileFlyTime;
+			projectileFlyTime = Distance_AI.crossbowProjectileFlyTime;
 		} else if (sling){
-			projectilFlyTime = Distance_AI.slingProjectileFlyTime;
+			projectileFlyTime = Distance_AI.slingProjectileFlyTime;
 		} else if (handCannon){
-			projectilFlyTime = Distance_AI.handCannonProjectileFlyTime;
+			projectileFlyTime = Distance_AI.handCannonProjectileFlyTime;
 		}
 
 		// Runs after the curve is picked, and the attack-distance check below reads the values the
@@ -125,7 +125,7 @@ public class Distance_AI : AI {
 
 		// Flight time comes from the distance between the spawn point and the spread-adjusted aim
 		// point, and the trajectory is then solved to arrive in that time.
-		float flyTime = projectilFlyTime.Evaluate (Vector3.Distance (newBullet.transform.position, targetPos));
+		float flyTime = projectileFlyTime.Evaluate (Vector3.Distance (newBullet.transform.position, targetPos));
 
 		newBullet.GetComponent<Rigidbody> ().velocity = Math3D.trajectoryVelocity (newBullet.transform.position, targetPos, flyTime);
 

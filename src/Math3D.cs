@@ -8,9 +8,9 @@ public static class Math3D {
     /// </summary>
     public static Vector3 trajectoryVelocity(Vector3 start, Vector3 target, float time) {
         var toTarget = target - start;
-        var toTartgetXZ = new Vector3(toTarget.x, 0f, toTarget.z);
+        var toTargetXZ = new Vector3(toTarget.x, 0f, toTarget.z);
         var y = toTarget.y;
-        var xz = toTartgetXZ.magnitude;
+        var xz = toTargetXZ.magnitude;
 
         var t = time;
         // Vertical speed adds half of g·t to cover the drop, e.g. y=0, t=2, g=9.81 gives 9.81.
@@ -19,7 +19,7 @@ public static class Math3D {
 
         // When target lies straight above or below start, the horizontal direction is zero and
         // only vertical speed remains.
-        var result = toTartgetXZ.normalized;
+        var result = toTargetXZ.normalized;
         result *= v0xz;
         result.y = v0y;
 
