@@ -101,7 +101,7 @@ public class Distance_AI : AI {
 		// a value between 1.5 and 2.5 s.
 		attackTimer = UnityEngine.Random.Range( attackInterval - randomAttackInterval, attackInterval + randomAttackInterval);
 
-		GameObject newBullet = (GameObject)Instantiate (weapon.bulletPrefab);
+		GameObject newBullet = Instantiate (weapon.bulletPrefab);
 		// The projectile must not hit its own shooter, so collisions with all of the unit's
 		// colliders and its CharacterController are disabled.
 		Collider[] cols = gameObject.GetComponentsInChildren<Collider> ();

@@ -39,7 +39,7 @@ public class Distance_ElephantRider_AI : ElephantRider_AI {
 
 		attackTimer = UnityEngine.Random.Range( attackInterval - randomAttackInterval, attackInterval + randomAttackInterval);
 
-		GameObject newBullet = (GameObject)Instantiate (weapon.bulletPrefab);
+		GameObject newBullet = Instantiate (weapon.bulletPrefab);
 
 		Collider[] cols = gameObject.GetComponentsInChildren<Collider> ();
 		for (int i = 0; i < cols.Length; i++) {

@@ -25,7 +25,7 @@ public class Elephant_AI : AI {
 				GameObject[] spears = new GameObject[spearPositions.Length];
 
 				for (int i = 0; i < spears.Length; i++){
-					GameObject newSpear = (GameObject)Instantiate (spearPrefab);
+					GameObject newSpear = Instantiate (spearPrefab);
 
 					newSpear.transform.SetParent (spearPositions [i].transform);
 

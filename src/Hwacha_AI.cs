@@ -54,7 +54,7 @@ public class Hwacha_AI : AI
         // Set dontSpawnUnit before Start runs when a control unit is assigned from outside, or a
         // second one gets spawned.
         if (!dontSpawnUnit)
-            controlUnit = ((GameObject)Instantiate(controlUnitPrefab, unitTargetPos.transform.TransformPoint(Vector3.zero), unitTargetPos.transform.rotation)).GetComponent<Unit>();
+            controlUnit = Instantiate(controlUnitPrefab, unitTargetPos.transform.TransformPoint(Vector3.zero), unitTargetPos.transform.rotation).GetComponent<Unit>();
 
         // The rack must be filled before the first volley, since shoot indexes into projectiles.
         reload();
@@ -137,7 +137,7 @@ public class Hwacha_AI : AI
         projectiles = new GameObject[arrowSpawnPos.Length];
         for (int i = 0; i < arrowSpawnPos.Length; i++)
         {
-            projectiles[i] = (GameObject)Instantiate(arrowPrefab);
+            projectiles[i] = Instantiate(arrowPrefab);
             projectiles[i].layer = LayerMask.NameToLayer("HwachaProjectile_Collider");
             projectiles[i].GetComponent<Rigidbody>().constraints = RigidbodyConstraints.FreezeAll;
             projectiles[i].GetComponent<Rigidbody>().isKinematic = true;

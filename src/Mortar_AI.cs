@@ -30,7 +30,7 @@ public class Mortar_AI : AI
     void Start()
     {
         shootTimer = attackInterval + Random.Range(-randomAttackInterval, randomAttackInterval);
-        controlUnit = ((GameObject)Instantiate(controlUnitPrefab, unitTargetPos.transform.TransformPoint(Vector3.zero), unitTargetPos.transform.rotation)).GetComponent<Unit>();
+        controlUnit = Instantiate(controlUnitPrefab, unitTargetPos.transform.TransformPoint(Vector3.zero), unitTargetPos.transform.rotation).GetComponent<Unit>();
 
         base.Start();
     }
@@ -64,7 +64,7 @@ public class Mortar_AI : AI
 
     void shoot()
     {
-        GameObject g = (GameObject)Instantiate(projectilePrefab); //create the projectile at the shot position
+        GameObject g = Instantiate(projectilePrefab); //create the projectile at the shot position
         g.transform.position = bulletSpawnPos.transform.TransformPoint(Vector3.zero);
         Physics.IgnoreCollision(g.GetComponent<Collider>(), gameObject.GetComponent<Collider>());
         g.transform.SetParent(null);
