@@ -232,11 +232,11 @@ public class Weapon : MonoBehaviour {
                 {
                     // Armor keeps 30% of cutting damage and 75% of blunt damage, e.g. 100 becomes
                     // 30 or 75.
-                    outputDamage *= 0.3f;
+                    outputDamage *= Armor.cutWeaponMultiplier;
                 }
                 else
                 {
-                    outputDamage *= 0.75f;
+                    outputDamage *= Armor.hitWeaponMultiplier;
                 }
                 SoundEffectController.playSoundEffect(SoundEffectController.EffectType.Shield_Arrow, col.contacts[0].point, 1);
             }
