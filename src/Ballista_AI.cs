@@ -104,14 +104,14 @@ public class Ballista_AI : AI {
 	}
 
 	public void reload() {
-		GameObject obj = Instantiate (arrowPrefab);
-		obj.layer = LayerMask.NameToLayer ("CatapultProjectile_Collider");
-		obj.transform.SetParent (ballistaMechanics.transform);
-	    obj.transform.localPosition = arrowSpawnPos.transform.localPosition;
-		obj.transform.localRotation = Quaternion.Euler (0, 0, 0);
-		obj.GetComponent<Rigidbody> ().constraints = RigidbodyConstraints.FreezeAll;
-		obj.GetComponent<CatapultProjectile> ().deactivated = true;
-		projectile = obj;
+		GameObject arrow = Instantiate (arrowPrefab);
+		arrow.layer = LayerMask.NameToLayer ("CatapultProjectile_Collider");
+		arrow.transform.SetParent (ballistaMechanics.transform);
+	    arrow.transform.localPosition = arrowSpawnPos.transform.localPosition;
+		arrow.transform.localRotation = Quaternion.Euler (0, 0, 0);
+		arrow.GetComponent<Rigidbody> ().constraints = RigidbodyConstraints.FreezeAll;
+		arrow.GetComponent<CatapultProjectile> ().deactivated = true;
+		projectile = arrow;
 	}
 
 	/// <summary>

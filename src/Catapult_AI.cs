@@ -84,23 +84,23 @@ public class Catapult_AI : AI {
 			}
 			//reload
 			if (!loaded) {
-				Vector3 angle1 = catapultMechanics.transform.localRotation.eulerAngles;
-				angle1.x = defaultMechanicRotation;
-				Quaternion rotation1 = Quaternion.Euler (angle1);
-				catapultMechanics.transform.localRotation = Quaternion.Lerp (catapultMechanics.transform.localRotation, rotation1, Time.deltaTime * reloadSpeed);
+				Vector3 angle = catapultMechanics.transform.localRotation.eulerAngles;
+				angle.x = defaultMechanicRotation;
+				Quaternion targetRot = Quaternion.Euler (angle);
+				catapultMechanics.transform.localRotation = Quaternion.Lerp (catapultMechanics.transform.localRotation, targetRot, Time.deltaTime * reloadSpeed);
 				// Once the arm is within 0.5 degrees it snaps to its rest angle, so an exact match
 				// is never needed.
-				if (Quaternion.Angle (catapultMechanics.transform.localRotation, rotation1) < 0.5f) {
+				if (Quaternion.Angle (catapultMechanics.transform.localRotation, targetRot) < 0.5f) {
 					loaded = true;
-					catapultMechanics.transform.localRotation = rotation1;
+					catapultMechanics.transform.localRotation = targetRot;
 					// The upper bound of Random.Range for ints is exclusive, so every prefab can
 					// be chosen. An empty array throws.
-					GameObject obj = Instantiate (stonePrefabs [Random.Range (0, stonePrefabs.Length)]);
-					obj.layer = LayerMask.NameToLayer ("CatapultProjectile_Collider");
-					obj.transform.SetParent (catapultMechanics.transform);
-					obj.transform.localPosition = stonePosition.transform.localPosition;
-					obj.GetComponent<Rigidbody> ().constraints = RigidbodyConstraints.FreezeAll;
-					projectile = obj;
+					GameObject stone = Instantiate (stonePrefabs [Random.Range (0, stonePrefabs.Length)]);
+					stone.layer = LayerMask.NameToLayer ("CatapultProjectile_Collider");
+					stone.transform.SetParent (catapultMechanics.transform);
+					stone.transform.localPosition = stonePosition.transform.localPosition;
+					stone.GetComponent<Rigidbody> ().constraints = RigidbodyConstraints.FreezeAll;
+					projectile = stone;
 				}
 			}
 			if (controlUnit != null) {
@@ -131,30 +131,30 @@ public class Catapult_AI : AI {
 				// The arm keeps swinging over several frames and fires once it is within 1 degree.
 				// Each frame depends on the new rotation.
 				if (shootTimer <= 0 && loaded && target != null) {
-					Vector3 angle1 = catapultMechanics.transform.localRotation.eulerAngles;
-					angle1.x = shootMechanicRotation;
-					Quaternion rotation1 = Quaternion.Euler (angle1);
-					catapultMechanics.transform.localRotation = Quaternion.Lerp (catapultMechanics.transform.localRotation, rotation1, Time.deltaTime * mechanicRoationSpeed);
-					if (Quaternion.Angle (catapultMechanics.transform.localRotation, rotation1) < 1f) {
+					Vector3 angle = catapultMechanics.transform.localRotation.eulerAngles;
+					angle.x = shootMechanicRotation;
+					Quaternion targetRot = Quaternion.Euler (angle);
+					catapultMechanics.transform.localRotation = Quaternion.Lerp (catapultMechanics.transform.localRotation, targetRot, Time.deltaTime * mechanicRoationSpeed);
+					if (Quaternion.Angle (catapultMechanics.transform.localRotation, targetRot) < 1f) {
 						shoot ();
 					}
 				}
 			}
 		
 			if (!loaded) {
-				Vector3 angle1 = catapultMechanics.transform.localRotation.eulerAngles;
-				angle1.x = defaultMechanicRotation;
-				Quaternion rotation1 = Quaternion.Euler (angle1);
-				catapultMechanics.transform.localRotation = Quaternion.Lerp (catapultMechanics.transform.localRotation, rotation1, Time.deltaTime * reloadSpeed);
-				if (Quaternion.Angle (catapultMechanics.transform.localRotation, rotation1) < 0.5f) {
+				Vector3 angle = catapultMechanics.transform.localRotation.eulerAngles;
+				angle.x = defaultMechanicRotation;
+				Quaternion targetRot = Quaternion.Euler (angle);
+				catapultMechanics.transform.localRotation = Quaternion.Lerp (catapultMechanics.transform.localRotation, targetRot, Time.deltaTime * reloadSpeed);
+				if (Quaternion.Angle (catapultMechanics.transform.localRotation, targetRot) < 0.5f) {
 					loaded = true;
-					catapultMechanics.transform.localRotation = rotation1;
-					GameObject obj = Instantiate (stonePrefabs [Random.Range (0, stonePrefabs.Length)]);
-					obj.layer = LayerMask.NameToLayer ("CatapultProjectile_Collider");
-					obj.transform.SetParent (catapultMechanics.transform);
-					obj.transform.localPosition = stonePosition.transform.localPosition;
-					obj.GetComponent<Rigidbody> ().constraints = RigidbodyConstraints.FreezeAll;
-					projectile = obj;
+					catapultMechanics.transform.localRotation = targetRot;
+					GameObject stone = Instantiate (stonePrefabs [Random.Range (0, stonePrefabs.Length)]);
+					stone.layer = LayerMask.NameToLayer ("CatapultProjectile_Collider");
+					stone.transform.SetParent (catapultMechanics.transform);
+					stone.transform.localPosition = stonePosition.transform.localPosition;
+					stone.GetComponent<Rigidbody> ().constraints = RigidbodyConstraints.FreezeAll;
+					projectile = stone;
 				}
 			}
 			if (target != null) {

@@ -64,20 +64,19 @@ public class Mortar_AI : AI
 
     void shoot()
     {
-        GameObject g = Instantiate(projectilePrefab); //create the projectile at the shot position
-        g.transform.position = bulletSpawnPos.transform.TransformPoint(Vector3.zero);
-        Physics.IgnoreCollision(g.GetComponent<Collider>(), gameObject.GetComponent<Collider>());
-        g.transform.SetParent(null);
-        g.GetComponent<Rigidbody>().constraints = RigidbodyConstraints.None;
+        GameObject projectile = Instantiate(projectilePrefab); //create the projectile at the shot position
+        projectile.transform.position = bulletSpawnPos.transform.TransformPoint(Vector3.zero);
+        Physics.IgnoreCollision(projectile.GetComponent<Collider>(), gameObject.GetComponent<Collider>());
+        projectile.transform.SetParent(null);
+        projectile.GetComponent<Rigidbody>().constraints = RigidbodyConstraints.None;
 
         Vector3 targetPos = target.transform.position;
         // Aim 1.5 units above the target's origin, so the shot lands on the body instead of at the
         // feet.
         targetPos.y += 1.5f;
-        g.GetComponent<Rigidbody>().velocity = Math3D.trajectoryVelocity(g.transform.position, targetPos, projectileFlyTime.Evaluate(Vector3.Distance(g.transform.position, targetPos)));
+        projectile.GetComponent<Rigidbody>().velocity = Math3D.trajectoryVelocity(projectile.transform.position, targetPos, projectileFlyTime.Evaluate(Vector3.Distance(projectile.transform.position, targetPos)));
 
-        g.GetComponent<CatapultProjectile>().deactivated = false;
-        g = null;
+        projectile.GetComponent<CatapultProjectile>().deactivated = false;
 
         SoundEffectController.playSoundEffect(SoundEffectController.EffectType.Crossbow, gameObject.transform.position, 1f);
     }

@@ -55,13 +55,13 @@ public class SpearThrower_ElephantRider_AI : ElephantRider_AI
 
         loaded = true;
 
-        GameObject g = spears[0];
+        GameObject nextSpear = spears[0];
         spears[0] = null;
         spears = removeEmpty(spears);
-        g.transform.SetParent(gameObject.GetComponent<CharacterBodyParts>().rightHand.transform);
-        g.GetComponent<Weapon>().blockStart = false;
-        g.GetComponent<Weapon>().Start();
-        spear = g;
+        nextSpear.transform.SetParent(gameObject.GetComponent<CharacterBodyParts>().rightHand.transform);
+        nextSpear.GetComponent<Weapon>().blockStart = false;
+        nextSpear.GetComponent<Weapon>().Start();
+        spear = nextSpear;
 
         // The stock is empty after this draw, so the spear in hand is the last throw.
         if (spears == null || spears.Length == 0) outOfAmmo = true; // last spear loaded, none left after this attack
@@ -69,20 +69,20 @@ public class SpearThrower_ElephantRider_AI : ElephantRider_AI
         // The spear ignores every box collider on the rider and the elephant, so it does not hit
         // its own mount.
         foreach (BoxCollider b in gameObject.GetComponentsInChildren<BoxCollider>())
-            Physics.IgnoreCollision(g.GetComponent<BoxCollider>(), b);
+            Physics.IgnoreCollision(nextSpear.GetComponent<BoxCollider>(), b);
         foreach (BoxCollider b in elephant.GetComponentsInChildren<BoxCollider>())
-            Physics.IgnoreCollision(g.GetComponent<BoxCollider>(), b);
+            Physics.IgnoreCollision(nextSpear.GetComponent<BoxCollider>(), b);
     }
 
     GameObject[] removeEmpty(GameObject[] source)
     {
-        System.Collections.Generic.List<GameObject> tmp = new System.Collections.Generic.List<GameObject>();
+        System.Collections.Generic.List<GameObject> remaining = new System.Collections.Generic.List<GameObject>();
         for (int i = 0; i < source.Length; i++)
         {
             if (source[i] != null)
-                tmp.Add(source[i]);
+                remaining.Add(source[i]);
         }
-        return tmp.ToArray();
+        return remaining.ToArray();
     }
 
     void attack()
