@@ -164,16 +164,16 @@ public class CharacterBodyParts : MonoBehaviour
                     //Spawn Blood Splash(Only if blood is enabled in settings)
                     if (Settings.blood)
                     {
-                        GameObject sp = Instantiate(bloodParticleSystemPrefab.gameObject);
-                        sp.transform.position = pos;
-                        sp.transform.SetParent(rbRigidbodyPart.transform);
-                        sp.transform.localRotation = part.transform.localRotation;
-                        sp.transform.localScale = new Vector3(1, 1, 1);
-                        sp.GetComponent<ParticleSystemRenderer>().sharedMaterial = bloodParticleSystemMaterial;
+                        GameObject bloodSplash = Instantiate(bloodParticleSystemPrefab.gameObject);
+                        bloodSplash.transform.position = pos;
+                        bloodSplash.transform.SetParent(rbRigidbodyPart.transform);
+                        bloodSplash.transform.localRotation = part.transform.localRotation;
+                        bloodSplash.transform.localScale = new Vector3(1, 1, 1);
+                        bloodSplash.GetComponent<ParticleSystemRenderer>().sharedMaterial = bloodParticleSystemMaterial;
 
                         if (destroyBlood)
                         {
-                            Destroy(sp, Random.Range(10f, 20f));
+                            Destroy(bloodSplash, Random.Range(10f, 20f));
                         }
                     }
 

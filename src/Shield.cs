@@ -25,9 +25,9 @@ public class Shield : MonoBehaviour
             // slots, and the resource must exist under Resources/Materials.
             if (gameObject.transform.root.GetComponent<Unit>() != null && gameObject.transform.root.GetComponent<Unit>().unitType == Unit.UnitType.Blue)
             {
-                Material[] temp = gameObject.GetComponent<Renderer>().sharedMaterials;
-                temp[1] = Resources.Load<Material>("Materials/BlueShield_Material");
-                gameObject.GetComponent<Renderer>().sharedMaterials = temp;
+                Material[] materials = gameObject.GetComponent<Renderer>().sharedMaterials;
+                materials[1] = Resources.Load<Material>("Materials/BlueShield_Material");
+                gameObject.GetComponent<Renderer>().sharedMaterials = materials;
             }
         }
     }
