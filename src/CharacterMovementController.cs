@@ -79,14 +79,14 @@ public class CharacterMovementController : MonoBehaviour {
 
     private void getAllSiegeWeapons()
     {
-        Ballista_AI[] b = FindObjectsOfType<Ballista_AI>();
-        Catapult_AI[] c = FindObjectsOfType<Catapult_AI>();
-        Hwacha_AI[] d = FindObjectsOfType<Hwacha_AI>();
+        Ballista_AI[] ballistas = FindObjectsOfType<Ballista_AI>();
+        Catapult_AI[] catapults = FindObjectsOfType<Catapult_AI>();
+        Hwacha_AI[] hwachas = FindObjectsOfType<Hwacha_AI>();
 
         List<GameObject> siegeWeapons = new List<GameObject>();
-        b.ToList().ForEach(n => siegeWeapons.Add(n.gameObject));
-        c.ToList().ForEach(n => siegeWeapons.Add(n.gameObject));
-        d.ToList().ForEach(n => siegeWeapons.Add(n.gameObject));
+        ballistas.ToList().ForEach(n => siegeWeapons.Add(n.gameObject));
+        catapults.ToList().ForEach(n => siegeWeapons.Add(n.gameObject));
+        hwachas.ToList().ForEach(n => siegeWeapons.Add(n.gameObject));
 
         allSiegeWeapons = siegeWeapons.ToArray();
     }
@@ -398,14 +398,14 @@ public class CharacterMovementController : MonoBehaviour {
         }
 
         // move character
-        Vector3 newVector = new Vector3(-Input.GetAxis ("Vertical") * Time.deltaTime * speed, 0, Input.GetAxis ("Horizontal") * Time.deltaTime * speed);
-		newVector = this.gameObject.transform.TransformDirection (newVector);
+        Vector3 movement = new Vector3(-Input.GetAxis ("Vertical") * Time.deltaTime * speed, 0, Input.GetAxis ("Horizontal") * Time.deltaTime * speed);
+		movement = this.gameObject.transform.TransformDirection (movement);
 
 		// gravity
-		newVector.y -= Time.deltaTime * 9.81f;
+		movement.y -= Time.deltaTime * 9.81f;
 
 		if (characterController != null) {
-			characterController.Move (newVector);
+			characterController.Move (movement);
 		}
 
 		// rotate character
@@ -503,7 +503,7 @@ public class CharacterMovementController : MonoBehaviour {
             }
 
             // The character turns at full rate while it moves and at half rate while it stands.
-            if (newVector.x != 0 || newVector.z != 0) {
+            if (movement.x != 0 || movement.z != 0) {
 				this.gameObject.transform.Rotate (new Vector3 (0, Input.GetAxis("Mouse X") * Time.deltaTime * mouseSpeed, 0));
 			} else {
 				this.gameObject.transform.Rotate (new Vector3 (0, Input.GetAxis("Mouse X") * Time.deltaTime * mouseSpeed * 0.5f, 0));
@@ -522,7 +522,7 @@ public class CharacterMovementController : MonoBehaviour {
         }
 
         // states (walking or standing)
-        if (newVector.x != 0 || newVector.z != 0) {
+        if (movement.x != 0 || movement.z != 0) {
 			an.SetBool("IsWalking", true);
 		} else {
 			an.SetBool("IsWalking", false);
@@ -653,9 +653,7 @@ public class CharacterMovementController : MonoBehaviour {
 		// The type must match exactly, so subclasses of DistanceWeapon are treated as melee. A
 		// DistanceWeapon of any other type leaves weaponBehaviour unchanged.
 		if (weapon.GetType () == typeof(DistanceWeapon)) {
-			DistanceWeapon tmpWeapon = (DistanceWeapon)weapon;
-
-			if (tmpWeapon.type == WeaponType.Bow) {
+			if (weapon.type == WeaponType.Bow) {
 				weaponBehaviour = WeaponBehaviour.Bow;
 
 				// Bow, crossbow and hand cannon all give up the shield.
@@ -664,7 +662,7 @@ public class CharacterMovementController : MonoBehaviour {
 					selectedShield.resetShield();
 					selectedShield = null;
 				}
-			} else if (tmpWeapon.type == WeaponType.Crossbow) {
+			} else if (weapon.type == WeaponType.Crossbow) {
 				weaponBehaviour = WeaponBehaviour.Crossbow;
 
 				if (selectedShield != null)
@@ -672,7 +670,7 @@ public class CharacterMovementController : MonoBehaviour {
 					selectedShield.resetShield();
 					selectedShield = null;
 				}
-			}else if(tmpWeapon.type == WeaponType.HandCannon)
+			}else if(weapon.type == WeaponType.HandCannon)
 			{
 				weaponBehaviour = WeaponBehaviour.HandCannon;
 
@@ -733,36 +731,36 @@ public class CharacterMovementController : MonoBehaviour {
 
 		Vector3 lookToPoint = -this.gameObject.transform.right * 30f;
 
-		GameObject newObj = Instantiate(distanceWeapon.bulletPrefab);
+		GameObject projectile = Instantiate(distanceWeapon.bulletPrefab);
 
 		// bullet in front of character
 		Collider[] characterColliders = this.gameObject.GetComponentsInChildren<Collider> ();
 		// The projectile ignores every collider on the shooter and the CharacterController, so it
 		// does not hit them as it spawns.
 		for (int i = 0; i < characterColliders.Length; i++) {
-			Physics.IgnoreCollision (newObj.GetComponent<Collider> (), characterColliders [i]);
+			Physics.IgnoreCollision (projectile.GetComponent<Collider> (), characterColliders [i]);
 		}
-		Physics.IgnoreCollision (newObj.GetComponent<Collider> (), this.gameObject.GetComponent<CharacterController> ());
-		newObj.layer = LayerMask.NameToLayer ("Projectile_Collider");
+		Physics.IgnoreCollision (projectile.GetComponent<Collider> (), this.gameObject.GetComponent<CharacterController> ());
+		projectile.layer = LayerMask.NameToLayer ("Projectile_Collider");
 
-		newObj.transform.position = distanceWeapon.bulletSpawnPosition.transform.TransformPoint(Vector3.zero);
-		newObj.transform.LookAt (newObj.transform.position + new Vector3 (lookToPoint.x, 0, lookToPoint.z));
+		projectile.transform.position = distanceWeapon.bulletSpawnPosition.transform.TransformPoint(Vector3.zero);
+		projectile.transform.LookAt (projectile.transform.position + new Vector3 (lookToPoint.x, 0, lookToPoint.z));
 
 		if (weaponBehaviour == WeaponBehaviour.Crossbow) {
-			newObj.transform.Rotate (new Vector3 (-90f, 0, 0));
+			projectile.transform.Rotate (new Vector3 (-90f, 0, 0));
 		} else if (weaponBehaviour == WeaponBehaviour.Bow) {
-			newObj.transform.Rotate (new Vector3 (-90f, 90f, 0));
+			projectile.transform.Rotate (new Vector3 (-90f, 90f, 0));
 		}
 
 		// In first person the shot follows the camera; otherwise it follows the character's -x
 		// facing.
 		if (firstPersonMode == true)
 		{
-			newObj.GetComponent<Rigidbody>().velocity = Camera.main.transform.forward.normalized * power;
+			projectile.GetComponent<Rigidbody>().velocity = Camera.main.transform.forward.normalized * power;
 		}
 		else
 		{
-			newObj.GetComponent<Rigidbody>().velocity = (-this.gameObject.transform.right).normalized * power;
+			projectile.GetComponent<Rigidbody>().velocity = (-this.gameObject.transform.right).normalized * power;
 		}
 
 		// IsReloading stays set until OnReloadingFinished clears it.
