@@ -154,10 +154,9 @@ public class Tower : MonoBehaviour
 
     bool flatDistanceCheck(Vector3 midPos, Vector3 pos, float distance)
     {
-        Vector3 mid = midPos;
         // Square footprint on the x/z plane, not a circle: with distance 3 a point 3 along both
         // axes still passes.
-        if (Mathf.Abs(mid.x - pos.x) <= distance && Mathf.Abs(mid.z - pos.z) <= distance)
+        if (Mathf.Abs(midPos.x - pos.x) <= distance && Mathf.Abs(midPos.z - pos.z) <= distance)
         {
             return true;
         }
