@@ -6,11 +6,11 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
 
-/// <summary>The player's jobs (J18, J25–J28), driven through the host as a player types them.</summary>
+/// <summary>The player's jobs, driven through the host as a player types them.</summary>
 public class PlayerTests
 {
 	[Fact]
-	public void j18_arenaSpawnsEnemiesAndDeathShowsScoreKeepingTheHigherHighscore()
+	public void arenaSpawnsEnemiesAndDeathShowsScoreKeepingTheHigherHighscore()
 	{
 		Session s = new Session("EndlessArena_Light");
 		PlayerPrefs.SetInt("gladiatorArenaHighscore", 3);
@@ -26,7 +26,7 @@ public class PlayerTests
 	}
 
 	[Fact]
-	public void j25_playerWalksStrikesAnEnemyDeadAndPicksUpItsSword()
+	public void playerWalksStrikesAnEnemyDeadAndPicksUpItsSword()
 	{
 		CustomBattleData level = BattleTests.level(BattleTests.at(-2, 150, 150), BattleTests.at(BattleTests.id("Swordsman", true), 140, 150));
 		level.spectateOnly = false;
@@ -48,7 +48,7 @@ public class PlayerTests
 	}
 
 	[Fact]
-	public void j25_bundlePlayerTakesADeadArchersBowForHisShieldShootsAndTakesTheShieldBackWithQ()
+	public void bundlePlayerTakesADeadArchersBowForHisShieldShootsAndTakesTheShieldBackWithQ()
 	{
 		CustomBattleData level = BattleTests.level(BattleTests.at(-2, 150, 150), BattleTests.at(BattleTests.id("Archer", true), 148, 150),
 			BattleTests.at(BattleTests.id("Swordsman", true), 150, 290)); // far off: the battle (and time) goes on
@@ -77,7 +77,7 @@ public class PlayerTests
 	/// <summary>The player's crossbow bolt, in the frame it leaves, already faces its flight (-X, the player's front) as
 	/// Projectile keeps it: its look rotation turned -90° about x.</summary>
 	[Fact]
-	public void j25_crossbowBoltLeavesFacingItsFlight()
+	public void crossbowBoltLeavesFacingItsFlight()
 	{
 		CustomBattleData level = BattleTests.level(BattleTests.at(-2, 150, 150), BattleTests.at(BattleTests.id("Swordsman", true), 150, 290));
 		level.spectateOnly = false;
@@ -108,7 +108,7 @@ public class PlayerTests
 	}
 
 	[Fact]
-	public void j27_escapePausesAndResumesSpectateFliesAndBackToMenuResetsTime()
+	public void escapePausesAndResumesSpectateFliesAndBackToMenuResetsTime()
 	{
 		Session s = new Session("LoadingScene");
 		s.run("click GameModeButton", "click EndlessArena1Button", "mouse 960 540", "key Escape");
@@ -134,7 +134,7 @@ public class PlayerTests
 	}
 
 	[Fact]
-	public void j28_f12AndTheSpectateButtonWritePngs()
+	public void f12AndTheSpectateButtonWritePngs()
 	{
 		string dir = Directory.GetCurrentDirectory();
 		Func<string[]> pngs = () => Directory.GetFiles(dir, "*.png");
@@ -156,7 +156,7 @@ public class PlayerTests
 public class SiegeEngineTests
 {
 	[Fact]
-	public void j26_playerFiresTheCatapultLeavesWithGAndTakesItAgain()
+	public void playerFiresTheCatapultLeavesWithGAndTakesItAgain()
 	{
 		CustomBattleData level = BattleTests.level(BattleTests.at(-2, 150, 150), BattleTests.at(BattleTests.id("Swordsman", true), 150, 250));
 		level.spectateOnly = false;
@@ -179,7 +179,7 @@ public class SiegeEngineTests
 	}
 
 	[Fact]
-	public void j26_playerTurnsTheBallistaWithDAndAimsTheHwachaFartherWithR()
+	public void playerTurnsTheBallistaWithDAndAimsTheHwachaFartherWithR()
 	{
 		// Ballista (placed facing +x): D held 1 s turns its mechanics 20°, so the bolt flies 20° right of +x.
 		CustomBattleData level = BattleTests.level(BattleTests.at(-2, 150, 150), BattleTests.at(BattleTests.id("Swordsman", true), 150, 250));
@@ -199,7 +199,7 @@ public class SiegeEngineTests
 	/// <summary>The catapult the player steers is destroyed: he is off it (no leave prompt, no reload bar) and walks
 	/// with W again.</summary>
 	[Fact]
-	public void j26_playerWhoseEngineIsDestroyedWalksAgain()
+	public void playerWhoseEngineIsDestroyedWalksAgain()
 	{
 		CustomBattleData level = BattleTests.level(BattleTests.at(-2, 150, 150), BattleTests.at(BattleTests.id("Swordsman", true), 150, 250));
 		level.spectateOnly = false;
@@ -217,7 +217,7 @@ public class SiegeEngineTests
 	/// <summary>The player leaves his catapult with G beside a crewed ballista nearer to him; once the ballista is
 	/// destroyed, the catapult (within 5 m) is offered.</summary>
 	[Fact]
-	public void j26_aDestroyedEngineNearerThanAFreeOneLeavesItOffered()
+	public void aDestroyedEngineNearerThanAFreeOneLeavesItOffered()
 	{
 		CustomBattleData level = BattleTests.level(BattleTests.at(-2, 150, 150), BattleTests.at(BattleTests.id("Swordsman", true), 150, 290), BattleTests.at(BattleTests.id("Ballista", false), 153.5f, 150));
 		level.spectateOnly = false;
@@ -233,7 +233,7 @@ public class SiegeEngineTests
 	/// <summary>A second click on the catapult while its arm still swings (about 14 frames) fires nothing more and
 	/// throws nothing: one stone flies.</summary>
 	[Fact]
-	public void j26_aSecondClickDuringTheCatapultSwingFiresNothingMore()
+	public void aSecondClickDuringTheCatapultSwingFiresNothingMore()
 	{
 		CustomBattleData level = BattleTests.level(BattleTests.at(-2, 150, 150), BattleTests.at(BattleTests.id("Swordsman", true), 150, 250));
 		level.spectateOnly = false;
