@@ -1,7 +1,7 @@
 using UnityEngine;
 
 /// <summary>
-/// Siege projectile; it stays harmless until deactivated is cleared, presumably by the launcher on
+/// Siege projectile; it stays harmless until deactivated is cleared by the launcher on
 /// firing.
 /// </summary>
 public class CatapultProjectile : MonoBehaviour {

@@ -206,7 +206,7 @@ public class CharacterAnimationHelper : MonoBehaviour
                 // zero into the 180..360 range, and the next check never clamps that range.
                 lastHeadRotation.z -= Input.GetAxis("Mouse Y") * Time.deltaTime * gameObject.GetComponent<CharacterMovementController>().mouseSpeed;
                 
-                //FPS CAmera Beugfix
+                //Clamp the first-person head tilt at 85 degrees
                 if (lastHeadRotation.z>85 && lastHeadRotation.z < 180)
                 {
                     lastHeadRotation.z = 85;

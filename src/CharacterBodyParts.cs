@@ -94,7 +94,7 @@ public class CharacterBodyParts : MonoBehaviour
             if (gameObject.GetComponentInChildren<Weapon>())
             {
                 // Called a second time because the character can hold two Weapon children; each
-                // reset presumably detaches one of them.
+                // reset detaches one of them.
                 gameObject.GetComponentInChildren<Weapon>().resetWeapon();
                 if (gameObject.GetComponentInChildren<Weapon>())
                 {
