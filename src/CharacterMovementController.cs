@@ -27,7 +27,7 @@ public class CharacterMovementController : MonoBehaviour {
 	private Animator an;
 	private CharacterController characterController;
     private HUD hud;
-    private Shield sShield;
+    private Shield nearbyShield;
     private bool ignoreMovement = false;
     
     public float speed = 5f;
@@ -479,13 +479,13 @@ public class CharacterMovementController : MonoBehaviour {
             }
 
             // show pickup info for shield
-            if (sShield != null && weaponBehaviour == WeaponBehaviour.Melee)
+            if (nearbyShield != null && weaponBehaviour == WeaponBehaviour.Melee)
             {
-                hud.showPickupShieldInfo(sShield);
+                hud.showPickupShieldInfo(nearbyShield);
 
                 if (Input.GetKeyDown(KeyCode.Q))
                 {
-                    pickupShield(sShield);
+                    pickupShield(nearbyShield);
                     hud.hidePickupShieldInfo();
                 }
             }
@@ -516,7 +516,7 @@ public class CharacterMovementController : MonoBehaviour {
             }
         }
 
-        if (sShield == null)
+        if (nearbyShield == null)
         {
             hud.hidePickupShieldInfo();
         }
@@ -543,13 +543,13 @@ public class CharacterMovementController : MonoBehaviour {
 
 	/// <summary>
 	/// The shield list is a snapshot, and the loop yields one frame per shield. With N shields one
-	/// scan takes about N + 2 frames, so sShield can lag behind, and shields destroyed mid-scan are
+	/// scan takes about N + 2 frames, so nearbyShield can lag behind, and shields destroyed mid-scan are
 	/// skipped by the null check.
 	/// </summary>
 	IEnumerator shieldUpdate(){
 		while (true) {
-			// This local shadows the selectedShield field; only sShield is written by this loop.
-			Shield selectedShield = null;
+			// The nearest loose shield in reach; only nearbyShield is written by this loop.
+			Shield nearestShield = null;
 
 			Shield[] shields = FindObjectsOfType<Shield>();
 
@@ -559,11 +559,11 @@ public class CharacterMovementController : MonoBehaviour {
 				// A shield with no parent is one lying loose, and only those can be offered.
 				if (shield != null && shield.transform.parent == null) {
 					if (Vector3.Distance (this.gameObject.transform.position, shield.transform.position) < 2f) {
-						if (selectedShield == null) {
-							selectedShield = shield;
+						if (nearestShield == null) {
+							nearestShield = shield;
 						} else {
-							if (Vector3.Distance (this.gameObject.transform.position, selectedShield.transform.position) > Vector3.Distance (this.gameObject.transform.position, shield.transform.position)) {
-								selectedShield = shield;
+							if (Vector3.Distance (this.gameObject.transform.position, nearestShield.transform.position) > Vector3.Distance (this.gameObject.transform.position, shield.transform.position)) {
+								nearestShield = shield;
 							}
 						}
 					}
@@ -572,7 +572,7 @@ public class CharacterMovementController : MonoBehaviour {
 				yield return null;
 			}
 
-			sShield = selectedShield;
+			nearbyShield = nearestShield;
 
 			yield return null;
 		}
