@@ -136,23 +136,23 @@ public class CombineSkinnedMeshes : MonoBehaviour
 		m.uv = uvs;
 		m.bindposes = bindPoses;
 
-		SkinnedMeshRenderer s1 = gameObject.AddComponent <SkinnedMeshRenderer> ();
+		SkinnedMeshRenderer combinedRenderer = gameObject.AddComponent <SkinnedMeshRenderer> ();
 
-		s1.sharedMesh = m;
-		s1.bones = bones;
+		combinedRenderer.sharedMesh = m;
+		combinedRenderer.bones = bones;
 		// Reads smr[0], so at least one skinned child must exist.
-		s1.updateWhenOffscreen = smr [0].updateWhenOffscreen;
-		s1.sharedMaterial = material;
+		combinedRenderer.updateWhenOffscreen = smr [0].updateWhenOffscreen;
+		combinedRenderer.sharedMaterial = material;
 
-		Animator ator = gameObject.GetComponent<Animator> ();
+		Animator animator = gameObject.GetComponent<Animator> ();
 		// Setting the culling mode and restoring it makes the Animator pick up the renderer that
 		// was just added.
-		if (ator != null) {
-			AnimatorCullingMode cMode = ator.cullingMode;
-			ator.cullingMode = AnimatorCullingMode.AlwaysAnimate;
-			ator.cullingMode = cMode;
+		if (animator != null) {
+			AnimatorCullingMode cMode = animator.cullingMode;
+			animator.cullingMode = AnimatorCullingMode.AlwaysAnimate;
+			animator.cullingMode = cMode;
 		}
-		return s1;
+		return combinedRenderer;
 	}
 
 }
