@@ -4,7 +4,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-/// <summary>The editor's terrain, special objects, selection and battles (J8, J10, J11, J13), typed as a player would.</summary>
+/// <summary>The editor's terrain, special objects, selection and battles, typed as a player would.</summary>
 public class EditorBattleTests
 {
 	readonly Session session = new Session("CustomBattleEditor");
@@ -39,7 +39,7 @@ public class EditorBattleTests
 	}
 
 	[Fact]
-	public void J8_terrainFollowsSeedTypeAndToggles()
+	public void terrainFollowsSeedTypeAndToggles()
 	{
 		run("set TreesToggle on");
 		string trees = layout();
@@ -60,7 +60,7 @@ public class EditorBattleTests
 	}
 
 	[Fact]
-	public void J10_specialObjectsAndGearReachTheBattle()
+	public void specialObjectsAndGearReachTheBattle()
 	{
 		run("set SpectateOnlyToggle on", "click PlacePlayerButton");
 		Assert.EndsWith("\"You cannot place a playable unit in spectate only mode!\"", shown("MessageText"));
@@ -80,7 +80,7 @@ public class EditorBattleTests
 	}
 
 	[Fact]
-	public void J11_selectRotateSwapDeleteUndoAndGuard()
+	public void selectRotateSwapDeleteUndoAndGuard()
 	{
 		run("hover RedTroop1");
 		Assert.StartsWith("Canvas/Tooltip/TooltipText [Text] \"<i>A light swordsman.</i>", shown("TooltipText"));
@@ -103,7 +103,7 @@ public class EditorBattleTests
 	}
 
 	[Fact]
-	public void J13_playChecksPerGameMode()
+	public void playChecksPerGameMode()
 	{
 		run("set GamemodeDropdown 1", "click PlayButton");
 		Assert.EndsWith("\"You have to place a target object in settings flyout to play this gamemode\"", shown("MessageText"));
@@ -132,7 +132,7 @@ public class EditorBattleTests
 	}
 
 	[Fact]
-	public void J13_kingKilledWinsAndThePlayersDeathLoses()
+	public void kingKilledWinsAndThePlayersDeathLoses()
 	{
 		run("set GamemodeDropdown 2", "click PlaceKingButton", "mouse 900 500", "button 0", "set TroopAmountSlider 3", "click UnitTypeSwitch",
 			"click BlueTroop1", "mouse 915 505", "button 0", "key Escape");
@@ -146,7 +146,7 @@ public class EditorBattleTests
 	}
 
 	[Fact]
-	public void J13_battleFromTheEditorEndsAndReturns()
+	public void battleFromTheEditorEndsAndReturns()
 	{
 		run("set TroopAmountSlider 1", "click RedTroop1", "mouse 900 500", "button 0", "key Escape", "click UnitTypeSwitch",
 			"click BlueTroop1", "mouse 1000 520", "button 0", "key Escape");
@@ -160,7 +160,7 @@ public class EditorBattleTests
 	}
 
 	[Fact]
-	public void J11_differingBehavioursBehindASiegeEngineAreNotEditedTogether()
+	public void differingBehavioursBehindASiegeEngineAreNotEditedTogether()
 	{
 		run("set TroopAmountSlider 1", "click RedTroop10", "mouse 900 500", "button 0", "click RedTroop1", "mouse 1000 520", "button 0",
 			"mouse 1100 540", "button 0", "key Escape", "frames 2");

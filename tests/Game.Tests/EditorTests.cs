@@ -2,7 +2,7 @@ using System.IO;
 using System.Linq;
 using Xunit;
 
-/// <summary>The custom battle editor (J8–J13, J15), driven through the host as a player would.</summary>
+/// <summary>The custom battle editor, driven through the host as a player would.</summary>
 public class EditorTests
 {
 	static string line(System.Collections.Generic.List<string> lines, string start)
