@@ -35,8 +35,8 @@ public static class LevelBundleHelper
 		for (int i = 0; i < levelPaths.Length; i ++) {
 			XmlSerializer xmlSerializer = new XmlSerializer (typeof(CustomBattleData), new System.Type[] { typeof(CustomBattleData.CustomBattleObject), typeof(CustomBattleData.CustomTerrainData) });
 
-			using (StreamReader b = new StreamReader(levelPaths[i]))
-			using (XmlReader reader = XmlReader.Create (b, createSafeReaderSettings ())) {
+			using (StreamReader streamReader = new StreamReader(levelPaths[i]))
+			using (XmlReader reader = XmlReader.Create (streamReader, createSafeReaderSettings ())) {
 				CustomBattleData customBattleData = (CustomBattleData)xmlSerializer.Deserialize (reader);
 
 				levels.Add (new LevelBundle.Level ("Level-" + (i + 1), customBattleData));
@@ -46,11 +46,11 @@ public static class LevelBundleHelper
 		// Author and version are always written as these fixed values, whatever the sources held.
 		LevelBundle bundle = new LevelBundle (bundleName, "Alex Example", "1.0", bundleDescription, levels.ToArray());
 
-		XmlSerializer xmlSerializer2 = new XmlSerializer (typeof(LevelBundle));
+		XmlSerializer bundleSerializer = new XmlSerializer (typeof(LevelBundle));
 
 		using (StreamWriter streamWriter = new StreamWriter(savePath)) 
 		{
-			xmlSerializer2.Serialize (streamWriter, bundle);
+			bundleSerializer.Serialize (streamWriter, bundle);
 		}
 
 		// Returns true only on success; failures surface as exceptions, not as false.
@@ -62,12 +62,10 @@ public static class LevelBundleHelper
 		// The nested types are listed so the serializer can map the whole level tree.
 		XmlSerializer xmlSerializer = new XmlSerializer (typeof(LevelBundle), new System.Type[] { typeof(LevelBundle.Level), typeof(CustomBattleData), typeof(CustomBattleData.CustomBattleObject), typeof(CustomBattleData.CustomTerrainData) });
 
-		using (StreamReader b = new StreamReader(path)) 
-		using (XmlReader reader = XmlReader.Create (b, createSafeReaderSettings ()))
+		using (StreamReader streamReader = new StreamReader(path)) 
+		using (XmlReader reader = XmlReader.Create (streamReader, createSafeReaderSettings ()))
 		{
-			LevelBundle bundle = (LevelBundle)xmlSerializer.Deserialize (reader);
-
-			return bundle;
+			return (LevelBundle)xmlSerializer.Deserialize (reader);
 		}
 	}
 }
