@@ -70,23 +70,23 @@ public class LevelBundlesPanel : MonoBehaviour
 	public void drawList()
 	{
 		// Clears previous rows; Destroy is deferred, so old rows linger until the frame ends.
-		foreach (Transform obj in scrollViewContent.GetComponentsInChildren<Transform>() ) {
-			if (obj != scrollViewContent.transform) {
-				Destroy (obj.gameObject);
+		foreach (Transform child in scrollViewContent.GetComponentsInChildren<Transform>() ) {
+			if (child != scrollViewContent.transform) {
+				Destroy (child.gameObject);
 			}
 		}
 
 		// Running y offset, going negative downward. A 40-tall bundle row sits at -20, then the
 		// next starts at -40.
-		float moveUp = 0;
+		float yOffset = 0;
 
 		for (int index = 0; index < installedBundles.Count; index ++) {
 			GameObject bundleObject = Instantiate (bundlePrefab);
 			bundleObject.transform.SetParent (scrollViewContent.transform);
 			bundleObject.transform.localScale = new Vector3 (1, 1, 1);
 
-			bundleObject.GetComponent<RectTransform> ().anchoredPosition = new Vector2 (bundleObject.GetComponent<RectTransform>().sizeDelta.x / 2, moveUp - bundleObject.GetComponent<RectTransform>().sizeDelta.y / 2);
-			moveUp -= bundleObject.GetComponent<RectTransform> ().sizeDelta.y;
+			bundleObject.GetComponent<RectTransform> ().anchoredPosition = new Vector2 (bundleObject.GetComponent<RectTransform>().sizeDelta.x / 2, yOffset - bundleObject.GetComponent<RectTransform>().sizeDelta.y / 2);
+			yOffset -= bundleObject.GetComponent<RectTransform> ().sizeDelta.y;
 
 			bundleObject.GetComponent<LevelBundlePrefab>().bundle = installedBundles [index];
 			bundleObject.GetComponent<LevelBundlePrefab>().index = index;
@@ -102,8 +102,8 @@ public class LevelBundlesPanel : MonoBehaviour
 					levelObject.transform.SetParent (scrollViewContent.transform);
 					levelObject.transform.localScale = new Vector3 (1, 1, 1);
 
-					levelObject.GetComponent<RectTransform> ().anchoredPosition = new Vector2 (levelObject.GetComponent<RectTransform>().sizeDelta.x / 2, moveUp - levelObject.GetComponent<RectTransform>().sizeDelta.y / 2);
-					moveUp -= levelObject.GetComponent<RectTransform> ().sizeDelta.y;
+					levelObject.GetComponent<RectTransform> ().anchoredPosition = new Vector2 (levelObject.GetComponent<RectTransform>().sizeDelta.x / 2, yOffset - levelObject.GetComponent<RectTransform>().sizeDelta.y / 2);
+					yOffset -= levelObject.GetComponent<RectTransform> ().sizeDelta.y;
 
 					levelObject.GetComponentInChildren<Button> ().gameObject.AddComponent<LevelBundleLevelButton> ().data = installedBundles [index].levels [i].levelData;
 					levelObject.GetComponentInChildren<Text> ().text = installedBundles[index].levels[i].levelName;
@@ -113,10 +113,10 @@ public class LevelBundlesPanel : MonoBehaviour
 			}
 
 			// A 5-unit gap follows every bundle, including its level rows.
-			moveUp -= margin;
+			yOffset -= margin;
 		}
 
 		// Content height equals the total laid-out height, so the scroll range fits the rows.
-		scrollViewContent.sizeDelta = new Vector2 (scrollViewContent.sizeDelta.x, Mathf.Abs (moveUp));
+		scrollViewContent.sizeDelta = new Vector2 (scrollViewContent.sizeDelta.x, Mathf.Abs (yOffset));
 	}
 }

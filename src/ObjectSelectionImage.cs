@@ -25,9 +25,9 @@ public class ObjectSelectionImage : MonoBehaviour, IPointerClickHandler
     {
         // Resets every selection image to this instance's own default colour, not to each image's
         // own, so that only the clicked one stays highlighted.
-        foreach (ObjectSelectionImage obj in FindObjectsOfType<ObjectSelectionImage>())
+        foreach (ObjectSelectionImage image in FindObjectsOfType<ObjectSelectionImage>())
         {
-            obj.GetComponent<Image>().color = defaultColor;
+            image.GetComponent<Image>().color = defaultColor;
         }
 
         this.gameObject.GetComponent<Image>().color = highlightedColor;

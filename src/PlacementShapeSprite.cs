@@ -28,12 +28,12 @@ public class PlacementShapeSprite : MonoBehaviour, IPointerClickHandler
 
     public void OnPointerClick(PointerEventData data)
     {
-        foreach (PlacementShapeSprite obj in FindObjectsOfType<PlacementShapeSprite>())
+        foreach (PlacementShapeSprite shapeSprite in FindObjectsOfType<PlacementShapeSprite>())
         {
-            obj.GetComponent<Image>().color = defaultColor;
+            shapeSprite.GetComponent<Image>().color = defaultColor;
             // Stops any colour fade on every shape, so that no fade can recolour a shape after the
             // reset.
-            obj.stopCoroutine();
+            shapeSprite.stopCoroutine();
         }
 
         if (onClick != null)

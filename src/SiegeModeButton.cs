@@ -10,8 +10,8 @@ public class SiegeModeButton : MonoBehaviour
         gameObject.GetComponent<UnityEngine.UI.Button>().onClick.AddListener(() => {
             // The handler is subscribed before the load starts so it sees the editor scene arrive.
             UnityEngine.Events.UnityAction<Scene, LoadSceneMode> setSiegeMode = null;
-            setSiegeMode = (arg0, arg1) => {
-                if (arg0.name == "CustomBattleEditor" && FindObjectOfType<CustomBattleEditor>() != null) {
+            setSiegeMode = (scene, mode) => {
+                if (scene.name == "CustomBattleEditor" && FindObjectOfType<CustomBattleEditor>() != null) {
                     // sceneLoaded comes before the editor's Start, which would set initialized, so the
                     // mode is set at once, and only for this load.
                     SceneManager.sceneLoaded -= setSiegeMode;

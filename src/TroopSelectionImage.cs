@@ -41,10 +41,10 @@ public class TroopSelectionImage : MonoBehaviour, IPointerClickHandler {
 	public void OnPointerClick(PointerEventData data)
 	{
 		//resolve all TroopSelectionImages in scene
-		foreach(TroopSelectionImage objT in FindObjectsOfType<TroopSelectionImage>())
+		foreach(TroopSelectionImage image in FindObjectsOfType<TroopSelectionImage>())
 		{
 			//set them in the default color
-			objT.GetComponent<Image>().color = objT.defaultColor;
+			image.GetComponent<Image>().color = image.defaultColor;
 		}
 		//set this button in highlighted color
 		gameObject.GetComponent<Image>().color = highlightedColor;
