@@ -320,16 +320,16 @@ public class UI_FileBrowser : MonoBehaviour {
 
         // Throws for a missing or unreadable folder; pathInputFieldChanged checks existence first,
         // clicked items do not.
-        string[] directorys = Directory.GetFileSystemEntries(parentDirectory);
+        string[] entryPaths = Directory.GetFileSystemEntries(parentDirectory);
         lastParentPath = parentDirectory;
 
-        FileSystemEntry[] entries = new FileSystemEntry[directorys.Length];
+        FileSystemEntry[] entries = new FileSystemEntry[entryPaths.Length];
 
-        for (int i = 0; i < directorys.Length; i++)
+        for (int i = 0; i < entryPaths.Length; i++)
         {
             FileSystemEntry.FileSystemType type;
             // A drive is listed, and a folder or file has a path, only if it exists.
-            if ((File.GetAttributes(directorys[i]) & FileAttributes.Directory) == FileAttributes.Directory)
+            if ((File.GetAttributes(entryPaths[i]) & FileAttributes.Directory) == FileAttributes.Directory)
             {
                 type = FileSystemEntry.FileSystemType.Directory;
             }
@@ -337,7 +337,7 @@ public class UI_FileBrowser : MonoBehaviour {
             {
                 type = FileSystemEntry.FileSystemType.File;
             }
-            entries[i] = new FileSystemEntry(type, directorys[i], string.Empty);
+            entries[i] = new FileSystemEntry(type, entryPaths[i], string.Empty);
         }
 
         pathInputField.text = parentDirectory;
@@ -377,11 +377,11 @@ public class UI_FileBrowser : MonoBehaviour {
         currentEntries = new List<FileSystemEntry>();
         // Folders first, then everything by full path.
         entries = entries.OrderByDescending(n => n.type == FileSystemEntry.FileSystemType.Directory).ThenBy(n => n.path).ToArray();
-        float yMin = 0;
+        float contentHeight = 0;
         for (int i = 0; i < entries.Length; i++)
         {
             currentEntries.Add(entries[i]);
-            GameObject newItem = Instantiate(itemTemplate) as GameObject;
+            GameObject newItem = Instantiate(itemTemplate);
             newItem.SetActive(true);
             switch (entries[i].type)
             {
@@ -426,14 +426,14 @@ public class UI_FileBrowser : MonoBehaviour {
 
             // Content height grows by height plus margin per row, e.g. 3 rows of 30 with margin 5
             // give 105.
-            yMin += newItem.GetComponent<RectTransform>().sizeDelta.y + entryMargin;
+            contentHeight += newItem.GetComponent<RectTransform>().sizeDelta.y + entryMargin;
             newItem.transform.localScale = new Vector3(1f, 1f, 1f);
             newItem.AddComponent<UI_FileBrowserItem>().path = entries[i].path;
-            newItem.GetComponent<UI_FileBrowserItem>().isFile = (entries[i].type == FileSystemEntry.FileSystemType.File) ? true : false;
+            newItem.GetComponent<UI_FileBrowserItem>().isFile = entries[i].type == FileSystemEntry.FileSystemType.File;
             newItem.SetActive(true);
         }
 
-        scrollRect.content.sizeDelta = new Vector2(scrollRect.content.sizeDelta.x, yMin);
+        scrollRect.content.sizeDelta = new Vector2(scrollRect.content.sizeDelta.x, contentHeight);
         // (0,1) scrolls to the top of the new list.
         scrollRect.normalizedPosition = new Vector2(0, 1);
     }
