@@ -23,20 +23,20 @@ public class IconGenerator : MonoBehaviour
     void Awake()
     {
         Weapon[] weapons = FindObjectsOfType<Weapon>();
-        foreach (Weapon weap in weapons)
+        foreach (Weapon weapon in weapons)
         {
-            weap.Invoke("Start", 0);
-            weap.enabled = false;
+            weapon.Invoke("Start", 0);
+            weapon.enabled = false;
         }
-        CharacterBodyParts[] ch = FindObjectsOfType<CharacterBodyParts>();
-        foreach (CharacterBodyParts ch2 in ch)
+        CharacterBodyParts[] bodyParts = FindObjectsOfType<CharacterBodyParts>();
+        foreach (CharacterBodyParts parts in bodyParts)
         {
-            Destroy(ch2);
+            Destroy(parts);
         }
-        HealthComponent[] hc = FindObjectsOfType<HealthComponent>();
-        foreach (HealthComponent hc2 in hc)
+        HealthComponent[] healthComponents = FindObjectsOfType<HealthComponent>();
+        foreach (HealthComponent health in healthComponents)
         {
-            Destroy(hc2);
+            Destroy(health);
         }
     }
 
@@ -73,8 +73,8 @@ public class IconGenerator : MonoBehaviour
                 if (units[i].GetComponent<KingOfTheHillMap>() != null)
                 {
                     print(1);
-                    RandomEnvironmentGenerator re = FindObjectOfType<RandomEnvironmentGenerator>();
-                    re.createGrass(units[i].gameObject, 0, false, units[i].GetComponent<KingOfTheHillMap>().terrainType, (int)(units[i].GetComponent<Collider>().bounds.extents.x*0.7f),(int)(units[i].GetComponent<Collider>().bounds.extents.z*0.7f), 1000, new bool[] { true });
+                    RandomEnvironmentGenerator environmentGenerator = FindObjectOfType<RandomEnvironmentGenerator>();
+                    environmentGenerator.createGrass(units[i].gameObject, 0, false, units[i].GetComponent<KingOfTheHillMap>().terrainType, (int)(units[i].GetComponent<Collider>().bounds.extents.x*0.7f),(int)(units[i].GetComponent<Collider>().bounds.extents.z*0.7f), 1000, new bool[] { true });
                 }
                 // Three frames let the moved unit and any generated grass render before capture.
                 yield return null;
