@@ -50,8 +50,7 @@ public class CustomBattleStartCanvas : MonoBehaviour
 		{
 			if(battleData.objects[i].id == -1)
 			{
-				GameObject targetObject = GameObject.Instantiate(CustomBattleEditorRuntimeData.targetPrefab, battleData.objects[i].pos.UnityVector3, Quaternion.Euler(battleData.objects[i].rot.UnityVector3));
-				target = targetObject;
+				target = GameObject.Instantiate(CustomBattleEditorRuntimeData.targetPrefab, battleData.objects[i].pos.UnityVector3, Quaternion.Euler(battleData.objects[i].rot.UnityVector3));
 			}
 			else if(battleData.objects[i].id == -2)
 			{
@@ -235,8 +234,7 @@ public class CustomBattleStartCanvas : MonoBehaviour
 			}
 			else if(battleData.objects[i].id == -4)
 			{
-				GameObject kingObj = GameObject.Instantiate(CustomBattleEditorRuntimeData.kingPrefab, battleData.objects[i].pos.UnityVector3, Quaternion.Euler(battleData.objects[i].rot.UnityVector3));
-				king = kingObj;
+				king = GameObject.Instantiate(CustomBattleEditorRuntimeData.kingPrefab, battleData.objects[i].pos.UnityVector3, Quaternion.Euler(battleData.objects[i].rot.UnityVector3));
 			}
 			else
 			{
@@ -245,20 +243,20 @@ public class CustomBattleStartCanvas : MonoBehaviour
 				bool couldExtract = units.TryGetValue(battleData.objects[i].id, out unitPrefab);
 				if(couldExtract)
 				{
-					GameObject obj = GameObject.Instantiate(unitPrefab, battleData.objects[i].pos.UnityVector3, Quaternion.Euler(battleData.objects[i].rot.UnityVector3));
+					GameObject unitObject = GameObject.Instantiate(unitPrefab, battleData.objects[i].pos.UnityVector3, Quaternion.Euler(battleData.objects[i].rot.UnityVector3));
 
 					if(battleData.objects[i].id >= 10000)
 					{
-						obj.transform.localScale = battleData.objects[i].scale.UnityVector3;
+						unitObject.transform.localScale = battleData.objects[i].scale.UnityVector3;
 
 						// Scaled castle props clear every tree within 75 units so trees do not
 						// grow through the walls.
-						if(obj.GetComponent<Castle>() != null)
+						if(unitObject.GetComponent<Castle>() != null)
 						{
 							GameObject[] trees = GameObject.FindGameObjectsWithTag("Tree");
 							for(int t=0; t < trees.Length; t++)
 							{
-								if(Vector3.Distance(obj.transform.position, trees[t].transform.position) < 75)
+								if(Vector3.Distance(unitObject.transform.position, trees[t].transform.position) < 75)
 								{
 									UnityEngine.Object.Destroy(trees[t]);
 								}
@@ -270,22 +268,22 @@ public class CustomBattleStartCanvas : MonoBehaviour
 					{
 						// Guard mode turns off slow approach to far targets; distance-keeping AI
 						// keeps its follow distance unchanged.
-						obj.GetComponent<AI>().moveSlowlyTowardsFarTargets = false;
+						unitObject.GetComponent<AI>().moveSlowlyTowardsFarTargets = false;
 
-						if(obj.GetComponent<Distance_AI>() == null)
+						if(unitObject.GetComponent<Distance_AI>() == null)
 						{
 							if(battleData.objects[i].doubleDistance)
 							{
 								// For example a follow distance of 10 becomes 20, 5 or 2.5.
-								obj.GetComponent<AI>().followDistance *= 2;
+								unitObject.GetComponent<AI>().followDistance *= 2;
 							}
 							else if(battleData.objects[i].halfDistance)
 							{
-								obj.GetComponent<AI>().followDistance *= 0.5f;
+								unitObject.GetComponent<AI>().followDistance *= 0.5f;
 							}
 							else if(battleData.objects[i].quarterDistance)
 							{
-								obj.GetComponent<AI>().followDistance *= 0.25f;
+								unitObject.GetComponent<AI>().followDistance *= 0.25f;
 							}
 						}
 					}
