@@ -18,7 +18,7 @@ public class UnitBehaviourPanel : MonoBehaviour {
     public Text errorText;
 
     public CustomBattleEditorUnit[] units;
-    bool prepareStuff;
+    bool settingToggles;
 
     private void Start() {
         // Default behaviour locks the range toggles, since range choices only matter without it.
@@ -69,7 +69,7 @@ public class UnitBehaviourPanel : MonoBehaviour {
 
         // Set while Init pushes unit values into the toggles, so those programmatic changes do not
         // write back to the units.
-        if(prepareStuff) {
+        if(settingToggles) {
             return;
         }
 
@@ -182,7 +182,7 @@ public class UnitBehaviourPanel : MonoBehaviour {
         }
 
         // Guards changeSettings while the toggles are set from the first unit.
-        prepareStuff = true;
+        settingToggles = true;
 
         // set UI
         defaultBehaviourToggle.isOn = this.units[0].defaultBehaviour;
@@ -192,7 +192,7 @@ public class UnitBehaviourPanel : MonoBehaviour {
         halfRangeToggle.isOn = this.units[0].halfRange;
         quarterRangeToggle.isOn = this.units[0].quaterRange;
 
-        prepareStuff = false;
+        settingToggles = false;
 
         if (defaultBehaviourToggle.isOn) {
             hideRangeToggles();
