@@ -222,8 +222,7 @@ public class CustomBattleEditor : MonoBehaviour {
             requestTerrainRebuild();
         });
         newTerrainSeedButton.onClick.AddListener(() => {
-            var r = new System.Random();
-            currentSeed = r.Next(-100000, 100000);
+            currentSeed = new System.Random().Next(-100000, 100000);
             requestTerrainRebuild();
         });
 
@@ -231,8 +230,8 @@ public class CustomBattleEditor : MonoBehaviour {
         // objects; the ally list is hidden again afterwards.
         enemyScrollView.SetActive(true);
         allyScrollView.SetActive(true);
-        foreach(var sImg in FindObjectsOfType<TroopSelectionImage>()) {
-            sImg.onClick.AddListener(placeTroopSelectionChanged);
+        foreach(var troopImage in FindObjectsOfType<TroopSelectionImage>()) {
+            troopImage.onClick.AddListener(placeTroopSelectionChanged);
         }
         allyScrollView.SetActive(false);
         unitTypeSwitch.onValueChanged.AddListener(unitTypeSwitchChanged);
@@ -246,8 +245,8 @@ public class CustomBattleEditor : MonoBehaviour {
             }
         });
 
-        foreach(var sImg in FindObjectsOfType<PlacementShapeSprite>()) {
-            sImg.onClick.AddListener(placementShapeChanged);
+        foreach(var shapeSprite in FindObjectsOfType<PlacementShapeSprite>()) {
+            shapeSprite.onClick.AddListener(placementShapeChanged);
         }
 
         placeTargetObjectButton.onClick.AddListener(() => {
@@ -317,58 +316,57 @@ public class CustomBattleEditor : MonoBehaviour {
 
         backToMenuPanel.SetActive(false);
 
-        var r2 = new System.Random();
-        currentSeed = r2.Next(-100000, 100000);
+        currentSeed = new System.Random().Next(-100000, 100000);
         requestTerrainRebuild();
 
         // Builds the stat lines for a troop tooltip from whichever combat components its prefab
         // has.
-        System.Func<GameObject, string> toolTipBuilder = (GameObject arg0) => {
+        System.Func<GameObject, string> toolTipBuilder = (GameObject prefab) => {
             string text = "\n----------------------------------\n";
-            if(arg0.GetComponent<HealthComponent>() != null)
-                text += "<b>Health: </b>" + arg0.GetComponent<HealthComponent>().maxHealth + "\n";
-            if(arg0.GetComponent<AI>() != null) {
-                text += "<b>Follow distance: </b>" + arg0.GetComponent<AI>().followDistance + "\n";
-                text += "<b>Min attack distance: </b>" + arg0.GetComponent<AI>().minAttackDistance + "\n";
-                text += "<b>Attack distance: </b>" + arg0.GetComponent<AI>().attackDistance + "\n";
+            if(prefab.GetComponent<HealthComponent>() != null)
+                text += "<b>Health: </b>" + prefab.GetComponent<HealthComponent>().maxHealth + "\n";
+            if(prefab.GetComponent<AI>() != null) {
+                text += "<b>Follow distance: </b>" + prefab.GetComponent<AI>().followDistance + "\n";
+                text += "<b>Min attack distance: </b>" + prefab.GetComponent<AI>().minAttackDistance + "\n";
+                text += "<b>Attack distance: </b>" + prefab.GetComponent<AI>().attackDistance + "\n";
             }
-            if(arg0.GetComponent<Horse_AI>() != null && arg0.GetComponent<Horse_AI>().riderPrefab.GetComponentInChildren<Weapon>() != null)
-                text += "<b>Damage: </b>" + arg0.GetComponent<Horse_AI>().riderPrefab.GetComponentInChildren<Weapon>().damage + "\n";
-            if(arg0.GetComponent<Elephant_AI>() != null) {
+            if(prefab.GetComponent<Horse_AI>() != null && prefab.GetComponent<Horse_AI>().riderPrefab.GetComponentInChildren<Weapon>() != null)
+                text += "<b>Damage: </b>" + prefab.GetComponent<Horse_AI>().riderPrefab.GetComponentInChildren<Weapon>().damage + "\n";
+            if(prefab.GetComponent<Elephant_AI>() != null) {
                 text += "<b>Elephant damage: </b>" + 100 + "\n";
-                if(arg0.GetComponent<Elephant_AI>().riderPrefab.GetComponent<Distance_ElephantRider_AI>() != null)
-                    text += "<b>Rider damage: </b>" + arg0.GetComponent<Elephant_AI>().riderPrefab.GetComponentInChildren<DistanceWeapon>().bulletPrefab.GetComponent<Projectile>().damage * 2 + "\n";
-                else if(arg0.GetComponent<Elephant_AI>().riderPrefab.GetComponent<SpearThrower_ElephantRider_AI>() != null)
+                if(prefab.GetComponent<Elephant_AI>().riderPrefab.GetComponent<Distance_ElephantRider_AI>() != null)
+                    text += "<b>Rider damage: </b>" + prefab.GetComponent<Elephant_AI>().riderPrefab.GetComponentInChildren<DistanceWeapon>().bulletPrefab.GetComponent<Projectile>().damage * 2 + "\n";
+                else if(prefab.GetComponent<Elephant_AI>().riderPrefab.GetComponent<SpearThrower_ElephantRider_AI>() != null)
                     text += "<b>Rider damage: </b>" + 100 + "\n";
                 else
                     text += "<b>Rider damage: </b>" + 0 + "\n";
             }
-            if(arg0.GetComponentInChildren<Weapon>() != null) {
-                if(arg0.GetComponentInChildren<Weapon>().GetType() == typeof(DistanceWeapon))
-                    text += "<b>Damage: </b>" + arg0.GetComponentInChildren<DistanceWeapon>().bulletPrefab.GetComponent<Projectile>().damage + "\n";
+            if(prefab.GetComponentInChildren<Weapon>() != null) {
+                if(prefab.GetComponentInChildren<Weapon>().GetType() == typeof(DistanceWeapon))
+                    text += "<b>Damage: </b>" + prefab.GetComponentInChildren<DistanceWeapon>().bulletPrefab.GetComponent<Projectile>().damage + "\n";
                 else
-                    text += "<b>Damage: </b>" + arg0.GetComponentInChildren<Weapon>().damage + "\n";
+                    text += "<b>Damage: </b>" + prefab.GetComponentInChildren<Weapon>().damage + "\n";
             }
-            if(arg0.GetComponent<Distance_AI>() != null)
-                text += "<b>Fire rate: </b>" + arg0.GetComponent<Distance_AI>().attackInterval + "s\n";
-            if(arg0.GetComponent<Ballista_AI>() != null) {
-                text += "<b>Damage: </b>" + arg0.GetComponent<Ballista_AI>().arrowPrefab.GetComponent<CatapultProjectile>().hitDamage + "\n";
-                text += "<b>Fire rate: </b>" + arg0.GetComponent<Ballista_AI>().attackInterval + "s\n";
+            if(prefab.GetComponent<Distance_AI>() != null)
+                text += "<b>Fire rate: </b>" + prefab.GetComponent<Distance_AI>().attackInterval + "s\n";
+            if(prefab.GetComponent<Ballista_AI>() != null) {
+                text += "<b>Damage: </b>" + prefab.GetComponent<Ballista_AI>().arrowPrefab.GetComponent<CatapultProjectile>().hitDamage + "\n";
+                text += "<b>Fire rate: </b>" + prefab.GetComponent<Ballista_AI>().attackInterval + "s\n";
             }
-            if(arg0.GetComponent<Catapult_AI>() != null) {
-                text += "<b>Damage: </b>" + arg0.GetComponent<Catapult_AI>().stonePrefabs[0].GetComponent<CatapultProjectile>().hitDamage + "\n";
-                text += "<b>Fire rate: </b>" + arg0.GetComponent<Catapult_AI>().attackInterval + "s\n";
+            if(prefab.GetComponent<Catapult_AI>() != null) {
+                text += "<b>Damage: </b>" + prefab.GetComponent<Catapult_AI>().stonePrefabs[0].GetComponent<CatapultProjectile>().hitDamage + "\n";
+                text += "<b>Fire rate: </b>" + prefab.GetComponent<Catapult_AI>().attackInterval + "s\n";
             }
-            if(arg0.GetComponent<Hwacha_AI>() != null) {
-                text += "<b>Damage: </b>" + arg0.GetComponent<Hwacha_AI>().arrowPrefab.GetComponent<Projectile>().damage + "x" + arg0.GetComponent<Hwacha_AI>().arrowSpawnPos.Length + "\n";
-                text += "<b>Fire rate: </b>" + arg0.GetComponent<Hwacha_AI>().attackInterval + "s\n";
+            if(prefab.GetComponent<Hwacha_AI>() != null) {
+                text += "<b>Damage: </b>" + prefab.GetComponent<Hwacha_AI>().arrowPrefab.GetComponent<Projectile>().damage + "x" + prefab.GetComponent<Hwacha_AI>().arrowSpawnPos.Length + "\n";
+                text += "<b>Fire rate: </b>" + prefab.GetComponent<Hwacha_AI>().attackInterval + "s\n";
             }
             return text.TrimEnd();
         };
 
         // Italicises the first line of a description as its title.
-        System.Func<string, string> descriptionParser = (string arg0) => {
-            string[] split = arg0.Split('\n');
+        System.Func<string, string> descriptionParser = (string description) => {
+            string[] split = description.Split('\n');
             split[0] = "<i>" + split[0] + "</i>";
             StringBuilder sb = new StringBuilder();
             for(int i = 0; i < split.Length; i++) {
@@ -380,52 +378,52 @@ public class CustomBattleEditor : MonoBehaviour {
         database = Resources.Load<EnemyDatabase>("CustomAssets/EnemyDatabase");
         EnemyDatabase.EnemyDatabaseEnemy[] redUnits = database.getRedUnits();
         EnemyDatabase.EnemyDatabaseEnemy[] blueUnits = database.getBlueUnits();
-        int i2 = 0;
+        int slot = 0;
         // Fills the icon slots in order; slots beyond the database length are hidden.
         foreach(var img in enemyScrollView.GetComponent<ScrollRect>().content.GetComponentsInChildren<Image>()) {
-            if(i2 < redUnits.Length) {
+            if(slot < redUnits.Length) {
                 img.gameObject.SetActive(true);
-                img.sprite = redUnits[i2].icon;
-                img.GetComponent<TroopSelectionImage>().prefab = redUnits[i2].prefab;
-                img.GetComponent<TroopSelectionImage>().troopId = redUnits[i2].id;
-                img.GetComponent<TroopSelectionImage>().placeForwardDirection = redUnits[i2].placeForwardDirection;
-                img.GetComponent<TextTooltip>().text = descriptionParser(redUnits[i2].description);
-                img.GetComponent<TextTooltip>().text += toolTipBuilder(redUnits[i2].prefab);
+                img.sprite = redUnits[slot].icon;
+                img.GetComponent<TroopSelectionImage>().prefab = redUnits[slot].prefab;
+                img.GetComponent<TroopSelectionImage>().troopId = redUnits[slot].id;
+                img.GetComponent<TroopSelectionImage>().placeForwardDirection = redUnits[slot].placeForwardDirection;
+                img.GetComponent<TextTooltip>().text = descriptionParser(redUnits[slot].description);
+                img.GetComponent<TextTooltip>().text += toolTipBuilder(redUnits[slot].prefab);
             } else {
                 img.gameObject.SetActive(false);
             }
-            i2++;
+            slot++;
         }
-        i2 = 0;
+        slot = 0;
         foreach(var img in allyScrollView.GetComponent<ScrollRect>().content.GetComponentsInChildren<Image>(true)) {
-            if(i2 < blueUnits.Length) {
+            if(slot < blueUnits.Length) {
                 img.gameObject.SetActive(true);
-                img.sprite = blueUnits[i2].icon;
-                img.GetComponent<TroopSelectionImage>().prefab = blueUnits[i2].prefab;
-                img.GetComponent<TroopSelectionImage>().troopId = blueUnits[i2].id;
-                img.GetComponent<TroopSelectionImage>().placeForwardDirection = blueUnits[i2].placeForwardDirection;
-                img.GetComponent<TextTooltip>().text = descriptionParser(blueUnits[i2].description);
-                img.GetComponent<TextTooltip>().text += toolTipBuilder(blueUnits[i2].prefab);
+                img.sprite = blueUnits[slot].icon;
+                img.GetComponent<TroopSelectionImage>().prefab = blueUnits[slot].prefab;
+                img.GetComponent<TroopSelectionImage>().troopId = blueUnits[slot].id;
+                img.GetComponent<TroopSelectionImage>().placeForwardDirection = blueUnits[slot].placeForwardDirection;
+                img.GetComponent<TextTooltip>().text = descriptionParser(blueUnits[slot].description);
+                img.GetComponent<TextTooltip>().text += toolTipBuilder(blueUnits[slot].prefab);
             } else {
                 img.gameObject.SetActive(false);
             }
-            i2++;
+            slot++;
         }
 
-        i2 = 0;
+        slot = 0;
         ObjectDatabase objectDatabase = Resources.Load<ObjectDatabase>("CustomAssets/ObjectDatabase");
         foreach(ObjectSelectionImage objSelectionImage in objectsScrollView.content.GetComponentsInChildren<ObjectSelectionImage>()) {
             objSelectionImage.gameObject.SetActive(false);
-            if(i2 < objectDatabase.objects.Length) {
-                objSelectionImage.GetComponent<Image>().sprite = objectDatabase.objects[i2].icon;
-                objSelectionImage.prefab = objectDatabase.objects[i2].prefab;
-                objSelectionImage.objectId = objectDatabase.objects[i2].id;
-                objSelectionImage.GetComponent<TextTooltip>().text = objectDatabase.objects[i2].description;
+            if(slot < objectDatabase.objects.Length) {
+                objSelectionImage.GetComponent<Image>().sprite = objectDatabase.objects[slot].icon;
+                objSelectionImage.prefab = objectDatabase.objects[slot].prefab;
+                objSelectionImage.objectId = objectDatabase.objects[slot].id;
+                objSelectionImage.GetComponent<TextTooltip>().text = objectDatabase.objects[slot].description;
                 objSelectionImage.gameObject.SetActive(true);
 
                 objSelectionImage.onClick.AddListener(placeObjectSelectionChanged);
             }
-            i2++;
+            slot++;
         }
 
         // Rebuilds the player's gear whenever the equipment changes: old weapons, shields, armour
