@@ -456,88 +456,88 @@ public class CustomBattleEditor : MonoBehaviour {
                     }
 
                     if(equipmentPanel.selectedWeaponPrefab != null) {
-                        var t = Instantiate(equipmentPanel.selectedWeaponPrefab);
+                        var weapon = Instantiate(equipmentPanel.selectedWeaponPrefab);
                         Transform rightHand =
                         player.transform.GetComponentsInChildren<Transform>().FirstOrDefault(n => n.name == "RightHand_end");
 
-                        t.transform.SetParent(rightHand);
-                        t.transform.localScale = new Vector3(1, 1, 1);
-                        t.transform.localPosition = t.GetComponent<Weapon>().defaultHoldPosition;
-                        t.transform.localRotation = Quaternion.Euler(t.GetComponent<Weapon>().defaultHoldRotation);
-                        player.GetComponent<CharacterAnimationHelper>().WeaponChanged(t.GetComponent<Weapon>());
-                        t.GetComponent<Weapon>().deactivated = true;
+                        weapon.transform.SetParent(rightHand);
+                        weapon.transform.localScale = new Vector3(1, 1, 1);
+                        weapon.transform.localPosition = weapon.GetComponent<Weapon>().defaultHoldPosition;
+                        weapon.transform.localRotation = Quaternion.Euler(weapon.GetComponent<Weapon>().defaultHoldRotation);
+                        player.GetComponent<CharacterAnimationHelper>().WeaponChanged(weapon.GetComponent<Weapon>());
+                        weapon.GetComponent<Weapon>().deactivated = true;
                     }
 
                     if(equipmentPanel.selectedShieldPrefab != null) {
-                        var t = Instantiate(equipmentPanel.selectedShieldPrefab);
+                        var shield = Instantiate(equipmentPanel.selectedShieldPrefab);
                         Transform leftHand =
                         player.transform.GetComponentsInChildren<Transform>().FirstOrDefault(n => n.name == "LeftHand_end");
 
-                        t.transform.SetParent(leftHand);
-                        t.transform.localScale = new Vector3(1, 1, 1);
-                        t.transform.localPosition = t.GetComponent<Shield>().defaultHoldPosition;
-                        t.transform.localRotation = Quaternion.Euler(t.GetComponent<Shield>().defaultHoldRotation);
+                        shield.transform.SetParent(leftHand);
+                        shield.transform.localScale = new Vector3(1, 1, 1);
+                        shield.transform.localPosition = shield.GetComponent<Shield>().defaultHoldPosition;
+                        shield.transform.localRotation = Quaternion.Euler(shield.GetComponent<Shield>().defaultHoldRotation);
                     }
                 } else {
                     if(lastPos != Vector3.zero) {
                         player.transform.position = lastPos;
                     }
                     if(equipmentPanel.selectedWeaponPrefab != null) {
-                        var t = Instantiate(equipmentPanel.selectedWeaponPrefab);
-                        if(t.GetComponent<Ballista_AI>() != null) {
-                            t.GetComponent<Ballista_AI>().dontSpawnUnit = true;
+                        var siegeWeapon = Instantiate(equipmentPanel.selectedWeaponPrefab);
+                        if(siegeWeapon.GetComponent<Ballista_AI>() != null) {
+                            siegeWeapon.GetComponent<Ballista_AI>().dontSpawnUnit = true;
                             if(lastPos == Vector3.zero) {
-                                t.transform.position = player.transform.position;
+                                siegeWeapon.transform.position = player.transform.position;
                             } else {
-                                t.transform.position = lastPos;
+                                siegeWeapon.transform.position = lastPos;
                             }
-                            t.transform.rotation = Quaternion.Euler(0, player.transform.rotation.eulerAngles.y + 90, 0);
-                            player.transform.SetParent(t.GetComponent<Ballista_AI>().unitTargetPos.transform);
+                            siegeWeapon.transform.rotation = Quaternion.Euler(0, player.transform.rotation.eulerAngles.y + 90, 0);
+                            player.transform.SetParent(siegeWeapon.GetComponent<Ballista_AI>().unitTargetPos.transform);
                             player.transform.localPosition = Vector3.zero;
                             player.transform.localRotation = Quaternion.Euler(0, 0, 0);
                         }
-                        if(t.GetComponent<Catapult_AI>() != null) {
-                            t.GetComponent<Catapult_AI>().dontSpawnUnit = true;
+                        if(siegeWeapon.GetComponent<Catapult_AI>() != null) {
+                            siegeWeapon.GetComponent<Catapult_AI>().dontSpawnUnit = true;
                             if(lastPos == Vector3.zero) {
-                                t.transform.position = player.transform.position;
+                                siegeWeapon.transform.position = player.transform.position;
                             } else {
-                                t.transform.position = lastPos;
+                                siegeWeapon.transform.position = lastPos;
                             }
                             // The fixed angles line each machine's model up with the player's
                             // facing.
-                            t.transform.rotation = Quaternion.Euler(0, player.transform.rotation.eulerAngles.y - 105.64f, 0);
-                            player.transform.SetParent(t.GetComponent<Catapult_AI>().unitTargetPos.transform);
+                            siegeWeapon.transform.rotation = Quaternion.Euler(0, player.transform.rotation.eulerAngles.y - 105.64f, 0);
+                            player.transform.SetParent(siegeWeapon.GetComponent<Catapult_AI>().unitTargetPos.transform);
                             player.transform.localPosition = Vector3.zero;
-                            player.transform.localRotation = t.GetComponent<Catapult_AI>().unitTargetPos.transform.localRotation;
+                            player.transform.localRotation = siegeWeapon.GetComponent<Catapult_AI>().unitTargetPos.transform.localRotation;
                             player.transform.Rotate(0, -210, 0);
                         }
-                        if(t.GetComponent<Hwacha_AI>() != null) {
-                            t.GetComponent<Hwacha_AI>().dontSpawnUnit = true;
+                        if(siegeWeapon.GetComponent<Hwacha_AI>() != null) {
+                            siegeWeapon.GetComponent<Hwacha_AI>().dontSpawnUnit = true;
                             if(lastPos == Vector3.zero) {
-                                t.transform.position = player.transform.position;
+                                siegeWeapon.transform.position = player.transform.position;
                             } else {
-                                t.transform.position = lastPos;
+                                siegeWeapon.transform.position = lastPos;
                             }
-                            t.transform.rotation = Quaternion.Euler(0, player.transform.rotation.eulerAngles.y - 90, 0);
-                            player.transform.SetParent(t.GetComponent<Hwacha_AI>().unitTargetPos.transform);
+                            siegeWeapon.transform.rotation = Quaternion.Euler(0, player.transform.rotation.eulerAngles.y - 90, 0);
+                            player.transform.SetParent(siegeWeapon.GetComponent<Hwacha_AI>().unitTargetPos.transform);
                             player.transform.localPosition = Vector3.zero;
                             player.transform.localRotation = Quaternion.Euler(0, 0, 0);
                         }
-                        sWeapon = t;
+                        sWeapon = siegeWeapon;
 
                         // The player is unparented and snapped to terrain, so only the machine's
                         // position stays tied to the old location.
                         player.transform.SetParent(null);
                         player.transform.position = placeOnTerrain(player);
-                        if(t.GetComponent<Catapult_AI>() != null) {
-                            var p = placeOnTerrain(t);
-                            p.y += catapultCorrectionHeight;
-                            t.transform.position = p;
+                        if(siegeWeapon.GetComponent<Catapult_AI>() != null) {
+                            var position = placeOnTerrain(siegeWeapon);
+                            position.y += catapultCorrectionHeight;
+                            siegeWeapon.transform.position = position;
                             // The catapult's height is corrected again shortly after, once its new
                             // position has taken effect.
                             Invoke("setPlayerCatapultHeight", 0.05f);
                         } else {
-                            t.transform.position = placeOnTerrain(t);
+                            siegeWeapon.transform.position = placeOnTerrain(siegeWeapon);
                         }
                     }
 
