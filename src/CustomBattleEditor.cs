@@ -611,23 +611,23 @@ public class CustomBattleEditor : MonoBehaviour {
         swapFactionButton.onClick.AddListener(() => {
             EnemyDatabase.EnemyDatabaseEnemy[] redUnits = database.getRedUnits();
             EnemyDatabase.EnemyDatabaseEnemy[] blueUnits = database.getBlueUnits();
-            System.Func<int, Unit.UnitType, EnemyDatabase.EnemyDatabaseEnemy> lambda =
-                (arg1, arg2) => {
+            System.Func<int, Unit.UnitType, EnemyDatabase.EnemyDatabaseEnemy> findCounterpart =
+                (id, unitType) => {
                     string searchName = string.Empty;
-                    if(arg2 == Unit.UnitType.Red) {
-                        var prefab = redUnits.FirstOrDefault(n => n.id == arg1);
-                        if(prefab == null)
+                    if(unitType == Unit.UnitType.Red) {
+                        var entry = redUnits.FirstOrDefault(n => n.id == id);
+                        if(entry == null)
                             return null;
-                        searchName = prefab.prefab.name;
+                        searchName = entry.prefab.name;
                         // Swapping faction relies on prefab names differing only by Enemy and
                         // Ally; units with no counterpart are left unchanged.
                         searchName = searchName.Replace("Enemy", "Ally");
                         return blueUnits.FirstOrDefault(n => n.prefab.name == searchName);
-                    } else if(arg2 == Unit.UnitType.Blue) {
-                        var prefab = blueUnits.FirstOrDefault(n => n.id == arg1);
-                        if(prefab == null)
+                    } else if(unitType == Unit.UnitType.Blue) {
+                        var entry = blueUnits.FirstOrDefault(n => n.id == id);
+                        if(entry == null)
                             return null;
-                        searchName = prefab.prefab.name;
+                        searchName = entry.prefab.name;
                         searchName = searchName.Replace("Ally", "Enemy");
                         return redUnits.FirstOrDefault(n => n.prefab.name == searchName);
                     } else
@@ -635,16 +635,16 @@ public class CustomBattleEditor : MonoBehaviour {
                 };
             for(int i = 0; i < selectedUnits.Length; i++) {
                 if(selectedUnits[i] != null && selectedUnits[i].GetComponent<CustomBattleEditorUnit>() != null) {
-                    var e = lambda(selectedUnits[i].GetComponent<CustomBattleEditorUnit>().id,
+                    var counterpart = findCounterpart(selectedUnits[i].GetComponent<CustomBattleEditorUnit>().id,
                         selectedUnits[i].GetComponent<CustomBattleEditorUnit>().unitType);
-                    if(e != null) {
-                        var re = Instantiate(e.prefab, selectedUnits[i].transform.position, selectedUnits[i].transform.rotation);
-                        if(re.GetComponent<Catapult_AI>() != null) {
+                    if(counterpart != null) {
+                        var swapped = Instantiate(counterpart.prefab, selectedUnits[i].transform.position, selectedUnits[i].transform.rotation);
+                        if(swapped.GetComponent<Catapult_AI>() != null) {
                             // Catapults get their position set again after a delay, otherwise they
                             // end up away from the swapped unit's spot.
-                            StartCoroutine(setPositionDelayed(re, selectedUnits[i].transform.position, 0.1f));
+                            StartCoroutine(setPositionDelayed(swapped, selectedUnits[i].transform.position, 0.1f));
                         }
-                        preparePreviewObject(re, e.id);
+                        preparePreviewObject(swapped, counterpart.id);
                         if(selectedUnits[i].GetComponent<Horse_AI>() != null) {
                             if(selectedUnits[i].GetComponent<Horse_AI>().rider != null)
                                 Destroy(selectedUnits[i].GetComponent<Horse_AI>().rider);
@@ -746,8 +746,7 @@ public class CustomBattleEditor : MonoBehaviour {
                     // Ctrl or Shift keep the current selection and add the units inside the
                     // rectangle.
                     if(Input.GetKey(KeyCode.LeftControl) || Input.GetKey(KeyCode.LeftShift)) {
-                        var sUnits = selectedUnits;
-                        selectUnits(sUnits);
+                        selectUnits(selectedUnits);
                     } else
                         selectUnits();
                 }
@@ -767,15 +766,13 @@ public class CustomBattleEditor : MonoBehaviour {
                     if(hit.transform.root != null) {
                         if(hit.transform.root.GetComponent<CustomBattleEditorUnit>() != null) {
                             if(Input.GetKey(KeyCode.LeftControl) || Input.GetKey(KeyCode.LeftShift)) {
-                                var sUnits = selectedUnits;
-                                selectUnits(sUnits.Concat(new GameObject[] { hit.transform.root.gameObject }).ToArray());
+                                selectUnits(selectedUnits.Concat(new GameObject[] { hit.transform.root.gameObject }).ToArray());
                             } else
                                 selectUnits(hit.transform.root.gameObject);
                         }
                         if(hit.transform.root.GetComponent<CustomBattleCustomObject>() != null) {
                             if(Input.GetKey(KeyCode.LeftControl) || Input.GetKey(KeyCode.LeftShift)) {
-                                var sUnits = selectedUnits;
-                                selectUnits(sUnits.Concat(new GameObject[] { hit.transform.root.gameObject }).ToArray());
+                                selectUnits(selectedUnits.Concat(new GameObject[] { hit.transform.root.gameObject }).ToArray());
                             } else
                                 selectUnits(hit.transform.root.gameObject);
                         }
@@ -785,8 +782,8 @@ public class CustomBattleEditor : MonoBehaviour {
             }
         }
 
-        RaycastHit hit2;
-        if(Physics.Raycast(Camera.main.ScreenPointToRay(Input.mousePosition), out hit2, Mathf.Infinity, LayerMask.GetMask("TerrainPlane", "PlacementLayer"))) {
+        RaycastHit terrainHit;
+        if(Physics.Raycast(Camera.main.ScreenPointToRay(Input.mousePosition), out terrainHit, Mathf.Infinity, LayerMask.GetMask("TerrainPlane", "PlacementLayer"))) {
             if(selectedTool == CustomBattleEditorTool.Place) {
                 if(preview != null) {
                     if(preview.Length > 0) {
@@ -798,11 +795,11 @@ public class CustomBattleEditor : MonoBehaviour {
                                 || preview[0].GetComponent<Ballista_AI>() != null
                                 || preview[0].GetComponent<Horse_AI>() != null
                                 || preview[0].GetComponent<Elephant_AI>() != null) {
-                                if(hit2.transform.gameObject.layer == LayerMask.NameToLayer("TerrainPlane")) {
-                                    setPreviewPosition(hit2.point);
+                                if(terrainHit.transform.gameObject.layer == LayerMask.NameToLayer("TerrainPlane")) {
+                                    setPreviewPosition(terrainHit.point);
                                 }
                             } else {
-                                setPreviewPosition(hit2.point);
+                                setPreviewPosition(terrainHit.point);
                             }
 
                             if(preview[0] == player) {
