@@ -1320,112 +1320,112 @@ public class CustomBattleEditor : MonoBehaviour {
             } catch {
 
             }
-            // i2 walks the rows of selectedUnitsOriginalMaterials in the same order they were
+            // row walks the rows of selectedUnitsOriginalMaterials in the same order they were
             // recorded: unit body, then horse rider, elephant rider, control unit. Changing either
             // loop's order breaks the restore.
-            int i2 = 0;
-            int i5 = 0;
+            int row = 0;
+            int column = 0;
             foreach(GameObject unit in selectedUnits) {
                 // Entries destroyed since they were selected (undone or replaced) have nothing to
                 // restore.
                 if(unit == null)
                     continue;
                 if(unit.GetComponent<CustomBattleEditorUnit>() != null) {
-                    i5 = 0;
+                    column = 0;
                     foreach(var renderer in unit.GetComponentsInChildren<SkinnedMeshRenderer>()) {
                         if(unit.GetComponent<CustomBattleEditorUnit>().unitType == Unit.UnitType.Red) {
                             // An index outside the saved materials falls back to the faction's
                             // default material instead of failing the whole restore.
                             try {
-                                renderer.sharedMaterial = selectedUnitsOriginalMaterials[i2, i5];
+                                renderer.sharedMaterial = selectedUnitsOriginalMaterials[row, column];
                             } catch {
                                 renderer.sharedMaterial = defaultEnemyMaterial;
                             }
                         } else {
                             try {
-                                renderer.sharedMaterial = selectedUnitsOriginalMaterials[i2, i5];
+                                renderer.sharedMaterial = selectedUnitsOriginalMaterials[row, column];
                             } catch {
                                 renderer.sharedMaterial = defaultAlliedMaterial;
                             }
                         }
-                        i5++;
+                        column++;
                     }
-                    i5 = 0;
-                    i2++;
+                    column = 0;
+                    row++;
                     if(unit.GetComponent<Horse_AI>() != null) {
                         foreach(var renderer in unit.GetComponent<Horse_AI>().rider.GetComponentsInChildren<SkinnedMeshRenderer>()) {
                             if(unit.GetComponent<CustomBattleEditorUnit>().unitType == Unit.UnitType.Red) {
                                 try {
-                                    renderer.sharedMaterial = selectedUnitsOriginalMaterials[i2, i5];
+                                    renderer.sharedMaterial = selectedUnitsOriginalMaterials[row, column];
                                 } catch {
                                     renderer.sharedMaterial = defaultEnemyMaterial;
                                 }
                             } else {
                                 try {
-                                    renderer.sharedMaterial = selectedUnitsOriginalMaterials[i2, i5];
+                                    renderer.sharedMaterial = selectedUnitsOriginalMaterials[row, column];
                                 } catch {
                                     renderer.sharedMaterial = defaultAlliedMaterial;
                                 }
                             }
-                            i5++;
+                            column++;
                         }
-                        i2++;
+                        row++;
                     }
                     if(unit.GetComponent<Elephant_AI>() != null) {
                         foreach(var renderer in unit.GetComponent<Elephant_AI>().rider.GetComponentsInChildren<SkinnedMeshRenderer>()) {
                             if(unit.GetComponent<CustomBattleEditorUnit>().unitType == Unit.UnitType.Red) {
                                 try {
-                                    renderer.sharedMaterial = selectedUnitsOriginalMaterials[i2, i5];
+                                    renderer.sharedMaterial = selectedUnitsOriginalMaterials[row, column];
                                 } catch {
                                     renderer.sharedMaterial = defaultEnemyMaterial;
                                 }
                             } else {
                                 try {
-                                    renderer.sharedMaterial = selectedUnitsOriginalMaterials[i2, i5];
+                                    renderer.sharedMaterial = selectedUnitsOriginalMaterials[row, column];
                                 } catch {
                                     renderer.sharedMaterial = defaultAlliedMaterial;
                                 }
                             }
-                            i5++;
+                            column++;
                         }
-                        i2++;
+                        row++;
                     }
                     if(unit.GetComponent<AI>() != null) {
                         // Siege AI types expose a public controlUnit field; reflection finds it on
                         // any AI subclass so the crew is highlighted with the machine.
-                        FieldInfo cUnit = unit.GetComponent<AI>().GetType().GetField("controlUnit");
-                        if(cUnit != null) {
-                            Unit uni = (Unit)cUnit.GetValue(unit.GetComponent<AI>());
-                            foreach(var renderer in uni.GetComponentsInChildren<SkinnedMeshRenderer>()) {
+                        FieldInfo controlUnitField = unit.GetComponent<AI>().GetType().GetField("controlUnit");
+                        if(controlUnitField != null) {
+                            Unit controlUnit = (Unit)controlUnitField.GetValue(unit.GetComponent<AI>());
+                            foreach(var renderer in controlUnit.GetComponentsInChildren<SkinnedMeshRenderer>()) {
                                 if(unit.GetComponent<CustomBattleEditorUnit>().unitType == Unit.UnitType.Red) {
                                     try {
-                                        renderer.sharedMaterial = selectedUnitsOriginalMaterials[i2, i5];
+                                        renderer.sharedMaterial = selectedUnitsOriginalMaterials[row, column];
                                     } catch {
                                         renderer.sharedMaterial = defaultEnemyMaterial;
                                     }
                                 } else {
                                     try {
-                                        renderer.sharedMaterial = selectedUnitsOriginalMaterials[i2, i5];
+                                        renderer.sharedMaterial = selectedUnitsOriginalMaterials[row, column];
                                     } catch {
                                         renderer.sharedMaterial = defaultAlliedMaterial;
                                     }
                                 }
-                                i5++;
+                                column++;
                             }
-                            i2++;
+                            row++;
                         }
                     }
                 } else if(unit.GetComponent<CustomBattleCustomObject>() != null) {
-                    i5 = 0;
+                    column = 0;
                     foreach(var renderer in unit.GetComponentsInChildren<MeshRenderer>(false)) {
                         try {
-                            renderer.sharedMaterial = selectedUnitsOriginalMaterials[i2, i5];
+                            renderer.sharedMaterial = selectedUnitsOriginalMaterials[row, column];
                         } catch {
                             renderer.sharedMaterial = defaultEnemyMaterial;
                         }
-                        i5++;
+                        column++;
                     }
-                    i2++;
+                    row++;
                 }
             }
         }
@@ -1451,18 +1451,18 @@ public class CustomBattleEditor : MonoBehaviour {
                 if(unit.GetComponent<AI>() != null) {
                     var instantiatedCircle = Instantiate(unitRangeCircle);
                     instantiatedCircle.transform.position = unit.transform.position;
-                    float mSize = unit.GetComponent<AI>().followDistance;
+                    float followDist = unit.GetComponent<AI>().followDistance;
                     if(unit.guardMode && unit.GetComponent<Distance_AI>() == null) {
                         if(unit.doubleRange)
-                            mSize *= 2;
+                            followDist *= 2;
                         else if(unit.halfRange)
-                            mSize *= 0.5f;
+                            followDist *= 0.5f;
                         else if(unit.quaterRange)
-                            mSize *= 0.25f;
+                            followDist *= 0.25f;
                     }
                     // Range circles scale with followDistance; guard mode scales it by 2, 0.5 or
                     // 0.25, except for ranged units, whose range stays unchanged.
-                    instantiatedCircle.transform.localScale = new Vector3(100 * mSize, 100 * mSize, 100);
+                    instantiatedCircle.transform.localScale = new Vector3(100 * followDist, 100 * followDist, 100);
                     if(unit.unitType == Unit.UnitType.Red) {
                         instantiatedCircle.GetComponent<MeshRenderer>().sharedMaterial = redUnitRangeCircle;
                     } else {
@@ -1473,46 +1473,46 @@ public class CustomBattleEditor : MonoBehaviour {
                 checkedUnits.Add(unit.gameObject);
                 checkedUnitsMaterials.Add(tempMaterials.ToArray());
                 if(unit.GetComponent<Horse_AI>() != null) {
-                    var tempMaterials2 = new List<Material>();
+                    var riderMaterials = new List<Material>();
                     foreach(var renderer in unit.GetComponent<Horse_AI>().rider.GetComponentsInChildren<SkinnedMeshRenderer>()) {
                         if(unit.unitType == Unit.UnitType.Red) {
-                            tempMaterials2.Add(renderer.sharedMaterial);
+                            riderMaterials.Add(renderer.sharedMaterial);
                             renderer.sharedMaterial = highlightedRedMaterial;
                         } else {
-                            tempMaterials2.Add(renderer.sharedMaterial);
+                            riderMaterials.Add(renderer.sharedMaterial);
                             renderer.sharedMaterial = highlightedBlueMaterial;
                         }
                     }
-                    checkedUnitsMaterials.Add(tempMaterials2.ToArray());
+                    checkedUnitsMaterials.Add(riderMaterials.ToArray());
                 }
                 if(unit.GetComponent<Elephant_AI>() != null) {
-                    var tempMaterials2 = new List<Material>();
+                    var riderMaterials = new List<Material>();
                     foreach(var renderer in unit.GetComponent<Elephant_AI>().rider.GetComponentsInChildren<SkinnedMeshRenderer>()) {
                         if(unit.unitType == Unit.UnitType.Red) {
-                            tempMaterials2.Add(renderer.sharedMaterial);
+                            riderMaterials.Add(renderer.sharedMaterial);
                             renderer.sharedMaterial = highlightedRedMaterial;
                         } else {
-                            tempMaterials2.Add(renderer.sharedMaterial);
+                            riderMaterials.Add(renderer.sharedMaterial);
                             renderer.sharedMaterial = highlightedBlueMaterial;
                         }
                     }
-                    checkedUnitsMaterials.Add(tempMaterials2.ToArray());
+                    checkedUnitsMaterials.Add(riderMaterials.ToArray());
                 }
                 if(unit.GetComponent<AI>() != null) {
-                    FieldInfo cUnit = unit.GetComponent<AI>().GetType().GetField("controlUnit");
-                    if(cUnit != null) {
-                        Unit uni = (Unit)cUnit.GetValue(unit.GetComponent<AI>());
-                        var tempMaterials2 = new List<Material>();
-                        foreach(var renderer in uni.GetComponentsInChildren<SkinnedMeshRenderer>()) {
+                    FieldInfo controlUnitField = unit.GetComponent<AI>().GetType().GetField("controlUnit");
+                    if(controlUnitField != null) {
+                        Unit controlUnit = (Unit)controlUnitField.GetValue(unit.GetComponent<AI>());
+                        var crewMaterials = new List<Material>();
+                        foreach(var renderer in controlUnit.GetComponentsInChildren<SkinnedMeshRenderer>()) {
                             if(unit.unitType == Unit.UnitType.Red) {
-                                tempMaterials2.Add(renderer.sharedMaterial);
+                                crewMaterials.Add(renderer.sharedMaterial);
                                 renderer.sharedMaterial = highlightedRedMaterial;
                             } else {
-                                tempMaterials2.Add(renderer.sharedMaterial);
+                                crewMaterials.Add(renderer.sharedMaterial);
                                 renderer.sharedMaterial = highlightedBlueMaterial;
                             }
                         }
-                        checkedUnitsMaterials.Add(tempMaterials2.ToArray());
+                        checkedUnitsMaterials.Add(crewMaterials.ToArray());
                     }
                 }
             }
@@ -1533,9 +1533,9 @@ public class CustomBattleEditor : MonoBehaviour {
         // The second dimension is a fixed cap of 10000 materials per selected entry; rows are
         // filled only up to each entry's recorded count.
         selectedUnitsOriginalMaterials = new Material[checkedUnitsMaterials.Count, 10000];
-        for(int i3 = 0; i3 < selectedUnitsOriginalMaterials.GetLength(0); i3++) {
-            for(int i4 = 0; i4 < checkedUnitsMaterials[i3].Length; i4++) {
-                selectedUnitsOriginalMaterials[i3, i4] = checkedUnitsMaterials[i3][i4];
+        for(int row = 0; row < selectedUnitsOriginalMaterials.GetLength(0); row++) {
+            for(int column = 0; column < checkedUnitsMaterials[row].Length; column++) {
+                selectedUnitsOriginalMaterials[row, column] = checkedUnitsMaterials[row][column];
             }
         }
         selectedUnits = checkedUnits.ToArray();
