@@ -1714,43 +1714,43 @@ public class CustomBattleEditor : MonoBehaviour {
     /// Strips runtime behaviour (camera, controller, health, weapons, Unit) from a spawned prefab
     /// so it stays inert in the editor, and tags it with the id used for save and undo.
     /// </summary>
-    void preparePreviewObject(GameObject p, int id, CustomBattleData.CustomBattleObject data = null) {
-        if(p.GetComponentInChildren<Camera>() != null) {
-            p.GetComponentInChildren<Camera>().gameObject.SetActive(false);
+    void preparePreviewObject(GameObject previewObject, int id, CustomBattleData.CustomBattleObject data = null) {
+        if(previewObject.GetComponentInChildren<Camera>() != null) {
+            previewObject.GetComponentInChildren<Camera>().gameObject.SetActive(false);
         }
-        if(p.GetComponent<CharacterMovementController>() != null) {
-            Destroy(p.GetComponent<CharacterMovementController>());
+        if(previewObject.GetComponent<CharacterMovementController>() != null) {
+            Destroy(previewObject.GetComponent<CharacterMovementController>());
             // Removing a movement controller marks the playable character, so the chosen equipment
             // is re-applied once it has settled.
             equipmentPanel.Invoke("invokeEventFromOutside", 0.5f);
         }
-        if(p.GetComponent<AI>() != null) {
-            p.GetComponent<AI>().ignoreCharacterController = true;
+        if(previewObject.GetComponent<AI>() != null) {
+            previewObject.GetComponent<AI>().ignoreCharacterController = true;
         }
-        if(p.GetComponent<HealthComponent>() != null) {
-            Destroy(p.GetComponent<HealthComponent>());
+        if(previewObject.GetComponent<HealthComponent>() != null) {
+            Destroy(previewObject.GetComponent<HealthComponent>());
         }
-        if(p.GetComponent<CharacterBodyParts>() != null) {
-            Destroy(p.GetComponent<CharacterBodyParts>());
+        if(previewObject.GetComponent<CharacterBodyParts>() != null) {
+            Destroy(previewObject.GetComponent<CharacterBodyParts>());
         }
-        foreach(var weapon in p.GetComponentsInChildren<Weapon>()) {
+        foreach(var weapon in previewObject.GetComponentsInChildren<Weapon>()) {
             // Weapon.Start runs before the component is removed so the held model keeps its
             // initialised state.
             weapon.Start();
             Destroy(weapon);
         }
-        if(p.GetComponent<CharacterController>() != null) {
-            Destroy(p.GetComponent<CharacterController>());
+        if(previewObject.GetComponent<CharacterController>() != null) {
+            Destroy(previewObject.GetComponent<CharacterController>());
         }
-        if(p.GetComponent<Unit>() != null) {
-            var wasUnitRed = p.GetComponent<Unit>().unitType;
-            var wasUnitPlayer = p.GetComponent<Unit>().isPlayer;
-            Destroy(p.GetComponent<Unit>());
+        if(previewObject.GetComponent<Unit>() != null) {
+            var unitType = previewObject.GetComponent<Unit>().unitType;
+            var wasUnitPlayer = previewObject.GetComponent<Unit>().isPlayer;
+            Destroy(previewObject.GetComponent<Unit>());
             // Unit is swapped for CustomBattleEditorUnit, keeping faction and player flag;
             // counting, saving and selection all look for this component.
-            var unitComponent = p.AddComponent<CustomBattleEditorUnit>();
+            var unitComponent = previewObject.AddComponent<CustomBattleEditorUnit>();
             unitComponent.id = id;
-            unitComponent.unitType = wasUnitRed;
+            unitComponent.unitType = unitType;
             unitComponent.isPlayer = wasUnitPlayer;
             if(data != null) {
                 if(data.guardMode) {
@@ -1766,37 +1766,37 @@ public class CustomBattleEditor : MonoBehaviour {
         } else {
             // Anything without Unit becomes a custom object so it can still be selected, saved and
             // deleted.
-            p.AddComponent<CustomBattleCustomObject>().id = id;
+            previewObject.AddComponent<CustomBattleCustomObject>().id = id;
         }
-        if(p.GetComponent<Horse_AI>() != null) {
-            if(p.GetComponent<Horse_AI>().rider != null)
-                Destroy(p.GetComponent<Horse_AI>().rider.GetComponentInChildren<Weapon>());
+        if(previewObject.GetComponent<Horse_AI>() != null) {
+            if(previewObject.GetComponent<Horse_AI>().rider != null)
+                Destroy(previewObject.GetComponent<Horse_AI>().rider.GetComponentInChildren<Weapon>());
             else {
-                p.GetComponent<Horse_AI>().rider = Instantiate(p.GetComponent<Horse_AI>().riderPrefab,
-p.GetComponent<Horse_AI>().riderSpawnPos.transform.TransformPoint(Vector3.zero),
-Quaternion.Euler(p.GetComponent<Horse_AI>().riderRotation));
-                p.GetComponent<Horse_AI>().rider.GetComponentInChildren<Weapon>().transform.localPosition =
-                    p.GetComponent<Horse_AI>().rider.GetComponentInChildren<Weapon>().defaultHoldPosition;
-                p.GetComponent<Horse_AI>().rider.GetComponentInChildren<Weapon>().transform.localRotation =
-                    Quaternion.Euler(p.GetComponent<Horse_AI>().rider.GetComponentInChildren<Weapon>().defaultHoldRotation);
-                Destroy(p.GetComponent<Horse_AI>().rider.GetComponentInChildren<Weapon>());
+                previewObject.GetComponent<Horse_AI>().rider = Instantiate(previewObject.GetComponent<Horse_AI>().riderPrefab,
+previewObject.GetComponent<Horse_AI>().riderSpawnPos.transform.TransformPoint(Vector3.zero),
+Quaternion.Euler(previewObject.GetComponent<Horse_AI>().riderRotation));
+                previewObject.GetComponent<Horse_AI>().rider.GetComponentInChildren<Weapon>().transform.localPosition =
+                    previewObject.GetComponent<Horse_AI>().rider.GetComponentInChildren<Weapon>().defaultHoldPosition;
+                previewObject.GetComponent<Horse_AI>().rider.GetComponentInChildren<Weapon>().transform.localRotation =
+                    Quaternion.Euler(previewObject.GetComponent<Horse_AI>().rider.GetComponentInChildren<Weapon>().defaultHoldRotation);
+                Destroy(previewObject.GetComponent<Horse_AI>().rider.GetComponentInChildren<Weapon>());
             }
         }
-        if(p.GetComponent<Elephant_AI>() != null) {
-            foreach(var weapon in p.GetComponentsInChildren<Weapon>()) {
+        if(previewObject.GetComponent<Elephant_AI>() != null) {
+            foreach(var weapon in previewObject.GetComponentsInChildren<Weapon>()) {
                 weapon.deactivated = true;
             }
-            if(p.GetComponent<Elephant_AI>().rider != null) {
-                Destroy(p.GetComponent<Elephant_AI>().rider.GetComponent<CharacterBodyParts>());
-                Destroy(p.GetComponent<Elephant_AI>().rider.GetComponent<HealthComponent>());
-                Destroy(p.GetComponent<Elephant_AI>().rider.GetComponentInChildren<Weapon>());
+            if(previewObject.GetComponent<Elephant_AI>().rider != null) {
+                Destroy(previewObject.GetComponent<Elephant_AI>().rider.GetComponent<CharacterBodyParts>());
+                Destroy(previewObject.GetComponent<Elephant_AI>().rider.GetComponent<HealthComponent>());
+                Destroy(previewObject.GetComponent<Elephant_AI>().rider.GetComponentInChildren<Weapon>());
             } else {
-                p.GetComponent<Elephant_AI>().rider = Instantiate(p.GetComponent<Elephant_AI>().riderPrefab,
-p.GetComponent<Elephant_AI>().riderSpawnPos.transform.TransformPoint(Vector3.zero),
-Quaternion.Euler(p.GetComponent<Elephant_AI>().riderRotation));
-                Destroy(p.GetComponent<Elephant_AI>().rider.GetComponent<CharacterBodyParts>());
-                Destroy(p.GetComponent<Elephant_AI>().rider.GetComponent<HealthComponent>());
-                Destroy(p.GetComponent<Elephant_AI>().rider.GetComponentInChildren<Weapon>());
+                previewObject.GetComponent<Elephant_AI>().rider = Instantiate(previewObject.GetComponent<Elephant_AI>().riderPrefab,
+previewObject.GetComponent<Elephant_AI>().riderSpawnPos.transform.TransformPoint(Vector3.zero),
+Quaternion.Euler(previewObject.GetComponent<Elephant_AI>().riderRotation));
+                Destroy(previewObject.GetComponent<Elephant_AI>().rider.GetComponent<CharacterBodyParts>());
+                Destroy(previewObject.GetComponent<Elephant_AI>().rider.GetComponent<HealthComponent>());
+                Destroy(previewObject.GetComponent<Elephant_AI>().rider.GetComponentInChildren<Weapon>());
             }
         }
     }
