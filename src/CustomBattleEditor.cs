@@ -1627,17 +1627,17 @@ public class CustomBattleEditor : MonoBehaviour {
     /// Returns the object's position with y set to the first terrain or placement hit below height
     /// 100; without a hit the position is unchanged.
     /// </summary>
-    Vector3 placeOnTerrain(GameObject o) {
-        Vector3 r = o.transform.position;
+    Vector3 placeOnTerrain(GameObject target) {
+        Vector3 position = target.transform.position;
         RaycastHit hit;
-        var v = r;
+        var v = position;
         v.y = 100;
         Ray ray = new Ray(v, Vector3.down);
         bool col = Physics.Raycast(ray, out hit, Mathf.Infinity, LayerMask.GetMask("TerrainPlane", "PlacementLayer"));
         if(col) {
-            r.y = hit.point.y;
+            position.y = hit.point.y;
         }
-        return r;
+        return position;
     }
 
     void placementShapeChanged(PlacementShape shape) {
@@ -1873,11 +1873,11 @@ Quaternion.Euler(previewObject.GetComponent<Elephant_AI>().riderRotation));
             if(undo.action == TroopPlacementUndoData.TroopPlacementAction.Removed) {
                 Dictionary<int, GameObject> troopDictionary = getTroopDictionary();
                 for(int i = 0; i < undo.ids.Length; i++) {
-                    GameObject outValue;
-                    var ret = troopDictionary.TryGetValue(undo.ids[i], out outValue);
-                    if(ret) {
-                        var t = Instantiate(outValue, undo.positions[i], undo.rotations[i]);
-                        preparePreviewObject(t, undo.ids[i]);
+                    GameObject prefab;
+                    var found = troopDictionary.TryGetValue(undo.ids[i], out prefab);
+                    if(found) {
+                        var spawned = Instantiate(prefab, undo.positions[i], undo.rotations[i]);
+                        preparePreviewObject(spawned, undo.ids[i]);
                     }
                 }
 
@@ -2018,20 +2018,20 @@ Quaternion.Euler(previewObject.GetComponent<Elephant_AI>().riderRotation));
     /// have the same id.
     /// </summary>
     public static Dictionary<int, GameObject> getTroopDictionary() {
-        Dictionary<int, GameObject> dic = new Dictionary<int, GameObject>();
-        EnemyDatabase eDatabase = (EnemyDatabase)Resources.Load("CustomAssets/EnemyDatabase");
-        foreach(var item in eDatabase.enemies) {
+        Dictionary<int, GameObject> troopDictionary = new Dictionary<int, GameObject>();
+        EnemyDatabase enemyDatabase = (EnemyDatabase)Resources.Load("CustomAssets/EnemyDatabase");
+        foreach(var item in enemyDatabase.enemies) {
             if(item.prefab != null) {
-                dic.Add(item.id, item.prefab);
+                troopDictionary.Add(item.id, item.prefab);
             }
         }
         ObjectDatabase objectDatabase = (ObjectDatabase)Resources.Load("CustomAssets/ObjectDatabase");
         foreach(var item in objectDatabase.objects) {
             if(item.prefab != null) {
-                dic.Add(item.id, item.prefab);
+                troopDictionary.Add(item.id, item.prefab);
             }
         }
-        return dic;
+        return troopDictionary;
     }
 
     /// <summary>
@@ -2060,31 +2060,31 @@ Quaternion.Euler(previewObject.GetComponent<Elephant_AI>().riderRotation));
 
         for(int i = 0; i < data.objects.Length; i++) {
             if(data.objects[i].id == -1) {
-                var t = Instantiate(targetMarkerPrefab, data.objects[i].pos.UnityVector3, Quaternion.Euler(data.objects[i].rot.UnityVector3));
-                preparePreviewObject(t, data.objects[i].id);
-                targetMarker = t;
+                var spawned = Instantiate(targetMarkerPrefab, data.objects[i].pos.UnityVector3, Quaternion.Euler(data.objects[i].rot.UnityVector3));
+                preparePreviewObject(spawned, data.objects[i].id);
+                targetMarker = spawned;
             } else if(data.objects[i].id == -2) {
-                var t = Instantiate(playerPrefab, data.objects[i].pos.UnityVector3, Quaternion.Euler(data.objects[i].rot.UnityVector3));
-                preparePreviewObject(t, data.objects[i].id);
-                player = t;
+                var spawned = Instantiate(playerPrefab, data.objects[i].pos.UnityVector3, Quaternion.Euler(data.objects[i].rot.UnityVector3));
+                preparePreviewObject(spawned, data.objects[i].id);
+                player = spawned;
             } else if(data.objects[i].id == -4) {
-                var t = Instantiate(kingPrefab, data.objects[i].pos.UnityVector3, Quaternion.Euler(data.objects[i].rot.UnityVector3));
-                preparePreviewObject(t, data.objects[i].id);
-                king = t;
+                var spawned = Instantiate(kingPrefab, data.objects[i].pos.UnityVector3, Quaternion.Euler(data.objects[i].rot.UnityVector3));
+                preparePreviewObject(spawned, data.objects[i].id);
+                king = spawned;
             } else {
-                GameObject outValue;
-                var ret = troopDictionary.TryGetValue(data.objects[i].id, out outValue);
-                if(ret) {
-                    var t = Instantiate(outValue, data.objects[i].pos.UnityVector3, Quaternion.Euler(data.objects[i].rot.UnityVector3));
-                    if(t.GetComponent<Castle>() != null) {
+                GameObject prefab;
+                var found = troopDictionary.TryGetValue(data.objects[i].id, out prefab);
+                if(found) {
+                    var spawned = Instantiate(prefab, data.objects[i].pos.UnityVector3, Quaternion.Euler(data.objects[i].rot.UnityVector3));
+                    if(spawned.GetComponent<Castle>() != null) {
                         var trees = GameObject.FindGameObjectsWithTag("Tree");
                         for(int j = 0; j < trees.Length; j++) {
-                            if(Vector3.Distance(t.transform.position, trees[j].transform.position) < 75) {
+                            if(Vector3.Distance(spawned.transform.position, trees[j].transform.position) < 75) {
                                 Destroy(trees[j]);
                             }
                         }
                     }
-                    preparePreviewObject(t, data.objects[i].id, data.objects[i]);
+                    preparePreviewObject(spawned, data.objects[i].id, data.objects[i]);
                 } else {
                     // Unknown ids are skipped so one bad entry does not stop the rest of the load.
                     print("Error at Id: " + data.objects[i].id);
@@ -2152,9 +2152,9 @@ Quaternion.Euler(previewObject.GetComponent<Elephant_AI>().riderRotation));
             equipmentPanel.uiSwitch.setValue(2);
         }
 
-        var weap = EquipmentPanel.getWeaponFromIndex(data.weaponPrefabIndex);
-        if(weap != null) {
-            equipmentPanel.trySelectWeaponByName(weap.name);
+        var weapon = EquipmentPanel.getWeaponFromIndex(data.weaponPrefabIndex);
+        if(weapon != null) {
+            equipmentPanel.trySelectWeaponByName(weapon.name);
         } else {
             equipmentPanel.trySelectNoneWeapon();
         }
