@@ -222,8 +222,7 @@ public class CustomBattleEditor : MonoBehaviour {
             requestTerrainRebuild();
         });
         newTerrainSeedButton.onClick.AddListener(() => {
-            var r = new System.Random();
-            currentSeed = r.Next(-100000, 100000);
+            currentSeed = new System.Random().Next(-100000, 100000);
             requestTerrainRebuild();
         });
 
@@ -231,8 +230,8 @@ public class CustomBattleEditor : MonoBehaviour {
         // objects; the ally list is hidden again afterwards.
         enemyScrollView.SetActive(true);
         allyScrollView.SetActive(true);
-        foreach(var sImg in FindObjectsOfType<TroopSelectionImage>()) {
-            sImg.onClick.AddListener(placeTroopSelectionChanged);
+        foreach(var troopImage in FindObjectsOfType<TroopSelectionImage>()) {
+            troopImage.onClick.AddListener(placeTroopSelectionChanged);
         }
         allyScrollView.SetActive(false);
         unitTypeSwitch.onValueChanged.AddListener(unitTypeSwitchChanged);
@@ -246,8 +245,8 @@ public class CustomBattleEditor : MonoBehaviour {
             }
         });
 
-        foreach(var sImg in FindObjectsOfType<PlacementShapeSprite>()) {
-            sImg.onClick.AddListener(placementShapeChanged);
+        foreach(var shapeSprite in FindObjectsOfType<PlacementShapeSprite>()) {
+            shapeSprite.onClick.AddListener(placementShapeChanged);
         }
 
         placeTargetObjectButton.onClick.AddListener(() => {
@@ -317,58 +316,57 @@ public class CustomBattleEditor : MonoBehaviour {
 
         backToMenuPanel.SetActive(false);
 
-        var r2 = new System.Random();
-        currentSeed = r2.Next(-100000, 100000);
+        currentSeed = new System.Random().Next(-100000, 100000);
         requestTerrainRebuild();
 
         // Builds the stat lines for a troop tooltip from whichever combat components its prefab
         // has.
-        System.Func<GameObject, string> toolTipBuilder = (GameObject arg0) => {
+        System.Func<GameObject, string> toolTipBuilder = (GameObject prefab) => {
             string text = "\n----------------------------------\n";
-            if(arg0.GetComponent<HealthComponent>() != null)
-                text += "<b>Health: </b>" + arg0.GetComponent<HealthComponent>().maxHealth + "\n";
-            if(arg0.GetComponent<AI>() != null) {
-                text += "<b>Follow distance: </b>" + arg0.GetComponent<AI>().followDistance + "\n";
-                text += "<b>Min attack distance: </b>" + arg0.GetComponent<AI>().minAttackDistance + "\n";
-                text += "<b>Attack distance: </b>" + arg0.GetComponent<AI>().attackDistance + "\n";
+            if(prefab.GetComponent<HealthComponent>() != null)
+                text += "<b>Health: </b>" + prefab.GetComponent<HealthComponent>().maxHealth + "\n";
+            if(prefab.GetComponent<AI>() != null) {
+                text += "<b>Follow distance: </b>" + prefab.GetComponent<AI>().followDistance + "\n";
+                text += "<b>Min attack distance: </b>" + prefab.GetComponent<AI>().minAttackDistance + "\n";
+                text += "<b>Attack distance: </b>" + prefab.GetComponent<AI>().attackDistance + "\n";
             }
-            if(arg0.GetComponent<Horse_AI>() != null && arg0.GetComponent<Horse_AI>().riderPrefab.GetComponentInChildren<Weapon>() != null)
-                text += "<b>Damage: </b>" + arg0.GetComponent<Horse_AI>().riderPrefab.GetComponentInChildren<Weapon>().damage + "\n";
-            if(arg0.GetComponent<Elephant_AI>() != null) {
+            if(prefab.GetComponent<Horse_AI>() != null && prefab.GetComponent<Horse_AI>().riderPrefab.GetComponentInChildren<Weapon>() != null)
+                text += "<b>Damage: </b>" + prefab.GetComponent<Horse_AI>().riderPrefab.GetComponentInChildren<Weapon>().damage + "\n";
+            if(prefab.GetComponent<Elephant_AI>() != null) {
                 text += "<b>Elephant damage: </b>" + 100 + "\n";
-                if(arg0.GetComponent<Elephant_AI>().riderPrefab.GetComponent<Distance_ElephantRider_AI>() != null)
-                    text += "<b>Rider damage: </b>" + arg0.GetComponent<Elephant_AI>().riderPrefab.GetComponentInChildren<DistanceWeapon>().bulletPrefab.GetComponent<Projectile>().damage * 2 + "\n";
-                else if(arg0.GetComponent<Elephant_AI>().riderPrefab.GetComponent<SpearThrower_ElephantRider_AI>() != null)
+                if(prefab.GetComponent<Elephant_AI>().riderPrefab.GetComponent<Distance_ElephantRider_AI>() != null)
+                    text += "<b>Rider damage: </b>" + prefab.GetComponent<Elephant_AI>().riderPrefab.GetComponentInChildren<DistanceWeapon>().bulletPrefab.GetComponent<Projectile>().damage * 2 + "\n";
+                else if(prefab.GetComponent<Elephant_AI>().riderPrefab.GetComponent<SpearThrower_ElephantRider_AI>() != null)
                     text += "<b>Rider damage: </b>" + 100 + "\n";
                 else
                     text += "<b>Rider damage: </b>" + 0 + "\n";
             }
-            if(arg0.GetComponentInChildren<Weapon>() != null) {
-                if(arg0.GetComponentInChildren<Weapon>().GetType() == typeof(DistanceWeapon))
-                    text += "<b>Damage: </b>" + arg0.GetComponentInChildren<DistanceWeapon>().bulletPrefab.GetComponent<Projectile>().damage + "\n";
+            if(prefab.GetComponentInChildren<Weapon>() != null) {
+                if(prefab.GetComponentInChildren<Weapon>().GetType() == typeof(DistanceWeapon))
+                    text += "<b>Damage: </b>" + prefab.GetComponentInChildren<DistanceWeapon>().bulletPrefab.GetComponent<Projectile>().damage + "\n";
                 else
-                    text += "<b>Damage: </b>" + arg0.GetComponentInChildren<Weapon>().damage + "\n";
+                    text += "<b>Damage: </b>" + prefab.GetComponentInChildren<Weapon>().damage + "\n";
             }
-            if(arg0.GetComponent<Distance_AI>() != null)
-                text += "<b>Fire rate: </b>" + arg0.GetComponent<Distance_AI>().attackInterval + "s\n";
-            if(arg0.GetComponent<Ballista_AI>() != null) {
-                text += "<b>Damage: </b>" + arg0.GetComponent<Ballista_AI>().arrowPrefab.GetComponent<CatapultProjectile>().hitDamage + "\n";
-                text += "<b>Fire rate: </b>" + arg0.GetComponent<Ballista_AI>().attackInterval + "s\n";
+            if(prefab.GetComponent<Distance_AI>() != null)
+                text += "<b>Fire rate: </b>" + prefab.GetComponent<Distance_AI>().attackInterval + "s\n";
+            if(prefab.GetComponent<Ballista_AI>() != null) {
+                text += "<b>Damage: </b>" + prefab.GetComponent<Ballista_AI>().arrowPrefab.GetComponent<CatapultProjectile>().hitDamage + "\n";
+                text += "<b>Fire rate: </b>" + prefab.GetComponent<Ballista_AI>().attackInterval + "s\n";
             }
-            if(arg0.GetComponent<Catapult_AI>() != null) {
-                text += "<b>Damage: </b>" + arg0.GetComponent<Catapult_AI>().stonePrefabs[0].GetComponent<CatapultProjectile>().hitDamage + "\n";
-                text += "<b>Fire rate: </b>" + arg0.GetComponent<Catapult_AI>().attackInterval + "s\n";
+            if(prefab.GetComponent<Catapult_AI>() != null) {
+                text += "<b>Damage: </b>" + prefab.GetComponent<Catapult_AI>().stonePrefabs[0].GetComponent<CatapultProjectile>().hitDamage + "\n";
+                text += "<b>Fire rate: </b>" + prefab.GetComponent<Catapult_AI>().attackInterval + "s\n";
             }
-            if(arg0.GetComponent<Hwacha_AI>() != null) {
-                text += "<b>Damage: </b>" + arg0.GetComponent<Hwacha_AI>().arrowPrefab.GetComponent<Projectile>().damage + "x" + arg0.GetComponent<Hwacha_AI>().arrowSpawnPos.Length + "\n";
-                text += "<b>Fire rate: </b>" + arg0.GetComponent<Hwacha_AI>().attackInterval + "s\n";
+            if(prefab.GetComponent<Hwacha_AI>() != null) {
+                text += "<b>Damage: </b>" + prefab.GetComponent<Hwacha_AI>().arrowPrefab.GetComponent<Projectile>().damage + "x" + prefab.GetComponent<Hwacha_AI>().arrowSpawnPos.Length + "\n";
+                text += "<b>Fire rate: </b>" + prefab.GetComponent<Hwacha_AI>().attackInterval + "s\n";
             }
             return text.TrimEnd();
         };
 
         // Italicises the first line of a description as its title.
-        System.Func<string, string> descriptionParser = (string arg0) => {
-            string[] split = arg0.Split('\n');
+        System.Func<string, string> descriptionParser = (string description) => {
+            string[] split = description.Split('\n');
             split[0] = "<i>" + split[0] + "</i>";
             StringBuilder sb = new StringBuilder();
             for(int i = 0; i < split.Length; i++) {
@@ -380,52 +378,52 @@ public class CustomBattleEditor : MonoBehaviour {
         database = Resources.Load<EnemyDatabase>("CustomAssets/EnemyDatabase");
         EnemyDatabase.EnemyDatabaseEnemy[] redUnits = database.getRedUnits();
         EnemyDatabase.EnemyDatabaseEnemy[] blueUnits = database.getBlueUnits();
-        int i2 = 0;
+        int slot = 0;
         // Fills the icon slots in order; slots beyond the database length are hidden.
         foreach(var img in enemyScrollView.GetComponent<ScrollRect>().content.GetComponentsInChildren<Image>()) {
-            if(i2 < redUnits.Length) {
+            if(slot < redUnits.Length) {
                 img.gameObject.SetActive(true);
-                img.sprite = redUnits[i2].icon;
-                img.GetComponent<TroopSelectionImage>().prefab = redUnits[i2].prefab;
-                img.GetComponent<TroopSelectionImage>().troopId = redUnits[i2].id;
-                img.GetComponent<TroopSelectionImage>().placeForwardDirection = redUnits[i2].placeForwardDirection;
-                img.GetComponent<TextTooltip>().text = descriptionParser(redUnits[i2].description);
-                img.GetComponent<TextTooltip>().text += toolTipBuilder(redUnits[i2].prefab);
+                img.sprite = redUnits[slot].icon;
+                img.GetComponent<TroopSelectionImage>().prefab = redUnits[slot].prefab;
+                img.GetComponent<TroopSelectionImage>().troopId = redUnits[slot].id;
+                img.GetComponent<TroopSelectionImage>().placeForwardDirection = redUnits[slot].placeForwardDirection;
+                img.GetComponent<TextTooltip>().text = descriptionParser(redUnits[slot].description);
+                img.GetComponent<TextTooltip>().text += toolTipBuilder(redUnits[slot].prefab);
             } else {
                 img.gameObject.SetActive(false);
             }
-            i2++;
+            slot++;
         }
-        i2 = 0;
+        slot = 0;
         foreach(var img in allyScrollView.GetComponent<ScrollRect>().content.GetComponentsInChildren<Image>(true)) {
-            if(i2 < blueUnits.Length) {
+            if(slot < blueUnits.Length) {
                 img.gameObject.SetActive(true);
-                img.sprite = blueUnits[i2].icon;
-                img.GetComponent<TroopSelectionImage>().prefab = blueUnits[i2].prefab;
-                img.GetComponent<TroopSelectionImage>().troopId = blueUnits[i2].id;
-                img.GetComponent<TroopSelectionImage>().placeForwardDirection = blueUnits[i2].placeForwardDirection;
-                img.GetComponent<TextTooltip>().text = descriptionParser(blueUnits[i2].description);
-                img.GetComponent<TextTooltip>().text += toolTipBuilder(blueUnits[i2].prefab);
+                img.sprite = blueUnits[slot].icon;
+                img.GetComponent<TroopSelectionImage>().prefab = blueUnits[slot].prefab;
+                img.GetComponent<TroopSelectionImage>().troopId = blueUnits[slot].id;
+                img.GetComponent<TroopSelectionImage>().placeForwardDirection = blueUnits[slot].placeForwardDirection;
+                img.GetComponent<TextTooltip>().text = descriptionParser(blueUnits[slot].description);
+                img.GetComponent<TextTooltip>().text += toolTipBuilder(blueUnits[slot].prefab);
             } else {
                 img.gameObject.SetActive(false);
             }
-            i2++;
+            slot++;
         }
 
-        i2 = 0;
+        slot = 0;
         ObjectDatabase objectDatabase = Resources.Load<ObjectDatabase>("CustomAssets/ObjectDatabase");
         foreach(ObjectSelectionImage objSelectionImage in objectsScrollView.content.GetComponentsInChildren<ObjectSelectionImage>()) {
             objSelectionImage.gameObject.SetActive(false);
-            if(i2 < objectDatabase.objects.Length) {
-                objSelectionImage.GetComponent<Image>().sprite = objectDatabase.objects[i2].icon;
-                objSelectionImage.prefab = objectDatabase.objects[i2].prefab;
-                objSelectionImage.objectId = objectDatabase.objects[i2].id;
-                objSelectionImage.GetComponent<TextTooltip>().text = objectDatabase.objects[i2].description;
+            if(slot < objectDatabase.objects.Length) {
+                objSelectionImage.GetComponent<Image>().sprite = objectDatabase.objects[slot].icon;
+                objSelectionImage.prefab = objectDatabase.objects[slot].prefab;
+                objSelectionImage.objectId = objectDatabase.objects[slot].id;
+                objSelectionImage.GetComponent<TextTooltip>().text = objectDatabase.objects[slot].description;
                 objSelectionImage.gameObject.SetActive(true);
 
                 objSelectionImage.onClick.AddListener(placeObjectSelectionChanged);
             }
-            i2++;
+            slot++;
         }
 
         // Rebuilds the player's gear whenever the equipment changes: old weapons, shields, armour
@@ -458,88 +456,88 @@ public class CustomBattleEditor : MonoBehaviour {
                     }
 
                     if(equipmentPanel.selectedWeaponPrefab != null) {
-                        var t = Instantiate(equipmentPanel.selectedWeaponPrefab);
+                        var weapon = Instantiate(equipmentPanel.selectedWeaponPrefab);
                         Transform rightHand =
                         player.transform.GetComponentsInChildren<Transform>().FirstOrDefault(n => n.name == "RightHand_end");
 
-                        t.transform.SetParent(rightHand);
-                        t.transform.localScale = new Vector3(1, 1, 1);
-                        t.transform.localPosition = t.GetComponent<Weapon>().defaultHoldPosition;
-                        t.transform.localRotation = Quaternion.Euler(t.GetComponent<Weapon>().defaultHoldRotation);
-                        player.GetComponent<CharacterAnimationHelper>().WeaponChanged(t.GetComponent<Weapon>());
-                        t.GetComponent<Weapon>().deactivated = true;
+                        weapon.transform.SetParent(rightHand);
+                        weapon.transform.localScale = new Vector3(1, 1, 1);
+                        weapon.transform.localPosition = weapon.GetComponent<Weapon>().defaultHoldPosition;
+                        weapon.transform.localRotation = Quaternion.Euler(weapon.GetComponent<Weapon>().defaultHoldRotation);
+                        player.GetComponent<CharacterAnimationHelper>().WeaponChanged(weapon.GetComponent<Weapon>());
+                        weapon.GetComponent<Weapon>().deactivated = true;
                     }
 
                     if(equipmentPanel.selectedShieldPrefab != null) {
-                        var t = Instantiate(equipmentPanel.selectedShieldPrefab);
+                        var shield = Instantiate(equipmentPanel.selectedShieldPrefab);
                         Transform leftHand =
                         player.transform.GetComponentsInChildren<Transform>().FirstOrDefault(n => n.name == "LeftHand_end");
 
-                        t.transform.SetParent(leftHand);
-                        t.transform.localScale = new Vector3(1, 1, 1);
-                        t.transform.localPosition = t.GetComponent<Shield>().defaultHoldPosition;
-                        t.transform.localRotation = Quaternion.Euler(t.GetComponent<Shield>().defaultHoldRotation);
+                        shield.transform.SetParent(leftHand);
+                        shield.transform.localScale = new Vector3(1, 1, 1);
+                        shield.transform.localPosition = shield.GetComponent<Shield>().defaultHoldPosition;
+                        shield.transform.localRotation = Quaternion.Euler(shield.GetComponent<Shield>().defaultHoldRotation);
                     }
                 } else {
                     if(lastPos != Vector3.zero) {
                         player.transform.position = lastPos;
                     }
                     if(equipmentPanel.selectedWeaponPrefab != null) {
-                        var t = Instantiate(equipmentPanel.selectedWeaponPrefab);
-                        if(t.GetComponent<Ballista_AI>() != null) {
-                            t.GetComponent<Ballista_AI>().dontSpawnUnit = true;
+                        var siegeWeapon = Instantiate(equipmentPanel.selectedWeaponPrefab);
+                        if(siegeWeapon.GetComponent<Ballista_AI>() != null) {
+                            siegeWeapon.GetComponent<Ballista_AI>().dontSpawnUnit = true;
                             if(lastPos == Vector3.zero) {
-                                t.transform.position = player.transform.position;
+                                siegeWeapon.transform.position = player.transform.position;
                             } else {
-                                t.transform.position = lastPos;
+                                siegeWeapon.transform.position = lastPos;
                             }
-                            t.transform.rotation = Quaternion.Euler(0, player.transform.rotation.eulerAngles.y + 90, 0);
-                            player.transform.SetParent(t.GetComponent<Ballista_AI>().unitTargetPos.transform);
+                            siegeWeapon.transform.rotation = Quaternion.Euler(0, player.transform.rotation.eulerAngles.y + 90, 0);
+                            player.transform.SetParent(siegeWeapon.GetComponent<Ballista_AI>().unitTargetPos.transform);
                             player.transform.localPosition = Vector3.zero;
                             player.transform.localRotation = Quaternion.Euler(0, 0, 0);
                         }
-                        if(t.GetComponent<Catapult_AI>() != null) {
-                            t.GetComponent<Catapult_AI>().dontSpawnUnit = true;
+                        if(siegeWeapon.GetComponent<Catapult_AI>() != null) {
+                            siegeWeapon.GetComponent<Catapult_AI>().dontSpawnUnit = true;
                             if(lastPos == Vector3.zero) {
-                                t.transform.position = player.transform.position;
+                                siegeWeapon.transform.position = player.transform.position;
                             } else {
-                                t.transform.position = lastPos;
+                                siegeWeapon.transform.position = lastPos;
                             }
                             // The fixed angles line each machine's model up with the player's
                             // facing.
-                            t.transform.rotation = Quaternion.Euler(0, player.transform.rotation.eulerAngles.y - 105.64f, 0);
-                            player.transform.SetParent(t.GetComponent<Catapult_AI>().unitTargetPos.transform);
+                            siegeWeapon.transform.rotation = Quaternion.Euler(0, player.transform.rotation.eulerAngles.y - 105.64f, 0);
+                            player.transform.SetParent(siegeWeapon.GetComponent<Catapult_AI>().unitTargetPos.transform);
                             player.transform.localPosition = Vector3.zero;
-                            player.transform.localRotation = t.GetComponent<Catapult_AI>().unitTargetPos.transform.localRotation;
+                            player.transform.localRotation = siegeWeapon.GetComponent<Catapult_AI>().unitTargetPos.transform.localRotation;
                             player.transform.Rotate(0, -210, 0);
                         }
-                        if(t.GetComponent<Hwacha_AI>() != null) {
-                            t.GetComponent<Hwacha_AI>().dontSpawnUnit = true;
+                        if(siegeWeapon.GetComponent<Hwacha_AI>() != null) {
+                            siegeWeapon.GetComponent<Hwacha_AI>().dontSpawnUnit = true;
                             if(lastPos == Vector3.zero) {
-                                t.transform.position = player.transform.position;
+                                siegeWeapon.transform.position = player.transform.position;
                             } else {
-                                t.transform.position = lastPos;
+                                siegeWeapon.transform.position = lastPos;
                             }
-                            t.transform.rotation = Quaternion.Euler(0, player.transform.rotation.eulerAngles.y - 90, 0);
-                            player.transform.SetParent(t.GetComponent<Hwacha_AI>().unitTargetPos.transform);
+                            siegeWeapon.transform.rotation = Quaternion.Euler(0, player.transform.rotation.eulerAngles.y - 90, 0);
+                            player.transform.SetParent(siegeWeapon.GetComponent<Hwacha_AI>().unitTargetPos.transform);
                             player.transform.localPosition = Vector3.zero;
                             player.transform.localRotation = Quaternion.Euler(0, 0, 0);
                         }
-                        sWeapon = t;
+                        sWeapon = siegeWeapon;
 
                         // The player is unparented and snapped to terrain, so only the machine's
                         // position stays tied to the old location.
                         player.transform.SetParent(null);
                         player.transform.position = placeOnTerrain(player);
-                        if(t.GetComponent<Catapult_AI>() != null) {
-                            var p = placeOnTerrain(t);
-                            p.y += catapultCorrectionHeight;
-                            t.transform.position = p;
+                        if(siegeWeapon.GetComponent<Catapult_AI>() != null) {
+                            var position = placeOnTerrain(siegeWeapon);
+                            position.y += catapultCorrectionHeight;
+                            siegeWeapon.transform.position = position;
                             // The catapult's height is corrected again shortly after, once its new
                             // position has taken effect.
                             Invoke("setPlayerCatapultHeight", 0.05f);
                         } else {
-                            t.transform.position = placeOnTerrain(t);
+                            siegeWeapon.transform.position = placeOnTerrain(siegeWeapon);
                         }
                     }
 
@@ -613,23 +611,23 @@ public class CustomBattleEditor : MonoBehaviour {
         swapFactionButton.onClick.AddListener(() => {
             EnemyDatabase.EnemyDatabaseEnemy[] redUnits = database.getRedUnits();
             EnemyDatabase.EnemyDatabaseEnemy[] blueUnits = database.getBlueUnits();
-            System.Func<int, Unit.UnitType, EnemyDatabase.EnemyDatabaseEnemy> lambda =
-                (arg1, arg2) => {
+            System.Func<int, Unit.UnitType, EnemyDatabase.EnemyDatabaseEnemy> findCounterpart =
+                (id, unitType) => {
                     string searchName = string.Empty;
-                    if(arg2 == Unit.UnitType.Red) {
-                        var prefab = redUnits.FirstOrDefault(n => n.id == arg1);
-                        if(prefab == null)
+                    if(unitType == Unit.UnitType.Red) {
+                        var entry = redUnits.FirstOrDefault(n => n.id == id);
+                        if(entry == null)
                             return null;
-                        searchName = prefab.prefab.name;
+                        searchName = entry.prefab.name;
                         // Swapping faction relies on prefab names differing only by Enemy and
                         // Ally; units with no counterpart are left unchanged.
                         searchName = searchName.Replace("Enemy", "Ally");
                         return blueUnits.FirstOrDefault(n => n.prefab.name == searchName);
-                    } else if(arg2 == Unit.UnitType.Blue) {
-                        var prefab = blueUnits.FirstOrDefault(n => n.id == arg1);
-                        if(prefab == null)
+                    } else if(unitType == Unit.UnitType.Blue) {
+                        var entry = blueUnits.FirstOrDefault(n => n.id == id);
+                        if(entry == null)
                             return null;
-                        searchName = prefab.prefab.name;
+                        searchName = entry.prefab.name;
                         searchName = searchName.Replace("Ally", "Enemy");
                         return redUnits.FirstOrDefault(n => n.prefab.name == searchName);
                     } else
@@ -637,16 +635,16 @@ public class CustomBattleEditor : MonoBehaviour {
                 };
             for(int i = 0; i < selectedUnits.Length; i++) {
                 if(selectedUnits[i] != null && selectedUnits[i].GetComponent<CustomBattleEditorUnit>() != null) {
-                    var e = lambda(selectedUnits[i].GetComponent<CustomBattleEditorUnit>().id,
+                    var counterpart = findCounterpart(selectedUnits[i].GetComponent<CustomBattleEditorUnit>().id,
                         selectedUnits[i].GetComponent<CustomBattleEditorUnit>().unitType);
-                    if(e != null) {
-                        var re = Instantiate(e.prefab, selectedUnits[i].transform.position, selectedUnits[i].transform.rotation);
-                        if(re.GetComponent<Catapult_AI>() != null) {
+                    if(counterpart != null) {
+                        var swapped = Instantiate(counterpart.prefab, selectedUnits[i].transform.position, selectedUnits[i].transform.rotation);
+                        if(swapped.GetComponent<Catapult_AI>() != null) {
                             // Catapults get their position set again after a delay, otherwise they
                             // end up away from the swapped unit's spot.
-                            StartCoroutine(setPositionDelayed(re, selectedUnits[i].transform.position, 0.1f));
+                            StartCoroutine(setPositionDelayed(swapped, selectedUnits[i].transform.position, 0.1f));
                         }
-                        preparePreviewObject(re, e.id);
+                        preparePreviewObject(swapped, counterpart.id);
                         if(selectedUnits[i].GetComponent<Horse_AI>() != null) {
                             if(selectedUnits[i].GetComponent<Horse_AI>().rider != null)
                                 Destroy(selectedUnits[i].GetComponent<Horse_AI>().rider);
@@ -748,8 +746,7 @@ public class CustomBattleEditor : MonoBehaviour {
                     // Ctrl or Shift keep the current selection and add the units inside the
                     // rectangle.
                     if(Input.GetKey(KeyCode.LeftControl) || Input.GetKey(KeyCode.LeftShift)) {
-                        var sUnits = selectedUnits;
-                        selectUnits(sUnits);
+                        selectUnits(selectedUnits);
                     } else
                         selectUnits();
                 }
@@ -769,15 +766,13 @@ public class CustomBattleEditor : MonoBehaviour {
                     if(hit.transform.root != null) {
                         if(hit.transform.root.GetComponent<CustomBattleEditorUnit>() != null) {
                             if(Input.GetKey(KeyCode.LeftControl) || Input.GetKey(KeyCode.LeftShift)) {
-                                var sUnits = selectedUnits;
-                                selectUnits(sUnits.Concat(new GameObject[] { hit.transform.root.gameObject }).ToArray());
+                                selectUnits(selectedUnits.Concat(new GameObject[] { hit.transform.root.gameObject }).ToArray());
                             } else
                                 selectUnits(hit.transform.root.gameObject);
                         }
                         if(hit.transform.root.GetComponent<CustomBattleCustomObject>() != null) {
                             if(Input.GetKey(KeyCode.LeftControl) || Input.GetKey(KeyCode.LeftShift)) {
-                                var sUnits = selectedUnits;
-                                selectUnits(sUnits.Concat(new GameObject[] { hit.transform.root.gameObject }).ToArray());
+                                selectUnits(selectedUnits.Concat(new GameObject[] { hit.transform.root.gameObject }).ToArray());
                             } else
                                 selectUnits(hit.transform.root.gameObject);
                         }
@@ -787,8 +782,8 @@ public class CustomBattleEditor : MonoBehaviour {
             }
         }
 
-        RaycastHit hit2;
-        if(Physics.Raycast(Camera.main.ScreenPointToRay(Input.mousePosition), out hit2, Mathf.Infinity, LayerMask.GetMask("TerrainPlane", "PlacementLayer"))) {
+        RaycastHit terrainHit;
+        if(Physics.Raycast(Camera.main.ScreenPointToRay(Input.mousePosition), out terrainHit, Mathf.Infinity, LayerMask.GetMask("TerrainPlane", "PlacementLayer"))) {
             if(selectedTool == CustomBattleEditorTool.Place) {
                 if(preview != null) {
                     if(preview.Length > 0) {
@@ -800,11 +795,11 @@ public class CustomBattleEditor : MonoBehaviour {
                                 || preview[0].GetComponent<Ballista_AI>() != null
                                 || preview[0].GetComponent<Horse_AI>() != null
                                 || preview[0].GetComponent<Elephant_AI>() != null) {
-                                if(hit2.transform.gameObject.layer == LayerMask.NameToLayer("TerrainPlane")) {
-                                    setPreviewPosition(hit2.point);
+                                if(terrainHit.transform.gameObject.layer == LayerMask.NameToLayer("TerrainPlane")) {
+                                    setPreviewPosition(terrainHit.point);
                                 }
                             } else {
-                                setPreviewPosition(hit2.point);
+                                setPreviewPosition(terrainHit.point);
                             }
 
                             if(preview[0] == player) {
@@ -1325,112 +1320,112 @@ public class CustomBattleEditor : MonoBehaviour {
             } catch {
 
             }
-            // i2 walks the rows of selectedUnitsOriginalMaterials in the same order they were
+            // row walks the rows of selectedUnitsOriginalMaterials in the same order they were
             // recorded: unit body, then horse rider, elephant rider, control unit. Changing either
             // loop's order breaks the restore.
-            int i2 = 0;
-            int i5 = 0;
+            int row = 0;
+            int column = 0;
             foreach(GameObject unit in selectedUnits) {
                 // Entries destroyed since they were selected (undone or replaced) have nothing to
                 // restore.
                 if(unit == null)
                     continue;
                 if(unit.GetComponent<CustomBattleEditorUnit>() != null) {
-                    i5 = 0;
+                    column = 0;
                     foreach(var renderer in unit.GetComponentsInChildren<SkinnedMeshRenderer>()) {
                         if(unit.GetComponent<CustomBattleEditorUnit>().unitType == Unit.UnitType.Red) {
                             // An index outside the saved materials falls back to the faction's
                             // default material instead of failing the whole restore.
                             try {
-                                renderer.sharedMaterial = selectedUnitsOriginalMaterials[i2, i5];
+                                renderer.sharedMaterial = selectedUnitsOriginalMaterials[row, column];
                             } catch {
                                 renderer.sharedMaterial = defaultEnemyMaterial;
                             }
                         } else {
                             try {
-                                renderer.sharedMaterial = selectedUnitsOriginalMaterials[i2, i5];
+                                renderer.sharedMaterial = selectedUnitsOriginalMaterials[row, column];
                             } catch {
                                 renderer.sharedMaterial = defaultAlliedMaterial;
                             }
                         }
-                        i5++;
+                        column++;
                     }
-                    i5 = 0;
-                    i2++;
+                    column = 0;
+                    row++;
                     if(unit.GetComponent<Horse_AI>() != null) {
                         foreach(var renderer in unit.GetComponent<Horse_AI>().rider.GetComponentsInChildren<SkinnedMeshRenderer>()) {
                             if(unit.GetComponent<CustomBattleEditorUnit>().unitType == Unit.UnitType.Red) {
                                 try {
-                                    renderer.sharedMaterial = selectedUnitsOriginalMaterials[i2, i5];
+                                    renderer.sharedMaterial = selectedUnitsOriginalMaterials[row, column];
                                 } catch {
                                     renderer.sharedMaterial = defaultEnemyMaterial;
                                 }
                             } else {
                                 try {
-                                    renderer.sharedMaterial = selectedUnitsOriginalMaterials[i2, i5];
+                                    renderer.sharedMaterial = selectedUnitsOriginalMaterials[row, column];
                                 } catch {
                                     renderer.sharedMaterial = defaultAlliedMaterial;
                                 }
                             }
-                            i5++;
+                            column++;
                         }
-                        i2++;
+                        row++;
                     }
                     if(unit.GetComponent<Elephant_AI>() != null) {
                         foreach(var renderer in unit.GetComponent<Elephant_AI>().rider.GetComponentsInChildren<SkinnedMeshRenderer>()) {
                             if(unit.GetComponent<CustomBattleEditorUnit>().unitType == Unit.UnitType.Red) {
                                 try {
-                                    renderer.sharedMaterial = selectedUnitsOriginalMaterials[i2, i5];
+                                    renderer.sharedMaterial = selectedUnitsOriginalMaterials[row, column];
                                 } catch {
                                     renderer.sharedMaterial = defaultEnemyMaterial;
                                 }
                             } else {
                                 try {
-                                    renderer.sharedMaterial = selectedUnitsOriginalMaterials[i2, i5];
+                                    renderer.sharedMaterial = selectedUnitsOriginalMaterials[row, column];
                                 } catch {
                                     renderer.sharedMaterial = defaultAlliedMaterial;
                                 }
                             }
-                            i5++;
+                            column++;
                         }
-                        i2++;
+                        row++;
                     }
                     if(unit.GetComponent<AI>() != null) {
                         // Siege AI types expose a public controlUnit field; reflection finds it on
                         // any AI subclass so the crew is highlighted with the machine.
-                        FieldInfo cUnit = unit.GetComponent<AI>().GetType().GetField("controlUnit");
-                        if(cUnit != null) {
-                            Unit uni = (Unit)cUnit.GetValue(unit.GetComponent<AI>());
-                            foreach(var renderer in uni.GetComponentsInChildren<SkinnedMeshRenderer>()) {
+                        FieldInfo controlUnitField = unit.GetComponent<AI>().GetType().GetField("controlUnit");
+                        if(controlUnitField != null) {
+                            Unit controlUnit = (Unit)controlUnitField.GetValue(unit.GetComponent<AI>());
+                            foreach(var renderer in controlUnit.GetComponentsInChildren<SkinnedMeshRenderer>()) {
                                 if(unit.GetComponent<CustomBattleEditorUnit>().unitType == Unit.UnitType.Red) {
                                     try {
-                                        renderer.sharedMaterial = selectedUnitsOriginalMaterials[i2, i5];
+                                        renderer.sharedMaterial = selectedUnitsOriginalMaterials[row, column];
                                     } catch {
                                         renderer.sharedMaterial = defaultEnemyMaterial;
                                     }
                                 } else {
                                     try {
-                                        renderer.sharedMaterial = selectedUnitsOriginalMaterials[i2, i5];
+                                        renderer.sharedMaterial = selectedUnitsOriginalMaterials[row, column];
                                     } catch {
                                         renderer.sharedMaterial = defaultAlliedMaterial;
                                     }
                                 }
-                                i5++;
+                                column++;
                             }
-                            i2++;
+                            row++;
                         }
                     }
                 } else if(unit.GetComponent<CustomBattleCustomObject>() != null) {
-                    i5 = 0;
+                    column = 0;
                     foreach(var renderer in unit.GetComponentsInChildren<MeshRenderer>(false)) {
                         try {
-                            renderer.sharedMaterial = selectedUnitsOriginalMaterials[i2, i5];
+                            renderer.sharedMaterial = selectedUnitsOriginalMaterials[row, column];
                         } catch {
                             renderer.sharedMaterial = defaultEnemyMaterial;
                         }
-                        i5++;
+                        column++;
                     }
-                    i2++;
+                    row++;
                 }
             }
         }
@@ -1456,18 +1451,18 @@ public class CustomBattleEditor : MonoBehaviour {
                 if(unit.GetComponent<AI>() != null) {
                     var instantiatedCircle = Instantiate(unitRangeCircle);
                     instantiatedCircle.transform.position = unit.transform.position;
-                    float mSize = unit.GetComponent<AI>().followDistance;
+                    float followDist = unit.GetComponent<AI>().followDistance;
                     if(unit.guardMode && unit.GetComponent<Distance_AI>() == null) {
                         if(unit.doubleRange)
-                            mSize *= 2;
+                            followDist *= 2;
                         else if(unit.halfRange)
-                            mSize *= 0.5f;
+                            followDist *= 0.5f;
                         else if(unit.quaterRange)
-                            mSize *= 0.25f;
+                            followDist *= 0.25f;
                     }
                     // Range circles scale with followDistance; guard mode scales it by 2, 0.5 or
                     // 0.25, except for ranged units, whose range stays unchanged.
-                    instantiatedCircle.transform.localScale = new Vector3(100 * mSize, 100 * mSize, 100);
+                    instantiatedCircle.transform.localScale = new Vector3(100 * followDist, 100 * followDist, 100);
                     if(unit.unitType == Unit.UnitType.Red) {
                         instantiatedCircle.GetComponent<MeshRenderer>().sharedMaterial = redUnitRangeCircle;
                     } else {
@@ -1478,46 +1473,46 @@ public class CustomBattleEditor : MonoBehaviour {
                 checkedUnits.Add(unit.gameObject);
                 checkedUnitsMaterials.Add(tempMaterials.ToArray());
                 if(unit.GetComponent<Horse_AI>() != null) {
-                    var tempMaterials2 = new List<Material>();
+                    var riderMaterials = new List<Material>();
                     foreach(var renderer in unit.GetComponent<Horse_AI>().rider.GetComponentsInChildren<SkinnedMeshRenderer>()) {
                         if(unit.unitType == Unit.UnitType.Red) {
-                            tempMaterials2.Add(renderer.sharedMaterial);
+                            riderMaterials.Add(renderer.sharedMaterial);
                             renderer.sharedMaterial = highlightedRedMaterial;
                         } else {
-                            tempMaterials2.Add(renderer.sharedMaterial);
+                            riderMaterials.Add(renderer.sharedMaterial);
                             renderer.sharedMaterial = highlightedBlueMaterial;
                         }
                     }
-                    checkedUnitsMaterials.Add(tempMaterials2.ToArray());
+                    checkedUnitsMaterials.Add(riderMaterials.ToArray());
                 }
                 if(unit.GetComponent<Elephant_AI>() != null) {
-                    var tempMaterials2 = new List<Material>();
+                    var riderMaterials = new List<Material>();
                     foreach(var renderer in unit.GetComponent<Elephant_AI>().rider.GetComponentsInChildren<SkinnedMeshRenderer>()) {
                         if(unit.unitType == Unit.UnitType.Red) {
-                            tempMaterials2.Add(renderer.sharedMaterial);
+                            riderMaterials.Add(renderer.sharedMaterial);
                             renderer.sharedMaterial = highlightedRedMaterial;
                         } else {
-                            tempMaterials2.Add(renderer.sharedMaterial);
+                            riderMaterials.Add(renderer.sharedMaterial);
                             renderer.sharedMaterial = highlightedBlueMaterial;
                         }
                     }
-                    checkedUnitsMaterials.Add(tempMaterials2.ToArray());
+                    checkedUnitsMaterials.Add(riderMaterials.ToArray());
                 }
                 if(unit.GetComponent<AI>() != null) {
-                    FieldInfo cUnit = unit.GetComponent<AI>().GetType().GetField("controlUnit");
-                    if(cUnit != null) {
-                        Unit uni = (Unit)cUnit.GetValue(unit.GetComponent<AI>());
-                        var tempMaterials2 = new List<Material>();
-                        foreach(var renderer in uni.GetComponentsInChildren<SkinnedMeshRenderer>()) {
+                    FieldInfo controlUnitField = unit.GetComponent<AI>().GetType().GetField("controlUnit");
+                    if(controlUnitField != null) {
+                        Unit controlUnit = (Unit)controlUnitField.GetValue(unit.GetComponent<AI>());
+                        var crewMaterials = new List<Material>();
+                        foreach(var renderer in controlUnit.GetComponentsInChildren<SkinnedMeshRenderer>()) {
                             if(unit.unitType == Unit.UnitType.Red) {
-                                tempMaterials2.Add(renderer.sharedMaterial);
+                                crewMaterials.Add(renderer.sharedMaterial);
                                 renderer.sharedMaterial = highlightedRedMaterial;
                             } else {
-                                tempMaterials2.Add(renderer.sharedMaterial);
+                                crewMaterials.Add(renderer.sharedMaterial);
                                 renderer.sharedMaterial = highlightedBlueMaterial;
                             }
                         }
-                        checkedUnitsMaterials.Add(tempMaterials2.ToArray());
+                        checkedUnitsMaterials.Add(crewMaterials.ToArray());
                     }
                 }
             }
@@ -1538,9 +1533,9 @@ public class CustomBattleEditor : MonoBehaviour {
         // The second dimension is a fixed cap of 10000 materials per selected entry; rows are
         // filled only up to each entry's recorded count.
         selectedUnitsOriginalMaterials = new Material[checkedUnitsMaterials.Count, 10000];
-        for(int i3 = 0; i3 < selectedUnitsOriginalMaterials.GetLength(0); i3++) {
-            for(int i4 = 0; i4 < checkedUnitsMaterials[i3].Length; i4++) {
-                selectedUnitsOriginalMaterials[i3, i4] = checkedUnitsMaterials[i3][i4];
+        for(int row = 0; row < selectedUnitsOriginalMaterials.GetLength(0); row++) {
+            for(int column = 0; column < checkedUnitsMaterials[row].Length; column++) {
+                selectedUnitsOriginalMaterials[row, column] = checkedUnitsMaterials[row][column];
             }
         }
         selectedUnits = checkedUnits.ToArray();
@@ -1632,17 +1627,17 @@ public class CustomBattleEditor : MonoBehaviour {
     /// Returns the object's position with y set to the first terrain or placement hit below height
     /// 100; without a hit the position is unchanged.
     /// </summary>
-    Vector3 placeOnTerrain(GameObject o) {
-        Vector3 r = o.transform.position;
+    Vector3 placeOnTerrain(GameObject target) {
+        Vector3 position = target.transform.position;
         RaycastHit hit;
-        var v = r;
+        var v = position;
         v.y = 100;
         Ray ray = new Ray(v, Vector3.down);
         bool col = Physics.Raycast(ray, out hit, Mathf.Infinity, LayerMask.GetMask("TerrainPlane", "PlacementLayer"));
         if(col) {
-            r.y = hit.point.y;
+            position.y = hit.point.y;
         }
-        return r;
+        return position;
     }
 
     void placementShapeChanged(PlacementShape shape) {
@@ -1719,43 +1714,43 @@ public class CustomBattleEditor : MonoBehaviour {
     /// Strips runtime behaviour (camera, controller, health, weapons, Unit) from a spawned prefab
     /// so it stays inert in the editor, and tags it with the id used for save and undo.
     /// </summary>
-    void preparePreviewObject(GameObject p, int id, CustomBattleData.CustomBattleObject data = null) {
-        if(p.GetComponentInChildren<Camera>() != null) {
-            p.GetComponentInChildren<Camera>().gameObject.SetActive(false);
+    void preparePreviewObject(GameObject previewObject, int id, CustomBattleData.CustomBattleObject data = null) {
+        if(previewObject.GetComponentInChildren<Camera>() != null) {
+            previewObject.GetComponentInChildren<Camera>().gameObject.SetActive(false);
         }
-        if(p.GetComponent<CharacterMovementController>() != null) {
-            Destroy(p.GetComponent<CharacterMovementController>());
+        if(previewObject.GetComponent<CharacterMovementController>() != null) {
+            Destroy(previewObject.GetComponent<CharacterMovementController>());
             // Removing a movement controller marks the playable character, so the chosen equipment
             // is re-applied once it has settled.
             equipmentPanel.Invoke("invokeEventFromOutside", 0.5f);
         }
-        if(p.GetComponent<AI>() != null) {
-            p.GetComponent<AI>().ignoreCharacterController = true;
+        if(previewObject.GetComponent<AI>() != null) {
+            previewObject.GetComponent<AI>().ignoreCharacterController = true;
         }
-        if(p.GetComponent<HealthComponent>() != null) {
-            Destroy(p.GetComponent<HealthComponent>());
+        if(previewObject.GetComponent<HealthComponent>() != null) {
+            Destroy(previewObject.GetComponent<HealthComponent>());
         }
-        if(p.GetComponent<CharacterBodyParts>() != null) {
-            Destroy(p.GetComponent<CharacterBodyParts>());
+        if(previewObject.GetComponent<CharacterBodyParts>() != null) {
+            Destroy(previewObject.GetComponent<CharacterBodyParts>());
         }
-        foreach(var weapon in p.GetComponentsInChildren<Weapon>()) {
+        foreach(var weapon in previewObject.GetComponentsInChildren<Weapon>()) {
             // Weapon.Start runs before the component is removed so the held model keeps its
             // initialised state.
             weapon.Start();
             Destroy(weapon);
         }
-        if(p.GetComponent<CharacterController>() != null) {
-            Destroy(p.GetComponent<CharacterController>());
+        if(previewObject.GetComponent<CharacterController>() != null) {
+            Destroy(previewObject.GetComponent<CharacterController>());
         }
-        if(p.GetComponent<Unit>() != null) {
-            var wasUnitRed = p.GetComponent<Unit>().unitType;
-            var wasUnitPlayer = p.GetComponent<Unit>().isPlayer;
-            Destroy(p.GetComponent<Unit>());
+        if(previewObject.GetComponent<Unit>() != null) {
+            var unitType = previewObject.GetComponent<Unit>().unitType;
+            var wasUnitPlayer = previewObject.GetComponent<Unit>().isPlayer;
+            Destroy(previewObject.GetComponent<Unit>());
             // Unit is swapped for CustomBattleEditorUnit, keeping faction and player flag;
             // counting, saving and selection all look for this component.
-            var unitComponent = p.AddComponent<CustomBattleEditorUnit>();
+            var unitComponent = previewObject.AddComponent<CustomBattleEditorUnit>();
             unitComponent.id = id;
-            unitComponent.unitType = wasUnitRed;
+            unitComponent.unitType = unitType;
             unitComponent.isPlayer = wasUnitPlayer;
             if(data != null) {
                 if(data.guardMode) {
@@ -1771,37 +1766,37 @@ public class CustomBattleEditor : MonoBehaviour {
         } else {
             // Anything without Unit becomes a custom object so it can still be selected, saved and
             // deleted.
-            p.AddComponent<CustomBattleCustomObject>().id = id;
+            previewObject.AddComponent<CustomBattleCustomObject>().id = id;
         }
-        if(p.GetComponent<Horse_AI>() != null) {
-            if(p.GetComponent<Horse_AI>().rider != null)
-                Destroy(p.GetComponent<Horse_AI>().rider.GetComponentInChildren<Weapon>());
+        if(previewObject.GetComponent<Horse_AI>() != null) {
+            if(previewObject.GetComponent<Horse_AI>().rider != null)
+                Destroy(previewObject.GetComponent<Horse_AI>().rider.GetComponentInChildren<Weapon>());
             else {
-                p.GetComponent<Horse_AI>().rider = Instantiate(p.GetComponent<Horse_AI>().riderPrefab,
-p.GetComponent<Horse_AI>().riderSpawnPos.transform.TransformPoint(Vector3.zero),
-Quaternion.Euler(p.GetComponent<Horse_AI>().riderRotation));
-                p.GetComponent<Horse_AI>().rider.GetComponentInChildren<Weapon>().transform.localPosition =
-                    p.GetComponent<Horse_AI>().rider.GetComponentInChildren<Weapon>().defaultHoldPosition;
-                p.GetComponent<Horse_AI>().rider.GetComponentInChildren<Weapon>().transform.localRotation =
-                    Quaternion.Euler(p.GetComponent<Horse_AI>().rider.GetComponentInChildren<Weapon>().defaultHoldRotation);
-                Destroy(p.GetComponent<Horse_AI>().rider.GetComponentInChildren<Weapon>());
+                previewObject.GetComponent<Horse_AI>().rider = Instantiate(previewObject.GetComponent<Horse_AI>().riderPrefab,
+previewObject.GetComponent<Horse_AI>().riderSpawnPos.transform.TransformPoint(Vector3.zero),
+Quaternion.Euler(previewObject.GetComponent<Horse_AI>().riderRotation));
+                previewObject.GetComponent<Horse_AI>().rider.GetComponentInChildren<Weapon>().transform.localPosition =
+                    previewObject.GetComponent<Horse_AI>().rider.GetComponentInChildren<Weapon>().defaultHoldPosition;
+                previewObject.GetComponent<Horse_AI>().rider.GetComponentInChildren<Weapon>().transform.localRotation =
+                    Quaternion.Euler(previewObject.GetComponent<Horse_AI>().rider.GetComponentInChildren<Weapon>().defaultHoldRotation);
+                Destroy(previewObject.GetComponent<Horse_AI>().rider.GetComponentInChildren<Weapon>());
             }
         }
-        if(p.GetComponent<Elephant_AI>() != null) {
-            foreach(var weapon in p.GetComponentsInChildren<Weapon>()) {
+        if(previewObject.GetComponent<Elephant_AI>() != null) {
+            foreach(var weapon in previewObject.GetComponentsInChildren<Weapon>()) {
                 weapon.deactivated = true;
             }
-            if(p.GetComponent<Elephant_AI>().rider != null) {
-                Destroy(p.GetComponent<Elephant_AI>().rider.GetComponent<CharacterBodyParts>());
-                Destroy(p.GetComponent<Elephant_AI>().rider.GetComponent<HealthComponent>());
-                Destroy(p.GetComponent<Elephant_AI>().rider.GetComponentInChildren<Weapon>());
+            if(previewObject.GetComponent<Elephant_AI>().rider != null) {
+                Destroy(previewObject.GetComponent<Elephant_AI>().rider.GetComponent<CharacterBodyParts>());
+                Destroy(previewObject.GetComponent<Elephant_AI>().rider.GetComponent<HealthComponent>());
+                Destroy(previewObject.GetComponent<Elephant_AI>().rider.GetComponentInChildren<Weapon>());
             } else {
-                p.GetComponent<Elephant_AI>().rider = Instantiate(p.GetComponent<Elephant_AI>().riderPrefab,
-p.GetComponent<Elephant_AI>().riderSpawnPos.transform.TransformPoint(Vector3.zero),
-Quaternion.Euler(p.GetComponent<Elephant_AI>().riderRotation));
-                Destroy(p.GetComponent<Elephant_AI>().rider.GetComponent<CharacterBodyParts>());
-                Destroy(p.GetComponent<Elephant_AI>().rider.GetComponent<HealthComponent>());
-                Destroy(p.GetComponent<Elephant_AI>().rider.GetComponentInChildren<Weapon>());
+                previewObject.GetComponent<Elephant_AI>().rider = Instantiate(previewObject.GetComponent<Elephant_AI>().riderPrefab,
+previewObject.GetComponent<Elephant_AI>().riderSpawnPos.transform.TransformPoint(Vector3.zero),
+Quaternion.Euler(previewObject.GetComponent<Elephant_AI>().riderRotation));
+                Destroy(previewObject.GetComponent<Elephant_AI>().rider.GetComponent<CharacterBodyParts>());
+                Destroy(previewObject.GetComponent<Elephant_AI>().rider.GetComponent<HealthComponent>());
+                Destroy(previewObject.GetComponent<Elephant_AI>().rider.GetComponentInChildren<Weapon>());
             }
         }
     }
@@ -1878,11 +1873,11 @@ Quaternion.Euler(p.GetComponent<Elephant_AI>().riderRotation));
             if(undo.action == TroopPlacementUndoData.TroopPlacementAction.Removed) {
                 Dictionary<int, GameObject> troopDictionary = getTroopDictionary();
                 for(int i = 0; i < undo.ids.Length; i++) {
-                    GameObject outValue;
-                    var ret = troopDictionary.TryGetValue(undo.ids[i], out outValue);
-                    if(ret) {
-                        var t = Instantiate(outValue, undo.positions[i], undo.rotations[i]);
-                        preparePreviewObject(t, undo.ids[i]);
+                    GameObject prefab;
+                    var found = troopDictionary.TryGetValue(undo.ids[i], out prefab);
+                    if(found) {
+                        var spawned = Instantiate(prefab, undo.positions[i], undo.rotations[i]);
+                        preparePreviewObject(spawned, undo.ids[i]);
                     }
                 }
 
@@ -2023,20 +2018,20 @@ Quaternion.Euler(p.GetComponent<Elephant_AI>().riderRotation));
     /// have the same id.
     /// </summary>
     public static Dictionary<int, GameObject> getTroopDictionary() {
-        Dictionary<int, GameObject> dic = new Dictionary<int, GameObject>();
-        EnemyDatabase eDatabase = (EnemyDatabase)Resources.Load("CustomAssets/EnemyDatabase");
-        foreach(var item in eDatabase.enemies) {
+        Dictionary<int, GameObject> troopDictionary = new Dictionary<int, GameObject>();
+        EnemyDatabase enemyDatabase = (EnemyDatabase)Resources.Load("CustomAssets/EnemyDatabase");
+        foreach(var item in enemyDatabase.enemies) {
             if(item.prefab != null) {
-                dic.Add(item.id, item.prefab);
+                troopDictionary.Add(item.id, item.prefab);
             }
         }
         ObjectDatabase objectDatabase = (ObjectDatabase)Resources.Load("CustomAssets/ObjectDatabase");
         foreach(var item in objectDatabase.objects) {
             if(item.prefab != null) {
-                dic.Add(item.id, item.prefab);
+                troopDictionary.Add(item.id, item.prefab);
             }
         }
-        return dic;
+        return troopDictionary;
     }
 
     /// <summary>
@@ -2065,31 +2060,31 @@ Quaternion.Euler(p.GetComponent<Elephant_AI>().riderRotation));
 
         for(int i = 0; i < data.objects.Length; i++) {
             if(data.objects[i].id == -1) {
-                var t = Instantiate(targetMarkerPrefab, data.objects[i].pos.UnityVector3, Quaternion.Euler(data.objects[i].rot.UnityVector3));
-                preparePreviewObject(t, data.objects[i].id);
-                targetMarker = t;
+                var spawned = Instantiate(targetMarkerPrefab, data.objects[i].pos.UnityVector3, Quaternion.Euler(data.objects[i].rot.UnityVector3));
+                preparePreviewObject(spawned, data.objects[i].id);
+                targetMarker = spawned;
             } else if(data.objects[i].id == -2) {
-                var t = Instantiate(playerPrefab, data.objects[i].pos.UnityVector3, Quaternion.Euler(data.objects[i].rot.UnityVector3));
-                preparePreviewObject(t, data.objects[i].id);
-                player = t;
+                var spawned = Instantiate(playerPrefab, data.objects[i].pos.UnityVector3, Quaternion.Euler(data.objects[i].rot.UnityVector3));
+                preparePreviewObject(spawned, data.objects[i].id);
+                player = spawned;
             } else if(data.objects[i].id == -4) {
-                var t = Instantiate(kingPrefab, data.objects[i].pos.UnityVector3, Quaternion.Euler(data.objects[i].rot.UnityVector3));
-                preparePreviewObject(t, data.objects[i].id);
-                king = t;
+                var spawned = Instantiate(kingPrefab, data.objects[i].pos.UnityVector3, Quaternion.Euler(data.objects[i].rot.UnityVector3));
+                preparePreviewObject(spawned, data.objects[i].id);
+                king = spawned;
             } else {
-                GameObject outValue;
-                var ret = troopDictionary.TryGetValue(data.objects[i].id, out outValue);
-                if(ret) {
-                    var t = Instantiate(outValue, data.objects[i].pos.UnityVector3, Quaternion.Euler(data.objects[i].rot.UnityVector3));
-                    if(t.GetComponent<Castle>() != null) {
+                GameObject prefab;
+                var found = troopDictionary.TryGetValue(data.objects[i].id, out prefab);
+                if(found) {
+                    var spawned = Instantiate(prefab, data.objects[i].pos.UnityVector3, Quaternion.Euler(data.objects[i].rot.UnityVector3));
+                    if(spawned.GetComponent<Castle>() != null) {
                         var trees = GameObject.FindGameObjectsWithTag("Tree");
                         for(int j = 0; j < trees.Length; j++) {
-                            if(Vector3.Distance(t.transform.position, trees[j].transform.position) < 75) {
+                            if(Vector3.Distance(spawned.transform.position, trees[j].transform.position) < 75) {
                                 Destroy(trees[j]);
                             }
                         }
                     }
-                    preparePreviewObject(t, data.objects[i].id, data.objects[i]);
+                    preparePreviewObject(spawned, data.objects[i].id, data.objects[i]);
                 } else {
                     // Unknown ids are skipped so one bad entry does not stop the rest of the load.
                     print("Error at Id: " + data.objects[i].id);
@@ -2157,9 +2152,9 @@ Quaternion.Euler(p.GetComponent<Elephant_AI>().riderRotation));
             equipmentPanel.uiSwitch.setValue(2);
         }
 
-        var weap = EquipmentPanel.getWeaponFromIndex(data.weaponPrefabIndex);
-        if(weap != null) {
-            equipmentPanel.trySelectWeaponByName(weap.name);
+        var weapon = EquipmentPanel.getWeaponFromIndex(data.weaponPrefabIndex);
+        if(weapon != null) {
+            equipmentPanel.trySelectWeaponByName(weapon.name);
         } else {
             equipmentPanel.trySelectNoneWeapon();
         }
