@@ -42,7 +42,7 @@ public class CampaignLevelPreviewScreen : MonoBehaviour {
         this.backgroundImage.sprite = node.levelIcon;
         // Fifteen levels per chapter: levelIndex 0-14 gives chapter 1, levelIndex 15 gives chapter
         // 2.
-        this.chapterText.text = "CHAPTER " + (node.levelIndex / 15 + 1);
+        this.chapterText.text = "CHAPTER " + (node.levelIndex / CampaignLevelNode.levelsPerChapter + 1);
         this.levelNameText.text = node.levelName.ToUpper();
         this.levelDescriptionText.text = node.levelDescription.ToUpper();
 
