@@ -62,22 +62,22 @@ public class CursorController : MonoBehaviour
             else
             {
 
-                bool isGameFinished = false;
-                // Despite the name, this is true when the panel is missing or the game is not
-                // finished; the cursor is freed only when it is false.
+                bool gameNotFinished = false;
+                // True when the panel is missing or the game is not finished; the cursor is freed
+                // only when it is false.
                 if (endGamePanel == null)
                 {
-                    isGameFinished = true;
+                    gameNotFinished = true;
                 }
                 else
                 {
                     if (!endGamePanel.isGameFinished)
                     {
-                        isGameFinished = true;
+                        gameNotFinished = true;
                     }
                 }
 
-                if (pauseMenu.backGroundPanel.gameObject.activeInHierarchy || customBattleCanvas != null || !isGameFinished)
+                if (pauseMenu.backGroundPanel.gameObject.activeInHierarchy || customBattleCanvas != null || !gameNotFinished)
                 {
                     if (Cursor.lockState != CursorLockMode.None)
                     {
