@@ -125,10 +125,10 @@ public class PauseMenu : MonoBehaviour {
                 // exists.
                 try
                 {
-                    GameObject cameraObject = FindObjectOfType<CharacterMovementController>().gameObject;
-                    Destroy(cameraObject.GetComponent<CharacterMovementController>());
-                    Destroy(cameraObject.GetComponent<CharacterAnimationHelper>());
-                    cameraObject.GetComponent<CharacterBodyParts>().createCompleteRagdoll();
+                    GameObject player = FindObjectOfType<CharacterMovementController>().gameObject;
+                    Destroy(player.GetComponent<CharacterMovementController>());
+                    Destroy(player.GetComponent<CharacterAnimationHelper>());
+                    player.GetComponent<CharacterBodyParts>().createCompleteRagdoll();
                 }
                 catch
                 {
