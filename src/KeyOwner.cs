@@ -10,7 +10,7 @@ public class KeyOwner : MonoBehaviour {
         if (gameObject.GetComponent<Unit>() == null) {
             Vector3 pos = gameObject.transform.position;
             pos.y++;
-            GameObject keyPrefab = Instantiate(Resources.Load<GameObject>(keyPrefabPath), pos, Quaternion.identity);
+            Instantiate(Resources.Load<GameObject>(keyPrefabPath), pos, Quaternion.identity);
             // Only this component is removed, so the key drops exactly once.
             Destroy(this);
         }
