@@ -64,15 +64,15 @@ public class CampaignController : MonoBehaviour {
 
         //if the player travels through a campaign wall he has a shield and weapon
         if (CampaignLevelData.weaponPrefab != null) {
-            GameObject weaponPrefab = Instantiate(CampaignLevelData.weaponPrefab);
-            player.GetComponent<CharacterMovementController>().pickupWeapon(weaponPrefab.GetComponent<Weapon>());
+            GameObject weapon = Instantiate(CampaignLevelData.weaponPrefab);
+            player.GetComponent<CharacterMovementController>().pickupWeapon(weapon.GetComponent<Weapon>());
         }
         if (CampaignLevelData.shieldPrefab != null) {
             // The existing shield is destroyed first so the player never holds two.
             if (player.GetComponentInChildren<Shield>() != null)
                 Destroy(player.GetComponentInChildren<Shield>().gameObject);
-            GameObject shieldPrefab = Instantiate(CampaignLevelData.shieldPrefab);
-            player.GetComponent<CharacterMovementController>().pickupShield(shieldPrefab.GetComponent<Shield>());
+            GameObject shield = Instantiate(CampaignLevelData.shieldPrefab);
+            player.GetComponent<CharacterMovementController>().pickupShield(shield.GetComponent<Shield>());
         } else if (player.GetComponentInChildren<Shield>() != null)
             Destroy(player.GetComponentInChildren<Shield>().gameObject);
 
