@@ -50,13 +50,13 @@ public class MainMenuEnvironment : MonoBehaviour
 		{
 			// Red spawns 20 units to the right or ahead of the look point, blue on the opposite
 			// side, so they meet in the middle.
-			Vector3 spawnPos = Random.value > 0.5f ? environmentLookPoint.transform.position + environmentLookPoint.transform.right * 20 : environmentLookPoint.transform.position + environmentLookPoint.transform.forward * 20;
+			Vector3 redSpawnPos = Random.value > 0.5f ? environmentLookPoint.transform.position + environmentLookPoint.transform.right * 20 : environmentLookPoint.transform.position + environmentLookPoint.transform.forward * 20;
 
-			Instantiate (redUnits [Random.Range (0, redUnits.Length)].prefab, spawnPos, Quaternion.identity);
+			Instantiate (redUnits [Random.Range (0, redUnits.Length)].prefab, redSpawnPos, Quaternion.identity);
 
-			Vector3 spawnPos2 = Random.value > 0.5f ? environmentLookPoint.transform.position - environmentLookPoint.transform.right * 20 : environmentLookPoint.transform.position - environmentLookPoint.transform.forward * 20;
+			Vector3 blueSpawnPos = Random.value > 0.5f ? environmentLookPoint.transform.position - environmentLookPoint.transform.right * 20 : environmentLookPoint.transform.position - environmentLookPoint.transform.forward * 20;
 
-			Instantiate (blueUnits [Random.Range (0, blueUnits.Length)].prefab, spawnPos2, Quaternion.identity);
+			Instantiate (blueUnits [Random.Range (0, blueUnits.Length)].prefab, blueSpawnPos, Quaternion.identity);
 
 			// One pair every 7.5 seconds, without limit.
 			yield return new WaitForSeconds (7.5f);
