@@ -523,7 +523,7 @@ public class EquipmentPanel : MonoBehaviour
             weapons[i] = new EquipmentObject(dbWeapons[i].prefab, dbWeapons[i].icon, dbWeapons[i].name, dbWeapons[i].type);
         }
 
-        weapons[weapons.Length - 1] = new EquipmentPanel.EquipmentObject((GameObject)null, Resources.Load<Sprite>("UI/Equipment/Equipment_None"), "None", WeaponDatabase.Weapon.WType.All);
+        weapons[weapons.Length - 1] = new EquipmentObject(null, Resources.Load<Sprite>("UI/Equipment/Equipment_None"), "None", WeaponDatabase.Weapon.WType.All);
 
         weapons = weapons.OrderBy(n => n.type == WeaponDatabase.Weapon.WType.Melee)
             .ThenBy(n => n.type == WeaponDatabase.Weapon.WType.Distance)
@@ -577,7 +577,7 @@ public class EquipmentPanel : MonoBehaviour
             weapons[i] = new EquipmentObject(dbWeapons[i].prefab, dbWeapons[i].icon, dbWeapons[i].name, dbWeapons[i].type);
         }
 
-        weapons[weapons.Length - 1] = new EquipmentPanel.EquipmentObject((GameObject)null, Resources.Load<Sprite>("UI/Equipment/Equipment_None"), "None", WeaponDatabase.Weapon.WType.All);
+        weapons[weapons.Length - 1] = new EquipmentObject(null, Resources.Load<Sprite>("UI/Equipment/Equipment_None"), "None", WeaponDatabase.Weapon.WType.All);
 
         weapons = weapons.OrderBy(n => n.type == WeaponDatabase.Weapon.WType.Melee)
             .ThenBy(n => n.type == WeaponDatabase.Weapon.WType.Distance)
