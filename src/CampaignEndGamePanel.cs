@@ -19,8 +19,7 @@ public class CampaignEndGamePanel : EndGamePanel {
             string currentSceneName = SceneManager.GetActiveScene().name;
             // Scene names are expected as prefix_number; the number after the first underscore is
             // parsed, and a missing or non-numeric part throws.
-            string s = currentSceneName.Substring(currentSceneName.IndexOf('_') + 1);
-            int currentLevelIndex = System.Int32.Parse(s);
+            int currentLevelIndex = System.Int32.Parse(currentSceneName.Substring(currentSceneName.IndexOf('_') + 1));
 
             lastPlayedLevelIndex = currentLevelIndex;
             SceneManager.LoadScene("CampaignLevelSelection");
