@@ -22,7 +22,6 @@ public class Tooltip : MonoBehaviour {
         //Set Size
         gameObject.GetComponent<RectTransform>().sizeDelta = preferedSize();
 
-        float width = gameObject.GetComponent<RectTransform>().sizeDelta.x;
         float height = gameObject.GetComponent<RectTransform>().sizeDelta.y;
 
         gameObject.GetComponent<RectTransform>().localPosition = new Vector3(pos.x, pos.y - (((height / 2) * 1.1f)), -1);
