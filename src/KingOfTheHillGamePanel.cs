@@ -167,7 +167,7 @@ public class KingOfTheHillGamePanel : MonoBehaviour
             return;
         }
 
-        GameObject map = Instantiate(KingOfTheHillData.mapPrefab, Vector3.zero, KingOfTheHillData.mapPrefab.transform.rotation) as GameObject;
+        GameObject map = Instantiate(KingOfTheHillData.mapPrefab, Vector3.zero, KingOfTheHillData.mapPrefab.transform.rotation);
         currentMap = map.GetComponent<KingOfTheHillMap>();
 
         
@@ -252,18 +252,18 @@ public class KingOfTheHillGamePanel : MonoBehaviour
         for (int i = 0; i < cbp.Length; i++)
         {
             // Spawned far away first, then moved onto a spawn point by placePlayer.
-            cbp[i] = Instantiate(bluePlayers[i], new Vector3(10000, 10000, 10000), bluePlayers[i].transform.rotation) as GameObject;
+            cbp[i] = Instantiate(bluePlayers[i], new Vector3(10000, 10000, 10000), bluePlayers[i].transform.rotation);
             placePlayer(cbp[i]);
         }
 
         for(int i = 0; i < crp.Length; i++)
         {
-            crp[i] = Instantiate(redPlayers[i], new Vector3(10000, 10000, 10000), redPlayers[i].transform.rotation) as GameObject;
+            crp[i] = Instantiate(redPlayers[i], new Vector3(10000, 10000, 10000), redPlayers[i].transform.rotation);
             placePlayer(crp[i]);
         }
 
         // The local player is placed last, after the AI fighters have used their spawn points.
-        player = Instantiate(Resources.Load("Prefabs/Character") as GameObject, new Vector3(10000, 10000, 10000), Quaternion.identity) as GameObject;
+        player = Instantiate(Resources.Load("Prefabs/Character") as GameObject, new Vector3(10000, 10000, 10000), Quaternion.identity);
         placePlayer(player);
 
         //Setup respawnPanel
@@ -301,7 +301,7 @@ public class KingOfTheHillGamePanel : MonoBehaviour
             if (player.GetComponent<CharacterMovementController>().currentWeapon == null && KingOfTheHillData.weaponPrefab != null)
             {
                 //Graphics
-                GameObject swordGO = Instantiate(KingOfTheHillData.weaponPrefab) as GameObject;
+                GameObject swordGO = Instantiate(KingOfTheHillData.weaponPrefab);
                 // Scaled by 100 before being handed to the character.
                 swordGO.transform.localScale = new Vector3(100f, 100f, 100f);
 
@@ -491,14 +491,14 @@ public class KingOfTheHillGamePanel : MonoBehaviour
     /// </summary>
     IEnumerator respawnPlayer(bool blue, int index, bool player)
     {
-        yield return new WaitForSeconds((float)KingOfTheHillData.respawnTime);
+        yield return new WaitForSeconds(KingOfTheHillData.respawnTime);
 
         if(player)
         {
             // Removes the dead player's camera before the new character brings its own.
             Destroy(Camera.main.gameObject);
 
-            this.player = Instantiate(Resources.Load("Prefabs/Character") as GameObject, new Vector3(10000, 10000, 10000), Quaternion.identity) as GameObject;
+            this.player = Instantiate(Resources.Load("Prefabs/Character") as GameObject, new Vector3(10000, 10000, 10000), Quaternion.identity);
             placePlayer(this.player);
             pr = false;
         }
@@ -506,7 +506,7 @@ public class KingOfTheHillGamePanel : MonoBehaviour
         {
             if (blue)
             {
-                cbp[index] = Instantiate(bluePlayers[index], new Vector3(10000, 10000, 10000), bluePlayers[index].transform.rotation) as GameObject;
+                cbp[index] = Instantiate(bluePlayers[index], new Vector3(10000, 10000, 10000), bluePlayers[index].transform.rotation);
                 placePlayer(cbp[index]);
                 // Flag cleared only after the new unit exists, so the watcher sees the slot as
                 // alive again.
@@ -514,7 +514,7 @@ public class KingOfTheHillGamePanel : MonoBehaviour
             }
             else
             {
-                crp[index] = Instantiate(redPlayers[index], new Vector3(10000, 10000, 10000), redPlayers[index].transform.rotation) as GameObject;
+                crp[index] = Instantiate(redPlayers[index], new Vector3(10000, 10000, 10000), redPlayers[index].transform.rotation);
                 placePlayer(crp[index]);
                 crpr[index] = false;
             }
