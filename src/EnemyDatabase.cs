@@ -17,22 +17,18 @@ public class EnemyDatabase : ScriptableObject {
         return enemies.Where(n => n.type == Unit.UnitType.Blue && n.prefab != null).ToArray();
     }
     public EnemyDatabaseEnemy[] getKingOfTheHillRedUnits() {
-        var annonymousThing = true;
-        // Keeps only entries flagged for King of the Hill; the local is always true.
-        return enemies.Where(n => n.type == Unit.UnitType.Red && n.prefab != null && n.allowInKingOfTheHill == annonymousThing).ToArray();
+        // Keeps only entries flagged for King of the Hill.
+        return enemies.Where(n => n.type == Unit.UnitType.Red && n.prefab != null && n.allowInKingOfTheHill).ToArray();
     }
     public EnemyDatabaseEnemy[] getKingOfTheHillBlueUnits() {
-        bool annonymousThing = true;
-        return enemies.Where(n => n.type == Unit.UnitType.Blue && n.prefab != null && n.allowInKingOfTheHill == annonymousThing).ToArray();
+        return enemies.Where(n => n.type == Unit.UnitType.Blue && n.prefab != null && n.allowInKingOfTheHill).ToArray();
     }
     public EnemyDatabaseEnemy[] getConquestRedUnits() {
-        bool annonymousThing = true;
         // Same filter for Conquest.
-        return enemies.Where(n => n.type == Unit.UnitType.Red && n.prefab != null && n.allowInConquest == annonymousThing).ToArray();
+        return enemies.Where(n => n.type == Unit.UnitType.Red && n.prefab != null && n.allowInConquest).ToArray();
     }
     public EnemyDatabaseEnemy[] getConquestBlueUnits() {
-        bool annonymousThing = true;
-        return enemies.Where(n => n.type == Unit.UnitType.Blue && n.prefab != null && n.allowInConquest == annonymousThing).ToArray();
+        return enemies.Where(n => n.type == Unit.UnitType.Blue && n.prefab != null && n.allowInConquest).ToArray();
     }
 
     public GameObject getPrefab(int id) {
