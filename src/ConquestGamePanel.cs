@@ -266,7 +266,7 @@ public class ConquestGamePanel : MonoBehaviour {
     void Update () {
         // Stays true only if the player stands at no flag, in which case the current-flag bar is
         // hidden.
-        bool flag = true;
+        bool playerAtNoFlag = true;
 
         for(int i = 0; i < flags.Length; i++)
         {
@@ -289,7 +289,7 @@ public class ConquestGamePanel : MonoBehaviour {
 
             if (flags[i].flag.playerIsInRange)
             {
-                flag = false;
+                playerAtNoFlag = false;
 
                 currentFlagProgressbar.transform.parent.gameObject.SetActive(true);
 
@@ -310,7 +310,7 @@ public class ConquestGamePanel : MonoBehaviour {
             }
         }
 
-        if (flag)
+        if (playerAtNoFlag)
         {
             currentFlagProgressbar.transform.parent.gameObject.SetActive(false);
         }
@@ -556,9 +556,7 @@ public class ConquestGamePanel : MonoBehaviour {
         RaycastHit hit;
         // Only the TerrainPlane layer set on the map at setup is hit, so units and props do not
         // lift the spawn point.
-        bool b = Physics.Raycast(new Ray(randomSpawnPoint, Vector3.down), out hit, 300, 1 << LayerMask.NameToLayer("TerrainPlane"));
-
-        if (b)
+        if (Physics.Raycast(new Ray(randomSpawnPoint, Vector3.down), out hit, 300, 1 << LayerMask.NameToLayer("TerrainPlane")))
         {
             randomSpawnPoint.y = hit.point.y;
         }
