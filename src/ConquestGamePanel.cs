@@ -80,8 +80,8 @@ public class ConquestGamePanel : MonoBehaviour {
     #endregion
 
     #region Private Variables
-    private int blueSpawnPointAmount;
-    private int redSpawnPointAmount;
+    private int blueSpawnPointIndex;
+    private int redSpawnPointIndex;
     /// <summary>
     /// Each flag stops a second respawn coroutine from starting for the same slot while one is
     /// still waiting.
@@ -370,7 +370,7 @@ public class ConquestGamePanel : MonoBehaviour {
             blueTickets--;
 
             // The player is first put at a base point, and moved to a held flag if one is free.
-            player.transform.position = spawnPoints_blue[blueSpawnPointAmount];
+            player.transform.position = spawnPoints_blue[blueSpawnPointIndex];
             player.transform.Rotate(0, 180, 0);
 
             // Give weapon if player spawns without one
@@ -458,11 +458,11 @@ public class ConquestGamePanel : MonoBehaviour {
             }
             else
             {
-                blueSpawnPointAmount++;
-                if (blueSpawnPointAmount >= spawnPoints_blue.Length)
+                blueSpawnPointIndex++;
+                if (blueSpawnPointIndex >= spawnPoints_blue.Length)
                 {
                     spawnPoints_blue = spawnPoints_blue.shuffleArray<Vector3>();
-                    blueSpawnPointAmount = 0;
+                    blueSpawnPointIndex = 0;
                 }
             }
         }
@@ -478,13 +478,13 @@ public class ConquestGamePanel : MonoBehaviour {
             }
             else
             {
-                player.transform.position = spawnPoints_blue[blueSpawnPointAmount];
+                player.transform.position = spawnPoints_blue[blueSpawnPointIndex];
 
-                blueSpawnPointAmount++;
-                if (blueSpawnPointAmount >= spawnPoints_blue.Length)
+                blueSpawnPointIndex++;
+                if (blueSpawnPointIndex >= spawnPoints_blue.Length)
                 {
                     spawnPoints_blue = spawnPoints_blue.shuffleArray<Vector3>();
-                    blueSpawnPointAmount = 0;
+                    blueSpawnPointIndex = 0;
                 }
             }
         }
@@ -500,13 +500,13 @@ public class ConquestGamePanel : MonoBehaviour {
             }
             else
             {
-                player.transform.position = spawnPoints_red[redSpawnPointAmount];
+                player.transform.position = spawnPoints_red[redSpawnPointIndex];
 
-                redSpawnPointAmount++;
-                if (redSpawnPointAmount >= spawnPoints_red.Length)
+                redSpawnPointIndex++;
+                if (redSpawnPointIndex >= spawnPoints_red.Length)
                 {
                     spawnPoints_red = spawnPoints_red.shuffleArray<Vector3>();
-                    redSpawnPointAmount = 0;
+                    redSpawnPointIndex = 0;
                 }
             }
         }

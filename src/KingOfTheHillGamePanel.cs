@@ -47,8 +47,8 @@ public class KingOfTheHillGamePanel : MonoBehaviour
 
     private KingOfTheHillMap currentMap;
 
-    private int blueSpawnPointAmount;
-    private int redSpawnPointAmount;
+    private int blueSpawnPointIndex;
+    private int redSpawnPointIndex;
 
     //Team list
     private GameObject[] bluePlayers;
@@ -294,7 +294,7 @@ public class KingOfTheHillGamePanel : MonoBehaviour
         if (player.GetComponent<CharacterMovementController>() != null)
         {
             //Player
-            player.transform.position = new Vector3(spawnPoints_blue[blueSpawnPointAmount].x, spawnPoints_blue[blueSpawnPointAmount].y + 0.3f, spawnPoints_blue[blueSpawnPointAmount].z);
+            player.transform.position = new Vector3(spawnPoints_blue[blueSpawnPointIndex].x, spawnPoints_blue[blueSpawnPointIndex].y + 0.3f, spawnPoints_blue[blueSpawnPointIndex].z);
             player.transform.Rotate(0, 90, 0);
 
             //Weapon
@@ -377,13 +377,13 @@ public class KingOfTheHillGamePanel : MonoBehaviour
             }
 
             //At end of function
-            blueSpawnPointAmount++;
+            blueSpawnPointIndex++;
 
             // When all points are used, they are reshuffled and reused from the start.
-            if (blueSpawnPointAmount >= spawnPoints_blue.Length)
+            if (blueSpawnPointIndex >= spawnPoints_blue.Length)
             {
                 spawnPoints_blue = ArrayExtensions.shuffleArray(spawnPoints_blue);
-                blueSpawnPointAmount = 0;
+                blueSpawnPointIndex = 0;
             }
         }
         else
@@ -392,29 +392,29 @@ public class KingOfTheHillGamePanel : MonoBehaviour
             if (player.GetComponent<Unit>().unitType == Unit.UnitType.Blue)
             {
                 //Place player
-                player.transform.position = spawnPoints_blue[blueSpawnPointAmount];
+                player.transform.position = spawnPoints_blue[blueSpawnPointIndex];
 
                 //At end of function
-                blueSpawnPointAmount++;
+                blueSpawnPointIndex++;
 
-                if (blueSpawnPointAmount >= spawnPoints_blue.Length)
+                if (blueSpawnPointIndex >= spawnPoints_blue.Length)
                 {
                     spawnPoints_blue = ArrayExtensions.shuffleArray(spawnPoints_blue);
-                    blueSpawnPointAmount = 0;
+                    blueSpawnPointIndex = 0;
                 }
             }
             else
             {
                 //Place player
-                player.transform.position = spawnPoints_red[redSpawnPointAmount];
+                player.transform.position = spawnPoints_red[redSpawnPointIndex];
 
                 //At end of function
-                redSpawnPointAmount++;
+                redSpawnPointIndex++;
 
-                if (redSpawnPointAmount >= spawnPoints_red.Length)
+                if (redSpawnPointIndex >= spawnPoints_red.Length)
                 {
                     spawnPoints_red = ArrayExtensions.shuffleArray(spawnPoints_red);
-                    redSpawnPointAmount = 0;
+                    redSpawnPointIndex = 0;
                 }
             }
         }
