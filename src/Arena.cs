@@ -129,9 +129,9 @@ public class Arena : MonoBehaviour {
                 // Fans with their own Animation get an empty parent at the same position, so the
                 // clip animates relative to that parent instead of the world origin.
                 if (characterObject.GetComponent<Animation>() != null) {
-                    GameObject parentGameobjectObject = new GameObject(characterObject.name);
-                    parentGameobjectObject.transform.position = characterObject.transform.position;
-                    characterObject.transform.SetParent(parentGameobjectObject.transform);
+                    GameObject parentObject = new GameObject(characterObject.name);
+                    parentObject.transform.position = characterObject.transform.position;
+                    characterObject.transform.SetParent(parentObject.transform);
                     characterObject.GetComponent<Animation>().enabled = true;
                 } else {
                     characterObject.AddComponent<CharacterFanAnimation>();
@@ -166,16 +166,16 @@ public class Arena : MonoBehaviour {
         for (int i = 0; i < flagAmount; i++) {
             if (flagPossibleVectors.Count > 0) {
                 int randomVectorIndex = UnityEngine.Random.Range(0, flagPossibleVectors.Count);
-                GameObject characterObject = Instantiate(flagPrefabs[UnityEngine.Random.Range(0, flagPrefabs.Length)], flagPossibleVectors[randomVectorIndex], Quaternion.identity);
+                GameObject flagObject = Instantiate(flagPrefabs[UnityEngine.Random.Range(0, flagPrefabs.Length)], flagPossibleVectors[randomVectorIndex], Quaternion.identity);
                 flagPossibleVectors.RemoveAt(randomVectorIndex);
 
-                Vector3 pos = characterObject.transform.position;
+                Vector3 pos = flagObject.transform.position;
                 pos.y += 4;
-                characterObject.transform.position = pos;
-                characterObject.transform.rotation = Quaternion.Euler(characterObject.transform.rotation.eulerAngles.x, UnityEngine.Random.Range(0f, 360f), characterObject.transform.rotation.eulerAngles.z + 90);
+                flagObject.transform.position = pos;
+                flagObject.transform.rotation = Quaternion.Euler(flagObject.transform.rotation.eulerAngles.x, UnityEngine.Random.Range(0f, 360f), flagObject.transform.rotation.eulerAngles.z + 90);
 
                 // Expects the flag prefab's first child to hold the renderer.
-                characterObject.transform.GetChild(0).GetComponent<Renderer>().sharedMaterial = flagMaterials[UnityEngine.Random.Range(0, flagMaterials.Length)];
+                flagObject.transform.GetChild(0).GetComponent<Renderer>().sharedMaterial = flagMaterials[UnityEngine.Random.Range(0, flagMaterials.Length)];
             }
         }
         #endregion
@@ -186,7 +186,7 @@ public class Arena : MonoBehaviour {
     /// the lower stands.
     /// </summary>
     void placeConfetti() {
-        #region Flags
+        #region Confetti
         Mesh flagPossiblePositions = possibleFlagPointsMeshFilter.mesh;
         List<Vector3> flagPossibleVectors = new List<Vector3>();
 
