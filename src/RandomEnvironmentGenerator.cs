@@ -351,8 +351,8 @@ public class RandomEnvironmentGenerator : MonoBehaviour
         {
             EnvironmentObject o = types[Random.Range(0, types.Count)];
             GameObject current = Instantiate(o.prefab);
-            float x = Random.Range(0, 100 * planeScale.x);
-            float z = Random.Range(0, 100 * planeScale.z);
+            float x = Random.Range(0, size * planeScale.x);
+            float z = Random.Range(0, size * planeScale.z);
 
             if (flat)
             {
