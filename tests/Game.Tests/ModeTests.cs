@@ -3,7 +3,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-/// <summary>J19 Conquest and J20 King of the Hill: set up in MainMenu, played, ended; then the rules they rest on.</summary>
+/// <summary>Conquest and King of the Hill: set up in MainMenu, played, ended; then the rules they rest on.</summary>
 public class ModeTests
 {
 	Session session;
@@ -72,7 +72,7 @@ public class ModeTests
 			ai.enabled = false;
 		}
 		GameObject prefab = Resources.Load<EnemyDatabase>("CustomAssets/EnemyDatabase").enemies.First(e => e.prefab.name == name).prefab;
-		GameObject u = (GameObject)Object.Instantiate(prefab, new Vector3(x, 0f, Random.Range(-3f, 3f)), prefab.transform.rotation);
+		GameObject u = Object.Instantiate(prefab, new Vector3(x, 0f, Random.Range(-3f, 3f)), prefab.transform.rotation);
 		u.GetComponent<AI>().enabled = false;
 		return u.GetComponent<Unit>();
 	}
