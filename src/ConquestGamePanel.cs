@@ -80,8 +80,8 @@ public class ConquestGamePanel : MonoBehaviour {
     #endregion
 
     #region Private Variables
-    private int blueSpawnPointAmount;
-    private int redSpawnPointAmount;
+    private int blueSpawnPointIndex;
+    private int redSpawnPointIndex;
     /// <summary>
     /// Each flag stops a second respawn coroutine from starting for the same slot while one is
     /// still waiting.
@@ -266,7 +266,7 @@ public class ConquestGamePanel : MonoBehaviour {
     void Update () {
         // Stays true only if the player stands at no flag, in which case the current-flag bar is
         // hidden.
-        bool flag = true;
+        bool playerAtNoFlag = true;
 
         for(int i = 0; i < flags.Length; i++)
         {
@@ -289,7 +289,7 @@ public class ConquestGamePanel : MonoBehaviour {
 
             if (flags[i].flag.playerIsInRange)
             {
-                flag = false;
+                playerAtNoFlag = false;
 
                 currentFlagProgressbar.transform.parent.gameObject.SetActive(true);
 
@@ -310,7 +310,7 @@ public class ConquestGamePanel : MonoBehaviour {
             }
         }
 
-        if (flag)
+        if (playerAtNoFlag)
         {
             currentFlagProgressbar.transform.parent.gameObject.SetActive(false);
         }
@@ -370,7 +370,7 @@ public class ConquestGamePanel : MonoBehaviour {
             blueTickets--;
 
             // The player is first put at a base point, and moved to a held flag if one is free.
-            player.transform.position = spawnPoints_blue[blueSpawnPointAmount];
+            player.transform.position = spawnPoints_blue[blueSpawnPointIndex];
             player.transform.Rotate(0, 180, 0);
 
             // Give weapon if player spawns without one
@@ -458,11 +458,11 @@ public class ConquestGamePanel : MonoBehaviour {
             }
             else
             {
-                blueSpawnPointAmount++;
-                if (blueSpawnPointAmount >= spawnPoints_blue.Length)
+                blueSpawnPointIndex++;
+                if (blueSpawnPointIndex >= spawnPoints_blue.Length)
                 {
                     spawnPoints_blue = spawnPoints_blue.shuffleArray<Vector3>();
-                    blueSpawnPointAmount = 0;
+                    blueSpawnPointIndex = 0;
                 }
             }
         }
@@ -478,13 +478,13 @@ public class ConquestGamePanel : MonoBehaviour {
             }
             else
             {
-                player.transform.position = spawnPoints_blue[blueSpawnPointAmount];
+                player.transform.position = spawnPoints_blue[blueSpawnPointIndex];
 
-                blueSpawnPointAmount++;
-                if (blueSpawnPointAmount >= spawnPoints_blue.Length)
+                blueSpawnPointIndex++;
+                if (blueSpawnPointIndex >= spawnPoints_blue.Length)
                 {
                     spawnPoints_blue = spawnPoints_blue.shuffleArray<Vector3>();
-                    blueSpawnPointAmount = 0;
+                    blueSpawnPointIndex = 0;
                 }
             }
         }
@@ -500,13 +500,13 @@ public class ConquestGamePanel : MonoBehaviour {
             }
             else
             {
-                player.transform.position = spawnPoints_red[redSpawnPointAmount];
+                player.transform.position = spawnPoints_red[redSpawnPointIndex];
 
-                redSpawnPointAmount++;
-                if (redSpawnPointAmount >= spawnPoints_red.Length)
+                redSpawnPointIndex++;
+                if (redSpawnPointIndex >= spawnPoints_red.Length)
                 {
                     spawnPoints_red = spawnPoints_red.shuffleArray<Vector3>();
-                    redSpawnPointAmount = 0;
+                    redSpawnPointIndex = 0;
                 }
             }
         }
@@ -556,9 +556,7 @@ public class ConquestGamePanel : MonoBehaviour {
         RaycastHit hit;
         // Only the TerrainPlane layer set on the map at setup is hit, so units and props do not
         // lift the spawn point.
-        bool b = Physics.Raycast(new Ray(randomSpawnPoint, Vector3.down), out hit, 300, 1 << LayerMask.NameToLayer("TerrainPlane"));
-
-        if (b)
+        if (Physics.Raycast(new Ray(randomSpawnPoint, Vector3.down), out hit, 300, 1 << LayerMask.NameToLayer("TerrainPlane")))
         {
             randomSpawnPoint.y = hit.point.y;
         }
