@@ -77,8 +77,7 @@ public static class Assets
 	/// <summary>A blank audio clip of the given length.</summary>
 	public static AudioClip clip(string name, float seconds)
 	{
-		AudioClip c = AudioClip.Create(name, (int)(seconds * 44100), 1, 44100, false);
-		return c;
+		return AudioClip.Create(name, (int)(seconds * 44100), 1, 44100, false);
 	}
 
 	// ---- the player, his weapons and the arena's props ----

@@ -901,7 +901,7 @@ public static class Scenes
 		};
 		for (int i = 0; i < picked.Length; i++)
 		{
-			GameObject unit = (GameObject)UnityEngine.Object.Instantiate(picked[i], new Vector3(20f * (i + 1), 0f, 20f), Quaternion.identity);
+			GameObject unit = UnityEngine.Object.Instantiate(picked[i], new Vector3(20f * (i + 1), 0f, 20f), Quaternion.identity);
 			unit.name = picked[i].name;
 		}
 	}
