@@ -796,10 +796,10 @@ public static class Assets
 			// A siege engine has no HealthComponent: it never dies, so Conquest and King of the Hill never respawn
 			// its slot, a team of engines that cannot reach a flag or the hill never ends the match, and the
 			// arena would fill with engines.
-			bool mode = Array.IndexOf(siegeKinds, troops[i].ai) < 0;
+			bool notSiege = Array.IndexOf(siegeKinds, troops[i].ai) < 0;
 			foreach (bool red in new[] { false, true })
 			{
-				list.Add(new EnemyDatabase.EnemyDatabaseEnemy { prefab = unit(troops[i], red), icon = sprite(troops[i].name), id = (red ? 200 : 100) + i, description = troops[i].description, type = side(red), allowInArena = mode && troops[i].rider == null && troops[i].ai != typeof(Empty_AI), allowInConquest = mode, allowInKingOfTheHill = mode });
+				list.Add(new EnemyDatabase.EnemyDatabaseEnemy { prefab = unit(troops[i], red), icon = sprite(troops[i].name), id = (red ? 200 : 100) + i, description = troops[i].description, type = side(red), allowInArena = notSiege && troops[i].rider == null && troops[i].ai != typeof(Empty_AI), allowInConquest = notSiege, allowInKingOfTheHill = notSiege });
 			}
 		}
 		db.enemies = list.ToArray();
