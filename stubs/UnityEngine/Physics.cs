@@ -185,7 +185,7 @@ namespace UnityEngine
 		[NonSerialized] internal int lastStep = -10;
 		[NonSerialized] internal bool still;
 		/// <summary>In the step: 0 no rigidbody, 1 character controller, 2 kinematic rigidbody, 3 moving rigidbody.</summary>
-		[NonSerialized] internal int cls;
+		[NonSerialized] internal int bodyKind;
 
 		public bool enabled
 		{
@@ -958,7 +958,7 @@ namespace UnityEngine
 				colliders[kept] = c;
 				c.slot = kept++;
 				c.body = c is CharacterController ? null : body;
-				c.cls = c is CharacterController ? 1 : body == null ? 0 : body.isKinematic ? 2 : 3;
+				c.bodyKind = c is CharacterController ? 1 : body == null ? 0 : body.isKinematic ? 2 : 3;
 				if (c.body != null)
 				{
 					c.body.colliders.Add(c);
@@ -1457,7 +1457,7 @@ namespace UnityEngine
 
 		static void pair(Collider a, Collider b)
 		{
-			if (!a.isTrigger && !b.isTrigger && a.cls != 3 && b.cls != 3 && (a.cls != 2 || b.cls != 2))
+			if (!a.isTrigger && !b.isTrigger && a.bodyKind != 3 && b.bodyKind != 3 && (a.bodyKind != 2 || b.bodyKind != 2))
 			{
 				return;
 			}
