@@ -1,6 +1,7 @@
 // Part of the host, which plays the Unity engine's part: one builder per scene name, in build order.
 // Each builder makes only the objects the scripts find by name or tag and the serialized fields they read.
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.Events;
@@ -680,8 +681,8 @@ public static class Scenes
 		Arena arena = obj("Arena", null, typeof(Arena)).GetComponent<Arena>();
 		GameObject floor = obj("ArenaFloor", arena.transform, typeof(MeshFilter), typeof(MeshRenderer), typeof(MeshCollider));
 		// the floor, and the stands' wall round it (31 m out, 20 m high) that stops what misses
-		System.Collections.Generic.List<Vector3> v = new System.Collections.Generic.List<Vector3> { new Vector3(-40, 0, -40), new Vector3(-40, 0, 40), new Vector3(40, 0, 40), new Vector3(40, 0, -40) };
-		System.Collections.Generic.List<int> tris = new System.Collections.Generic.List<int> { 0, 1, 2, 0, 2, 3 };
+		List<Vector3> v = new List<Vector3> { new Vector3(-40, 0, -40), new Vector3(-40, 0, 40), new Vector3(40, 0, 40), new Vector3(40, 0, -40) };
+		List<int> tris = new List<int> { 0, 1, 2, 0, 2, 3 };
 		for (int i = 0; i < 24; i++)
 		{
 			Vector3 a = Quaternion.Euler(0f, 15f * i, 0f) * new Vector3(0f, 0f, 31f), b = Quaternion.Euler(0f, 15f * (i + 1), 0f) * new Vector3(0f, 0f, 31f);
