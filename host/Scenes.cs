@@ -18,7 +18,7 @@ public static class Scenes
 		Engine.registerScene("CustomBattleEditor", customBattleEditor);
 		Engine.registerScene("CustomBattleRuntime", customBattleRuntime);
 		Engine.registerScene("CampaignLevelSelection", campaignLevelSelection);
-		for (int i = 1; i <= 3; i++)
+		for (int i = 1; i <= campaignLevels.Length; i++)
 		{
 			int level = i;
 			Engine.registerScene("CampaignLevel_" + level, () => campaignLevel(level));
